@@ -1,0 +1,30 @@
+using System;
+using System.Collections;
+using UnityEngine;
+using UnityScript.Lang;
+
+[Serializable]
+public class AddForceOnStart : MonoBehaviour
+{
+    public float fromStartDelay;
+
+    public float velocity;
+
+    public AddForceOnStart()
+    {
+        velocity = 5f;
+    }
+
+    /// <summary>
+    /// Waits fromStartDelay seconds, then sets velocity along the object's local forward axis.
+    /// </summary>
+    public virtual IEnumerator Start()
+    {
+        yield return (object)new UnityEngine.WaitForSeconds(fromStartDelay);
+        ((Component)this).GetComponent<Rigidbody>().velocity = ((Component)this).transform.TransformDirection(0, 0, velocity);
+    }
+
+    public virtual void Main()
+    {
+    }
+}

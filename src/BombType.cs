@@ -1,0 +1,11 @@
+using UnityEngine;
+
+/// <summary>
+/// Whether a bomb action arms or disarms.
+/// </summary>
+[System.Serializable]
+public enum BombType
+{
+ActivateBomb,
+DeactivateBomb
+}
