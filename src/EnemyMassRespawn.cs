@@ -1,6 +1,8 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
+using FriendlyPathType = EnemyPathType;
+using VehiclePathType = EnemyPathType;
 
 [AddComponentMenu("Shooter Engine/Level/Enemy Mass Respawn")]
 public class EnemyMassRespawn : MonoBehaviour

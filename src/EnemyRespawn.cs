@@ -1,6 +1,10 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
+using RespawnIf = SpawnIf;
+using PrefabRecognition = Recognition;
+using FriendlyPathType = EnemyPathType;
+using VehiclePathType = EnemyPathType;
 
 [System.Serializable]
 [AddComponentMenu("Shooter Engine/Level/Enemy Respawn")]

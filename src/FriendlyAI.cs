@@ -3,6 +3,7 @@
 using UnityEngine;
 using UnityEngine.AI;
 using System.Collections;
+using FriendlyPathType = EnemyPathType;
 
 [System.Serializable]
 [AddComponentMenu("Shooter Engine/Enemy/Friendly AI")]

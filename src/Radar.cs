@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
+using PathType = EnemyPathType;
 
 /// <summary>
 /// One map level: the floor texture applies while the player is above floorHeight. Entries are

@@ -28,13 +28,13 @@ public class TPSAnimation : MonoBehaviour
 
     public AnimationClip ladderClimbAnimation;
 
-    public TPSDamage tpsDamage = new TPSDamage();
+    public AnimalDamage tpsDamage = new AnimalDamage();
 
     public TPSJumping tpsJumping = new TPSJumping();
 
     public TPSIdle tpsIdle = new TPSIdle();
 
-    public TPSLeftHand tpsLeftHand = new TPSLeftHand();
+    public FPSLeftHand tpsLeftHand = new FPSLeftHand();
 
     public float crouchedControllerHeight = 0.9f;
 

@@ -6,6 +6,7 @@ using UnityScript.Lang;
 using Boo.Lang.Runtime;
 using UnityEngine;
 using UnityEngine.AI;
+using VehiclePathType = EnemyPathType;
 
 [Serializable]
 [AddComponentMenu("Shooter Engine/Enemy/Vehicle AI")]

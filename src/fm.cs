@@ -435,12 +435,12 @@ public class fm : MonoBehaviour
             if (LevelStatus.player.tpsCam != null)
                 TPSCamera.downSight = true;
             else
-                FPSCamera.downsight = true;
+                FPSCamera.downSight = true;
         else if ((!(LevelStatus.player.tpsCam != null) ? FPSCamera.downSight : TPSCamera.downSight) && GUILayout.Button(new GUIContent(gameStatus.ingameMenu.inSight), gameStatus.ingameMenu.buttonsGuiStyle))
             if (LevelStatus.player.tpsCam != null)
                 TPSCamera.downSight = false;
             else
-                FPSCamera.downsight = false;
+                FPSCamera.downSight = false;
         if ((!(LevelStatus.player.tpsAnim != null) ? !LevelStatus.player.fpsAnim.crouch : !LevelStatus.player.tpsAnim.crouch) && GUILayout.Button(new GUIContent(gameStatus.ingameMenu.standing), gameStatus.ingameMenu.buttonsGuiStyle))
             if (LevelStatus.player.tpsAnim != null)
                 LevelStatus.player.tpsAnim.Crouch();

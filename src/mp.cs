@@ -203,7 +203,7 @@ strikeTimer = Time.time + UnityEngine.Random.Range(0.75f, 1.25f) * strikeInterva
 vector = transform.forward;
 // Infection is chosen when the random roll is at or below infectionProbability; 0 effectively
 // never infects, 1 always does.
-col.transform.SendMessageUpwards("ApplyDamage", new DamageInfo(damage, vector, ((UnityEngine.Random.value > infectionProbability) ? DamageType.None : DamageType.Infection), false, fromWhom), SendMessageOptions.DontRequireReceiver);
+col.transform.SendMessageUpwards("ApplyDamage", new DamageInfo(damage, vector, ((UnityEngine.Random.value > infectionProbability) ? DamageType.Strike : DamageType.InfectedStrike), false, fromWhom), SendMessageOptions.DontRequireReceiver);
 if (au && sounds.Length != 0)
 {
 au.clip = sounds[UnityEngine.Random.Range(0, sounds.Length)];

@@ -1,0 +1,43 @@
+using UnityEngine;
+using System;
+
+/// <summary>
+/// Fades the GUITexture on this object in or out over fadeTime when told by Fade(visible), which may be called every
+/// frame; it is switched off once faded out.
+/// </summary>
+[Serializable]
+[RequireComponent(typeof(GUITexture))]
+[AddComponentMenu("Shooter Engine/GUI/Fade GUI Texture")]
+public class FadeGUITexture : MonoBehaviour
+{
+	public float fadeTime = 0.3f;
+
+	private GUITexture gui;
+	private float maxAlpha = 1;
+	private float alpha;
+	private bool visible;
+
+	public virtual void Awake()
+	{
+		gui = GetComponent<GUITexture>();
+		maxAlpha = gui.color.a;
+		visible = gui.enabled;
+		alpha = visible ? maxAlpha : 0;
+	}
+
+	public virtual void Fade(bool visible)
+	{
+		this.visible = visible;
+		if (visible) gui.enabled = true;
+	}
+
+	public virtual void Update()
+	{
+		float step = fadeTime > 0 ? maxAlpha * Time.deltaTime / fadeTime : maxAlpha;
+		alpha = visible ? Mathf.Min(maxAlpha, alpha + step) : Mathf.Max(0, alpha - step);
+		Color color = gui.color;
+		color.a = alpha;
+		gui.color = color;
+		gui.enabled = alpha > 0;
+	}
+}

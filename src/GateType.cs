@@ -1,0 +1,8 @@
+[System.Serializable]
+public enum GateType
+{
+AllEnemiesKilled,
+AllItemsFound,
+AllDoorsOpened,
+AllObjectsDestroyed
+}

@@ -1,0 +1,7 @@
+[System.Serializable]
+public enum IntroType
+{
+NoIntro,
+IntroMovie,
+IntroCamera
+}

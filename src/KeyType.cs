@@ -1,0 +1,8 @@
+[System.Serializable]
+public enum KeyType
+{
+FirstKey,
+SecondKey,
+ThirdKey,
+AnotherInventory
+}

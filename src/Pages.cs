@@ -1,0 +1,10 @@
+[System.Serializable]
+public enum Pages
+{
+None,
+Main,
+LoadLevels,
+Localization,
+Options,
+Credits
+}

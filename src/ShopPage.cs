@@ -1,0 +1,7 @@
+[System.Serializable]
+public enum ShopPage
+{
+Start = 0,
+Buy,
+Sell
+}

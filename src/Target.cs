@@ -1,0 +1,9 @@
+// What AimWeapons turns toward.
+[System.Serializable]
+public enum Target
+{
+CustomTarget,
+EnemyWeapon,
+CameraAimTarget,
+CameraFixedTarget
+}

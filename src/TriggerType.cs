@@ -1,0 +1,26 @@
+[System.Serializable]
+public enum TriggerType
+{
+ActionKey,
+OnSetActive,
+FromStart,
+OnDamage,
+AllSpawnEnemiesKilled,
+OnStartQuestNumber,
+OnNextDayStarted,
+PlayerHasFirstKey,
+PlayerUsedFirstKey,
+PlayerHasSecondKey,
+PlayerUsedSecondKey,
+PlayerHasThirdKey,
+PlayerUsedThirdKey,
+ItemFound,
+PlayerDetectedEnemy,
+OnQuestActivate,
+OnQuestComplete,
+OnPlayerDeath,
+OnGamePaused,
+OnCollide,
+OnDisable,
+OnDetonate
+}

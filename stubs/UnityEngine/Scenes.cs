@@ -1,0 +1,63 @@
+// Stand-in for the game engine's API (not the engine): scene loading through the host's registered scenes,
+// AsyncOperation, and Application.
+using System;
+
+namespace UnityEngine.SceneManagement
+{
+	public enum LoadSceneMode { Single, Additive }
+
+	public struct Scene
+	{
+		readonly string sceneName;
+		internal Scene(string name) { sceneName = name ?? ""; }
+		public string name { get { return sceneName; } }
+		public int buildIndex { get { return Engine.SceneIndex(sceneName); } }
+		public bool isLoaded { get { return Engine.IsLoaded(sceneName); } }
+		public bool IsValid() { return Engine.HasScene(sceneName); }
+	}
+
+	public static class SceneManager
+	{
+		public static Scene GetActiveScene() { return new Scene(Engine.CurrentSceneName); }
+		public static void LoadScene(string sceneName) { Engine.QueueLoad(sceneName, false); }
+		public static void LoadScene(string sceneName, LoadSceneMode mode) { Engine.QueueLoad(sceneName, mode == LoadSceneMode.Additive); }
+		public static void LoadScene(int index) { Engine.QueueLoad(Engine.SceneName(index), false); }
+		public static AsyncOperation LoadSceneAsync(string sceneName) { return Engine.QueueLoad(sceneName, false); }
+		public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode) { return Engine.QueueLoad(sceneName, mode == LoadSceneMode.Additive); }
+		public static AsyncOperation UnloadSceneAsync(string sceneName) { return Engine.Unload(sceneName); }
+	}
+}
+
+namespace UnityEngine
+{
+	public class AsyncOperation : YieldInstruction
+	{
+		internal bool isDoneField;
+		internal float progressField;
+		public bool isDone { get { return isDoneField; } }
+		public float progress { get { return progressField; } }
+		public bool allowSceneActivation { get; set; } = true;
+		public int priority { get; set; }
+	}
+
+	public enum RuntimePlatform { WindowsEditor, OSXPlayer, WindowsPlayer, LinuxPlayer, IPhonePlayer, Android, WebGLPlayer }
+
+	public static class Application
+	{
+		public static RuntimePlatform platform { get; set; } = RuntimePlatform.LinuxPlayer;
+		public static bool isEditor { get { return false; } }
+		public static string absoluteURL { get; set; } = "";
+		public static string persistentDataPath { get { return System.IO.Path.Combine(System.IO.Path.GetTempPath(), "game-data"); } }
+		public static string lastOpenedURL { get; private set; }
+		public static bool isPlaying { get { return true; } }
+		public static int targetFrameRate { get; set; }
+		public static void Quit() { Engine.Quit(); }
+		public static void OpenURL(string url) { lastOpenedURL = url; Debug.Log("OpenURL " + url); }
+		public static float GetStreamProgressForLevel(string levelName) { return Engine.HasScene(levelName) ? 1f : 0f; }
+		public static bool CanStreamedLevelBeLoaded(string levelName) { return Engine.HasScene(levelName); }
+		public static string loadedLevelName { get { return Engine.CurrentSceneName; } }
+		public static void LoadLevel(string name) { Engine.QueueLoad(name, false); }
+		public static void LoadLevelAdditive(string name) { Engine.QueueLoad(name, true); }
+		public static AsyncOperation LoadLevelAsync(string name) { return Engine.QueueLoad(name, false); }
+	}
+}
