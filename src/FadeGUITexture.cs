@@ -23,6 +23,9 @@ public class FadeGUITexture : MonoBehaviour
 		maxAlpha = gui.color.a;
 		visible = gui.enabled;
 		alpha = visible ? maxAlpha : 0;
+		Color color = gui.color;
+		color.a = alpha;
+		gui.color = color;
 	}
 
 	public virtual void Fade(bool visible)
@@ -33,11 +36,13 @@ public class FadeGUITexture : MonoBehaviour
 
 	public virtual void Update()
 	{
+		// Nothing changes while paused or once faded, so other scripts may switch the texture meanwhile.
+		if (Time.deltaTime == 0 || alpha == (visible ? maxAlpha : 0)) return;
 		float step = fadeTime > 0 ? maxAlpha * Time.deltaTime / fadeTime : maxAlpha;
 		alpha = visible ? Mathf.Min(maxAlpha, alpha + step) : Mathf.Max(0, alpha - step);
 		Color color = gui.color;
 		color.a = alpha;
 		gui.color = color;
-		gui.enabled = alpha > 0;
+		if (alpha <= 0) gui.enabled = false;
 	}
 }

@@ -10,7 +10,7 @@ public class PlayerHealth
 	public int lives = 3;
 	public bool regenerateHealth;
 	public float regeneratingSpeed = 1;
-	public bool healthAffectsSpeed = true;
+	public bool healthAffectsSpeed;
 	public bool infected;
 	public float infectionSpeed = 1;
 	public bool hasArmor;

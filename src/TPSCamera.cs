@@ -7,6 +7,7 @@ using System;
 /// behind thdTarget (at fpsTarget, or thdTarget, in first person view and down the sights), narrows the view down the
 /// sights, hides the head in first person view, and then lets CameraAimTargets aim from the moved camera.
 /// The look limits, follow and inertia values are read by TPSAnimation, which turns the input into camRotation.
+/// rotateTransform is the rig's pivot; set it in the scene, as LevelStatus reads it in its own Awake.
 /// </summary>
 [Serializable]
 [AddComponentMenu("Shooter Engine/Player/TPS Camera")]
