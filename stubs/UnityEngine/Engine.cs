@@ -204,7 +204,8 @@ namespace UnityEngine
 		static void Wake(Component c)
 		{
 			if (c.destroyed) return;
-			if (!c.awoken) { c.awoken = true; Call(c, "Awake"); }
+			// Loaded objects hold what the serializer makes: no null arrays, strings or data classes.
+			if (!c.awoken) { c.awoken = true; if (c is MonoBehaviour) ApplyDefaults(c, 0); Call(c, "Awake"); }
 			Behaviour b = c as Behaviour;
 			if (b != null && b.enabledField && !b.destroyed && b.gameObject.activeInHierarchy) Call(b, "OnEnable");
 		}
