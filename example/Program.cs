@@ -34,6 +34,7 @@ public static class Program
 				default: Console.WriteLine("commands: click TEXT | key NAME [SECONDS] | button NAME [SECONDS] | axis NAME VALUE | wait SECONDS | screen | scene | quit"); break;
 			}
 		}
+		if (!Engine.QuitRequested) Application.Quit();
 		return 0;
 	}
 

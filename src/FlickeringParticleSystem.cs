@@ -68,7 +68,7 @@ public class FlickeringParticleSystem : MonoBehaviour {
 			if(col != null) col.enabled = true;
 			if(obs != null) obs.enabled = true;
 			if(particleLight != null){
-				particleLight.intensity = LevelStatus.skySystem.baseFlashlight + originalLight*(1 - RenderSettings.ambientLight.grayscale);
+				if(LevelStatus.skySystem != null) particleLight.intensity = LevelStatus.skySystem.baseFlashlight + originalLight*(1 - RenderSettings.ambientLight.grayscale);
 				// This light is gated on the water quality level, not the lights level.
 				particleLight.enabled = GameStatus.enableLights && (QualitySettings.GetQualityLevel() >= LevelStatus.gameStatus.minWaterQualityLevel);
 			}

@@ -1304,7 +1304,7 @@ public class FriendlyAI : MonoBehaviour
 				if(transmitted.Length > 0 && transmitted[r] != null) LevelStatus.player.playerTransform.root.GetComponent<AudioSource>().PlayOneShot(transmitted[r], vol);
 				
 				if(sound.Length > 0 && sound[r] != null) yield return new WaitForSeconds(sound[r].length);
-				else if(transmitted[r] != null) yield return new WaitForSeconds(transmitted[r].length);
+				else if(transmitted.Length > 0 && transmitted[r] != null) yield return new WaitForSeconds(transmitted[r].length);
 				playing = false;
 			}
 		}

@@ -300,8 +300,7 @@ public class Player : MonoBehaviour {
 	
 	public virtual void FoundItem(int index, int numFound) {
 		
-		// Index equal to Length passes this check, which is the last shown bound.
-		if(inventory.Length >= index) {
+		if(inventory.Length > index) {
 			if(inventory[currentInventory].amount <= 0) currentInventory = index;
 			inventory[index].amount += numFound;
 			GameStatus.itemsFound += numFound;
@@ -352,10 +351,9 @@ public class Player : MonoBehaviour {
 			if(playerHealth.armorObject != null) playerHealth.armorObject.SetActive(false);
 		}
 		
-		// Damage values are added, so they are expected to be negative. While armor holds, health
-		// takes the remaining share (35%, 20% or 50%); with no armor left it takes the full
-		// damage. A -100 bullet on an armored player lowers health by 20.
-		playerHealth.hitPoints += (playerHealth.hasArmor && playerHealth.armor >= 0) 
+		// While armor holds, health takes the remaining share (35%, 20% or 50%); with no armor
+		// left it takes the full damage. A 100 bullet on an armored player lowers health by 20.
+		playerHealth.hitPoints -= (playerHealth.hasArmor && playerHealth.armor >= 0) 
 							? (damageInfo.damageType == DamageType.Strike || damageInfo.damageType == DamageType.InfectedStrike) ? damageInfo.damage * 0.35f :
 							  damageInfo.damageType == DamageType.Bullet ? damageInfo.damage * 0.2f :
 							  damageInfo.damageType == DamageType.Explosion ? damageInfo.damage * 0.5f :
@@ -394,8 +392,7 @@ public class Player : MonoBehaviour {
 		else {
 			if(!cm.ladderClimbing && damageInfo.direction != Vector3.zero) SendMessage("PlayDamageAnim", damageInfo, SendMessageOptions.DontRequireReceiver);
 			// The muffled damage audio starts on heavy hits, or when health is under twice the hit
-			// size. The ratio uses the damage value as it is, so its sign decides whether this
-			// check can pass.
+			// size.
 			if(playerHealth.hitPoints < playerHealth.maximumHitPoints * 0.3f || damageInfo.damage > playerHealth.maximumHitPoints * 0.3f || playerHealth.hitPoints / damageInfo.damage < 2) StartCoroutine(DamageAudioFX(damageInfo));
 		}
 		
@@ -418,7 +415,7 @@ public class Player : MonoBehaviour {
 			playerHealth.hitPoints += Time.deltaTime * playerHealth.regeneratingSpeed;
 			playerHealth.hitPoints = Mathf.Clamp(playerHealth.hitPoints, 0.0f, playerHealth.maximumHitPoints);
 		} else if(underWater && playerHealth.underwaterDamage && playerHealth.oxigenAmount <= 0) {
-			playerHealth.hitPoints += Time.deltaTime * playerHealth.oxigenSpeed;
+			playerHealth.hitPoints -= Time.deltaTime * playerHealth.oxigenSpeed;
 			playerHealth.hitPoints = Mathf.Clamp(playerHealth.hitPoints, 0.0f, playerHealth.maximumHitPoints);
 			if(playerHealth.gaspBig != null && playerHealth.gaspLittle != null && Time.time > gotHitTimer) {
 				if(playerHealth.hitPoints < playerHealth.maximumHitPoints * 0.2f) {

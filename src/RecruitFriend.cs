@@ -19,8 +19,6 @@ public class RecruitFriend : MonoBehaviour {
 	}
 
 	public virtual void Update() {
-		// Destroyed recruits leave the squad.
-		recruitedFriends.RemoveAll(f => f == null);
 		if (!player.isDead && (Input.GetButtonDown("Action") || player.action)) Recruit();
 	}
 

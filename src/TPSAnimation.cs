@@ -1347,13 +1347,13 @@ public class TPSAnimation : MonoBehaviour
             // dropped.
             if (reloadTime <= 0f || num != player.currentWeapon)
             {
-                if (a[RuntimeServices.op_Addition("reload", player.currentWeapon)] != null && a.IsPlaying(RuntimeServices.op_Addition("reload", player.currentWeapon)))
+                if (a[RuntimeServices.op_Addition("reload", num)] != null && a.IsPlaying(RuntimeServices.op_Addition("reload", num)))
                 {
-                    a.Stop(RuntimeServices.op_Addition("reload", player.currentWeapon));
+                    a.Stop(RuntimeServices.op_Addition("reload", num));
                 }
-                else if (a[RuntimeServices.op_Addition("creload", player.currentWeapon)] != null)
+                else if (a[RuntimeServices.op_Addition("creload", num)] != null)
                 {
-                    a.Stop(RuntimeServices.op_Addition("creload", player.currentWeapon));
+                    a.Stop(RuntimeServices.op_Addition("creload", num));
                 }
                 gunIsEmpty = false;
                 reloading = false;

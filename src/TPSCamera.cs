@@ -2,7 +2,7 @@ using UnityEngine;
 using System;
 
 /// <summary>
-/// Third-person camera rig in the player's (and the death ragdoll's) children. After the frame's movement it turns
+/// Third-person camera rig in the player's (and the death ragdoll's) children. After the frame's movement (Update2) it turns
 /// rotateTransform to the TPSAnimation's camRotation (a ragdoll keeps the rotation it has), puts cameraR that far
 /// behind thdTarget (at fpsTarget, or thdTarget, in first person view and down the sights), narrows the view down the
 /// sights, hides the head in first person view, and then lets CameraAimTargets aim from the moved camera.
@@ -48,9 +48,21 @@ public class TPSCamera : MonoBehaviour
 		aimTargets = GetComponent<CameraAimTargets>();
 	}
 
+	// TPSAnimation sends Update2 once the frame's camRotation is set; a rig without one (the ragdoll's) moves in LateUpdate.
+	public virtual void Update2()
+	{
+		if (Time.deltaTime != 0) Move();
+	}
+
 	public virtual void LateUpdate()
 	{
 		if (Time.deltaTime == 0) return;
+		if (tpsAnim == null) Move();
+		if (aimTargets != null) aimTargets.UpdateTargets();
+	}
+
+	void Move()
+	{
 		Quaternion rotation = tpsAnim != null ? tpsAnim.camRotation : rotateTransform.rotation;
 		bool third = startThirdPerson && !(downSight && tpsAnim != null);
 		Transform target = !third && fpsTarget != null ? fpsTarget : thdTarget;
@@ -66,7 +78,6 @@ public class TPSCamera : MonoBehaviour
 			fovMultiplier = cameraR.fieldOfView / fieldOfView;
 		}
 		if (headHidden == third) HideHead(!third);
-		if (aimTargets != null) aimTargets.UpdateTargets();
 	}
 
 	public virtual void SwitchView(bool thirdPerson)

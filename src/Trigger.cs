@@ -113,6 +113,13 @@ public class Trigger : MonoBehaviour
     {
         bool runet = true;
 
+        // Closes a running AnimatedCamera early. Touch can skip it only once 2 seconds have passed
+        // since it started (see endTime). Checked before the action key, so the press that starts
+        // a shot does not also end it.
+        if (timeout > 0) //closes InfoText when player presses a button or touches the screen
+            if (Input.GetKeyDown("return") || Input.GetButtonDown("Action") || (Input.touchCount > 0 && endTime < Time.time))
+                timeout = 0;
+
         switch (triggerType)
         {
             case TriggerType.ActionKey:
@@ -220,12 +227,6 @@ public class Trigger : MonoBehaviour
                 }
                 break;
         }
-
-        // Closes a running AnimatedCamera early. Touch can skip it only once 2 seconds have passed
-        // since it started (see endTime).
-        if (timeout > 0) //closes InfoText when player presses a button or touches the screen
-            if (Input.GetKeyDown("return") || Input.GetButtonDown("Action") || (Input.touchCount > 0 && endTime < Time.time))
-                timeout = 0;
     }
 
     public void OnTriggerEnter(Collider col)

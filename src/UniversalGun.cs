@@ -158,8 +158,8 @@ public virtual void LateUpdate ()
 float lastFrameShotTime;
 
 // Cycles Single, Burst, Auto and back, skipping modes that are disabled; if neither other mode is
-// allowed the mode stays unchanged.
-if (Input.GetButtonDown("BurstMode") || switchMode)
+// allowed the mode stays unchanged. Only the player's guns follow the player's button.
+if ((player != null && Input.GetButtonDown("BurstMode")) || switchMode)
 	{
 	if (burstMode == BurstMode.Single)
 		{

@@ -148,7 +148,7 @@ public class WaterInteractions : MonoBehaviour {
 		if (GameStatus.enableWaterEffects && on){
 			// A character splashes when airborne, a rigidbody when moving at least
 			// jumpImpactSpeed.
-			bool impact = controller != null ? !cm.grounded : rbs[0] != null ? rbs[0].velocity.magnitude >= jumpImpactSpeed : false;
+			bool impact = controller != null ? !cm.grounded : rbs != null && rbs.Length > 0 ? rbs[0].velocity.magnitude >= jumpImpactSpeed : false;
 				
 			if (impact) {
 				Vector3 splashPos = transform.position;

@@ -59,7 +59,7 @@ public class FlickeringLight : MonoBehaviour {
 			l.color = originalColor*EvalWave();
 			// Intensity rises as the ambient light grows darker: grayscale 0.2 gives base plus 80
 			// percent of the original.
-			l.intensity = LevelStatus.skySystem.baseFlashlight + originalLight*(1 - RenderSettings.ambientLight.grayscale);
+			if(LevelStatus.skySystem != null) l.intensity = LevelStatus.skySystem.baseFlashlight + originalLight*(1 - RenderSettings.ambientLight.grayscale);
 		}
 	}
 	

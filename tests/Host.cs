@@ -73,14 +73,16 @@ public abstract class GameTest : IDisposable
 		root.AddComponent<HeadLookController>();
 		Player player = root.AddComponent<Player>();
 		player.weapons = new Weapons[] { new Weapons { hasWeapon = true }, new Weapons() };
-		root.AddComponent<TPSAnimation>().tpsAnims = new TPSAnims[] { new TPSAnims { normalGroup = "normal" }, new TPSAnims { normalGroup = "normal" } };
+		// Every slot needs a change clip: selecting a weapon plays it (TPSAnimation.WeaponChanged).
+		AnimationClip change = new AnimationClip("change", 0.3f);
+		root.AddComponent<TPSAnimation>().tpsAnims = new TPSAnims[] { new TPSAnims { normalGroup = "normal", changeWeaponAnim = change }, new TPSAnims { normalGroup = "normal", changeWeaponAnim = change } };
 		root.AddComponent<PlayerSpeech>();
 		Obj("Model", position, root).tag = "Player";
 		GameObject rig = Obj("CameraRig", position + Vector3.up * 1.6f, root);
 		GameObject cam = Obj("Main Camera", rig.transform.position + new Vector3(0f, 0f, -2.5f), rig);
 		cam.tag = "MainCamera";
 		cam.AddComponent<Camera>();
-		cam.AddComponent<CameraAimTargets>();
+		rig.AddComponent<CameraAimTargets>();
 		Add<TPSCamera>(rig, c => c.rotateTransform = rig.transform);
 		Obj("Weapons", position + Vector3.up, root).AddComponent<PlayerWeapons>();
 		return player;

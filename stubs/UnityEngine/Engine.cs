@@ -123,6 +123,7 @@ namespace UnityEngine
 			loadedScenes.Clear(); pendingLoads.Clear(); building = null; CurrentSceneName = ""; Log.Clear(); QuitRequested = false;
 			Time.Reset(); Input.Reset(); GUI.Reset(); Screen.Reset(); Physics.Reset(); PlayerPrefs.Reset(); Random.Reset(0);
 			Shader.Reset(); RenderSettings.Reset(); QualitySettings.Reset(); AudioListener.Reset(); Lean.LeanLocalization.Reset();
+			Application.Reset(); ChartboostSDK.Chartboost.interstitialRequests = 0;
 			ResetGameStatics();
 		}
 
@@ -371,8 +372,10 @@ namespace UnityEngine
 		static void Advance(Coroutine c)
 		{
 			c.waitingOn = null;
-			while (c.stack.Count > 0)
+			// A routine that never waits would hang the frame, as in the engine: report it instead of hanging the host.
+			for (int steps = 0; c.stack.Count > 0; steps++)
 			{
+				if (steps > 100000) { Debug.LogException(new InvalidOperationException("A coroutine of " + c.owner.GetType().Name + " ran without waiting")); c.stack.Clear(); break; }
 				if (c.owner.destroyed || !c.owner.gameObject.activeInHierarchy) { c.done = true; break; }
 				IEnumerator top = c.stack.Peek();
 				bool more;

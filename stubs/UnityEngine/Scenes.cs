@@ -52,6 +52,7 @@ namespace UnityEngine
 		public static bool isPlaying { get { return true; } }
 		public static int targetFrameRate { get; set; }
 		public static void Quit() { Engine.Quit(); }
+		internal static void Reset() { platform = RuntimePlatform.LinuxPlayer; absoluteURL = ""; lastOpenedURL = null; }
 		public static void OpenURL(string url) { lastOpenedURL = url; Debug.Log("OpenURL " + url); }
 		public static float GetStreamProgressForLevel(string levelName) { return Engine.HasScene(levelName) ? 1f : 0f; }
 		public static bool CanStreamedLevelBeLoaded(string levelName) { return Engine.HasScene(levelName); }
