@@ -20,7 +20,6 @@ public class IKArm
 /// takes its rotation, weighted by adjustment.
 /// </summary>
 [Serializable]
-[AddComponentMenu("Shooter Engine/Misc/Arm IK")]
 public class ArmIK : MonoBehaviour
 {
 	public IKArm[] arms = new IKArm[] { new IKArm() };

@@ -4,7 +4,6 @@ using System.Collections;
 
 // Holds the current task: sets GameStatus.currLevelTask (shown by fm.ShowTask) and announces new tasks on the HUD info text.
 [Serializable]
-[AddComponentMenu("Shooter Engine/GUI/Button Controller")]
 public class ButtonController : MonoBehaviour {
 	// Same as the default Quests.showTaskDelay: a task follows the info text that explains it.
 	const float taskDelay = 6;

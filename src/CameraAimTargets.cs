@@ -9,7 +9,6 @@ using System;
 /// (AimWeapons, LookFromSnap) follow the moved camera.
 /// </summary>
 [Serializable]
-[AddComponentMenu("Shooter Engine/Player/Camera Aim Targets")]
 public class CameraAimTargets : MonoBehaviour
 {
 	[NonSerialized]

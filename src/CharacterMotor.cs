@@ -48,7 +48,6 @@ public class CharacterMotorJumping
 /// jumps (jumping.baseHeight high) when inputJump is given on the ground, and climbs without gravity while
 /// ladderClimbing. Upside down, gravity and jumps are reversed (the ceiling is the ground).
 /// </summary>
-[AddComponentMenu("Shooter Engine/Player/Character Motor")]
 public class CharacterMotor : MonoBehaviour
 {
 	public bool canControl = true;

@@ -4,7 +4,6 @@ using System;
 // Loops the day or night ambience (by the sky's nightStart/nightEnd) and lowers it inside houses, caves and under water.
 [Serializable]
 [RequireComponent(typeof(AudioSource))]
-[AddComponentMenu("Shooter Engine/Audio/Day Night Sounds")]
 public class DayNightSounds : MonoBehaviour {
 	public AudioClip daySound;
 	public AudioClip nightSound;

@@ -5,7 +5,6 @@ using System.Collections;
 // Loot thrown out by Droppable: Bounce flies the object along impulse * force under gravity until it
 // lands on a collider of groundMask; its own colliders are off and `busy` is true meanwhile (Pickup waits).
 [Serializable]
-[AddComponentMenu("Shooter Engine/Level/Droppable Mover")]
 public class DroppableMover : MonoBehaviour {
 	public float force = 5;
 	public LayerMask groundMask = -1;

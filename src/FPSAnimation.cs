@@ -10,7 +10,6 @@ using System.Collections;
 /// firing and reloading while one of them runs.
 /// </summary>
 [Serializable]
-[AddComponentMenu("Shooter Engine/Player/FPS Animation")]
 public class FPSAnimation : MonoBehaviour
 {
 	public FPSMovement fpsMovement = new FPSMovement();

@@ -7,7 +7,6 @@ using System;
 /// After moving it lets CameraAimTargets aim from the camera.
 /// </summary>
 [Serializable]
-[AddComponentMenu("Shooter Engine/Player/FPS Camera")]
 public class FPSCamera : MonoBehaviour
 {
 	[NonSerialized]

@@ -7,7 +7,6 @@ using System;
 /// </summary>
 [Serializable]
 [RequireComponent(typeof(GUITexture))]
-[AddComponentMenu("Shooter Engine/GUI/Fade GUI Texture")]
 public class FadeGUITexture : MonoBehaviour
 {
 	public float fadeTime = 0.3f;

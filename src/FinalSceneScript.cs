@@ -4,7 +4,6 @@ using System.Collections;
 
 // The final cut-scene; its camera's animation events arrive through FinalSceneCamera.
 [Serializable]
-[AddComponentMenu("Shooter Engine/ScenarioScripts/Final Scene Script")]
 public class FinalSceneScript : MonoBehaviour {
 	public string infoText = "The End";
 	public float infoTime = 5;

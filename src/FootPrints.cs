@@ -6,7 +6,6 @@ using System;
 /// under leftFoot and rightFoot in turn for each OnFootStrike when alternative is set. No prints in water.
 /// </summary>
 [Serializable]
-[AddComponentMenu("Shooter Engine/Misc/Foot Prints")]
 public class FootPrints : MonoBehaviour
 {
 	public Transform leftFoot;

@@ -3,7 +3,6 @@ using System;
 
 // Rescales the touch HUD under it after a resolution change (fm.Qualities).
 [Serializable]
-[AddComponentMenu("Shooter Engine/GUI/GUI Scaling")]
 public class GUIScaling : MonoBehaviour {
 	private float factor = 1;
 

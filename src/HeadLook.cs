@@ -6,7 +6,6 @@ using System;
 /// is the share of the turn (TPSAnimation sets it to 0 while shooting, busy or in third person view).
 /// </summary>
 [Serializable]
-[AddComponentMenu("Shooter Engine/Player/Head Look")]
 public class HeadLook : MonoBehaviour
 {
 	public Transform head;

@@ -22,7 +22,6 @@ public class HeadLookSegment
 /// whole chain turns once when the effects add up to 1 or more.
 /// </summary>
 [Serializable]
-[AddComponentMenu("Shooter Engine/Misc/Head Look Controller")]
 public class HeadLookController : MonoBehaviour
 {
 	public Transform targetTransform;

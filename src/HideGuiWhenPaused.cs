@@ -4,7 +4,6 @@ using System.Collections.Generic;
 
 // Hides the GUITextures, GUITexts and renderers under it while fm hides the GUI, and shows again those it hid.
 [Serializable]
-[AddComponentMenu("Shooter Engine/GUI/Hide Gui When Paused")]
 public class HideGuiWhenPaused : MonoBehaviour {
 	private bool hidden;
 	private List<Behaviour> guis = new List<Behaviour>();

@@ -7,7 +7,6 @@ using System;
 /// tapTime of each other and drops to 0 when none follows. Without touches everything stays at zero.
 /// </summary>
 [Serializable]
-[AddComponentMenu("Shooter Engine/GUI/Joystick")]
 public class Joystick : MonoBehaviour
 {
 	public Rect touchZone = new Rect(0, 0, 300, 300);

@@ -8,7 +8,6 @@ using System;
 /// CharacterController (clipSpeed m/s at speed 1), and sends OnFootStrike every stepLength metres on the ground.
 /// </summary>
 [Serializable]
-[AddComponentMenu("Shooter Engine/Misc/Leg Animator")]
 public class LegAnimator : MonoBehaviour
 {
 	public bool startAutomatically;

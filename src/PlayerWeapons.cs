@@ -3,7 +3,6 @@ using System;
 
 // In the player's children: shows the selected slot's gun and tells the player ("WeaponChanged").
 [Serializable]
-[AddComponentMenu("Shooter Engine/Player/Player Weapons")]
 public class PlayerWeapons : MonoBehaviour {
 	Player player;
 

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 // On the player: "Action" recruits the closest FriendlyAI within recruitDistance, up to `recruits`
 // squad members. A recruit keeps following the player (isRecruit) and takes the squad orders of fm.
 [Serializable]
-[AddComponentMenu("Shooter Engine/Player/Recruit Friend")]
 public class RecruitFriend : MonoBehaviour {
 	public float recruitDistance = 5;
 	public int recruits = 4;

@@ -9,7 +9,6 @@ using System.Collections;
 /// effectTime and plays the AudioSource on this object.
 /// </summary>
 [Serializable]
-[AddComponentMenu("Shooter Engine/Player/Respawn")]
 public class Respawn : MonoBehaviour
 {
 	[NonSerialized]

@@ -5,7 +5,6 @@ using System.Collections;
 // Turret AI: turns toward the closest visible player or "Friend" within attackRange and, once aimed,
 // broadcasts "Fire" to its guns in bursts of burstTime every burstInterval (as EnemyAI does).
 [Serializable]
-[AddComponentMenu("Shooter Engine/Enemy/Sentry Gun")]
 public class SentryGun : MonoBehaviour {
 	public float attackRange = 50;
 	public float burstIntervalMin = 0.5f;

@@ -4,7 +4,6 @@ using System;
 // One weapon of the player (primaryWeapon at slot primaryIndex), optionally paired with a secondary
 // mode at secondaryIndex; the pair is owned, dropped and counted as one weapon (see Player).
 [Serializable]
-[AddComponentMenu("Shooter Engine/Player/Switch Weapons")]
 public class SwitchWeapons : MonoBehaviour {
 	public GameObject primaryWeapon;
 	public int primaryIndex;

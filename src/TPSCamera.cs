@@ -10,7 +10,6 @@ using System;
 /// rotateTransform is the rig's pivot; set it in the scene, as LevelStatus reads it in its own Awake.
 /// </summary>
 [Serializable]
-[AddComponentMenu("Shooter Engine/Player/TPS Camera")]
 public class TPSCamera : MonoBehaviour
 {
 	[NonSerialized]

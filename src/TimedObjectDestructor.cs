@@ -3,7 +3,6 @@ using System;
 
 // Destroys its object timeOut seconds after Start; removing this component first cancels it.
 [Serializable]
-[AddComponentMenu("Shooter Engine/Misc/Timed Object Destructor")]
 public class TimedObjectDestructor : MonoBehaviour {
 	public float timeOut = 10;
 

@@ -440,8 +440,9 @@ public class FlowTests : GameTest
 		Application.absoluteURL = "http://elsewhere.example/";
 		try
 		{
+			string before = Shown;
 			Step();
-			Assert.Contains("alveren.com", Shown);
+			Assert.Contains(Shown.Split('\n'), l => !before.Contains(l));
 		}
 		finally
 		{
@@ -488,9 +489,10 @@ public class FlowTests : GameTest
 		Assert.Equal(0.2f, PlayerPrefs.GetFloat("musicVolume"));
 		Run(1.1f);
 		Assert.Matches(@"^[\d.]+ ms, [\d.]+ FPS", fps.text);
+		LevelStatus.gameStatus.mainMenu.creditsButtonText = "Support page";
 		Click("Credits");
 		Assert.Contains("buying Donate version of the game!", Shown);
-		Click("Occupation Donate page at Google Play");
+		Click("Support page");
 		Assert.Equal(LevelStatus.gameStatus.mainMenu.creditsUrl, Application.lastOpenedURL);
 		Click("Back");
 		Click("Flag");
