@@ -375,7 +375,7 @@ namespace UnityEngine
 			// A routine that never waits would hang the frame, as in the engine: report it instead of hanging the host.
 			for (int steps = 0; c.stack.Count > 0; steps++)
 			{
-				if (steps > 100000) { Debug.LogException(new InvalidOperationException("A coroutine of " + c.owner.GetType().Name + " ran without waiting")); c.stack.Clear(); break; }
+				if (steps > 10000) { Debug.LogException(new InvalidOperationException("A coroutine of " + c.owner.GetType().Name + " ran without waiting")); c.stack.Clear(); break; }
 				if (c.owner.destroyed || !c.owner.gameObject.activeInHierarchy) { c.done = true; break; }
 				IEnumerator top = c.stack.Peek();
 				bool more;
