@@ -68,6 +68,22 @@ public class WorldTests : GameTest
 		return Add<Doors>(root, d => { d.doorL = root.transform.GetChild(0); d.doorR = root.transform.GetChild(1); d.openSound = new AudioClip("creak", 1f); });
 	}
 
+	// The smallest real enemy (cf. EnemyTests.Body): EnemyAI + AIAnimation (stand/walk/run) on a controller and motor.
+	static EnemyAI Soldier(Vector3 pos)
+	{
+		GameObject root = Obj("Soldier", pos);
+		root.tag = "Enemy";
+		Add<CharacterController>(root, c => c.center = Vector3.up);
+		Add<CharacterMotor>(root);
+		Animation a = Add<Animation>(root);
+		AnimationClip[] clips = Array.ConvertAll(new[] { "stand", "walk", "run" }, n => new AnimationClip { name = n, length = 1f });
+		foreach (AnimationClip c in clips) a.AddClip(c, c.name);
+		Add<CharacterDamage>(root, d => d.isRagdoll = false);
+		Transform head = Obj("Head", pos + Vector3.up * 1.6f, root).transform;
+		Add<AIAnimation>(root, an => { an.hasWeapon = false; an.aiNoLocomotion.hasNoLocomotion = true; an.aiAnims[0] = new AIAnims { noLocomotionStand = clips[0], noLocomotionWalk = clips[1], noLocomotionRun = clips[2] }; });
+		return Add<EnemyAI>(root, e => { e.lookFrom = head; e.shootEnemies = false; });
+	}
+
 	// Weapon slots: 0 bare hands (owned), then a gun with its switch for each further price (none for a negative one).
 	void Arm(params int[] prices)
 	{
@@ -175,6 +191,7 @@ public class WorldTests : GameTest
 			score.audioNewVolume = 25f; score.infoText = "";
 			toggle = AddTrigger(Obj("Switch", Vector3.zero), TriggerType.OnCollide, ActionType.ActiveInactiveTrigger, lamp);
 			remove = AddTrigger(Obj("Remover", Vector3.zero), TriggerType.OnCollide, ActionType.DestroyObject, crate);
+			AddTrigger(Obj("Sign", Vector3.zero), TriggerType.OnCollide, ActionType.InfoText, null).infoText = "Keep out";
 		});
 		Step();
 		foreach (Trigger t in new[] { play, score, toggle, remove }) t.SendMessage("Action");
@@ -188,6 +205,8 @@ public class WorldTests : GameTest
 		Assert.True(speaker.isPlaying);
 		toggle.SendMessage("Action");
 		Assert.True(lamp.activeSelf);
+		GameObject.Find("Sign").SendMessage("Action");
+		Assert.Equal("Keep out", info.text);
 	}
 
 	[Fact]
@@ -257,10 +276,13 @@ public class WorldTests : GameTest
 	[Fact]
 	public void O5_TriggersSetTimeOpenDoorsCavesAndRespawnPaths()
 	{
-		MobileSkySystem sky = null; Doors doors = null; EnemyRespawn spawner = null; DayNightSounds amb = null;
+		MobileSkySystem sky = null; Doors doors = null; EnemyRespawn spawner = null; DayNightSounds amb = null; EnemyAI unit = null;
 		World(() =>
 		{
 			sky = Sky();
+			unit = Soldier(new Vector3(-30f, 0f, 0f));
+			Add<AutoWayPoint>(Obj("A", unit.transform.position), w => { w.groupName = "A"; w.pauseTime = 0.1f; });
+			Add<AutoWayPoint>(Obj("B", new Vector3(-30f, 0f, -15f)), w => w.groupName = "B");
 			doors = MakeDoors("Gate", new Vector3(0f, 0f, 20f));
 			GameObject pen = Obj("Pen", Vector3.zero);
 			pen.SetActive(false);
@@ -270,6 +292,8 @@ public class WorldTests : GameTest
 			AddTrigger(Obj("Cave", Vector3.zero), TriggerType.OnCollide, ActionType.CavesOn, null);
 			AddTrigger(Obj("Paths", Vector3.zero), TriggerType.OnCollide, ActionType.NewWaypointNameForRespawn, pen).infoText = "B";
 		});
+		spawner.randomEnemy[0].waypointsGroupName = new[] { "A" };
+		spawner.AddEnemy(unit.gameObject);
 		Step();
 		amb = sky.soundsScript;
 		float loud = amb.GetComponent<AudioSource>().volume;
@@ -282,6 +306,9 @@ public class WorldTests : GameTest
 		Run(1.1f);
 		Assert.InRange(doors.doorL.localEulerAngles.z, 119f, 121f);
 		Assert.InRange(doors.doorR.localEulerAngles.z, 239f, 241f);
+		Assert.Equal("B", unit.waypointsGroupName);
+		Run(2f);
+		Assert.True(unit.transform.position.z < -1f, "the live unit heads for B: " + unit.transform.position);
 	}
 
 	// The shop ignores an entry while the GUI is hidden (a cut-scene) and is forced shut while the player is dead.
@@ -476,9 +503,11 @@ public class WorldTests : GameTest
 	[Fact]
 	public void O11_KeyLockRefusesWithoutTheCardThenOpensAndClosesTheDoor()
 	{
-		Doors door = null; AudioSource lockAudio = null;
+		Doors door = null; AudioSource lockAudio = null; Animation hatch = null;
 		World(() =>
 		{
+			hatch = Add<Animation>(Obj("Hatch", new Vector3(0f, 0f, 24f)), a => a.clip = new AnimationClip { name = "lift", length = 1f });
+			Add<KeyOpensDoor>(Box("Lock2", new Vector3(0f, 1f, 20f), true), k => k.doorObject = hatch.gameObject);
 			door = MakeDoors("Door", new Vector3(0f, 0f, 14f));
 			GameObject lockBox = Box("Lock", new Vector3(0f, 1f, 10f), true);
 			lockAudio = Add<AudioSource>(lockBox);
@@ -496,15 +525,20 @@ public class WorldTests : GameTest
 		Assert.InRange(door.doorL.localEulerAngles.z, 119f, 121f);
 		Run(3f);
 		Assert.InRange(door.doorL.localEulerAngles.z, -0.1f, 0.1f);
+		Walk(20f);
+		Assert.False(hatch.isPlaying);
+		Run(0.6f);
+		Assert.True(hatch.IsPlaying("lift"));
 	}
 
 	[Fact]
 	public void O12_DoorSwingsForThePlayerAndShutsHimIntoTheHouseAmbience()
 	{
-		Doors door = null; MobileSkySystem sky = null;
+		Doors door = null; MobileSkySystem sky = null; EnemyAI unit = null;
 		World(() =>
 		{
 			sky = Sky();
+			unit = Soldier(new Vector3(30f, 0f, 0f));
 			door = MakeDoors("Door", new Vector3(0f, 1f, 10f));
 			door.doorR = null;
 			door.useTrigger = door.affectAmbience = true;
@@ -527,6 +561,10 @@ public class WorldTests : GameTest
 		Assert.InRange(door.doorL.localEulerAngles.z, -0.1f, 0.1f);
 		Assert.True(amb.inHouse);
 		Assert.True(amb.GetComponent<AudioSource>().volume < loud);
+		unit.transform.position = new Vector3(0f, 0f, 10f);
+		Run(0.5f);
+		Assert.Equal("creak", door.GetComponent<AudioSource>().clip.name);
+		Assert.InRange(door.doorL.localEulerAngles.z, 30f, 119f);
 	}
 
 	[Fact]
