@@ -63,11 +63,8 @@ namespace UnityEngine
 		/// An asset: a GameObject that gets no messages and is found by no search; Instantiate makes live copies.
 		public static GameObject Prefab(string name)
 		{
-			List<Component> outer = building;
-			building = new List<Component>();
 			GameObject go = new GameObject(name);
 			go.prefab = true;
-			building = outer;
 			return go;
 		}
 
