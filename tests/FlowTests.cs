@@ -539,6 +539,56 @@ public class FlowTests : GameTest
 		Assert.Contains("Player controls:", Shown);
 	}
 
+	// A first-person player: no TPS parts, the main camera carries FPSCamera (LevelStatus starts on it in FirstPerson).
+	static Player FirstPerson()
+	{
+		GameStatus.gameType = GameType.FirstPerson;
+		GameObject root = Obj("PlayerRoot", Vector3.zero);
+		// Centre and radius as crouching (0.9 m) expects: the feet stay where they are.
+		Add<CharacterController>(root, c => { c.radius = 0.4f; c.center = new Vector3(0f, c.height * 0.5f + c.skinWidth, 0f); });
+		root.AddComponent<CharacterMotor>();
+		root.AddComponent<AudioSource>();
+		Player player = root.AddComponent<Player>();
+		player.weapons = new Weapons[] { new Weapons(), new Weapons { hasWeapon = true } };
+		root.AddComponent<FPSAnimation>();
+		root.AddComponent<PlayerSpeech>();
+		Obj("Model", Vector3.zero, root).tag = "Player";
+		GameObject cam = Obj("Main Camera", Vector3.up * 1.6f, root);
+		cam.tag = "MainCamera";
+		cam.AddComponent<Camera>();
+		cam.AddComponent<FPSCamera>();
+		return player;
+	}
+
+	[Fact]
+	public void F13_FirstPersonQuickMenuUsesTheFpsParts()
+	{
+		Build(() =>
+		{
+			Level((g, l) =>
+			{
+				IngameMenu m = g.ingameMenu;
+				m.standing = new Texture2D(1, 1) { name = "Standing" }; m.crouched = new Texture2D(1, 1) { name = "Crouched" };
+				m.outOfSight = new Texture2D(1, 1) { name = "OutOfSight" }; m.inSight = new Texture2D(1, 1) { name = "InSight" };
+			});
+			P = FirstPerson();
+		});
+		Run(0.2f);
+		LevelStatus.pauseMenu.InGameMenu();
+		Click("Standing");
+		Assert.True(P.fpsAnim.crouch);
+		Assert.Equal(0.9f, P.controller.height);
+		Click("Crouched");
+		Assert.False(P.fpsAnim.crouch);
+		// Down the sights the FPS view narrows to sightFieldOfView.
+		Click("OutOfSight");
+		Assert.True(FPSCamera.downSight);
+		Run(0.5f);
+		Assert.InRange(P.camTransform.GetComponent<Camera>().fieldOfView, 40f, 41f);
+		Click("InSight");
+		Assert.False(FPSCamera.downSight);
+	}
+
 	[Fact]
 	public void F14_LastLifeLostOpensTheGameOverMenuAndAsksForAnAd()
 	{

@@ -542,6 +542,72 @@ public class PlayerTests : GameTest
 		Assert.False(anim.IsPlaying("reload1"));
 	}
 
+	// A first-person player: no TPS parts, the main camera carries FPSCamera (LevelStatus starts on it in FirstPerson).
+	static Player FirstPerson()
+	{
+		GameStatus.gameType = GameType.FirstPerson;
+		GameObject root = Obj("PlayerRoot", Vector3.zero);
+		// Centre and radius as crouching (0.9 m) expects: the feet stay where they are.
+		Add<CharacterController>(root, c => { c.radius = 0.4f; c.center = new Vector3(0f, c.height * 0.5f + c.skinWidth, 0f); });
+		root.AddComponent<CharacterMotor>();
+		root.AddComponent<AudioSource>();
+		Player player = root.AddComponent<Player>();
+		player.weapons = new Weapons[] { new Weapons(), new Weapons { hasWeapon = true } };
+		root.AddComponent<FPSAnimation>();
+		root.AddComponent<PlayerSpeech>();
+		Obj("Model", Vector3.zero, root).tag = "Player";
+		GameObject cam = Obj("Main Camera", Vector3.up * 1.6f, root);
+		cam.tag = "MainCamera";
+		cam.AddComponent<Camera>();
+		cam.AddComponent<FPSCamera>();
+		return player;
+	}
+
+	[Fact]
+	public void P11_FirstPersonPlayerMovesJumpsAndCrouches()
+	{
+		Player p = null;
+		Build(() => { Level(); p = FirstPerson(); });
+		FPSAnimation fps = p.fpsAnim;
+		Step();
+		Engine.SetAxis("Vertical", 1f);
+		Run(0.5f);
+		Assert.InRange(p.transform.position.z, 4f, 5.5f);
+		// Shift walks at walkMultiplier, crouching moves at crouchMultiplier.
+		float z = p.transform.position.z;
+		Engine.SetKey("left shift", true);
+		Run(0.5f);
+		Assert.InRange(p.transform.position.z - z, 2f, 2.8f);
+		Engine.SetKey("left shift", false);
+		Engine.SetButton("Crouch", true); Step(); Engine.SetButton("Crouch", false);
+		Assert.True(fps.crouch);
+		Assert.Equal(0.9f, p.controller.height);
+		z = p.transform.position.z;
+		Run(0.5f);
+		Assert.InRange(p.transform.position.z - z, 3.5f, 4.2f);
+		Assert.InRange(p.camTransform.localPosition.y, 0.5f, 0.6f);
+		Engine.SetAxis("Vertical", 0f);
+		Engine.SetButton("Crouch", true); Step(); Engine.SetButton("Crouch", false);
+		Assert.False(fps.crouch);
+		Assert.Equal(2f, p.controller.height);
+		// A jump leaves the ground and lands.
+		float ground = p.transform.position.y;
+		Engine.SetButton("Jump", true); Step(); Engine.SetButton("Jump", false);
+		Run(0.2f);
+		Assert.True(p.transform.position.y > ground + 0.3f);
+		Assert.True(fps.fpsJumping.jump);
+		Run(1f);
+		Assert.Equal(ground, p.transform.position.y, 2);
+		Assert.False(fps.fpsJumping.jump);
+		Assert.Equal(100f, p.playerHealth.hitPoints);
+		// A reload keeps the arms busy for its time.
+		p.SendMessage("Reloading", 0.5f);
+		Run(0.4f);
+		Assert.True(FPSAnimation.busy);
+		Run(0.2f);
+		Assert.False(FPSAnimation.busy);
+	}
+
 	[Fact]
 	public void FriendNearbyAnswersTheChatAndItsRadioPlaysOnThePlayer()
 	{
