@@ -542,27 +542,6 @@ public class PlayerTests : GameTest
 		Assert.False(anim.IsPlaying("reload1"));
 	}
 
-	// A first-person player: no TPS parts, the main camera carries FPSCamera (LevelStatus starts on it in FirstPerson).
-	static Player FirstPerson()
-	{
-		GameStatus.gameType = GameType.FirstPerson;
-		GameObject root = Obj("PlayerRoot", Vector3.zero);
-		// Centre and radius as crouching (0.9 m) expects: the feet stay where they are.
-		Add<CharacterController>(root, c => { c.radius = 0.4f; c.center = new Vector3(0f, c.height * 0.5f + c.skinWidth, 0f); });
-		root.AddComponent<CharacterMotor>();
-		root.AddComponent<AudioSource>();
-		Player player = root.AddComponent<Player>();
-		player.weapons = new Weapons[] { new Weapons(), new Weapons { hasWeapon = true } };
-		root.AddComponent<FPSAnimation>();
-		root.AddComponent<PlayerSpeech>();
-		Obj("Model", Vector3.zero, root).tag = "Player";
-		GameObject cam = Obj("Main Camera", Vector3.up * 1.6f, root);
-		cam.tag = "MainCamera";
-		cam.AddComponent<Camera>();
-		cam.AddComponent<FPSCamera>();
-		return player;
-	}
-
 	[Fact]
 	public void P11_FirstPersonPlayerMovesJumpsAndCrouches()
 	{
