@@ -403,8 +403,8 @@ public class AnimalAI : MonoBehaviour
 		// -----------------------------------------------------------
 		if(animalJumping.doJumping)
 		{
-			// CharacterMotor sets inputJump during a jump. Here the take-off height is stored so
-			// the landing branch can measure the fall.
+			// An attack sets inputJump (jumpWhenAttack), and CharacterMotor clears it after the take-off.
+			// Here the take-off height is stored so the landing branch can measure the fall.
 			if(cm.inputJump)
 			{
 				grounded = false;

@@ -42,6 +42,8 @@ public class FPSAnimation : MonoBehaviour
 	private float standHeight;
 	private float cameraY;
 	private bool grounded = true;
+	private bool inSight;
+	private bool offLadder = true;
 
 	public virtual void Start()
 	{
@@ -86,8 +88,14 @@ public class FPSAnimation : MonoBehaviour
 		{
 			if (Input.GetButtonDown("DropWeapon")) player.Drop(player.currentWeapon, true);
 			bool fire = (Input.touchCount == 0 && Input.GetButton("Fire1")) || (fpsMovement.fireJoystick != null && fpsMovement.fireJoystick.tapCount >= fpsMovement.fireTapCount && fpsMovement.fireJoystick.IsFingerDown());
-			if (Input.touchCount == 0 && Input.GetButtonDown("Fire2")) aim = !aim;
 			if (FPSCamera.downSight) aim = true;
+			// Fire2 leaves aim and the sights, and brings both back, as in third person.
+			if (Input.touchCount == 0 && Input.GetButtonDown("Fire2"))
+			{
+				aim = !aim;
+				if (aim) FPSCamera.downSight = inSight;
+				inSight = !aim && FPSCamera.downSight;
+			}
 			if (fire && !busy) BroadcastMessage("Fire", SendMessageOptions.DontRequireReceiver);
 			shoot = weapon.weapon != null ? weapon.weapon.shoot : fire && !busy;
 		}
@@ -163,6 +171,7 @@ public class FPSAnimation : MonoBehaviour
 				if (fpsJumping.fallingDamage && !fpsJumping.superJump && !player.underWater && fall >= fpsJumping.injuredHeight)
 					BroadcastMessage("ApplyDamage", new DamageInfo((fall >= fpsJumping.deadHeight ? 2 : 0.5f) * player.playerHealth.maximumHitPoints, controller.velocity, DamageType.Fall, false, null));
 			}
+			if (!cm.ladderClimbing) offLadder = true;
 			fpsJumping.fallingTimer = 0;
 			fpsJumping.jump = false;
 			fpsJumping.superJump = false;
@@ -229,6 +238,31 @@ public class FPSAnimation : MonoBehaviour
 	public virtual void GunIsEmpty()
 	{
 		gunIsEmpty = true;
+	}
+
+	// The ladder rules of third person: a "Ladder" trigger starts one climb, "TopLadder" ends it, and a second later
+	// (or on landing) the next climb may start.
+	public virtual void OffLadder()
+	{
+		offLadder = true;
+	}
+
+	public virtual void OnTriggerEnter(Collider col)
+	{
+		if (!offLadder && col.tag == "TopLadder")
+		{
+			cm.ladderClimbing = false;
+			Invoke("OffLadder", 1f);
+		}
+	}
+
+	public virtual void OnTriggerStay(Collider col)
+	{
+		if (offLadder && col.tag == "Ladder")
+		{
+			cm.ladderClimbing = true;
+			offLadder = false;
+		}
 	}
 
 	public virtual void IsDead()

@@ -466,9 +466,9 @@ oldPos = thisRigidbody.position;
 }
 else
 {
-oldPos = thisTransform.position;
-// Kinematic bullets record the current position before moving, so the next sweep spans exactly
-// this frame's step.
+oldPos = newPos;
+// Kinematic bullets record the position they move to, so the next sweep spans exactly the next
+// frame's step.
 thisTransform.position = newPos;
 }
 }

@@ -355,7 +355,6 @@ public class AnimalTests : GameTest
 			Level();
 			player = SeenPlayer(Vector3.zero);
 			info = Obj("Info", Vector3.zero).AddComponent<GUIText>();
-			info.material = new Material((Shader)null);
 			info.gameObject.AddComponent<TimedFadeText>();
 			player.playerGUI.infoTextGUI = info;
 			Waypoint("Safe", new Vector3(0f, 0f, -30f), 1f);

@@ -19,7 +19,7 @@ public class FlowTests : GameTest
 			Level(setup);
 			P = MakePlayer(Vector3.zero);
 			GameObject go = Obj("Info", Vector3.zero);
-			info = Add<GUIText>(go, g => g.material = new Material((Shader)null));
+			info = Add<GUIText>(go);
 			Add<TimedFadeText>(go);
 			P.playerGUI.infoTextGUI = info;
 			Add<ButtonController>(Obj("Buttons", Vector3.zero));

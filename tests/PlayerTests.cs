@@ -7,11 +7,11 @@ public class PlayerTests : GameTest
 
 	static AudioClip Sound(string name) { return new AudioClip(name, 0.5f); }
 
-	// A HUD text that shows InfoText (TimedFadeText needs a material).
+	// A HUD text that shows InfoText (its TimedFadeText fades the text's own material).
 	static GUIText InfoGUI(Player p)
 	{
 		GameObject go = Obj("InfoText", Vector3.zero);
-		GUIText text = Add<GUIText>(go, g => g.material = new Material((Shader)null));
+		GUIText text = Add<GUIText>(go);
 		Add<TimedFadeText>(go);
 		p.playerGUI.infoTextGUI = text;
 		return text;
@@ -392,6 +392,31 @@ public class PlayerTests : GameTest
 	}
 
 	[Fact]
+	public void P10_FirstPersonClimbsFromALadderTriggerUntilItsTop()
+	{
+		Player p = null;
+		Build(() =>
+		{
+			Level(); p = FirstPerson();
+			GameObject ladder = Obj("Ladder", new Vector3(0f, 1f, 2f));
+			ladder.tag = "Ladder";
+			Add<BoxCollider>(ladder, b => { b.isTrigger = true; b.size = new Vector3(1f, 6f, 1f); });
+			GameObject top = Obj("LadderTop", new Vector3(0f, 4.5f, 2f));
+			top.tag = "TopLadder";
+			Add<BoxCollider>(top, b => { b.isTrigger = true; b.size = new Vector3(1f, 0.5f, 1f); });
+		});
+		Step();
+		// Walking into the ladder starts the climb, the stick climbs, and its top ends the climb.
+		Engine.SetAxis("Vertical", 1f);
+		Run(0.3f);
+		Assert.True(p.cm.ladderClimbing);
+		Assert.True(p.transform.position.y > 0.5f);
+		Run(0.3f);
+		Assert.False(p.cm.ladderClimbing);
+		Assert.True(p.transform.position.y > 2f);
+	}
+
+	[Fact]
 	public void P11_RigStatesCrouchIdleAndUnarmedSpeed()
 	{
 		Player p = null; Animation anim = null; TPSAnimation tps = null;
@@ -459,6 +484,23 @@ public class PlayerTests : GameTest
 		Engine.SetButton("Fire2", true); Step(); Engine.SetButton("Fire2", false); Step();
 		Assert.True(tps.aim);
 		Assert.True(TPSCamera.downSight);
+	}
+
+	[Fact]
+	public void P12_FirstPersonFire2LeavesTheSightsAndBringsThemBack()
+	{
+		Player p = null;
+		Build(() => { Level(); p = FirstPerson(); });
+		Step();
+		FPSCamera.downSight = true;
+		Step();
+		Assert.True(p.fpsAnim.aim);
+		Engine.SetButton("Fire2", true); Step(); Engine.SetButton("Fire2", false); Step();
+		Assert.False(p.fpsAnim.aim);
+		Assert.False(FPSCamera.downSight);
+		Engine.SetButton("Fire2", true); Step(); Engine.SetButton("Fire2", false); Step();
+		Assert.True(p.fpsAnim.aim);
+		Assert.True(FPSCamera.downSight);
 	}
 
 	static AnimationClip[] Clips(Animation anim, string name, float length)

@@ -65,7 +65,7 @@ public class WeaponTests : GameTest
 	static GUIText Info(Player p)
 	{
 		GameObject go = Obj("Info", Vector3.zero);
-		go.AddComponent<GUIText>().material = new Material((Shader)null);
+		go.AddComponent<GUIText>();
 		go.AddComponent<TimedFadeText>();
 		return p.playerGUI.infoTextGUI = go.GetComponent<GUIText>();
 	}
@@ -241,6 +241,31 @@ public class WeaponTests : GameTest
 		Assert.NotNull(GameObject.Find("Splash"));
 		Assert.NotNull(GameObject.Find("Blood"));
 		Assert.Equal(0, Count<UniversalBullet>());
+	}
+
+	[Fact]
+	public void W4_EachBulletMarksWaterAndGlassOnce()
+	{
+		GameObject soldier = null, pane = null;
+		GameObject bullet = BulletPrefab();
+		UniversalBullet ub = bullet.GetComponent<UniversalBullet>();
+		ub.bulletWaterImpact = new GameObject[] { Engine.Prefab("Splash") };
+		ub.bulletGlassHole = new GameObject[] { Engine.Prefab("Hole") };
+		Build(() =>
+		{
+			Scene();
+			soldier = Obj("Soldier", Vector3.zero);
+			Gun(soldier, bullet, u => { u.burstMode = BurstMode.Single; u.baseInaccuracy = u.maximumInaccuracy = 0f; });
+			Box("Pond", "Water", new Vector3(0f, 1f, 5f), new Vector3(4f, 4f, 0.2f));
+			pane = Box("Pane", "Glass", new Vector3(0f, 1f, 10f), new Vector3(4f, 4f, 0.2f));
+		});
+		Step();
+		Hold(soldier, 0.1f);
+		Run(0.3f);
+		Hold(soldier, 0.1f);
+		Run(0.5f);
+		Assert.Equal(2, Object.FindObjectsOfType<Transform>().Count(t => t.name == "Splash"));
+		Assert.Equal(2, pane.transform.childCount);
 	}
 
 	[Fact]

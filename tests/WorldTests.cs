@@ -17,7 +17,7 @@ public class WorldTests : GameTest
 			Level((g, l) => g.levels[0].quests = new[] { new Quests { level = "", questTask = "Find the key", showTaskDelay = 0f }, new Quests { level = "Q1", questTask = "Cross the bridge", showTaskDelay = 0f } });
 			P = MakePlayer(Vector3.zero);
 			Add<ButtonController>(Obj("Buttons", Vector3.zero));
-			info = Add<GUIText>(Obj("Info", Vector3.zero), g => g.material = new Material((Shader)null));
+			info = Add<GUIText>(Obj("Info", Vector3.zero));
 			Add<TimedFadeText>(info.gameObject);
 			P.playerGUI.infoTextGUI = info;
 			Add<BoxCollider>(GameObject.FindWithTag("Player"), c => { c.isTrigger = true; c.center = Vector3.up; c.size = Vector3.one * 1.4f; });

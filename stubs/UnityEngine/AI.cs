@@ -14,23 +14,6 @@ namespace UnityEngine.AI
 		public NavMeshPathStatus status;
 	}
 
-	public struct NavMeshHit
-	{
-		public Vector3 position, normal;
-		public float distance;
-		public bool hit;
-	}
-
-	public static class NavMesh
-	{
-		public const int AllAreas = -1;
-		public static bool SamplePosition(Vector3 sourcePosition, out NavMeshHit hit, float maxDistance, int areaMask)
-		{
-			hit = new NavMeshHit { position = sourcePosition, normal = Vector3.up, hit = true };
-			return true;
-		}
-	}
-
 	public class NavMeshObstacle : Behaviour { }
 
 	public class NavMeshAgent : Behaviour
@@ -74,13 +57,6 @@ namespace UnityEngine.AI
 			get { return new NavMeshPath { cornersField = hasTarget ? new[] { Position, target } : new Vector3[0] }; }
 		}
 		public void ResetPath() { hasTarget = false; velocityField = desired = Vector3.zero; }
-		public bool Warp(Vector3 newPosition)
-		{
-			transform.position = newPosition;
-			simulated = newPosition; placed = true;
-			ResetPath();
-			return true;
-		}
 
 		// Each frame: a step of speed * dt toward the destination, turning at angularSpeed; the path ends on arrival.
 		internal static void StepAll(float dt)

@@ -150,13 +150,10 @@ namespace UnityEngine
 		public void SetInteger(string name, int value) { ints[name] = value; }
 		public int GetInteger(string name) { int v; return ints.TryGetValue(name, out v) ? v : 0; }
 		public void SetBool(string name, bool value) { bools[name] = value; }
-		public bool GetBool(string name) { bool v; return bools.TryGetValue(name, out v) && v; }
 		public void SetTrigger(string name) { bools[name] = true; }
 		public void SetLayerWeight(int layer, float weight) { layerWeights[layer] = weight; }
-		public float GetLayerWeight(int layer) { float w; return layerWeights.TryGetValue(layer, out w) ? w : layer == 0 ? 1f : 0f; }
 
 		public void Play(string stateName, int layer = 0, float normalizedTime = 0f) { current[layer < 0 ? 0 : layer] = new AnimatorStateInfo { name = stateName, normalizedTime = normalizedTime }; }
 		public void CrossFade(string stateName, float transitionDuration) { Play(stateName); }
-		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layer) { AnimatorStateInfo i; current.TryGetValue(layer, out i); return i; }
 	}
 }

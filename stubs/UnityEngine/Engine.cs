@@ -128,16 +128,13 @@ namespace UnityEngine
 		{
 			if (staticSnapshot == null)
 			{
+				// The game's assembly is loaded by name: a host may reset before it has touched any game type.
 				staticSnapshot = new Dictionary<FieldInfo, object>();
-				foreach (Assembly a in AppDomain.CurrentDomain.GetAssemblies())
+				foreach (Type t in Assembly.Load("Assembly-CSharp").GetTypes())
 				{
-					if (a.GetName().Name != "Assembly-CSharp") continue;
-					foreach (Type t in a.GetTypes())
-					{
-						if (t.IsGenericTypeDefinition) continue;
-						foreach (FieldInfo f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-							if (!f.IsLiteral && !f.IsInitOnly) staticSnapshot[f] = CopyCollection(f.GetValue(null));
-					}
+					if (t.IsGenericTypeDefinition) continue;
+					foreach (FieldInfo f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+						if (!f.IsLiteral && !f.IsInitOnly) staticSnapshot[f] = CopyCollection(f.GetValue(null));
 				}
 				return;
 			}

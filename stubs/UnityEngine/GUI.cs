@@ -156,15 +156,10 @@ namespace UnityEngine
 		public static bool Button(Rect position, string text) { return Press(text, null); }
 		public static bool Button(Rect position, string text, GUIStyle style) { return Press(text, null); }
 		public static bool Button(Rect position, Texture image, GUIStyle style) { return Press(null, image); }
-		public static bool RepeatButton(Rect position, string text) { return Press(text, null); }
 		public static bool Toggle(Rect position, bool value, string text) { return Flip(value, text); }
 		public static int Toolbar(Rect position, int selected, string[] texts) { return Choose(selected, texts); }
-		public static int SelectionGrid(Rect position, int selected, string[] texts, int xCount) { return Choose(selected, texts); }
-		public static string TextField(Rect position, string text) { Show(text); return text; }
 		public static float HorizontalSlider(Rect position, float value, float leftValue, float rightValue) { return value; }
 		public static void DrawTexture(Rect position, Texture image) { }
-		public static void BeginGroup(Rect position) { }
-		public static void EndGroup() { }
 		public static Vector2 BeginScrollView(Rect position, Vector2 scrollPosition, Rect viewRect) { return scrollPosition; }
 		public static void EndScrollView() { }
 		public static Rect Window(int id, Rect clientRect, WindowFunction func, string text)

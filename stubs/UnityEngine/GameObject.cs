@@ -151,7 +151,6 @@ namespace UnityEngine
 			foreach (GameObject go in Engine.LiveObjects()) if (go.CompareTag(tag)) return go;
 			return null;
 		}
-		public static GameObject FindGameObjectWithTag(string tag) { return FindWithTag(tag); }
 		public static GameObject[] FindGameObjectsWithTag(string tag)
 		{
 			List<GameObject> found = new List<GameObject>();

@@ -56,14 +56,11 @@ namespace UnityEngine
 		public static bool GetKeyUp(KeyCode key) { return keys.up.Contains(KeyName(key)); }
 		public static bool GetButton(string name) { return buttons.held.Contains(name ?? ""); }
 		public static bool GetButtonDown(string name) { return buttons.down.Contains(name ?? ""); }
-		public static bool GetButtonUp(string name) { return buttons.up.Contains(name ?? ""); }
 		public static float GetAxis(string name) { float v; return axes.TryGetValue(name ?? "", out v) ? v : 0f; }
 		public static float GetAxisRaw(string name) { return GetAxis(name); }
 		public static bool GetMouseButton(int button) { return keys.held.Contains(MouseName(button)); }
 		public static bool GetMouseButtonDown(int button) { return keys.down.Contains(MouseName(button)); }
-		public static bool GetMouseButtonUp(int button) { return keys.up.Contains(MouseName(button)); }
 		public static Vector3 mousePosition { get; private set; }
-		public static bool anyKey { get { return keys.held.Count > 0 || buttons.held.Count > 0; } }
 		public static bool anyKeyDown { get { return keys.down.Count > 0 || buttons.down.Count > 0; } }
 		public static int touchCount { get { return 0; } }
 		public static Touch[] touches { get { return noTouches; } }

@@ -22,14 +22,7 @@ namespace UnityEngine
 		public static implicit operator LayerMask(int v) { return new LayerMask { mask = v }; }
 
 		public static void SetLayerName(int layer, string name) { names[layer] = name; }
-		public static string LayerToName(int layer) { return layer >= 0 && layer < 32 ? names[layer] ?? "" : ""; }
 		public static int NameToLayer(string name) { return string.IsNullOrEmpty(name) ? -1 : Array.IndexOf(names, name); }
-		public static int GetMask(params string[] layerNames)
-		{
-			int m = 0;
-			foreach (string n in layerNames) { int l = NameToLayer(n); if (l >= 0) m |= 1 << l; }
-			return m;
-		}
 		internal static void ResetNames()
 		{
 			Array.Clear(names, 0, 32);
@@ -163,13 +156,10 @@ namespace UnityEngine
 		public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) { return Cast(origin, direction, 0f, maxDistance, layerMask).ToArray(); }
 		public static bool Linecast(Vector3 start, Vector3 end, int layerMask = DefaultRaycastLayers) { RaycastHit h; return Linecast(start, end, out h, layerMask); }
 		public static bool Linecast(Vector3 start, Vector3 end, out RaycastHit hitInfo, int layerMask = DefaultRaycastLayers) { return Raycast(start, end - start, out hitInfo, (end - start).magnitude, layerMask); }
-		public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) { return First(Cast(origin, direction, radius, maxDistance, layerMask), out hitInfo); }
-		public static bool SphereCast(Ray ray, float radius, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) { return SphereCast(ray.origin, radius, ray.direction, out hitInfo, maxDistance, layerMask); }
 		public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = AllLayers)
 		{
 			return Colliders(layerMask).Where(c => (!c.isTrigger || queriesHitTriggers) && c.bounds.SqrDistance(position) <= radius * radius).ToArray();
 		}
-		public static bool CheckSphere(Vector3 position, float radius, int layerMask = DefaultRaycastLayers) { return OverlapSphere(position, radius, layerMask).Length > 0; }
 
 		// One fixed step: rigidbodies move and land, then trigger pairs get Enter, Stay and Exit.
 		internal static void FixedStep()
@@ -245,25 +235,6 @@ namespace UnityEngine
 			Vector3 s = Abs(transform.lossyScale);
 			return new Bounds(transform.TransformPoint(center), Vector3.one * (2f * radius * Math.Max(s.x, Math.Max(s.y, s.z))));
 		}
-	}
-
-	public class CapsuleCollider : Collider
-	{
-		public Vector3 center = Vector3.zero;
-		public float radius = 0.5f, height = 2f;
-		public int direction = 1;
-		internal override Bounds WorldBounds()
-		{
-			Vector3 s = Abs(transform.lossyScale);
-			float along = Physics.At(s, direction), across = Math.Max(Physics.At(s, (direction + 1) % 3), Physics.At(s, (direction + 2) % 3));
-			float r = radius * across, h = Math.Max(height * along * 0.5f, r);
-			return Box(center, Vector3.one * r + Physics.Axis(direction) * (h - r));
-		}
-	}
-
-	public class MeshCollider : Collider
-	{
-		internal override Bounds WorldBounds() { Renderer r = GetComponent<Renderer>(); return r != null ? r.bounds : base.WorldBounds(); }
 	}
 
 	public class Rigidbody : Component

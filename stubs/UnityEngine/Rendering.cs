@@ -74,7 +74,7 @@ namespace UnityEngine
 		readonly Dictionary<string, object> props;
 		public Shader shader;
 
-		public Material(Shader shader) { this.shader = shader; props = new Dictionary<string, object>(); if (shader != null) name = shader.name; }
+		public Material(Shader shader) { this.shader = shader; props = new Dictionary<string, object> { { "_Color", Color.white } }; if (shader != null) name = shader.name; }
 		public Material(Material source) { shader = source.shader; name = source.name; props = new Dictionary<string, object>(source.props); }
 
 		public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
@@ -183,7 +183,6 @@ namespace UnityEngine
 			return t.position + t.rotation * new Vector3((v.x * 2f - 1f) * half.x, (v.y * 2f - 1f) * half.y, v.z);
 		}
 		public Vector3 WorldToScreenPoint(Vector3 p) { Vector3 v = WorldToViewportPoint(p); Rect r = pixelRect; return new Vector3(r.x + v.x * r.width, r.y + v.y * r.height, v.z); }
-		public Vector3 ScreenToWorldPoint(Vector3 s) { return ViewportToWorldPoint(ToViewport(s)); }
 		Vector3 ToViewport(Vector3 s) { Rect r = pixelRect; return new Vector3((s.x - r.x) / r.width, (s.y - r.y) / r.height, s.z); }
 		public Ray ViewportPointToRay(Vector3 v)
 		{
@@ -261,7 +260,7 @@ namespace UnityEngine
 	public class GUIText : Behaviour
 	{
 		public string text = "";
-		public Material material;
+		public Material material = new Material((Shader)null); // the font's material
 	}
 
 	public class Projector : Behaviour

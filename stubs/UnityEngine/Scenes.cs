@@ -50,15 +50,12 @@ namespace UnityEngine
 		public static string persistentDataPath { get { return System.IO.Path.Combine(System.IO.Path.GetTempPath(), "game-data"); } }
 		public static string lastOpenedURL { get; private set; }
 		public static bool isPlaying { get { return true; } }
-		public static int targetFrameRate { get; set; }
 		public static void Quit() { Engine.Quit(); }
 		internal static void Reset() { platform = RuntimePlatform.LinuxPlayer; absoluteURL = ""; lastOpenedURL = null; }
 		public static void OpenURL(string url) { lastOpenedURL = url; Debug.Log("OpenURL " + url); }
 		public static float GetStreamProgressForLevel(string levelName) { return Engine.HasScene(levelName) ? 1f : 0f; }
 		public static bool CanStreamedLevelBeLoaded(string levelName) { return Engine.HasScene(levelName); }
-		public static string loadedLevelName { get { return Engine.CurrentSceneName; } }
 		public static void LoadLevel(string name) { Engine.QueueLoad(name, false); }
 		public static void LoadLevelAdditive(string name) { Engine.QueueLoad(name, true); }
-		public static AsyncOperation LoadLevelAsync(string name) { return Engine.QueueLoad(name, false); }
 	}
 }

@@ -19,7 +19,6 @@ namespace UnityEngine
 		public static float unscaledDeltaTime { get; private set; }
 		public static float realtimeSinceStartup { get { return unscaledTime; } }
 		public static float timeSinceLevelLoad { get { return time - levelLoadTime; } }
-		public static float smoothDeltaTime { get { return frameDelta; } }
 		public static float maximumDeltaTime { get; set; } = 0.3333f;
 		public static int frameCount { get; private set; }
 		public static float timeScale
