@@ -186,7 +186,6 @@ namespace UnityEngine
 		public static bool Button(GUIContent content, GUIStyle style, params GUILayoutOption[] options) { return GUI.Press(content?.text, content?.image); }
 		public static bool Toggle(bool value, string text, params GUILayoutOption[] options) { return GUI.Flip(value, text); }
 		public static int Toolbar(int selected, string[] texts, params GUILayoutOption[] options) { return GUI.Choose(selected, texts); }
-		public static string TextField(string text, params GUILayoutOption[] options) { GUI.Show(text); return text; }
 		public static float HorizontalSlider(float value, float leftValue, float rightValue, params GUILayoutOption[] options) { return value; }
 
 		public static void Space(float pixels) { }
