@@ -129,7 +129,7 @@ namespace UnityEngine
 			return true;
 		}
 
-		static List<RaycastHit> Cast(Vector3 origin, Vector3 direction, float radius, float maxDistance, int layerMask)
+		static List<RaycastHit> Cast(Vector3 origin, Vector3 direction, float maxDistance, int layerMask)
 		{
 			List<RaycastHit> hits = new List<RaycastHit>();
 			if (direction.sqrMagnitude < 1e-12f) return hits;
@@ -137,23 +137,21 @@ namespace UnityEngine
 			foreach (Collider c in Colliders(layerMask))
 			{
 				if (c.isTrigger && !queriesHitTriggers) continue;
-				Bounds b = c.bounds;
-				b.extents += Vector3.one * radius;
 				float t; Vector3 n;
-				if (RayBox(b, origin, d, out t, out n) && t <= maxDistance)
-					hits.Add(new RaycastHit { point = origin + d * t - n * radius, normal = n, distance = t, collider = c });
+				if (RayBox(c.bounds, origin, d, out t, out n) && t <= maxDistance)
+					hits.Add(new RaycastHit { point = origin + d * t, normal = n, distance = t, collider = c });
 			}
 			hits.Sort((a, b) => a.distance.CompareTo(b.distance));
 			return hits;
 		}
 		static bool First(List<RaycastHit> hits, out RaycastHit hit) { hit = hits.Count > 0 ? hits[0] : new RaycastHit(); return hits.Count > 0; }
 
-		public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) { return Cast(origin, direction, 0f, maxDistance, layerMask).Count > 0; }
-		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) { return First(Cast(origin, direction, 0f, maxDistance, layerMask), out hitInfo); }
+		public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) { return Cast(origin, direction, maxDistance, layerMask).Count > 0; }
+		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) { return First(Cast(origin, direction, maxDistance, layerMask), out hitInfo); }
 		public static bool Raycast(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) { return Raycast(ray.origin, ray.direction, maxDistance, layerMask); }
 		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) { return Raycast(ray.origin, ray.direction, out hitInfo, maxDistance, layerMask); }
 		public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) { return RaycastAll(ray.origin, ray.direction, maxDistance, layerMask); }
-		public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) { return Cast(origin, direction, 0f, maxDistance, layerMask).ToArray(); }
+		public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) { return Cast(origin, direction, maxDistance, layerMask).ToArray(); }
 		public static bool Linecast(Vector3 start, Vector3 end, int layerMask = DefaultRaycastLayers) { RaycastHit h; return Linecast(start, end, out h, layerMask); }
 		public static bool Linecast(Vector3 start, Vector3 end, out RaycastHit hitInfo, int layerMask = DefaultRaycastLayers) { return Raycast(start, end - start, out hitInfo, (end - start).magnitude, layerMask); }
 		public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = AllLayers)
