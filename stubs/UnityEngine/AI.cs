@@ -5,13 +5,10 @@ using System.Linq;
 
 namespace UnityEngine.AI
 {
-	public enum NavMeshPathStatus { PathComplete, PathPartial, PathInvalid }
-
 	public class NavMeshPath
 	{
 		internal Vector3[] cornersField = new Vector3[0];
 		public Vector3[] corners { get { return cornersField; } }
-		public NavMeshPathStatus status;
 	}
 
 	public class NavMeshObstacle : Behaviour { }
@@ -20,7 +17,7 @@ namespace UnityEngine.AI
 	{
 		public float speed = 3.5f, angularSpeed = 120f, stoppingDistance;
 		public bool updatePosition = true, updateRotation = true, updateUpAxis = true, isStopped;
-		Vector3 target, simulated, velocityField, desired;
+		Vector3 target, simulated;
 		bool hasTarget, placed;
 
 		// With updatePosition the agent stands where its transform is; without, at its own simulated position.
@@ -50,13 +47,11 @@ namespace UnityEngine.AI
 		public bool isOnNavMesh { get { return isActiveAndEnabled; } }
 		public float remainingDistance { get { return hasTarget ? Vector3.Distance(Position, target) : 0f; } }
 		public Vector3 steeringTarget { get { return hasTarget ? target : Position; } }
-		public Vector3 velocity { get { return velocityField; } }
-		public Vector3 desiredVelocity { get { return desired; } }
 		public NavMeshPath path
 		{
 			get { return new NavMeshPath { cornersField = hasTarget ? new[] { Position, target } : new Vector3[0] }; }
 		}
-		public void ResetPath() { hasTarget = false; velocityField = desired = Vector3.zero; }
+		public void ResetPath() { hasTarget = false; }
 
 		// Each frame: a step of speed * dt toward the destination, turning at angularSpeed; the path ends on arrival.
 		internal static void StepAll(float dt)
@@ -65,15 +60,12 @@ namespace UnityEngine.AI
 		}
 		void Step(float dt)
 		{
-			velocityField = desired = Vector3.zero;
 			if (!hasTarget || dt <= 0f) return;
 			Vector3 p = Position, to = target - p;
 			float d = to.magnitude;
 			if (d < 1e-4f) { hasTarget = false; return; }
 			if (isStopped || d <= stoppingDistance) return;
-			desired = to / d * speed;
 			Vector3 move = to / d * Math.Min(speed * dt, d);
-			velocityField = move / dt;
 			nextPosition = p + move;
 			if (d <= speed * dt) hasTarget = false;
 			Vector3 flat = new Vector3(to.x, 0f, to.z);

@@ -1,6 +1,6 @@
 // Stand-in for the game engine's API (not the engine): animation as recorded state only, nothing moves. The legacy
 // Animation keeps a state per clip name whose time the frame loop advances; a state plays until its clip's length has
-// passed at its speed unless it loops. The Animator keeps its parameters and its current state per layer.
+// passed at its speed unless it loops. The Animator keeps its parameters.
 using System.Collections;
 using System.Collections.Generic;
 
@@ -52,7 +52,6 @@ namespace UnityEngine
 		public AnimationClip clip { get { return defaultClip; } set { defaultClip = value; if (value != null && this[value.name] == null) AddClip(value, value.name); } }
 		public AnimationState this[string name] { get { foreach (AnimationState s in states) if (s.name == name) return s; return null; } }
 		public bool isPlaying { get { foreach (AnimationState s in states) if (s.enabled) return true; return false; } }
-		public int GetClipCount() { return states.Count; }
 		public IEnumerator GetEnumerator() { return states.ToArray().GetEnumerator(); }
 
 		// The state named newName plays a copy of the clip under that name.
@@ -68,21 +67,20 @@ namespace UnityEngine
 
 		public bool IsPlaying(string name) { AnimationState s = this[name]; return s != null && s.enabled; }
 		public bool Play() { return defaultClip != null && Play(defaultClip.name); }
-		// Play and CrossFade stop the other states of the same layer (a cross-fade ends at once); Blend leaves them.
+		// Play and CrossFade stop the other states of the same layer (a cross-fade ends at once).
 		public bool Play(string name)
 		{
 			AnimationState s = this[name];
 			if (s == null) return false;
 			foreach (AnimationState o in states) if (o != s && o.layer == s.layer) Halt(o);
-			Start(s, 1f);
+			Start(s);
 			return true;
 		}
 		public void CrossFade(string name, float fadeLength) { Play(name); }
-		public void Blend(string name, float targetWeight = 1f, float fadeLength = 0.3f) { AnimationState s = this[name]; if (s != null) Start(s, targetWeight); }
 		public void Stop() { foreach (AnimationState s in states) Halt(s); }
 		public void Stop(string name) { AnimationState s = this[name]; if (s != null) Halt(s); }
 
-		static void Start(AnimationState s, float weight) { if (!s.enabled) s.time = 0f; s.enabled = true; s.weight = weight; }
+		static void Start(AnimationState s) { if (!s.enabled) s.time = 0f; s.enabled = true; s.weight = 1f; }
 		static void Halt(AnimationState s) { s.enabled = false; s.weight = 0f; s.time = 0f; }
 
 		// A copy made by Instantiate gets its own states, its mixing transforms found at the same paths in the copy.
@@ -127,19 +125,11 @@ namespace UnityEngine
 		}
 	}
 
-	public struct AnimatorStateInfo
-	{
-		internal string name;
-		public float normalizedTime;
-		public bool IsName(string name) { return this.name == name; }
-	}
-
 	public class Animator : Behaviour
 	{
 		readonly Dictionary<string, float> floats = new Dictionary<string, float>();
 		readonly Dictionary<string, int> ints = new Dictionary<string, int>();
 		readonly Dictionary<string, bool> bools = new Dictionary<string, bool>();
-		readonly Dictionary<int, AnimatorStateInfo> current = new Dictionary<int, AnimatorStateInfo>();
 		readonly Dictionary<int, float> layerWeights = new Dictionary<int, float>();
 		public float speed = 1f;
 
@@ -152,8 +142,5 @@ namespace UnityEngine
 		public void SetBool(string name, bool value) { bools[name] = value; }
 		public void SetTrigger(string name) { bools[name] = true; }
 		public void SetLayerWeight(int layer, float weight) { layerWeights[layer] = weight; }
-
-		public void Play(string stateName, int layer = 0, float normalizedTime = 0f) { current[layer < 0 ? 0 : layer] = new AnimatorStateInfo { name = stateName, normalizedTime = normalizedTime }; }
-		public void CrossFade(string stateName, float transitionDuration) { Play(stateName); }
 	}
 }

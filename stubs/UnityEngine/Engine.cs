@@ -40,7 +40,6 @@ namespace UnityEngine
 		public static void RegisterScene(string name, Action build) { if (!scenes.ContainsKey(name)) sceneOrder.Add(name); scenes[name] = build; }
 		public static bool HasScene(string name) { return name != null && scenes.ContainsKey(name); }
 		internal static int SceneIndex(string name) { return sceneOrder.IndexOf(name); }
-		internal static string SceneName(int index) { return index >= 0 && index < sceneOrder.Count ? sceneOrder[index] : null; }
 
 		/// Loads a registered scene at once (single mode), as the first scene of a run.
 		public static void LoadScene(string name) { DoLoad(name, false); }
@@ -80,7 +79,7 @@ namespace UnityEngine
 		public static void Run(float seconds, float dt) { int n = Mathf.CeilToInt(seconds / dt - 1e-4f); for (int i = 0; i < n; i++) Step(dt); }
 
 		/// One frame: time, fixed steps, Start, Update, coroutines and Invoke, agents and clocks, LateUpdate, OnGUI,
-		/// end of frame, deferred destroys, pending scene loads.
+		/// deferred destroys, pending scene loads.
 		public static void Step() { Step(0.02f); }
 		public static void Step(float dt)
 		{
@@ -91,12 +90,11 @@ namespace UnityEngine
 				Time.BeginFixed();
 				CallAll("FixedUpdate");
 				Physics.FixedStep();
-				RunCoroutines(c => c.waitingOn is WaitForFixedUpdate);
 				Time.EndFixed();
 			}
 			RunStarts();
 			CallAll("Update");
-			RunCoroutines(c => !(c.waitingOn is WaitForEndOfFrame) && !(c.waitingOn is WaitForFixedUpdate));
+			RunCoroutines();
 			RunInvokes();
 			NavMeshAgent.StepAll(Time.deltaTime);
 			Animation.StepAll(Time.deltaTime);
@@ -106,7 +104,6 @@ namespace UnityEngine
 			GUI.BeginFrame();
 			CallAll("OnGUI");
 			GUI.EndFrame();
-			RunCoroutines(c => c.waitingOn is WaitForEndOfFrame);
 			RunDestroys();
 			RunLoads();
 			Input.EndFrame();
@@ -170,15 +167,6 @@ namespace UnityEngine
 			for (int i = 0; i < found.Count; i++) a.SetValue(found[i], i);
 			return a as T[] ?? found.Cast<T>().ToArray();
 		}
-		internal static Type FindType(string name)
-		{
-			foreach (Assembly a in AppDomain.CurrentDomain.GetAssemblies())
-			{
-				Type t = a.GetType(name) ?? a.GetType("UnityEngine." + name);
-				if (t != null) return t;
-			}
-			return null;
-		}
 
 		// ---- life messages ----
 
@@ -219,7 +207,7 @@ namespace UnityEngine
 				{
 					if (now) Wake(c);
 					else if (c.awoken && c is Behaviour && ((Behaviour)c).enabledField) Call(c, "OnDisable");
-					if (!now && c is MonoBehaviour) StopCoroutines((MonoBehaviour)c, x => true);
+					if (!now && c is MonoBehaviour) StopCoroutines((MonoBehaviour)c);
 				}
 			}
 		}
@@ -287,7 +275,7 @@ namespace UnityEngine
 			}
 			object result = Invoke(m, c, arg);
 			IEnumerator routine = result as IEnumerator;
-			if (routine != null && !c.destroyed) StartCoroutine((MonoBehaviour)c, routine, null);
+			if (routine != null && !c.destroyed) StartCoroutine((MonoBehaviour)c, routine);
 			return true;
 		}
 		static MethodInfo Pick(MethodInfo[] ms, object arg)
@@ -348,7 +336,7 @@ namespace UnityEngine
 
 		// ---- coroutines and Invoke ----
 
-		internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine, string method)
+		internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)
 		{
 			if (routine == null) return null;
 			if (owner.destroyed || !owner.gameObject.activeInHierarchy && !owner.gameObject.IsPrefab)
@@ -356,7 +344,7 @@ namespace UnityEngine
 				Debug.LogError("Coroutine couldn't be started because the game object '" + owner.name + "' is inactive!");
 				return null;
 			}
-			Coroutine c = new Coroutine { owner = owner, Root = routine, MethodName = method };
+			Coroutine c = new Coroutine { owner = owner };
 			c.stack.Push(routine);
 			coroutines.Add(c);
 			Advance(c);
@@ -377,9 +365,8 @@ namespace UnityEngine
 				catch (Exception e) { Debug.LogException(e); c.stack.Clear(); break; }
 				if (!more) { c.stack.Pop(); continue; }
 				object y = top.Current;
-				if (y is IEnumerator && !(y is CustomYieldInstruction && !((CustomYieldInstruction)y).keepWaiting)) { c.stack.Push((IEnumerator)y); continue; }
+				if (y is IEnumerator) { c.stack.Push((IEnumerator)y); continue; }
 				if (y is Coroutine && ((Coroutine)y).done) continue;
-				if (y is AsyncOperation && ((AsyncOperation)y).isDone) continue;
 				c.waitingOn = y;
 				c.resumeFrame = Time.frameCount + 1;
 				if (y is WaitForSeconds) c.resumeAt = Time.time + ((WaitForSeconds)y).seconds;
@@ -393,34 +380,31 @@ namespace UnityEngine
 		{
 			object w = c.waitingOn;
 			if (w is WaitForSeconds) return Time.time >= c.resumeAt - 1e-5f;
-			if (w is WaitForEndOfFrame || w is WaitForFixedUpdate) return true;
 			if (w is Coroutine) return ((Coroutine)w).done;
-			if (w is AsyncOperation) return ((AsyncOperation)w).isDone;
 			return Time.frameCount >= c.resumeFrame;
 		}
 
-		static void RunCoroutines(Func<Coroutine, bool> phase)
+		static void RunCoroutines()
 		{
 			foreach (Coroutine c in coroutines.ToArray())
 			{
 				if (c.done) continue;
 				if (c.owner.destroyed || !c.owner.gameObject.activeInHierarchy) { c.done = true; coroutines.Remove(c); continue; }
-				if (phase(c) && Ready(c)) Advance(c);
+				if (Ready(c)) Advance(c);
 			}
 		}
 
-		internal static void StopCoroutines(MonoBehaviour owner, Func<Coroutine, bool> match)
+		internal static void StopCoroutines(MonoBehaviour owner)
 		{
 			foreach (Coroutine c in coroutines.ToArray())
-				if (c.owner == (object)owner && match(c)) { c.done = true; coroutines.Remove(c); }
+				if (c.owner == (object)owner) { c.done = true; coroutines.Remove(c); }
 		}
 
 		internal static void AddInvoke(MonoBehaviour owner, string method, float time, float rate)
 		{
 			invokes.Add(new InvokeEntry { owner = owner, method = method, time = Time.time + time, rate = rate });
 		}
-		internal static void CancelInvoke(MonoBehaviour owner, string method) { invokes.RemoveAll(i => i.owner == (object)owner && (method == null || i.method == method)); }
-		internal static bool IsInvoking(MonoBehaviour owner, string method) { return invokes.Any(i => i.owner == (object)owner && (method == null || i.method == method)); }
+		internal static void CancelInvoke(MonoBehaviour owner) { invokes.RemoveAll(i => i.owner == (object)owner); }
 
 		static void RunInvokes()
 		{
@@ -475,7 +459,7 @@ namespace UnityEngine
 			if (c.awoken) Call(c, "OnDestroy");
 			c.destroyed = true;
 			MonoBehaviour m = c as MonoBehaviour;
-			if (m != null) { StopCoroutines(m, x => true); CancelInvoke(m, null); }
+			if (m != null) { StopCoroutines(m); CancelInvoke(m); }
 		}
 
 		// ---- scenes ----
@@ -492,7 +476,6 @@ namespace UnityEngine
 		{
 			foreach (PendingLoad p in pendingLoads.ToArray())
 			{
-				if (!p.op.allowSceneActivation) { p.op.progressField = 0.9f; continue; }
 				pendingLoads.Remove(p);
 				DoLoad(p.name, p.additive);
 				p.op.isDoneField = true;
@@ -522,8 +505,6 @@ namespace UnityEngine
 				foreach (Component c in LiveComponents(typeof(MonoBehaviour)).ToArray()) Call(c, "OnLevelWasLoaded", SceneIndex(name));
 		}
 
-		internal static bool IsLoaded(string name) { return loadedScenes.Contains(name); }
-
 		internal static AsyncOperation Unload(string name)
 		{
 			AsyncOperation op = new AsyncOperation { isDoneField = true, progressField = 1f };
@@ -536,7 +517,7 @@ namespace UnityEngine
 
 		// ---- Instantiate: a deep copy of the hierarchy with references inside it remapped ----
 
-		internal static Object Clone(Object original, Vector3? position, Quaternion? rotation, Transform parent)
+		internal static Object Clone(Object original, Vector3? position, Quaternion? rotation)
 		{
 			if (original == null) throw new ArgumentException("The Object you want to instantiate is null.");
 			GameObject srcGo = original is GameObject ? (GameObject)original : original is Component ? ((Component)original).gameObject : null;
@@ -548,7 +529,6 @@ namespace UnityEngine
 			foreach (KeyValuePair<object, object> e in map.ToArray())
 				if (e.Key is Component) CopyFields((Component)e.Key, (Component)e.Value, map);
 			root.name = srcGo.name + "(Clone)";
-			if (parent != null) root.transform.SetParent(parent, false);
 			if (position.HasValue) root.transform.position = position.Value;
 			else root.transform.localPosition = srcGo.transform.localPosition;
 			if (rotation.HasValue) root.transform.rotation = rotation.Value;

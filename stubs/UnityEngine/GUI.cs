@@ -71,13 +71,8 @@ namespace UnityEngine
 
 	public class GUIContent
 	{
-		public string text = "";
 		public Texture image;
-		public string tooltip = "";
-		public GUIContent() { }
-		public GUIContent(string text) { this.text = text ?? ""; }
 		public GUIContent(Texture image) { this.image = image; }
-		public GUIContent(string text, Texture image) { this.text = text ?? ""; this.image = image; }
 	}
 
 	public sealed class GUILayoutOption
@@ -89,8 +84,6 @@ namespace UnityEngine
 
 	public static class GUI
 	{
-		public delegate void WindowFunction(int id);
-
 		static List<string> shown = new List<string>(), lastShown = new List<string>();
 		static readonly List<string> queued = new List<string>(), clicks = new List<string>();
 		static GUISkin skinField, builtIn;
@@ -151,23 +144,9 @@ namespace UnityEngine
 
 		public static void Label(Rect position, string text) { Show(text); }
 		public static void Label(Rect position, string text, GUIStyle style) { Show(text); }
-		public static void Box(Rect position, string text) { Show(text); }
-		public static void Box(Rect position, string text, GUIStyle style) { Show(text); }
-		public static bool Button(Rect position, string text) { return Press(text, null); }
 		public static bool Button(Rect position, string text, GUIStyle style) { return Press(text, null); }
 		public static bool Button(Rect position, Texture image, GUIStyle style) { return Press(null, image); }
-		public static bool Toggle(Rect position, bool value, string text) { return Flip(value, text); }
-		public static int Toolbar(Rect position, int selected, string[] texts) { return Choose(selected, texts); }
-		public static float HorizontalSlider(Rect position, float value, float leftValue, float rightValue) { return value; }
 		public static void DrawTexture(Rect position, Texture image) { }
-		public static Vector2 BeginScrollView(Rect position, Vector2 scrollPosition, Rect viewRect) { return scrollPosition; }
-		public static void EndScrollView() { }
-		public static Rect Window(int id, Rect clientRect, WindowFunction func, string text)
-		{
-			Show(text);
-			if (func != null) func(id);
-			return clientRect;
-		}
 	}
 
 	public static class GUILayout
@@ -183,7 +162,7 @@ namespace UnityEngine
 		public static bool Button(string text, params GUILayoutOption[] options) { return GUI.Press(text, null); }
 		public static bool Button(string text, GUIStyle style, params GUILayoutOption[] options) { return GUI.Press(text, null); }
 		public static bool Button(Texture image, GUIStyle style, params GUILayoutOption[] options) { return GUI.Press(null, image); }
-		public static bool Button(GUIContent content, GUIStyle style, params GUILayoutOption[] options) { return GUI.Press(content?.text, content?.image); }
+		public static bool Button(GUIContent content, GUIStyle style, params GUILayoutOption[] options) { return GUI.Press(null, content?.image); }
 		public static bool Toggle(bool value, string text, params GUILayoutOption[] options) { return GUI.Flip(value, text); }
 		public static int Toolbar(int selected, string[] texts, params GUILayoutOption[] options) { return GUI.Choose(selected, texts); }
 		public static float HorizontalSlider(float value, float leftValue, float rightValue, params GUILayoutOption[] options) { return value; }

@@ -65,7 +65,6 @@ namespace UnityEngine
 			return c;
 		}
 		public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
-		public Component AddComponent(string className) { return AddComponent(Engine.FindType(className)); }
 
 		public Component GetComponent(Type type)
 		{
@@ -78,7 +77,6 @@ namespace UnityEngine
 			foreach (Component c in components) if (!c.destroyed && c.GetType().Name == type) return c;
 			return null;
 		}
-		public Component[] GetComponents(Type type) { return Engine.Typed<Component>(type, Collect(type, false, true, false)); }
 		public T[] GetComponents<T>() { return Engine.Typed<T>(typeof(T), Collect(typeof(T), false, true, false)); }
 		public Component GetComponentInChildren(Type type) { return GetComponentInChildren(type, false); }
 		public Component GetComponentInChildren(Type type, bool includeInactive)
@@ -87,9 +85,6 @@ namespace UnityEngine
 			return all.Count > 0 ? all[0] : null;
 		}
 		public T GetComponentInChildren<T>() { return (T)(object)GetComponentInChildren(typeof(T), false); }
-		public T GetComponentInChildren<T>(bool includeInactive) { return (T)(object)GetComponentInChildren(typeof(T), includeInactive); }
-		public Component[] GetComponentsInChildren(Type type) { return GetComponentsInChildren(type, false); }
-		public Component[] GetComponentsInChildren(Type type, bool includeInactive) { return Engine.Typed<Component>(type, Collect(type, true, includeInactive, false)); }
 		public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
 		public T[] GetComponentsInChildren<T>(bool includeInactive) { return Engine.Typed<T>(typeof(T), Collect(typeof(T), true, includeInactive, false)); }
 		// Depth-first, this object first; children only when asked, inactive ones only when includeInactive.
@@ -124,8 +119,6 @@ namespace UnityEngine
 		public void BroadcastMessage(string methodName, object value) { Engine.Send(this, methodName, value, SendMessageOptions.RequireReceiver, 1); }
 		public void BroadcastMessage(string methodName, SendMessageOptions options) { Engine.Send(this, methodName, Engine.NoArg, options, 1); }
 		public void BroadcastMessage(string methodName, object value, SendMessageOptions options) { Engine.Send(this, methodName, value, options, 1); }
-		public void SendMessageUpwards(string methodName) { Engine.Send(this, methodName, Engine.NoArg, SendMessageOptions.RequireReceiver, -1); }
-		public void SendMessageUpwards(string methodName, object value) { Engine.Send(this, methodName, value, SendMessageOptions.RequireReceiver, -1); }
 		public void SendMessageUpwards(string methodName, SendMessageOptions options) { Engine.Send(this, methodName, Engine.NoArg, options, -1); }
 		public void SendMessageUpwards(string methodName, object value, SendMessageOptions options) { Engine.Send(this, methodName, value, options, -1); }
 

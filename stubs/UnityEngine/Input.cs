@@ -1,5 +1,5 @@
 // Stand-in for the game engine's API (not the engine): input answered from a state the host sets. Keys (lower-case
-// names, KeyCode values map to the same names), virtual buttons, axes and the mouse; a "Down" or "Up" holds for the
+// names, KeyCode values map to the same names), virtual buttons, axes and the mouse; a "Down" holds for the
 // frame after the host changed the state and is cleared at the frame's end. No touches; the gyroscope is recorded.
 using System.Collections.Generic;
 
@@ -25,9 +25,9 @@ namespace UnityEngine
 	{
 		sealed class Store
 		{
-			public readonly HashSet<string> held = new HashSet<string>(), down = new HashSet<string>(), up = new HashSet<string>();
-			public void Set(string name, bool isDown) { if (isDown ? held.Add(name) : held.Remove(name)) (isDown ? down : up).Add(name); }
-			public void EndFrame() { down.Clear(); up.Clear(); }
+			public readonly HashSet<string> held = new HashSet<string>(), down = new HashSet<string>();
+			public void Set(string name, bool isDown) { if (!isDown) held.Remove(name); else if (held.Add(name)) down.Add(name); }
+			public void EndFrame() { down.Clear(); }
 			public void Reset() { held.Clear(); EndFrame(); }
 		}
 
@@ -50,15 +50,10 @@ namespace UnityEngine
 
 		public static bool GetKey(string name) { return keys.held.Contains(KeyName(name)); }
 		public static bool GetKeyDown(string name) { return keys.down.Contains(KeyName(name)); }
-		public static bool GetKeyUp(string name) { return keys.up.Contains(KeyName(name)); }
-		public static bool GetKey(KeyCode key) { return keys.held.Contains(KeyName(key)); }
 		public static bool GetKeyDown(KeyCode key) { return keys.down.Contains(KeyName(key)); }
-		public static bool GetKeyUp(KeyCode key) { return keys.up.Contains(KeyName(key)); }
 		public static bool GetButton(string name) { return buttons.held.Contains(name ?? ""); }
 		public static bool GetButtonDown(string name) { return buttons.down.Contains(name ?? ""); }
 		public static float GetAxis(string name) { float v; return axes.TryGetValue(name ?? "", out v) ? v : 0f; }
-		public static float GetAxisRaw(string name) { return GetAxis(name); }
-		public static bool GetMouseButton(int button) { return keys.held.Contains(MouseName(button)); }
 		public static bool GetMouseButtonDown(int button) { return keys.down.Contains(MouseName(button)); }
 		public static Vector3 mousePosition { get; private set; }
 		public static bool anyKeyDown { get { return keys.down.Count > 0 || buttons.down.Count > 0; } }

@@ -13,21 +13,11 @@ namespace UnityEngine
 
 	public struct LayerMask
 	{
-		static readonly string[] names = new string[32];
 		int mask;
 
-		static LayerMask() { ResetNames(); }
 		public int value { get { return mask; } set { mask = value; } }
 		public static implicit operator int(LayerMask m) { return m.mask; }
 		public static implicit operator LayerMask(int v) { return new LayerMask { mask = v }; }
-
-		public static void SetLayerName(int layer, string name) { names[layer] = name; }
-		public static int NameToLayer(string name) { return string.IsNullOrEmpty(name) ? -1 : Array.IndexOf(names, name); }
-		internal static void ResetNames()
-		{
-			Array.Clear(names, 0, 32);
-			names[0] = "Default"; names[1] = "TransparentFX"; names[2] = "Ignore Raycast"; names[4] = "Water"; names[5] = "UI";
-		}
 	}
 
 	public struct RaycastHit
@@ -46,7 +36,6 @@ namespace UnityEngine
 		public Vector3 point, normal, moveDirection;
 		public float moveLength;
 		public GameObject gameObject { get { return collider.gameObject; } }
-		public Transform transform { get { return collider.transform; } }
 		public Rigidbody rigidbody { get { return collider.attachedRigidbody; } }
 	}
 
@@ -54,9 +43,6 @@ namespace UnityEngine
 	{
 		public Collider collider;
 		public Vector3 relativeVelocity;
-		public GameObject gameObject { get { return collider.gameObject; } }
-		public Transform transform { get { return collider.transform; } }
-		public Rigidbody rigidbody { get { return collider.attachedRigidbody; } }
 	}
 
 	public static class Physics
@@ -71,7 +57,7 @@ namespace UnityEngine
 		internal static void Reset()
 		{
 			gravity = new Vector3(0f, -9.81f, 0f); queriesHitTriggers = true;
-			ignored.Clear(); touching.Clear(); LayerMask.ResetNames();
+			ignored.Clear(); touching.Clear();
 		}
 
 		static long Key(Collider a, Collider b)
@@ -148,9 +134,7 @@ namespace UnityEngine
 
 		public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) { return Cast(origin, direction, maxDistance, layerMask).Count > 0; }
 		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) { return First(Cast(origin, direction, maxDistance, layerMask), out hitInfo); }
-		public static bool Raycast(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) { return Raycast(ray.origin, ray.direction, maxDistance, layerMask); }
 		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) { return Raycast(ray.origin, ray.direction, out hitInfo, maxDistance, layerMask); }
-		public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) { return RaycastAll(ray.origin, ray.direction, maxDistance, layerMask); }
 		public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) { return Cast(origin, direction, maxDistance, layerMask).ToArray(); }
 		public static bool Linecast(Vector3 start, Vector3 end, int layerMask = DefaultRaycastLayers) { RaycastHit h; return Linecast(start, end, out h, layerMask); }
 		public static bool Linecast(Vector3 start, Vector3 end, out RaycastHit hitInfo, int layerMask = DefaultRaycastLayers) { return Raycast(start, end - start, out hitInfo, (end - start).magnitude, layerMask); }
@@ -244,7 +228,6 @@ namespace UnityEngine
 		Collider restingOn;
 
 		public Vector3 position { get { return transform.position; } set { transform.position = value; } }
-		public Quaternion rotation { get { return transform.rotation; } set { transform.rotation = value; } }
 
 		public Vector3 GetPointVelocity(Vector3 worldPoint) { return velocity + Vector3.Cross(angularVelocity, worldPoint - transform.position); }
 		public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force) { velocity += Change(force, mode); }
@@ -307,7 +290,7 @@ namespace UnityEngine
 	public class CharacterController : Collider
 	{
 		public Vector3 center = Vector3.zero;
-		public float radius = 0.5f, height = 2f, stepOffset = 0.3f, slopeLimit = 45f, skinWidth = 0.08f, minMoveDistance = 0.001f;
+		public float radius = 0.5f, height = 2f, stepOffset = 0.3f, skinWidth = 0.08f;
 		public bool detectCollisions = true;
 		public bool isGrounded { get; private set; }
 		public CollisionFlags collisionFlags { get; private set; }

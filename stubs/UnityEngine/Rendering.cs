@@ -14,7 +14,6 @@ namespace UnityEngine
 		Material[] mats = new Material[0];
 		bool visible;
 
-		public bool isVisible { get { return visible; } }
 		public Material sharedMaterial { get { return mats.Length > 0 ? mats[0] : null; } set { if (mats.Length == 0) mats = new Material[1]; mats[0] = value; } }
 		// Reading material makes this renderer's own copy of the shared one, once.
 		public Material material
@@ -89,18 +88,11 @@ namespace UnityEngine
 
 	public class Shader : Object
 	{
-		static readonly Dictionary<string, Shader> found = new Dictionary<string, Shader>();
 		static readonly Dictionary<string, object> globals = new Dictionary<string, object>();
 
-		public static Shader Find(string name)
-		{
-			Shader s;
-			if (!found.TryGetValue(name, out s)) found[name] = s = new Shader { name = name };
-			return s;
-		}
 		public static void SetGlobalColor(string key, Color value) { globals[key] = value; }
 		public static Color GetGlobalColor(string key) { object v; return globals.TryGetValue(key, out v) ? (Color)v : default(Color); }
-		internal static void Reset() { found.Clear(); globals.Clear(); }
+		internal static void Reset() { globals.Clear(); }
 	}
 
 	public class Texture : Object

@@ -11,9 +11,6 @@ namespace UnityEngine.SceneManagement
 		readonly string sceneName;
 		internal Scene(string name) { sceneName = name ?? ""; }
 		public string name { get { return sceneName; } }
-		public int buildIndex { get { return Engine.SceneIndex(sceneName); } }
-		public bool isLoaded { get { return Engine.IsLoaded(sceneName); } }
-		public bool IsValid() { return Engine.HasScene(sceneName); }
 	}
 
 	public static class SceneManager
@@ -21,8 +18,6 @@ namespace UnityEngine.SceneManagement
 		public static Scene GetActiveScene() { return new Scene(Engine.CurrentSceneName); }
 		public static void LoadScene(string sceneName) { Engine.QueueLoad(sceneName, false); }
 		public static void LoadScene(string sceneName, LoadSceneMode mode) { Engine.QueueLoad(sceneName, mode == LoadSceneMode.Additive); }
-		public static void LoadScene(int index) { Engine.QueueLoad(Engine.SceneName(index), false); }
-		public static AsyncOperation LoadSceneAsync(string sceneName) { return Engine.QueueLoad(sceneName, false); }
 		public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode) { return Engine.QueueLoad(sceneName, mode == LoadSceneMode.Additive); }
 		public static AsyncOperation UnloadSceneAsync(string sceneName) { return Engine.Unload(sceneName); }
 	}
@@ -36,8 +31,6 @@ namespace UnityEngine
 		internal float progressField;
 		public bool isDone { get { return isDoneField; } }
 		public float progress { get { return progressField; } }
-		public bool allowSceneActivation { get; set; } = true;
-		public int priority { get; set; }
 	}
 
 	public enum RuntimePlatform { WindowsEditor, OSXPlayer, WindowsPlayer, LinuxPlayer, IPhonePlayer, Android, WebGLPlayer }
@@ -49,13 +42,10 @@ namespace UnityEngine
 		public static string absoluteURL { get; set; } = "";
 		public static string persistentDataPath { get { return System.IO.Path.Combine(System.IO.Path.GetTempPath(), "game-data"); } }
 		public static string lastOpenedURL { get; private set; }
-		public static bool isPlaying { get { return true; } }
 		public static void Quit() { Engine.Quit(); }
 		internal static void Reset() { platform = RuntimePlatform.LinuxPlayer; absoluteURL = ""; lastOpenedURL = null; }
 		public static void OpenURL(string url) { lastOpenedURL = url; Debug.Log("OpenURL " + url); }
 		public static float GetStreamProgressForLevel(string levelName) { return Engine.HasScene(levelName) ? 1f : 0f; }
 		public static bool CanStreamedLevelBeLoaded(string levelName) { return Engine.HasScene(levelName); }
-		public static void LoadLevel(string name) { Engine.QueueLoad(name, false); }
-		public static void LoadLevelAdditive(string name) { Engine.QueueLoad(name, true); }
 	}
 }

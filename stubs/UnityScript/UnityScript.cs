@@ -3,14 +3,6 @@ using System.Collections;
 using System.Globalization;
 using System.Reflection;
 
-namespace Boo.Lang
-{
-	// Only here so that `using Boo.Lang;` names an existing namespace.
-	internal static class BooLangNamespaceMarker
-	{
-	}
-}
-
 namespace Boo.Lang.Runtime
 {
 	public static class RuntimeServices
@@ -34,16 +26,6 @@ namespace Boo.Lang.Runtime
 		public static string op_Addition(int a, string b)
 		{
 			return string.Concat(a.ToString(), b);
-		}
-
-		public static string op_Addition(string a, object b)
-		{
-			return string.Concat(a, b);
-		}
-
-		public static string op_Addition(object a, string b)
-		{
-			return string.Concat(a, b);
 		}
 
 		// Converts value to type: kept as is when it already fits, else through a
@@ -81,14 +63,6 @@ namespace Boo.Lang.Runtime
 			}
 			return null;
 		}
-	}
-}
-
-namespace UnityScript
-{
-	// Only here so that `using UnityScript;` names an existing namespace.
-	internal static class UnityScriptNamespaceMarker
-	{
 	}
 }
 
@@ -131,27 +105,6 @@ namespace UnityScript.Lang
 		public int length
 		{
 			get { return items.Count; }
-		}
-
-		public void Add(object value)
-		{
-			items.Add(value);
-		}
-
-		public int Push(object value)
-		{
-			items.Add(value);
-			return items.Count;
-		}
-
-		public void RemoveAt(int index)
-		{
-			items.RemoveAt(index);
-		}
-
-		public void Clear()
-		{
-			items.Clear();
 		}
 
 		public IEnumerator GetEnumerator()
