@@ -104,8 +104,8 @@ public class CharacterDamage : MonoBehaviour
         {
             inWater = t.position.y < LevelStatus.underwaterScript.waterLevel;
             // Underwater means the controller's top (position.y + half height + center.y) is below
-            // the level's water line. In water only compares the pivot.
-            underWater = (t.position.y + (controller.height * 0.5f)) + controller.center.y < LevelStatus.underwaterScript.waterLevel;
+            // the level's water line; without a controller, as in water, only the pivot is compared.
+            underWater = t.position.y + (controller != null ? controller.height * 0.5f + controller.center.y : 0f) < LevelStatus.underwaterScript.waterLevel;
             waterLevel = LevelStatus.underwaterScript.waterLevel;
         }
 

@@ -40,12 +40,14 @@ public class DamageReceiver : MonoBehaviour
 
     public virtual void OnEnable()
     {
-        // Pooled objects are re-enabled after death, so health is restored only when the previous
-        // life ended.
+        // Pooled objects are re-enabled after death, so health, the broken state and the crew are
+        // restored only when the previous life ended.
         if (isDead)
         {
             hitPoints = maximumHitPoints;
             isDead = false;
+            broken = false;
+            crewSpawned = false;
         }
 
         // t is set in Start, so on the first enable aus is still null and is skipped.
@@ -168,8 +170,11 @@ public class DamageReceiver : MonoBehaviour
             // an explosion.
             if (!crewSpawned && crewPrefabs.Length > 0)
             {
+                // Crew reads the delay before its first wait, so the set delay is back for a later life.
+                float delay = crewSpawnDelay;
                 crewSpawnDelay = 0;
                 StartCoroutine(Crew(null));
+                crewSpawnDelay = delay;
             }
         }
 

@@ -610,7 +610,7 @@ public class TPSAnimation : MonoBehaviour
             {
                 // Input is scaled against the time scale so that movement keeps its pace in slow
                 // motion.
-                directionVector /= Time.timeScale / tpsMovement.waterMultiplier;
+                directionVector /= Time.timeScale;
             }
             if (aim && !busy || (!tpsCam.startThirdPerson || TPSCamera.downSight))
             {

@@ -156,6 +156,8 @@ newPos = thisTransform.position;
 oldPos = ((!(thisRigidbody != null)) ? newPos : thisRigidbody.position);
 velocity = speed * thisTransform.forward;
 hasHit = false;
+// A reused bullet gets back the damage that its ricochets halved.
+damage *= 1 << ricoshetCounter;
 ricoshetCounter = 0;
 glassCounter = 0;
 if (thisRigidbody != null)

@@ -339,6 +339,12 @@ public class PlayerTests : GameTest
 		Run(0.5f);
 		Assert.True(p.cm.inputMoveDirection.z > 0.9f);
 		Assert.InRange(p.transform.position.z, 4f, 5.5f);
+		// In slow motion on dry land the stick is scaled up by the time scale alone.
+		float speed = p.cm.inputMoveDirection.z;
+		Time.timeScale = 0.5f;
+		Step();
+		Assert.Equal(speed * 2f, p.cm.inputMoveDirection.z, 3);
+		Time.timeScale = 1f;
 		Engine.SetKey("left shift", true);
 		float z = p.transform.position.z;
 		Run(0.5f);

@@ -295,6 +295,34 @@ public class WeaponTests : GameTest
 	}
 
 	[Fact]
+	public void W4_ReusedBulletHitsAtFullDamageAfterARicochet()
+	{
+		CharacterDamage target = null;
+		GameObject bullet = BulletPrefab();
+		Build(() =>
+		{
+			Scene();
+			Box("Wall", "Metal", new Vector3(0f, 1f, 5f), new Vector3(30f, 4f, 0.2f));
+			target = Npc("Target", new Vector3(-10f, 1f, 20f));
+		});
+		Step();
+		// At 60 degrees to metal about half the shots bounce off: the first that does is taken back
+		// from the pool and shot again, behind the wall, at the target.
+		GameObject b = null;
+		for (int i = 0; i < 20 && b == null; i++)
+		{
+			b = Spawner.Spawn(bullet, new Vector3(0f, 1f, 0f), Quaternion.Euler(0f, 60f, 0f));
+			Run(0.2f);
+		}
+		b.SetActive(false);
+		b.transform.position = new Vector3(-10f, 1f, 15f);
+		b.transform.rotation = Quaternion.identity;
+		b.SetActive(true);
+		Run(0.2f);
+		Assert.Equal(80f, target.hitPoints);
+	}
+
+	[Fact]
 	public void W4_RocketBlastsOnImpactButNotWithinSafeDistance()
 	{
 		GameObject shooter = null, rocket = Engine.Prefab("Rocket"), blast = Engine.Prefab("Blast");
@@ -432,12 +460,13 @@ public class WeaponTests : GameTest
 	[Fact]
 	public void W8_NpcLosesHealthBlamesTheShooterAndDrownsUnderWater()
 	{
-		Player p = null; CharacterDamage npc = null; Ear ear = null; UnderwaterEffects water = null;
+		Player p = null; CharacterDamage npc = null, crate = null; Ear ear = null; UnderwaterEffects water = null;
 		Build(() =>
 		{
 			Level();
 			p = MakePlayer(new Vector3(0f, 0f, -10f));
 			water = Add<UnderwaterEffects>(Obj("Water", Vector3.zero), u => u.waterLevel = -10f);
+			crate = Npc("Crate", new Vector3(5f, 1f, 0f));
 			GameObject go = Obj("Npc", Vector3.zero);
 			go.AddComponent<CharacterController>();
 			go.AddComponent<AudioSource>();
@@ -452,6 +481,7 @@ public class WeaponTests : GameTest
 		water.waterLevel = 5f;
 		Run(1f);
 		Assert.InRange(npc.hitPoints, 81f, 83f);
+		Assert.True(crate.underWater);
 		Run(1f);
 		Assert.Contains("Danger", ear.heard);
 		Assert.Equal("gasp", npc.GetComponent<AudioSource>().oneShots[1].name);
@@ -545,6 +575,30 @@ public class WeaponTests : GameTest
 		Run(0.6f);
 		Assert.True(jeep == null);
 		Assert.Equal(2, GameStatus.enemiesKilled);
+	}
+
+	[Fact]
+	public void W10_ReusedUnitBreaksAndLetsOutItsCrewAgain()
+	{
+		DamageReceiver jeep = null;
+		GameObject crew = Engine.Prefab("Crew");
+		Build(() =>
+		{
+			Level();
+			GameObject j = Box("Jeep", "Enemy", new Vector3(0f, 1f, 10f), Vector3.one);
+			j.AddComponent<AudioSource>();
+			jeep = Add<DamageReceiver>(j, d => { d.brokenSound = new AudioClip("crack", 1f); d.crewPrefabs = new[] { crew.transform }; d.crewSpawnPoints = new[] { Vector3.zero }; d.crewSpawnDelay = 0.5f; d.explosion = Engine.Prefab("Blast").transform; });
+		});
+		Step();
+		Hit(jeep, 95f, null);
+		Run(0.6f);
+		Hit(jeep, 10f, null);
+		// Taken back from a pool: switched off and on, then broken and killed before its crew is out.
+		jeep.gameObject.SetActive(false); jeep.gameObject.SetActive(true);
+		Hit(jeep, 95f, null);
+		Hit(jeep, 10f, null);
+		Assert.Equal(2, jeep.GetComponent<AudioSource>().oneShots.Count(a => a.name == "crack"));
+		Assert.Equal(2, Object.FindObjectsOfType<Transform>().Count(t => t.name == "Crew"));
 	}
 
 	[Fact]
