@@ -55,6 +55,13 @@ public class AmbienceRandomSound : UnityEngine.MonoBehaviour
 		((MonoBehaviour)this).StartCoroutine(this.PlayAudio());
 	}
 
+	// A clip cut short by a disable or destroy must not leave the background music paused.
+	public virtual void OnDisable()
+	{
+		if (this.backMusic != null)
+			this.backMusic.pause = false;
+	}
+
 	public virtual IEnumerator PlayAudio()
 	{
 		yield return new WaitForSeconds(this.fromStartDelay);

@@ -74,11 +74,10 @@ public class DeactivateObjectsOnDist : MonoBehaviour {
 	/// </param>
 	public virtual IEnumerator CheckOnEnable (int index)
 	{
-		// Each yield waits a single frame only; the condition value itself is ignored.
-		if(LevelStatus.currCamera==null)
-			yield return LevelStatus.currCamera!=null;
-		if(GameStatus.isLoaded)
-			yield return !GameStatus.isLoaded;
+		while(LevelStatus.currCamera==null)
+			yield return null;
+		while(GameStatus.isLoaded)
+			yield return null;
 		float distanceFromObject=Vector3.Distance(objectsToDeactivate[index].transform.position,LevelStatus.currCamera.position);
 		objectsToDeactivate[index].SetActive((distanceFromObject<activeDistances[index]) ? true : false);
 	}

@@ -64,10 +64,10 @@ public class DeactivateOnDistance : MonoBehaviour {
 	/// </returns>
 	public virtual IEnumerator CheckOnEnable ()
 	{
-		if(LevelStatus.currCamera==null)
-			yield return LevelStatus.currCamera!=null;
-		if(GameStatus.isLoaded)
-			yield return !GameStatus.isLoaded;
+		while(LevelStatus.currCamera==null)
+			yield return null;
+		while(GameStatus.isLoaded)
+			yield return null;
 		CheckLOD();
 	}
 	
@@ -171,10 +171,10 @@ public class DeactObjectsOnDist : MonoBehaviour {
 	/// </param>
 	public virtual IEnumerator CheckOnEnable (int index)
 	{
-		if(LevelStatus.currCamera==null)
-			yield return LevelStatus.currCamera!=null;
-		if(GameStatus.isLoaded)
-			yield return !GameStatus.isLoaded;
+		while(LevelStatus.currCamera==null)
+			yield return null;
+		while(GameStatus.isLoaded)
+			yield return null;
 		float distanceFromObject=Vector3.Distance(objectsToDeactivate[index].objectToDeactivate.transform.position,LevelStatus.currCamera.position);
 		objectsToDeactivate[index].objectToDeactivate.SetActive((distanceFromObject<objectsToDeactivate[index].activeDistance) ? true : false);
 	}

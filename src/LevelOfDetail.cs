@@ -65,11 +65,11 @@ public class LevelOfDetail : MonoBehaviour {
 	
 	public IEnumerator CheckOnEnable(){
 		// Wait while the player doesn't exist hence the game isn't loaded
-		if (LevelStatus.currCamera == null) {
-			yield return LevelStatus.currCamera != null;	
+		while (LevelStatus.currCamera == null) {
+			yield return null;	
 		}
-		if (!GameStatus.isLoaded) {
-			yield return !GameStatus.isLoaded;	
+		while (GameStatus.isLoaded) {
+			yield return null;	
 		}
 		
 		CheckLOD();

@@ -72,7 +72,7 @@ public class WaterInteractions : MonoBehaviour {
 		}
 			
 		//for other objects or advanced "swim"
-		else if (advanced){
+		else {
 			// Only objects without a CharacterController get a collider and rigidbodies; rbs stays
 			// null for characters.
 			col = GetComponent<Collider>();

@@ -250,6 +250,25 @@ public class EnvironmentTests : GameTest
 	}
 
 	[Fact]
+	public void N8_MusicResumesWhenBirdsAreSwitchedOffMidClip()
+	{
+		BackgroundMusic music = null; AudioSource birds = null;
+		Build(() =>
+		{
+			Level();
+			Sky(0.5f, s => s.dayInterval = 1e6f);
+			music = Music();
+			birds = Add<AudioSource>(Obj("Birds", Vector3.zero));
+			Add<AmbienceRandomSound>(birds.gameObject, a => { a.clips = new AudioClip[] { new AudioClip("bird", 5f) }; a.muteBackMusic = true; });
+		});
+		Run(0.5f);
+		Assert.True(music.pause);
+		birds.gameObject.SetActive(false);
+		Run(1f);
+		Assert.True(!music.pause && music.backMusicSource.isPlaying);
+	}
+
+	[Fact]
 	public void N9_FireHazardSwitchesEverythingOnAndOffTogether()
 	{
 		GameObject fire = null; AudioSource au = null;
@@ -539,6 +558,8 @@ public class EnvironmentTests : GameTest
 		});
 		Step();
 		Assert.True(barrel.inWater && crate.inWater);
+		Assert.False(barrel.underWater);
+		Assert.InRange(barrel.waterDepth, 0.49f, 0.51f);
 		Assert.Null(GameObject.Find("Splash"));
 	}
 
@@ -594,6 +615,29 @@ public class EnvironmentTests : GameTest
 		Assert.True(hidden.thisRenderer.enabled);
 		Assert.False(noTarget.enabled);
 		Assert.True(house.activeSelf);
+	}
+
+	[Fact]
+	public void N11_CheckOnEnableWaitsForTheCameraAndTheLoad()
+	{
+		LevelOfDetail rock = null; GameObject hut = null, shed = null;
+		Build(() =>
+		{
+			Level();
+			rock = Add<LevelOfDetail>(Obj("Rock", Vector3.zero), l => { l.checkOnEnable = true; l.updateInterval = 100f; });
+			rock.gameObject.AddComponent<MeshRenderer>();
+			hut = Obj("Hut", Vector3.zero); shed = Obj("Shed", Vector3.zero);
+			Add<DeactivateOnDistance>(Obj("Culler", Vector3.zero), d => { d.objectToDeactivate = hut; d.checkOnEnable = true; d.updateInterval = 100f; });
+			Add<DeactObjectsOnDist>(Obj("Culler2", Vector3.zero), d => { d.updateInterval = 100f; d.objectsToDeactivate[0].objectToDeactivate = shed; d.objectsToDeactivate[0].checkOnEnable = true; });
+		});
+		GameStatus.isLoaded = true;
+		Run(0.1f);
+		LevelStatus.currCamera = MainCam(new Vector3(0f, 0f, 150f)).transform;
+		Run(0.1f);
+		Assert.True(rock.thisRenderer.enabled && hut.activeSelf && shed.activeSelf);
+		GameStatus.isLoaded = false;
+		Step();
+		Assert.False(rock.thisRenderer.enabled || hut.activeSelf || shed.activeSelf);
 	}
 
 	[Fact]
