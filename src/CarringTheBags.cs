@@ -132,6 +132,8 @@ public class CarringTheBags : MonoBehaviour
 				rightBag.position = t.TransformPoint(rightOrigin);
 				leftBag.rotation = Quaternion.Euler(-90, t.eulerAngles.y, 0);
 				rightBag.rotation = Quaternion.Euler(-90, t.eulerAngles.y, 0);
+				leftStrike.enabled = false;
+				rightStrike.enabled = false;
 				
 			}
 		}
@@ -216,12 +218,13 @@ public class CarringTheBags : MonoBehaviour
 	}
 	
 	/// <summary>
-	/// switched is cleared before the yield. itemsFound and the resume keys are written one frame
-	/// later.
+	/// switched is cleared and the slot emptied before the yield, so the bags are not taken up
+	/// again. itemsFound and the resume keys are written one frame later.
 	/// </summary>
 	public IEnumerator SaveBagsState()
 	{
 		switched = false;
+		player.inventory[bagsInventoryIndex].amount = 0;
 		yield return null;
 		GameStatus.itemsFound -= 1;
 		// The resume keys record the bags as not held and the slot as empty.

@@ -982,8 +982,9 @@ public class GameStatus : MonoBehaviour
 	
 	public virtual IEnumerator QuestActivated(int index, GameObject questToActivate)
 	{
+		//on the first frame, wait until the level's additional scene has loaded
 		if(Time.timeSinceLevelLoad == 0 && levels[currLevelIndex].additionalLevel != "")
-			yield return !isLoaded;
+			do yield return null; while(isLoaded);
         if(currQuestIndex != index)
             if(!levels[currLevelIndex].runFirstQuestOnStart || index > 0)
                 SetKeys(LevelStatus.player, currLevelIndex + "-" + index);

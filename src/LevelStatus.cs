@@ -343,9 +343,12 @@ public class LevelStatus : MonoBehaviour
 			pauseMenu.HideGUI(true);
 			if (!intro.hidePlayer)
 			{
-				player.tpsAnim.aim = false;
-				if (player.tpsAnim.crouch)
-					player.tpsAnim.Crouch();
+				if (player.tpsAnim != null)
+				{
+					player.tpsAnim.aim = false;
+					if (player.tpsAnim.crouch)
+						player.tpsAnim.Crouch();
+				}
 			}
 			else
 				player.HidePlayer(true);
@@ -436,8 +439,9 @@ public class LevelStatus : MonoBehaviour
 			GameStatus.levelScore += score;			
 			if (showScoreInfo && player != null)
 				player.InfoText(Lean.LeanLocalization.GetTranslationText("Money") + " + " + score);
-			// A score goal unlocks the exit directly, regardless of the other goal flags.
-			if (scoreNeeded > 0 && GameStatus.levelScore >= scoreNeeded)
+			// A score goal unlocks the exit directly, regardless of the other goal flags. Once the
+			// exit counts as unlocked, only the score that reaches the goal does so.
+			if (scoreNeeded > 0 && GameStatus.levelScore >= scoreNeeded && (!unlocked || GameStatus.levelScore - score < scoreNeeded))
 			{
 				StartCoroutine(UnlockLevelExit());
 				unlocked = true;

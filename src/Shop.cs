@@ -775,11 +775,11 @@ public class Shop:MonoBehaviour
 			bagsScript.RemoveBags();
 		}
 
-        // If the current weapon was sold, the last matching slot, other than the bags slot, is
+        // If the current weapon was sold, the last owned slot, other than the bags slot, is
         // selected, and the choice is mapped to its group primary.
         if (!LevelStatus.player.weapons[LevelStatus.player.currentWeapon].hasWeapon || LevelStatus.player.weapons[LevelStatus.player.currentWeapon].weapon == null) {
             for (i = 0; i < LevelStatus.player.weapons.Length; i++) {
-                if (LevelStatus.player.weapons[i].hasWeapon || LevelStatus.player.weapons[i].weapon == null) {
+                if (LevelStatus.player.weapons[i].hasWeapon) {
                     if (i != bagsWeaponIndex) {
                         LevelStatus.player.currentWeapon = i;
                     }

@@ -182,6 +182,7 @@ public class Doors : MonoBehaviour{
 
 	public virtual void Detonate(){
 		// Toggles the door: open when closed, closed when open, acting as a non-player unit.
+		StopAllCoroutines();
 		StartCoroutine(RotateDoors(closed, false));
 	}
 

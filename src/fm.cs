@@ -276,7 +276,7 @@ public class fm : MonoBehaviour
                 float num = (Time.time - timeTouchPhaseEnded) / inertiaDuration;
                 float num2 = Mathf.Lerp(scrollVelocity, 0f, num);
                 scrollPosition.y = scrollPosition.y + num2 * Time.deltaTime;
-                if (!(num < inertiaDuration))
+                if (!(num < 1))
                     scrollVelocity = 0;
             }
         } else {
@@ -1186,10 +1186,9 @@ public class fm : MonoBehaviour
     public virtual bool PlayerOK()
     {
         // Saving is refused while the player is low on health, falling past the fall threshold or
-        // underwater. Health must exceed 10 hit points, or 20 when infected. This also reads
-        // tpsAnim without a null check, so it assumes a third-person animator exists whenever a
-        // player exists.
-        bool result = LevelStatus.player != null && LevelStatus.player.playerHealth.hitPoints > (!LevelStatus.player.playerHealth.infected ? 10f : 20f) && LevelStatus.player.tpsAnim.tpsJumping.fallingTimer < LevelStatus.player.tpsAnim.tpsJumping.fallTimeThreshold && !LevelStatus.player.underWater;
+        // underwater. Health must exceed 10 hit points, or 20 when infected. The fall is read from
+        // the third-person animator, else from the first-person one.
+        bool result = LevelStatus.player != null && LevelStatus.player.playerHealth.hitPoints > (!LevelStatus.player.playerHealth.infected ? 10f : 20f) && (LevelStatus.player.tpsAnim != null ? LevelStatus.player.tpsAnim.tpsJumping.fallingTimer < LevelStatus.player.tpsAnim.tpsJumping.fallTimeThreshold : LevelStatus.player.fpsAnim.fpsJumping.fallingTimer < LevelStatus.player.fpsAnim.fpsJumping.fallTimeThreshold) && !LevelStatus.player.underWater;
         return result;
     }
 

@@ -249,6 +249,12 @@ public class FlowTests : GameTest
 		ls.LevelScore(50, true);
 		Assert.Equal(50, GameStatus.levelScore);
 		Assert.Equal("Money + 50", info.text);
+		// The score goal unlocks the exit once, not again for each further score.
+		ls.scoreNeeded = 60;
+		ls.LevelScore(10, true);
+		Assert.Equal("Exit Unlocked", info.text);
+		ls.LevelScore(10, true);
+		Assert.Equal("Money + 10", info.text);
 		ls.negativeScore.negativeScoreNeeded = 0;
 		ls.LevelScore(-30, true);
 		Assert.Equal("Friend is down!", info.text);
@@ -285,6 +291,29 @@ public class FlowTests : GameTest
 		Assert.False(LevelStatus.pauseMenu.hideGUI);
 		Assert.Equal("CameraRig", LevelStatus.currCamera.name);
 		Assert.False(introCam.activeSelf);
+	}
+
+	[Fact]
+	public void F8_FirstPersonPlayerStaysShownThroughTheIntroCamera()
+	{
+		GameObject introCam = null;
+		Build(() =>
+		{
+			Level((g, ls) =>
+			{
+				introCam = Obj("IntroCamera", new Vector3(0f, 10f, -10f));
+				Add<Camera>(introCam);
+				ls.intro.introType = IntroType.IntroCamera;
+				ls.intro.introCamera = introCam.transform;
+				ls.intro.introTime = 1f;
+			});
+			P = FirstPerson();
+		});
+		Run(0.5f);
+		Assert.Same(introCam.transform, LevelStatus.currCamera);
+		Run(1f);
+		Assert.False(LevelStatus.introIsPlaying || P.hidePlayer);
+		Assert.Same(P.camTransform, LevelStatus.currCamera);
 	}
 
 	[Fact]
@@ -566,6 +595,18 @@ public class FlowTests : GameTest
 		Assert.InRange(P.camTransform.GetComponent<Camera>().fieldOfView, 40f, 41f);
 		Click("InSight");
 		Assert.False(FPSCamera.downSight);
+	}
+
+	[Fact]
+	public void F13_FirstPersonPlayerGoesToTheMainMenuFromPause()
+	{
+		Engine.RegisterScene("StartMenu", () => Status(true, "Level01"));
+		Build(() => { Level(); P = FirstPerson(); });
+		Run(0.2f);
+		Key("escape");
+		Click("Main Menu");
+		Run(1.2f);
+		Assert.Equal("StartMenu", Engine.ActiveScene);
 	}
 
 	[Fact]

@@ -462,7 +462,8 @@ public class WorldTests : GameTest
 	public void O7_SellingTheHeldWeaponPaysCommissionAndReselects()
 	{
 		Shop shop = null;
-		World(() => { Arm(0, 50, 100); shop = MakeShop(Stock(1)); });
+		// Slot 3 has no gun and is not owned: it is no replacement for the sold one.
+		World(() => { Arm(0, 50, 100, -1); shop = MakeShop(Stock(1)); });
 		P.weapons[1].hasWeapon = P.weapons[2].hasWeapon = true;
 		Step();
 		P.BroadcastMessage("SelectCurrentWeapon", 2);
@@ -639,6 +640,14 @@ public class WorldTests : GameTest
 		Assert.Equal(1, P.currentWeapon);
 		Assert.False(P.weapons[7].hasWeapon);
 		Assert.Null(bags.leftBag.parent);
+		// The story quest is done while the bags are in hand: they are delivered once.
+		Engine.SetAxis("Vertical", 1f);
+		Run(0.2f);
+		gs.arcadeMode = false;
+		gs.StartCoroutine(gs.QuestCompleted());
+		Run(0.2f);
+		Assert.Equal(0, GameStatus.itemsFound);
+		Assert.False(bags.switched || bags.leftBag.gameObject.activeSelf);
 	}
 
 	[Fact]
