@@ -446,7 +446,7 @@ public class AIAnimation : MonoBehaviour
 						au.volume = vol;
 						au.Play();
 					}
-					else
+					else if (aiIdle.idleSounds.Length != 0)
 					{
 						au.Stop();
 					}

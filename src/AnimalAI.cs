@@ -353,11 +353,12 @@ public class AnimalAI : MonoBehaviour
 
 	// -----------------------------------------------------------
 	// Function	: OnDisable
-	// Description	: reset the detected state
+	// Description	: reset the detected state and stop the coroutines
 	// -----------------------------------------------------------
 	public virtual void  OnDisable ()
 	{
 		wasDetected = false;
+		StopAllCoroutines();
 	}
 	
 	// -----------------------------------------------------------
@@ -548,7 +549,7 @@ public class AnimalAI : MonoBehaviour
 						au.Play();
 						playing = true;
 					}
-					else
+					else if(animalIdle.idleSounds.Length != 0)
 					{
 						au.Stop();
 						playing = false;

@@ -52,8 +52,8 @@ public class AutoWayPoint : MonoBehaviour
 
     public void OnDisable()
     {
-        // Removed on every disable, but added stays true. A later re-enable therefore skips the
-        // re-adding path.
+        // Removed on every disable; RemoveWaypointFromList clears added, so a later re-enable
+        // registers it again through AddWaypoint.
         if (added) LevelStatus.player.levelStateMachine.RemoveWaypointFromList(this);
     }
 

@@ -148,6 +148,7 @@ public class EnemyAI : MonoBehaviour
     public virtual void  OnDisable ()
     {
     	wasDetected	=	false;
+    	StopAllCoroutines();
     }
 
     public virtual IEnumerator  FindPlayer ()
@@ -443,14 +444,14 @@ public class EnemyAI : MonoBehaviour
 	        	// An ally in the line of fire always blocks firing; other obstacles allow firing
 	        	// on roughly half the bursts, decided once per burst by randomValue.
 	        	if(lookInfo.transform.CompareTag("Enemy"))	return	false;
-	        	else	if(lookInfo.transform != target && randomValue < 0.5f)	return	true;
+	        	else	if(lookInfo.transform != target)	return	randomValue < 0.5f;
 	        }
 	        
 	        // Raycast from weapon forward.
 			if (Physics.Raycast(gunTransform.position, gunTargetDir, out var weaponInfo, attackRange, lookFromLayerMask.value))
 			{// When weapon aimed blocked by enemies.
 	        	if(weaponInfo.transform.CompareTag("Enemy"))	return	false;
-	        	else	if(weaponInfo.transform != target && randomValue < 0.5f)	return	true;
+	        	else	if(weaponInfo.transform != target)	return	randomValue < 0.5f;
 			}
 		}
 		
@@ -896,7 +897,7 @@ public class EnemyAI : MonoBehaviour
     // Plays some random speech sounds.
     public virtual IEnumerator  MaySpeak (AudioClip[] sound, float delay)
     {
-    	if (sound.Length == 0)	yield break;
+    	if (sound.Length == 0 || au == null)	yield break;
     	yield return new WaitForSeconds(delay);
     	
     	// Checked after the delay, so state changes meanwhile cancel the line; playing keeps lines

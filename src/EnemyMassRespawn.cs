@@ -734,6 +734,7 @@ public class EnemyMassRespawn : MonoBehaviour
         day  =  1;
         currEnemy  =  null;
         wasOutside  =  true;
+        allow  =  true;
         respawnedEnemies  =  0;
         respawnDelay  =  false;
         doRespawn  =  true;

@@ -279,8 +279,9 @@ public class EnemyRespawn : MonoBehaviour
     if (!wasOutside)
     {
      wasOutside = true;
-     // Remembers the group size so the respawn recreates as many as were purged.
-     numberOfEnemies = arr.Count;
+     // Remembers the group size so the respawn recreates as many as were purged, outside grid mode
+     // at most one of each prefab of the current set, which the respawn indexes by number.
+     numberOfEnemies = randomEnemy[enemyIndex].spawnInGrid ? arr.Count : Mathf.Min(arr.Count, randomEnemy[enemyIndex].enemyPrefab.Length);
     }
     foreach (GameObject go in arr) Spawner.Destroy(go);
     arr.Clear();
@@ -385,8 +386,8 @@ public class EnemyRespawn : MonoBehaviour
         float a = n * Mathf.PI * 2 / numberOfEnemies;
         Vector3 newPos = new Vector3(Mathf.Cos(a), 0, Mathf.Sin(a)) * randomEnemy[enemyIndex].radius;
         Vector3 spawnPos = newPos + target.transform.position;
-        // Indexed by n, so numberOfEnemies must not exceed enemyPrefab.Length, which holds when
-        // SetRandom set it.
+        // Indexed by n, so numberOfEnemies must not exceed enemyPrefab.Length, which SetRandom and
+        // the low-memory purge keep.
         GameObject goEnemy = randomEnemy[enemyIndex].enemyPrefab[n];
         if (IsBoss(goEnemy)) LevelStatus.bossAliveCount++;
         else if (doNotSpawnIfBossAlive && LevelStatus.bossAliveCount > 0) yield break;
@@ -595,6 +596,7 @@ public class EnemyRespawn : MonoBehaviour
   day = 1;
   currEnemy = null;
   wasOutside = true;
+  allow = true;
   respawnDelay = false;
   if (arr.Count > 0)
   {

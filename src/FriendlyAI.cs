@@ -229,6 +229,7 @@ public class FriendlyAI : MonoBehaviour
 	public virtual void OnDisable ()
 	{
 		wasDetected = false;
+		StopAllCoroutines();
 	}
 	
 	public virtual void Update ()
@@ -1290,7 +1291,7 @@ public class FriendlyAI : MonoBehaviour
 				playing = true;
 
 				// One index r is shared by both arrays. With only transmitted clips, r indexes
-				// that array.
+				// that array; a transmitted array too short for r sends nothing.
 				if(sound.Length > 0) r = Random.Range(0, sound.Length);
 				else r = Random.Range(0, transmitted.Length);
 
@@ -1301,10 +1302,10 @@ public class FriendlyAI : MonoBehaviour
 					au.Play();
 				}
 
-				if(transmitted.Length > 0 && transmitted[r] != null) LevelStatus.player.playerTransform.root.GetComponent<AudioSource>().PlayOneShot(transmitted[r], vol);
+				if(transmitted.Length > r && transmitted[r] != null) LevelStatus.player.playerTransform.root.GetComponent<AudioSource>().PlayOneShot(transmitted[r], vol);
 				
 				if(sound.Length > 0 && sound[r] != null) yield return new WaitForSeconds(sound[r].length);
-				else if(transmitted.Length > 0 && transmitted[r] != null) yield return new WaitForSeconds(transmitted[r].length);
+				else if(transmitted.Length > r && transmitted[r] != null) yield return new WaitForSeconds(transmitted[r].length);
 				playing = false;
 			}
 		}

@@ -175,6 +175,7 @@ public class VehicleAI : MonoBehaviour
 		disable = true;
 		
 		wasDetected = false;
+		StopAllCoroutines();
 	}
 	
 	public virtual void Disable ()

@@ -340,6 +340,19 @@ public class AnimalTests : GameTest
 		Assert.False(a.isRecruit || b.isRecruit);
 	}
 
+	[Fact]
+	public void A9_OrdersAreConfirmedEachTimeWithFewerRadioClips()
+	{
+		FriendlyAI f = null;
+		Build(() =>
+		{
+			Level(); SeenPlayer(Vector3.zero);
+			f = Friend("F", new Vector3(2f, 0f, 0f), false, v => { v.confirmOrderSound = new[] { new AudioClip("ok", 0.3f), new AudioClip("yes", 0.3f) }; v.confirmOrderTransmit = new[] { new AudioClip("radio", 0.3f) }; });
+		});
+		for (int i = 0; i < 6; i++) { f.SendMessage("CommandCeaseFire"); Run(2.5f); }
+		Assert.Equal(6, f.GetComponent<AudioSource>().playCount);
+	}
+
 	static void Order(string order)
 	{
 		Engine.SetKey("f12", true); Step(); Engine.SetKey("f12", false); Step();
@@ -408,6 +421,25 @@ public class AnimalTests : GameTest
 		Run(1f);
 		Assert.Equal(4f, truck.speed);
 		Assert.True(Vector3.Angle(truck.direction, Vector3.right) < 1f);
+	}
+
+	[Fact]
+	public void A11_SwitchedOffVehicleAndAnimalIgnoreThePlayerUntilSwitchedOn()
+	{
+		VehicleAI tank = null; AnimalAI wolf = null; Player player = null;
+		Build(() =>
+		{
+			Level(); player = SeenPlayer(new Vector3(0f, 0f, -300f));
+			tank = Vehicle("Tank", new Vector3(0f, 0f, 30f), "Enemy"); wolf = Animal("Wolf", new Vector3(10f, 0f, 20f), "Enemy");
+		});
+		Step();
+		tank.enabled = wolf.enabled = false;
+		player.transform.position = Vector3.zero;
+		Run(1f);
+		Assert.False(tank.wasDetected || wolf.wasDetected, "no patrol runs while switched off");
+		tank.enabled = wolf.enabled = true;
+		Run(1f);
+		Assert.True(tank.wasDetected && wolf.wasDetected);
 	}
 
 	[Fact]

@@ -110,6 +110,21 @@ public class EnemyTests : GameTest
 	}
 
 	[Fact]
+	public void E1_SwitchedOffEnemyIgnoresThePlayerUntilSwitchedOn()
+	{
+		EnemyAI ai = null; Player player = null;
+		Build(() => { Level(); player = Target(new Vector3(0f, 0f, 300f)); ai = Soldier(Vector3.zero); });
+		Step();
+		ai.enabled = false;
+		player.transform.position = new Vector3(0f, 0f, 20f);
+		Run(1f);
+		Assert.False(ai.wasDetected, "no patrol runs while switched off");
+		ai.enabled = true;
+		Run(1f);
+		Assert.True(ai.wasDetected);
+	}
+
+	[Fact]
 	public void E2_SeesPlayerBarksAimsShootsThenSearches()
 	{
 		EnemyAI ai = null; Player player = null; AudioClip bark = new AudioClip("spotted", 0.5f), search = new AudioClip("where", 0.5f);
@@ -234,6 +249,23 @@ public class EnemyTests : GameTest
 	}
 
 	[Fact]
+	public void E6_IdlesWithoutSoundsOrAudioSource()
+	{
+		GameObject body = null;
+		Build(() =>
+		{
+			Level();
+			body = Body(Vector3.zero, an => { an.aiIdle.idleAnimations = Clips(an.gameObject, "idle"); an.enabled = false; });
+			UnityEngine.Object.Destroy(body.GetComponent<AudioSource>());
+		});
+		Step();
+		// The body starts only now, after its audio source is gone.
+		body.GetComponent<AIAnimation>().enabled = true;
+		Run(6f);
+		Assert.True(body.GetComponent<Animation>().IsPlaying("idle"));
+	}
+
+	[Fact]
 	public void E7_HitFromLeftPlaysLeftImpactDeathRetagsAndReEnableRevives()
 	{
 		EnemyAI ai = null;
@@ -296,6 +328,22 @@ public class EnemyTests : GameTest
 	}
 
 	[Fact]
+	public void E8_LowMemoryPurgeOfAGroupWithAnAddedUnitRespawnsThePrefabs()
+	{
+		EnemyRespawn group = null; Player player = null; GameObject extra = null;
+		Build(() => { Level(); Sky(); player = MakePlayer(Vector3.zero); group = Group(new Vector3(0f, 0f, 20f), 1); extra = Soldier(new Vector3(5f, 0f, 20f)).gameObject; });
+		GameStatus.lowMemory = true;
+		Run(1.5f);
+		group.SendMessage("AddEnemy", extra);
+		player.transform.position = new Vector3(0f, 0f, 270f);
+		Run(1f);
+		Assert.Empty(group.arr);
+		player.transform.position = Vector3.zero;
+		Run(1.5f);
+		Assert.Single(group.arr);
+	}
+
+	[Fact]
 	public void E9_TrickleSpawnerAddsOneAtATimeUpToItsNumber()
 	{
 		EnemyMassRespawn mass = null;
@@ -342,6 +390,26 @@ public class EnemyTests : GameTest
 		Step();
 		Assert.True(second == null);
 		Assert.Equal(0, LevelStatus.enemyAliveCount);
+	}
+
+	[Fact]
+	public void E10_RestartAfterAFailedInRangeRollSpawnsAgain()
+	{
+		EnemyRespawn group = null; EnemyMassRespawn mass = null;
+		Build(() =>
+		{
+			Level(); Sky(); MakePlayer(Vector3.zero);
+			GameObject soldier = SoldierPrefab();
+			group = Group(new Vector3(0f, 0f, 20f), 1, soldier);
+			mass = Add<EnemyMassRespawn>(Obj("Mass", new Vector3(0f, 0f, -20f)), r => { r.randomEnemy[0].enemyPrefab = new[] { soldier }; r.randomEnemy[0].respawnPoint = new[] { r.gameObject }; });
+			group.inRangeProbability = mass.inRangeProbability = 0f;
+		});
+		Run(4f);
+		Assert.Empty(group.arr); Assert.Empty(mass.arr);
+		group.inRangeProbability = mass.inRangeProbability = 1f;
+		group.SendMessage("RestartRespawn"); mass.SendMessage("RestartRespawn");
+		Run(4f);
+		Assert.Single(group.arr); Assert.NotEmpty(mass.arr);
 	}
 
 	[Fact]
