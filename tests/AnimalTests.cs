@@ -73,7 +73,7 @@ public class AnimalTests : GameTest
 	static T Field<T>(object o, string name) { return (T)o.GetType().GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(o); }
 
 	[Fact]
-	public void A1_DeerPatrolsAndDogJoinsThePlayer()
+	public void DeerPatrolsAndDogJoinsThePlayer()
 	{
 		AnimalAI deer = null, dog = null; Player player = null;
 		AudioClip hello = new AudioClip("hello", 0.5f);
@@ -103,7 +103,7 @@ public class AnimalTests : GameTest
 	}
 
 	[Fact]
-	public void A2_WolfAlertsPackAndRabbitFlees()
+	public void WolfAlertsPackAndRabbitFlees()
 	{
 		AnimalAI wolf1 = null, wolf2 = null, rabbit = null; Player player = null;
 		AudioClip panic = new AudioClip("panic", 0.5f);
@@ -124,7 +124,7 @@ public class AnimalTests : GameTest
 	}
 
 	[Fact]
-	public void A3_WolfChasesLungesAndBitesThePlayer()
+	public void WolfChasesLungesAndBitesThePlayer()
 	{
 		AnimalAI wolf = null; Player player = null;
 		AnimationClip bite = Clip("bite", 0.5f);
@@ -161,7 +161,7 @@ public class AnimalTests : GameTest
 	}
 
 	[Fact]
-	public void A4_AnimalsPlayClipsStepsIdleAndDieOfAFall()
+	public void AnimalsPlayClipsStepsIdleAndDieOfAFall()
 	{
 		AnimalAI walker = null, grazer = null, faller = null; FootPrints prints = null;
 		AudioClip step = new AudioClip("step", 0.3f);
@@ -193,7 +193,7 @@ public class AnimalTests : GameTest
 	}
 
 	[Fact]
-	public void A5_AnimalFlinchesFromBehindDiesAndComesBack()
+	public void AnimalFlinchesFromBehindDiesAndComesBack()
 	{
 		AnimalAI boar = null; Player player = null;
 		Build(() =>
@@ -231,7 +231,7 @@ public class AnimalTests : GameTest
 	static void Press(string button) { Engine.SetButton(button, true); Step(); Engine.SetButton(button, false); Step(); }
 
 	[Fact]
-	public void A6_RecruitFollowsGreetsAndCrouchesWithThePlayer()
+	public void RecruitFollowsGreetsAndCrouchesWithThePlayer()
 	{
 		FriendlyAI john = null; Player player = null;
 		AudioClip hi = new AudioClip("hi", 0.5f);
@@ -258,7 +258,7 @@ public class AnimalTests : GameTest
 	}
 
 	[Fact]
-	public void A7_ArmedFriendShootsAVisibleEnemy()
+	public void ArmedFriendShootsAVisibleEnemy()
 	{
 		FriendlyAI mike = null; GameObject enemy = null;
 		Build(() =>
@@ -274,7 +274,7 @@ public class AnimalTests : GameTest
 	}
 
 	[Fact]
-	public void A8_SquadTurnsOnAPlayerWhoKillsARecruitAndCitizenFlees()
+	public void SquadTurnsOnAPlayerWhoKillsARecruitAndCitizenFlees()
 	{
 		FriendlyAI citizen = null, a = null, b = null; Player player = null; GameObject bandit = null;
 		AudioClip help = new AudioClip("help", 0.5f);
@@ -306,7 +306,7 @@ public class AnimalTests : GameTest
 	}
 
 	[Fact]
-	public void A9_SquadMovesOnOrderReportsAndReturns()
+	public void SquadMovesOnOrderReportsAndReturns()
 	{
 		FriendlyAI a = null, b = null; Player player = null;
 		AudioClip go = new AudioClip("going", 0.3f), ready = new AudioClip("ready", 0.3f), ok = new AudioClip("ok", 0.3f);
@@ -341,7 +341,7 @@ public class AnimalTests : GameTest
 	}
 
 	[Fact]
-	public void A9_OrdersAreConfirmedEachTimeWithFewerRadioClips()
+	public void OrdersAreConfirmedEachTimeWithFewerRadioClips()
 	{
 		FriendlyAI f = null;
 		Build(() =>
@@ -360,7 +360,7 @@ public class AnimalTests : GameTest
 	}
 
 	[Fact]
-	public void A10_FollowingCitizenIsLiftedThroughTheBarrierAndRewarded()
+	public void FollowingCitizenIsLiftedThroughTheBarrierAndRewarded()
 	{
 		FriendlyAI citizen = null; Player player = null; GUIText info = null;
 		Build(() =>
@@ -400,7 +400,7 @@ public class AnimalTests : GameTest
 	}
 
 	[Fact]
-	public void A11_VehiclePausesAtAWaypointHeadsForTheNextAndStopsWhenDestroyed()
+	public void VehiclePausesAtAWaypointHeadsForTheNextAndStopsWhenDestroyed()
 	{
 		VehicleAI truck = null;
 		Build(() =>
@@ -424,7 +424,7 @@ public class AnimalTests : GameTest
 	}
 
 	[Fact]
-	public void A11_SwitchedOffVehicleAndAnimalIgnoreThePlayerUntilSwitchedOn()
+	public void SwitchedOffVehicleAndAnimalIgnoreThePlayerUntilSwitchedOn()
 	{
 		VehicleAI tank = null; AnimalAI wolf = null; Player player = null;
 		Build(() =>
@@ -443,7 +443,7 @@ public class AnimalTests : GameTest
 	}
 
 	[Fact]
-	public void A12_EnemyVehicleChasesAndAlertsFriendlyOneEscorts()
+	public void EnemyVehicleChasesAndAlertsFriendlyOneEscorts()
 	{
 		VehicleAI tank = null, ally = null, jeep = null; Player player = null;
 		Build(() =>
@@ -484,7 +484,7 @@ public class AnimalTests : GameTest
 	static int Blips(Radar r, string list) { return Field<List<Vector3>>(r, list).Count; }
 
 	[Fact]
-	public void A13_RadarFollowsThePlayerZoomsAndShowsBlips()
+	public void RadarFollowsThePlayerZoomsAndShowsBlips()
 	{
 		Radar radar = null; Player player = null;
 		Build(() =>
@@ -515,7 +515,7 @@ public class AnimalTests : GameTest
 	}
 
 	[Fact]
-	public void A14_ArrowAndRouteLeadToTheObjective()
+	public void ArrowAndRouteLeadToTheObjective()
 	{
 		Radar radar = null; Player player = null; GameObject arrow = null, box = null; LineRenderer line = null;
 		Build(() =>

@@ -89,7 +89,7 @@ public class EnemyTests : GameTest
 	static float Flat(Vector3 a, Vector3 b) { a.y = b.y; return Vector3.Distance(a, b); }
 
 	[Fact]
-	public void E1_PatrolWalksBetweenWaypointsAndPauses()
+	public void PatrolWalksBetweenWaypointsAndPauses()
 	{
 		EnemyAI ai = null; AutoWayPoint far = null;
 		Build(() =>
@@ -110,7 +110,7 @@ public class EnemyTests : GameTest
 	}
 
 	[Fact]
-	public void E1_SwitchedOffEnemyIgnoresThePlayerUntilSwitchedOn()
+	public void SwitchedOffEnemyIgnoresThePlayerUntilSwitchedOn()
 	{
 		EnemyAI ai = null; Player player = null;
 		Build(() => { Level(); player = Target(new Vector3(0f, 0f, 300f)); ai = Soldier(Vector3.zero); });
@@ -125,7 +125,7 @@ public class EnemyTests : GameTest
 	}
 
 	[Fact]
-	public void E2_SeesPlayerBarksAimsShootsThenSearches()
+	public void SeesPlayerBarksAimsShootsThenSearches()
 	{
 		EnemyAI ai = null; Player player = null; AudioClip bark = new AudioClip("spotted", 0.5f), search = new AudioClip("where", 0.5f);
 		Build(() =>
@@ -151,7 +151,7 @@ public class EnemyTests : GameTest
 	}
 
 	[Fact]
-	public void E3_CowardFleesWithPanicLinesAndDangerSendsToDryCover()
+	public void CowardFleesWithPanicLinesAndDangerSendsToDryCover()
 	{
 		EnemyAI coward = null, soaked = null; AudioClip panic = new AudioClip("help", 0.5f);
 		Build(() =>
@@ -173,7 +173,7 @@ public class EnemyTests : GameTest
 	}
 
 	[Fact]
-	public void E4_AllyAlertedWithoutSightAndHitForcesTarget()
+	public void AllyAlertedWithoutSightAndHitForcesTarget()
 	{
 		EnemyAI spotter = null, ally = null, deaf = null; Player player = null;
 		Build(() =>
@@ -197,7 +197,7 @@ public class EnemyTests : GameTest
 	}
 
 	[Fact]
-	public void E5_BodyWalksOnTheMotorAndDiesOfALongFall()
+	public void BodyWalksOnTheMotorAndDiesOfALongFall()
 	{
 		GameObject walker = null, faller = null, avatar = null;
 		Build(() =>
@@ -227,7 +227,7 @@ public class EnemyTests : GameTest
 	}
 
 	[Fact]
-	public void E6_UpperBodyReloadsWhenTheGunRunsDryAndIdlesWithSound()
+	public void UpperBodyReloadsWhenTheGunRunsDryAndIdlesWithSound()
 	{
 		GameObject body = null; AudioClip yawn = new AudioClip("yawn", 1f);
 		Build(() =>
@@ -249,7 +249,7 @@ public class EnemyTests : GameTest
 	}
 
 	[Fact]
-	public void E6_IdlesWithoutSoundsOrAudioSource()
+	public void IdlesWithoutSoundsOrAudioSource()
 	{
 		GameObject body = null;
 		Build(() =>
@@ -266,7 +266,7 @@ public class EnemyTests : GameTest
 	}
 
 	[Fact]
-	public void E7_HitFromLeftPlaysLeftImpactDeathRetagsAndReEnableRevives()
+	public void HitFromLeftPlaysLeftImpactDeathRetagsAndReEnableRevives()
 	{
 		EnemyAI ai = null;
 		Build(() =>
@@ -313,7 +313,7 @@ public class EnemyTests : GameTest
 	}
 
 	[Fact]
-	public void E8_GroupSpawnerSetsACircleOfSoldiersWhenThePlayerComesNear()
+	public void GroupSpawnerSetsACircleOfSoldiersWhenThePlayerComesNear()
 	{
 		EnemyRespawn group = null;
 		Build(() => { Level(); Sky(); MakePlayer(Vector3.zero); group = Group(new Vector3(0f, 0f, 20f), 3); });
@@ -328,7 +328,7 @@ public class EnemyTests : GameTest
 	}
 
 	[Fact]
-	public void E8_LowMemoryPurgeOfAGroupWithAnAddedUnitRespawnsThePrefabs()
+	public void LowMemoryPurgeOfAGroupWithAnAddedUnitRespawnsThePrefabs()
 	{
 		EnemyRespawn group = null; Player player = null; GameObject extra = null;
 		Build(() => { Level(); Sky(); player = MakePlayer(Vector3.zero); group = Group(new Vector3(0f, 0f, 20f), 1); extra = Soldier(new Vector3(5f, 0f, 20f)).gameObject; });
@@ -344,7 +344,7 @@ public class EnemyTests : GameTest
 	}
 
 	[Fact]
-	public void E9_TrickleSpawnerAddsOneAtATimeUpToItsNumber()
+	public void TrickleSpawnerAddsOneAtATimeUpToItsNumber()
 	{
 		EnemyMassRespawn mass = null;
 		Build(() =>
@@ -368,7 +368,7 @@ public class EnemyTests : GameTest
 	}
 
 	[Fact]
-	public void E10_FarUnitsSwitchOffDeadLeaveAndDisableDestroysAll()
+	public void FarUnitsSwitchOffDeadLeaveAndDisableDestroysAll()
 	{
 		EnemyRespawn group = null; Player player = null;
 		Build(() => { Level(); Sky(); player = MakePlayer(Vector3.zero); group = Group(new Vector3(0f, 0f, 20f), 3); });
@@ -393,7 +393,7 @@ public class EnemyTests : GameTest
 	}
 
 	[Fact]
-	public void E10_RestartAfterAFailedInRangeRollSpawnsAgain()
+	public void RestartAfterAFailedInRangeRollSpawnsAgain()
 	{
 		EnemyRespawn group = null; EnemyMassRespawn mass = null;
 		Build(() =>
@@ -413,7 +413,7 @@ public class EnemyTests : GameTest
 	}
 
 	[Fact]
-	public void E11_WaypointsRegisterLinkByVisibilityAndLeaveWhenDisabled()
+	public void WaypointsRegisterLinkByVisibilityAndLeaveWhenDisabled()
 	{
 		AutoWayPoint a = null, b = null, c = null;
 		Build(() =>
@@ -435,7 +435,7 @@ public class EnemyTests : GameTest
 	}
 
 	[Fact]
-	public void E12_OneRandomFaceKeptAfterReEnableAndStartPose()
+	public void OneRandomFaceKeptAfterReEnableAndStartPose()
 	{
 		GameObject man = null; GameObject[] faces = new GameObject[3]; Animator animator = null;
 		Build(() =>
@@ -456,7 +456,7 @@ public class EnemyTests : GameTest
 	}
 
 	[Fact]
-	public void E13_HostagesAndHuntersGetOwnSpawnerCopiesThenZombies()
+	public void HostagesAndHuntersGetOwnSpawnerCopiesThenZombies()
 	{
 		HostagesHuntersZombies hhz = null; GameObject root = null;
 		Build(() =>
@@ -490,7 +490,7 @@ public class EnemyTests : GameTest
 	}
 
 	[Fact]
-	public void E14_SiegeTakesOverTheAiZoneAndHandsItBackOnLeaving()
+	public void SiegeTakesOverTheAiZoneAndHandsItBackOnLeaving()
 	{
 		BaseSeige siege = null; GameObject[] picks = new GameObject[2]; GameObject obj = null; Player player = null;
 		Build(() =>
@@ -517,7 +517,7 @@ public class EnemyTests : GameTest
 	}
 
 	[Fact]
-	public void E15_SpawnedFriendFiresTheTriggerAndDangerZoneScaresAnNpc()
+	public void SpawnedFriendFiresTheTriggerAndDangerZoneScaresAnNpc()
 	{
 		GameObject friend = null, stranger = null; Trigger action = null; AudioClip ring = new AudioClip("ring", 1f); EnemyAI npc = null;
 		Build(() =>
@@ -553,7 +553,7 @@ public class EnemyTests : GameTest
 	}
 
 	[Fact]
-	public void E1_AStarUnitWalksTheStandInPath()
+	public void AStarUnitWalksTheStandInPath()
 	{
 		EnemyAI ai = null;
 		Build(() =>
@@ -568,7 +568,7 @@ public class EnemyTests : GameTest
 	}
 
 	[Fact]
-	public void E2_WallBlocksSightAndADeadTargetIsDropped()
+	public void WallBlocksSightAndADeadTargetIsDropped()
 	{
 		EnemyAI ai = null; GameObject friend = null; GameObject wall = null;
 		Build(() =>
@@ -592,7 +592,7 @@ public class EnemyTests : GameTest
 	}
 
 	[Fact]
-	public void E2_TooCloseTargetMakesTheEnemyBackOff()
+	public void TooCloseTargetMakesTheEnemyBackOff()
 	{
 		EnemyAI ai = null;
 		Build(() => { Level(); Target(new Vector3(0f, 0f, 1.6f)); ai = Soldier(Vector3.zero); });
@@ -601,7 +601,7 @@ public class EnemyTests : GameTest
 	}
 
 	[Fact]
-	public void E8_SpawnersRejectBadPrefabsAndKeepTheEnemyLimit()
+	public void SpawnersRejectBadPrefabsAndKeepTheEnemyLimit()
 	{
 		EnemyRespawn empty = null, mixed = null, group = null; EnemyMassRespawn mass = null;
 		Build(() =>
@@ -631,7 +631,7 @@ public class EnemyTests : GameTest
 	}
 
 	[Fact]
-	public void E9_SpawnedSentryGunTakesTheSpawnersRangeAndShoots()
+	public void SpawnedSentryGunTakesTheSpawnersRangeAndShoots()
 	{
 		EnemyMassRespawn mass = null; Player player = null;
 		Build(() =>

@@ -39,7 +39,7 @@ public class EnvironmentTests : GameTest
 	}
 
 	[Fact]
-	public void N5_DayClockSwitchesNightLightsAndAmbience()
+	public void DayClockSwitchesNightLightsAndAmbience()
 	{
 		MobileSkySystem sky = null; GameObject lamps = null; DayNightSounds amb = null;
 		Build(() =>
@@ -66,7 +66,7 @@ public class EnvironmentTests : GameTest
 	}
 
 	[Fact]
-	public void N6_SkyLightsTheWorldByTimeOfDay()
+	public void SkyLightsTheWorldByTimeOfDay()
 	{
 		MobileSkySystem sky = null; Light sun = null, moon = null;
 		Build(() => { sky = Sky(0.5f, s => s.dayInterval = 1e6f); sun = sky.sunDirectLight.GetComponent<Light>(); moon = sky.moonDirectLight.GetComponent<Light>(); });
@@ -89,7 +89,7 @@ public class EnvironmentTests : GameTest
 	}
 
 	[Fact]
-	public void N4_DivingCameraGetsUnderwaterFogSoundAndSurface()
+	public void DivingCameraGetsUnderwaterFogSoundAndSurface()
 	{
 		UnderwaterEffects uw = null; Transform cam = null; DayNightSounds amb = null;
 		AudioClip under = new AudioClip("bubbles", 3f), above = new AudioClip("wind", 3f);
@@ -137,7 +137,7 @@ public class EnvironmentTests : GameTest
 	}
 
 	[Fact]
-	public void N7_LampsFollowNightDarknessZoneAndFade()
+	public void LampsFollowNightDarknessZoneAndFade()
 	{
 		MobileSkySystem sky = null; Light amb = null, flick = null, zone = null, flash = null;
 		Build(() =>
@@ -174,7 +174,7 @@ public class EnvironmentTests : GameTest
 	}
 
 	[Fact]
-	public void N7_N9_LightScriptsWithoutSkyOrLightDoNotFail()
+	public void N9_LightScriptsWithoutSkyOrLightDoNotFail()
 	{
 		Light neon = null, fire = null; AmbientLight amb = null; AIZoneLight zone = null; GameObject flash = null;
 		Build(() =>
@@ -211,7 +211,7 @@ public class EnvironmentTests : GameTest
 	}
 
 	[Fact]
-	public void N8_BirdsPauseMusicAndFightMusicTakesOverWhileSpotted()
+	public void BirdsPauseMusicAndFightMusicTakesOverWhileSpotted()
 	{
 		BackgroundMusic music = null; AudioSource birds = null; GameObject enemy = null;
 		Build(() =>
@@ -250,7 +250,7 @@ public class EnvironmentTests : GameTest
 	}
 
 	[Fact]
-	public void N8_MusicResumesWhenBirdsAreSwitchedOffMidClip()
+	public void MusicResumesWhenBirdsAreSwitchedOffMidClip()
 	{
 		BackgroundMusic music = null; AudioSource birds = null;
 		Build(() =>
@@ -269,7 +269,7 @@ public class EnvironmentTests : GameTest
 	}
 
 	[Fact]
-	public void N9_FireHazardSwitchesEverythingOnAndOffTogether()
+	public void FireHazardSwitchesEverythingOnAndOffTogether()
 	{
 		GameObject fire = null; AudioSource au = null;
 		Build(() =>
@@ -294,7 +294,7 @@ public class EnvironmentTests : GameTest
 	}
 
 	[Fact]
-	public void N10_BloodPoolSpreadsUnderABodyAtRest()
+	public void BloodPoolSpreadsUnderABodyAtRest()
 	{
 		Rigidbody body = null; GameObject pool = Engine.Prefab("BloodPool");
 		Add<Projector>(Obj("Decal", Vector3.zero, pool), p => p.orthographicSize = 0.1f);
@@ -316,7 +316,7 @@ public class EnvironmentTests : GameTest
 	}
 
 	[Fact]
-	public void N11_FarObjectsAreCulledAndNearOnesShown()
+	public void FarObjectsAreCulledAndNearOnesShown()
 	{
 		Camera cam = null; LevelOfDetail rock = null, tower = null; GameObject hut = null, house = null, shed = null;
 		Build(() =>
@@ -348,7 +348,7 @@ public class EnvironmentTests : GameTest
 	}
 
 	[Fact]
-	public void N12_TreesAndPlantsGetRandomLookQualityMaterialsAndWind()
+	public void TreesAndPlantsGetRandomLookQualityMaterialsAndWind()
 	{
 		Material oak = new Material((Shader)null) { name = "Oak" }, pine = new Material((Shader)null) { name = "Pine" };
 		Material hq = new Material((Shader)null) { name = "HQ" }, mq = new Material((Shader)null) { name = "MQ" }, lq = new Material((Shader)null) { name = "LQ" }, lod = new Material((Shader)null) { name = "LOD" };
@@ -418,7 +418,7 @@ public class EnvironmentTests : GameTest
 	}
 
 	[Fact]
-	public void N3_QuestFloodsAndDrainsAndZonesSetTheLevel()
+	public void QuestFloodsAndDrainsAndZonesSetTheLevel()
 	{
 		Transform lake = null, flood = null; UnderwaterEffects uw = null; WaterInteractions npc = null, crate = null;
 		Build(() =>
@@ -484,7 +484,7 @@ public class EnvironmentTests : GameTest
 	}
 
 	[Fact]
-	public void N1_PlayerSplashesIntoWaterAndWades()
+	public void PlayerSplashesIntoWaterAndWades()
 	{
 		Player player = null; WaterInteractions wi = null;
 		AudioClip splashSound = new AudioClip("splash", 1f);
@@ -514,7 +514,7 @@ public class EnvironmentTests : GameTest
 	}
 
 	[Fact]
-	public void N2_CrateSinksSlowlyInWaterAndFallsNormallyOutside()
+	public void CrateSinksSlowlyInWaterAndFallsNormallyOutside()
 	{
 		Rigidbody crate = null; GameObject splash = Splash();
 		Build(() =>
@@ -541,7 +541,7 @@ public class EnvironmentTests : GameTest
 	}
 
 	[Fact]
-	public void N2_PropsWithoutRigidbodyEnterWaterWithoutSplashing()
+	public void PropsWithoutRigidbodyEnterWaterWithoutSplashing()
 	{
 		WaterInteractions barrel = null, crate = null;
 		Build(() =>
@@ -564,7 +564,7 @@ public class EnvironmentTests : GameTest
 	}
 
 	[Fact]
-	public void N5_NightRunsFromJustPastNightStartToNightEndAcrossMidnight()
+	public void NightRunsFromJustPastNightStartToNightEndAcrossMidnight()
 	{
 		MobileSkySystem sky = null; GameObject lamps = null; AudioSource amb = null;
 		Build(() =>
@@ -584,7 +584,7 @@ public class EnvironmentTests : GameTest
 	}
 
 	[Fact]
-	public void N11_DistanceOverrideReachesHiddenChildrenAndTreesOnly()
+	public void DistanceOverrideReachesHiddenChildrenAndTreesOnly()
 	{
 		LevelOfDetail hidden = null, outside = null; RandomTree tree = null; DeactivateOnDistance noTarget = null; GameObject house = null;
 		Build(() =>
@@ -618,7 +618,7 @@ public class EnvironmentTests : GameTest
 	}
 
 	[Fact]
-	public void N11_CheckOnEnableWaitsForTheCameraAndTheLoad()
+	public void CheckOnEnableWaitsForTheCameraAndTheLoad()
 	{
 		LevelOfDetail rock = null; GameObject hut = null, shed = null;
 		Build(() =>
@@ -641,7 +641,7 @@ public class EnvironmentTests : GameTest
 	}
 
 	[Fact]
-	public void N8_FightMusicOnlyInFightsAndMusicStopsInSlowMotion()
+	public void FightMusicOnlyInFightsAndMusicStopsInSlowMotion()
 	{
 		BackgroundMusic music = null, silent = null;
 		Build(() => { music = Music(); silent = Add<BackgroundMusic>(Obj("NoSources", Vector3.zero)); });
@@ -670,7 +670,7 @@ public class EnvironmentTests : GameTest
 	}
 
 	[Fact]
-	public void N5_HouseAndCaveZonesMuffleTheDayNightAmbience()
+	public void HouseAndCaveZonesMuffleTheDayNightAmbience()
 	{
 		Player player = null; AudioSource amb = null; MobileSkySystem sky = null;
 		Build(() =>

@@ -52,7 +52,7 @@ public class FlowTests : GameTest
 	static string Shown { get { return Engine.ScreenText; } }
 
 	[Fact]
-	public void F1_OneGameStatusKeepsTheSessionSettings()
+	public void OneGameStatusKeepsTheSessionSettings()
 	{
 		PlayerPrefs.SetFloat("musicVolume", 0.3f);
 		GameStatus first = null;
@@ -69,7 +69,7 @@ public class FlowTests : GameTest
 	}
 
 	[Fact]
-	public void F2_LoadWithProgressFadesOutThenLoads()
+	public void LoadWithProgressFadesOutThenLoads()
 	{
 		Engine.RegisterScene("Menu", () => Status(false, "Level01"));
 		Engine.RegisterScene("Level01", () => Obj("Marker", Vector3.zero));
@@ -95,7 +95,7 @@ public class FlowTests : GameTest
 	}
 
 	[Fact]
-	public void F3_EnteringAnAreaSwapsTheAdditiveSceneAndShowsItsName()
+	public void EnteringAnAreaSwapsTheAdditiveSceneAndShowsItsName()
 	{
 		GameObject dock = null;
 		LevelScene("Level01", null, () =>
@@ -120,7 +120,7 @@ public class FlowTests : GameTest
 	}
 
 	[Fact]
-	public void F4_LevelStartResetsTheCountersAndFindsTheNextLevel()
+	public void LevelStartResetsTheCountersAndFindsTheNextLevel()
 	{
 		GameObject doneCam = null;
 		LevelScene("Level01", (g, ls) =>
@@ -142,7 +142,7 @@ public class FlowTests : GameTest
 	}
 
 	[Fact]
-	public void F5_CameraSwitchAndNavmeshColliderFollowThePlayer()
+	public void CameraSwitchAndNavmeshColliderFollowThePlayer()
 	{
 		GameObject rigB = null, navmesh = null;
 		LevelScene("Level01", (g, ls) => ls.navmeshCollider = navmesh = Obj("NavmeshCollider", Vector3.zero), () =>
@@ -172,7 +172,7 @@ public class FlowTests : GameTest
 	}
 
 	[Fact]
-	public void F6_GoalNeedsAllKillsThenUnlocksAndCompletesTheLevel()
+	public void GoalNeedsAllKillsThenUnlocksAndCompletesTheLevel()
 	{
 		GameObject exit = null, beacon = null;
 		LevelScene("Level01", (g, ls) =>
@@ -239,7 +239,7 @@ public class FlowTests : GameTest
 	}
 
 	[Fact]
-	public void F7_MoneyAddsAndTooMuchNegativeScoreEndsTheGame()
+	public void MoneyAddsAndTooMuchNegativeScoreEndsTheGame()
 	{
 		Tablet();
 		LevelScene("Level01");
@@ -267,7 +267,7 @@ public class FlowTests : GameTest
 	}
 
 	[Fact]
-	public void F8_IntroCameraHidesThePlayerUntilSkipped()
+	public void IntroCameraHidesThePlayerUntilSkipped()
 	{
 		GameObject introCam = null;
 		LevelScene("Level01", (g, ls) =>
@@ -294,7 +294,7 @@ public class FlowTests : GameTest
 	}
 
 	[Fact]
-	public void F8_FirstPersonPlayerStaysShownThroughTheIntroCamera()
+	public void FirstPersonPlayerStaysShownThroughTheIntroCamera()
 	{
 		GameObject introCam = null;
 		Build(() =>
@@ -342,7 +342,7 @@ public class FlowTests : GameTest
 	}
 
 	[Fact]
-	public void F9_SavedGameResumesWhereThePlayerSaved()
+	public void SavedGameResumesWhereThePlayerSaved()
 	{
 		LevelScene("Level01", (g, ls) =>
 		{
@@ -383,7 +383,7 @@ public class FlowTests : GameTest
 	}
 
 	[Fact]
-	public void F10_CollectedObjectsStayGoneInAResumedGame()
+	public void CollectedObjectsStayGoneInAResumedGame()
 	{
 		PlayerPrefs.SetInt("resumeQuestIndex", 0);
 		PlayerPrefs.SetInt("resumeQuestState", 3);
@@ -440,7 +440,7 @@ public class FlowTests : GameTest
 	}
 
 	[Fact]
-	public void F11_EscapePausesContinueResumesAndNewGameStarts()
+	public void EscapePausesContinueResumesAndNewGameStarts()
 	{
 		Tablet();
 		Engine.RegisterScene("StartMenu", () => Status(true, "Level01"));
@@ -495,7 +495,7 @@ public class FlowTests : GameTest
 	}
 
 	[Fact]
-	public void F12_OptionsAreSavedFpsShownAndLanguageSwitched()
+	public void OptionsAreSavedFpsShownAndLanguageSwitched()
 	{
 		Lean.LeanLocalization.AddPhrase("English", "Language1", "Deutsch");
 		Lean.LeanLocalization.AddPhrase("Deutsch", "Audio", "Ton");
@@ -533,7 +533,7 @@ public class FlowTests : GameTest
 	}
 
 	[Fact]
-	public void F13_DialogAnswersItsCallerAndTheTaskShows()
+	public void DialogAnswersItsCallerAndTheTaskShows()
 	{
 		Receiver caller = null;
 		GUITexture hud = null;
@@ -569,7 +569,7 @@ public class FlowTests : GameTest
 	}
 
 	[Fact]
-	public void F13_FirstPersonQuickMenuUsesTheFpsParts()
+	public void FirstPersonQuickMenuUsesTheFpsParts()
 	{
 		Build(() =>
 		{
@@ -598,7 +598,7 @@ public class FlowTests : GameTest
 	}
 
 	[Fact]
-	public void F13_FirstPersonPlayerGoesToTheMainMenuFromPause()
+	public void FirstPersonPlayerGoesToTheMainMenuFromPause()
 	{
 		Engine.RegisterScene("StartMenu", () => Status(true, "Level01"));
 		Build(() => { Level(); P = FirstPerson(); });
@@ -610,7 +610,7 @@ public class FlowTests : GameTest
 	}
 
 	[Fact]
-	public void F14_LastLifeLostOpensTheGameOverMenuAndAsksForAnAd()
+	public void LastLifeLostOpensTheGameOverMenuAndAsksForAnAd()
 	{
 		Tablet();
 		LevelScene("Level01", null, () => Add<Respawn>(Obj("Respawn", Vector3.zero)));
@@ -642,7 +642,7 @@ public class FlowTests : GameTest
 	}
 
 	[Fact]
-	public void F15_ScoreScreenListsTheLevelAndGoesOnOnce()
+	public void ScoreScreenListsTheLevelAndGoesOnOnce()
 	{
 		int loads = 0;
 		Engine.RegisterScene("Score", () => { Status(false, "Level01", "Level02"); Add<Score>(Obj("Score", Vector3.zero)); });
@@ -664,7 +664,7 @@ public class FlowTests : GameTest
 	}
 
 	[Fact]
-	public void F16_FinalSceneEndsTheGameWithANewRecord()
+	public void FinalSceneEndsTheGameWithANewRecord()
 	{
 		PlayerPrefs.SetInt("rec", 300);
 		FinalSceneCamera cam = null;

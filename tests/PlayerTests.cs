@@ -51,7 +51,7 @@ public class PlayerTests : GameTest
 	static T Hud<T>(string name) where T : Behaviour { return Add<T>(Obj(name, Vector3.zero)); }
 
 	[Fact]
-	public void P1_BulletHitWearsArmorThenHealthAndInfects()
+	public void BulletHitWearsArmorThenHealthAndInfects()
 	{
 		Player p = null; GUIText info = null;
 		Build(() => { Level(); p = MakePlayer(Vector3.zero); info = InfoGUI(p); p.playerHealth.hasArmor = true; p.playerHealth.armor = 100f; });
@@ -93,7 +93,7 @@ public class PlayerTests : GameTest
 	}
 
 	[Fact]
-	public void P2_RegenerationHungerAndDrowning()
+	public void RegenerationHungerAndDrowning()
 	{
 		Player p = null;
 		Build(() => { Level(); World(new Vector3(0f, 0f, 20f)); p = MakePlayer(Vector3.zero); p.playerHealth.regenerateHealth = true; p.playerHealth.gaspLittle = Sound("gasp"); p.playerHealth.gaspBig = Sound("gaspBig"); });
@@ -121,7 +121,7 @@ public class PlayerTests : GameTest
 	}
 
 	[Fact]
-	public void P3_DeathSwapsForRagdollRespawnsAndEndsInGameOver()
+	public void DeathSwapsForRagdollRespawnsAndEndsInGameOver()
 	{
 		Player p = null; Respawn checkpoint = null;
 		Build(() =>
@@ -160,7 +160,7 @@ public class PlayerTests : GameTest
 	}
 
 	[Fact]
-	public void P4_HudShowsAmmoAndHealthAndFadesInfoText()
+	public void HudShowsAmmoAndHealthAndFadesInfoText()
 	{
 		Player p = null; GUIText info = null;
 		Build(() =>
@@ -185,7 +185,7 @@ public class PlayerTests : GameTest
 	}
 
 	[Fact]
-	public void P5_HealthBagHealsAndDrugsSlowTimeFor15Seconds()
+	public void HealthBagHealsAndDrugsSlowTimeFor15Seconds()
 	{
 		Player p = null; GUIText info = null;
 		Build(() =>
@@ -229,7 +229,7 @@ public class PlayerTests : GameTest
 	}
 
 	[Fact]
-	public void P6_DropWeaponThrowsPickupAndSelectsBestLeft()
+	public void DropWeaponThrowsPickupAndSelectsBestLeft()
 	{
 		Player p = null; UniversalGun rifle = null;
 		Build(() =>
@@ -264,7 +264,7 @@ public class PlayerTests : GameTest
 	}
 
 	[Fact]
-	public void P7_VoiceLinesOneAtATimeAndSilentUnderWater()
+	public void VoiceLinesOneAtATimeAndSilentUnderWater()
 	{
 		Player p = null; PlayerSpeech speech = null;
 		Build(() =>
@@ -296,7 +296,7 @@ public class PlayerTests : GameTest
 	}
 
 	[Fact]
-	public void P8_AimingLocksOnVisibleEnemyAndSendsFriends()
+	public void AimingLocksOnVisibleEnemyAndSendsFriends()
 	{
 		Player p = null; GameObject enemy = null; OrderTaker friend = null;
 		Build(() =>
@@ -324,7 +324,7 @@ public class PlayerTests : GameTest
 	}
 
 	[Fact]
-	public void P9_StickMovesMouseTurnsShiftWalksAndCratesGetPushed()
+	public void StickMovesMouseTurnsShiftWalksAndCratesGetPushed()
 	{
 		Player p = null; Rigidbody crate = null;
 		Build(() =>
@@ -359,7 +359,7 @@ public class PlayerTests : GameTest
 	}
 
 	[Fact]
-	public void P10_FallHurtsJumpPlaysClipAndLaddersAreClimbed()
+	public void FallHurtsJumpPlaysClipAndLaddersAreClimbed()
 	{
 		Player p = null; Animation anim = null;
 		Build(() =>
@@ -398,7 +398,7 @@ public class PlayerTests : GameTest
 	}
 
 	[Fact]
-	public void P10_FirstPersonClimbsFromALadderTriggerUntilItsTop()
+	public void FirstPersonClimbsFromALadderTriggerUntilItsTop()
 	{
 		Player p = null;
 		Build(() =>
@@ -423,7 +423,7 @@ public class PlayerTests : GameTest
 	}
 
 	[Fact]
-	public void P11_RigStatesCrouchIdleAndUnarmedSpeed()
+	public void RigStatesCrouchIdleAndUnarmedSpeed()
 	{
 		Player p = null; Animation anim = null; TPSAnimation tps = null;
 		Build(() =>
@@ -461,7 +461,7 @@ public class PlayerTests : GameTest
 	}
 
 	[Fact]
-	public void P12_FirstClickAimsSecondFiresAndSightsComeBack()
+	public void FirstClickAimsSecondFiresAndSightsComeBack()
 	{
 		Player p = null; UniversalGun gun = null; TPSAnimation tps = null;
 		Build(() =>
@@ -493,7 +493,7 @@ public class PlayerTests : GameTest
 	}
 
 	[Fact]
-	public void P12_FirstPersonFire2LeavesTheSightsAndBringsThemBack()
+	public void FirstPersonFire2LeavesTheSightsAndBringsThemBack()
 	{
 		Player p = null;
 		Build(() => { Level(); p = FirstPerson(); });
@@ -517,7 +517,7 @@ public class PlayerTests : GameTest
 	}
 
 	[Fact]
-	public void P13_ReloadHitAndDeathAnimationsThenResetOnRespawn()
+	public void ReloadHitAndDeathAnimationsThenResetOnRespawn()
 	{
 		Player p = null; UniversalGun gun = null; TPSAnimation tps = null; Animation anim = null;
 		Build(() =>
@@ -591,7 +591,7 @@ public class PlayerTests : GameTest
 	}
 
 	[Fact]
-	public void P11_FirstPersonPlayerMovesJumpsAndCrouches()
+	public void FirstPersonPlayerMovesJumpsAndCrouches()
 	{
 		Player p = null;
 		Build(() => { Level(); p = FirstPerson(); });

@@ -100,7 +100,7 @@ public class WeaponTests : GameTest
 	}
 
 	[Fact]
-	public void W1_BurstFiresThreeShotsPerHoldAutoFiresAtFireRate()
+	public void BurstFiresThreeShotsPerHoldAutoFiresAtFireRate()
 	{
 		GameObject soldier = null; UniversalGun gun = null; Ear ear = null; GameObject bullet = BulletPrefab();
 		Build(() =>
@@ -123,7 +123,7 @@ public class WeaponTests : GameTest
 	}
 
 	[Fact]
-	public void W2_EmptyGunReloadsFromClipsThenReportsEmpty()
+	public void EmptyGunReloadsFromClipsThenReportsEmpty()
 	{
 		Player p = null; UniversalGun gun = null; Ear ear = null;
 		Build(() =>
@@ -147,7 +147,7 @@ public class WeaponTests : GameTest
 	}
 
 	[Fact]
-	public void W2_ReloadButtonRefillsButNotWhileTheBodyIsBusy()
+	public void ReloadButtonRefillsButNotWhileTheBodyIsBusy()
 	{
 		Player p = null; UniversalGun gun = null;
 		Build(() =>
@@ -170,7 +170,7 @@ public class WeaponTests : GameTest
 	}
 
 	[Fact]
-	public void W3_LaserSightTogglesFlashlightScopeOnlyDownTheSightAiLightInTheDark()
+	public void LaserSightTogglesFlashlightScopeOnlyDownTheSightAiLightInTheDark()
 	{
 		Player p = null; UniversalGun gun = null, aiGun = null; Light light = null; Camera scope = null;
 		Build(() =>
@@ -217,7 +217,7 @@ public class WeaponTests : GameTest
 	}
 
 	[Fact]
-	public void W4_BulletPassesWaterAndHurtsTheEnemyItHits()
+	public void BulletPassesWaterAndHurtsTheEnemyItHits()
 	{
 		GameObject soldier = null; CharacterDamage enemy = null; Ear ear = null;
 		GameObject bullet = BulletPrefab();
@@ -244,7 +244,7 @@ public class WeaponTests : GameTest
 	}
 
 	[Fact]
-	public void W4_EachBulletMarksWaterAndGlassOnce()
+	public void EachBulletMarksWaterAndGlassOnce()
 	{
 		GameObject soldier = null, pane = null;
 		GameObject bullet = BulletPrefab();
@@ -269,7 +269,7 @@ public class WeaponTests : GameTest
 	}
 
 	[Fact]
-	public void W4_MetalAt60DegreesRicochetsAboutHalfTheShotsAtHalfDamage()
+	public void MetalAt60DegreesRicochetsAboutHalfTheShotsAtHalfDamage()
 	{
 		GameObject soldier = null, wall = null; CharacterDamage catcher = null;
 		GameObject bullet = BulletPrefab();
@@ -295,7 +295,7 @@ public class WeaponTests : GameTest
 	}
 
 	[Fact]
-	public void W4_ReusedBulletHitsAtFullDamageAfterARicochet()
+	public void ReusedBulletHitsAtFullDamageAfterARicochet()
 	{
 		CharacterDamage target = null;
 		GameObject bullet = BulletPrefab();
@@ -323,7 +323,7 @@ public class WeaponTests : GameTest
 	}
 
 	[Fact]
-	public void W4_RocketBlastsOnImpactButNotWithinSafeDistance()
+	public void RocketBlastsOnImpactButNotWithinSafeDistance()
 	{
 		GameObject shooter = null, rocket = Engine.Prefab("Rocket"), blast = Engine.Prefab("Blast");
 		rocket.AddComponent<Rigidbody>().useGravity = false;
@@ -355,7 +355,7 @@ public class WeaponTests : GameTest
 	static float AngleTo(Transform from, Vector3 to) { return Vector3.Angle(from.forward, to - from.position); }
 
 	[Fact]
-	public void W5_TurretFollowsThePlayerOffscreenAimJittersEyeSnapsWhileSeen()
+	public void TurretFollowsThePlayerOffscreenAimJittersEyeSnapsWhileSeen()
 	{
 		Player p = null; Transform turret = null, barrel = null, sniper = null, eye = null, snap = null, decal = null;
 		Build(() =>
@@ -391,7 +391,7 @@ public class WeaponTests : GameTest
 	}
 
 	[Fact]
-	public void W6_SelectWeaponShowsOneGunHidesTheRestAndTellsTheBody()
+	public void SelectWeaponShowsOneGunHidesTheRestAndTellsTheBody()
 	{
 		GameObject soldier = null, rifle = null, pistol = null, knife = null; AIWeapons ai = null; ArmIK ik = null; CharacterDamage cd = null;
 		Build(() =>
@@ -419,7 +419,7 @@ public class WeaponTests : GameTest
 	}
 
 	[Fact]
-	public void W7_WolfBiteHurtsThePlayerOncePerStrikeThenCoolsDown()
+	public void WolfBiteHurtsThePlayerOncePerStrikeThenCoolsDown()
 	{
 		Player p = null; AnimalAI wolf = null; mp jaw = null; GameObject bite = null;
 		Build(() =>
@@ -458,7 +458,7 @@ public class WeaponTests : GameTest
 	}
 
 	[Fact]
-	public void W8_NpcLosesHealthBlamesTheShooterAndDrownsUnderWater()
+	public void NpcLosesHealthBlamesTheShooterAndDrownsUnderWater()
 	{
 		Player p = null; CharacterDamage npc = null, crate = null; Ear ear = null; UnderwaterEffects water = null;
 		Build(() =>
@@ -492,7 +492,7 @@ public class WeaponTests : GameTest
 	}
 
 	[Fact]
-	public void W9_KillCountsOnceScoresDropsARagdollAndARespawnerComesBack()
+	public void KillCountsOnceScoresDropsARagdollAndARespawnerComesBack()
 	{
 		Player p = null; GUIText info = null; Ear spawner = null; CharacterDamage guard = null; GameObject point = null;
 		GameObject ragdoll = Engine.Prefab("Ragdoll");
@@ -538,7 +538,7 @@ public class WeaponTests : GameTest
 	}
 
 	[Fact]
-	public void W10_BrokenVehicleLetsOutItsCrewThenExplodesIntoAWreck()
+	public void BrokenVehicleLetsOutItsCrewThenExplodesIntoAWreck()
 	{
 		Player p = null; DamageReceiver tank = null, jeep = null; Ear ear = null;
 		GameObject crew = Engine.Prefab("Crew"), blast = Engine.Prefab("Blast"), wreck = Engine.Prefab("Wreck");
@@ -578,7 +578,7 @@ public class WeaponTests : GameTest
 	}
 
 	[Fact]
-	public void W10_ReusedUnitBreaksAndLetsOutItsCrewAgain()
+	public void ReusedUnitBreaksAndLetsOutItsCrewAgain()
 	{
 		DamageReceiver jeep = null;
 		GameObject crew = Engine.Prefab("Crew");
@@ -602,7 +602,7 @@ public class WeaponTests : GameTest
 	}
 
 	[Fact]
-	public void W11_AmmoFillsClipsUntilFullWeaponPickupIsOwnedAndSelected()
+	public void AmmoFillsClipsUntilFullWeaponPickupIsOwnedAndSelected()
 	{
 		Player p = null; GUIText info = null; UniversalGun rifle = null, shotgun = null; Pickup ammo = null, more = null, gunPickup = null;
 		Build(() =>
@@ -644,7 +644,7 @@ public class WeaponTests : GameTest
 	}
 
 	[Fact]
-	public void W12_KeysMoneyHealthArmorLifeAndItemsGoToThePlayer()
+	public void KeysMoneyHealthArmorLifeAndItemsGoToThePlayer()
 	{
 		Player p = null; GUIText info = null; Ear ear = null; GameObject vest = null; Pickup full = null;
 		Build(() =>
@@ -696,7 +696,7 @@ public class WeaponTests : GameTest
 	}
 
 	[Fact]
-	public void W13_MedkitRespawnsAfterItIsTakenAndLootBouncesOutOfTheDead()
+	public void MedkitRespawnsAfterItIsTakenAndLootBouncesOutOfTheDead()
 	{
 		Player p = null; CharacterDamage npc = null;
 		GameObject medkit = Engine.Prefab("Medkit");

@@ -119,7 +119,7 @@ public class WorldTests : GameTest
 	void Press(string button) { Engine.SetButton(button, true); Step(); Engine.SetButton(button, false); Step(); }
 
 	[Fact]
-	public void O1_TriggersFireOnEntryOnActionKeyAndAfterDelay()
+	public void TriggersFireOnEntryOnActionKeyAndAfterDelay()
 	{
 		GameObject entered = null, keyed = null, timed = null;
 		World(() =>
@@ -177,7 +177,7 @@ public class WorldTests : GameTest
 	}
 
 	[Fact]
-	public void O2_TriggerActionsPlayToggleDestroyAndScore()
+	public void TriggerActionsPlayToggleDestroyAndScore()
 	{
 		AudioSource speaker = null; GameObject lamp = null, crate = null; Trigger play = null, score = null, toggle = null, remove = null;
 		World(() =>
@@ -210,7 +210,7 @@ public class WorldTests : GameTest
 	}
 
 	[Fact]
-	public void O3_AnimatedCameraTakesTheViewUntilSkipped()
+	public void AnimatedCameraTakesTheViewUntilSkipped()
 	{
 		GameObject cut = null;
 		World(() =>
@@ -235,7 +235,7 @@ public class WorldTests : GameTest
 	}
 
 	[Fact]
-	public void O4_TriggersStartQuestsAndSetZoneTaskRadarAndHunger()
+	public void TriggersStartQuestsAndSetZoneTaskRadarAndHunger()
 	{
 		GameObject box = null; Radar radar = null; Trigger first = null, second = null;
 		World(() =>
@@ -274,7 +274,7 @@ public class WorldTests : GameTest
 	}
 
 	[Fact]
-	public void O5_TriggersSetTimeOpenDoorsCavesAndRespawnPaths()
+	public void TriggersSetTimeOpenDoorsCavesAndRespawnPaths()
 	{
 		MobileSkySystem sky = null; Doors doors = null; EnemyRespawn spawner = null; DayNightSounds amb = null; EnemyAI unit = null;
 		World(() =>
@@ -331,7 +331,7 @@ public class WorldTests : GameTest
 	}
 
 	[Fact]
-	public void O8_QuestGiverRefusesTheWeakStartsAndHandsInTheQuest()
+	public void QuestGiverRefusesTheWeakStartsAndHandsInTheQuest()
 	{
 		GameObject bridge = null;
 		World(() =>
@@ -369,7 +369,7 @@ public class WorldTests : GameTest
 	}
 
 	[Fact]
-	public void O9_QuestSceneSwapsInTheAlternatePlayerAndShowsItsName()
+	public void QuestSceneSwapsInTheAlternatePlayerAndShowsItsName()
 	{
 		Player alt = null; Transform spot = null;
 		World(() =>
@@ -398,7 +398,7 @@ public class WorldTests : GameTest
 	}
 
 	[Fact]
-	public void O10_QuestGoalsWaitForKillsAndItemsThenShowTheGoal()
+	public void QuestGoalsWaitForKillsAndItemsThenShowTheGoal()
 	{
 		GameObject goal = null, key = null;
 		Engine.RegisterScene("Q1", () =>
@@ -430,7 +430,7 @@ public class WorldTests : GameTest
 	}
 
 	[Fact]
-	public void O6_ShopOpensOnEntryBuysAndRefusesWithoutMoney()
+	public void ShopOpensOnEntryBuysAndRefusesWithoutMoney()
 	{
 		Shop shop = null;
 		World(() => { Arm(0, 50, 100, 100); shop = MakeShop(Stock(2), Stock(3)); });
@@ -459,7 +459,7 @@ public class WorldTests : GameTest
 	}
 
 	[Fact]
-	public void O7_SellingTheHeldWeaponPaysCommissionAndReselects()
+	public void SellingTheHeldWeaponPaysCommissionAndReselects()
 	{
 		Shop shop = null;
 		// Slot 3 has no gun and is not owned: it is no replacement for the sold one.
@@ -502,7 +502,7 @@ public class WorldTests : GameTest
 	}
 
 	[Fact]
-	public void O11_KeyLockRefusesWithoutTheCardThenOpensAndClosesTheDoor()
+	public void KeyLockRefusesWithoutTheCardThenOpensAndClosesTheDoor()
 	{
 		Doors door = null; AudioSource lockAudio = null; Animation hatch = null;
 		World(() =>
@@ -533,7 +533,7 @@ public class WorldTests : GameTest
 	}
 
 	[Fact]
-	public void O12_DoorSwingsForThePlayerAndShutsHimIntoTheHouseAmbience()
+	public void DoorSwingsForThePlayerAndShutsHimIntoTheHouseAmbience()
 	{
 		Doors door = null; MobileSkySystem sky = null; EnemyAI unit = null;
 		World(() =>
@@ -569,7 +569,7 @@ public class WorldTests : GameTest
 	}
 
 	[Fact]
-	public void O13_PortalSendsTheLivingPlayerAwayAndTheBarrierLiftsHimAcross()
+	public void PortalSendsTheLivingPlayerAwayAndTheBarrierLiftsHimAcross()
 	{
 		// The barrier moves the player up and 1.5 m against the hit normal, so past a thin fence (BarrierTeleporter.cs:47).
 		Transform dest = null; GameObject wall = null;
@@ -605,7 +605,7 @@ public class WorldTests : GameTest
 	}
 
 	[Fact]
-	public void O14_BagsAreCarriedWhileWalkingSetDownWhenStillAndDelivered()
+	public void BagsAreCarriedWhileWalkingSetDownWhenStillAndDelivered()
 	{
 		CarringTheBags bags = null; GameObject truck = null;
 		World(() =>
@@ -651,7 +651,7 @@ public class WorldTests : GameTest
 	}
 
 	[Fact]
-	public void O15_MoversAndRotatorsTurnAndMoveTheirObjects()
+	public void MoversAndRotatorsTurnAndMoveTheirObjects()
 	{
 		ObjectRotator rot = null; moveThis mover = null; moveThisAdvanced thrown = null; PropEffectsLookAt prop = null;
 		World(() =>
@@ -672,7 +672,7 @@ public class WorldTests : GameTest
 	}
 
 	[Fact]
-	public void O16_PropHelpersActivateOneDestroyOnTimeAndPush()
+	public void PropHelpersActivateOneDestroyOnTimeAndPush()
 	{
 		GameObject[] objs = new GameObject[3]; GameObject timed = null, crate = null, other = null; Rigidbody ball = null;
 		Build(() =>

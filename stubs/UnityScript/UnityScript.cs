@@ -1,4 +1,4 @@
-// Stand-in for the UnityScript/Boo runtime helpers the decompiled scripts call: not the real library.
+// Stand-in for the UnityScript/Boo runtime helpers the scripts call: not the real library.
 using System.Collections;
 using System.Globalization;
 using System.Reflection;
