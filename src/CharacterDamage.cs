@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using UnityScript.Lang;
 using System.Collections;
 
 [Serializable]
@@ -202,8 +201,8 @@ public class CharacterDamage : MonoBehaviour
 
     public virtual IEnumerator Detonate(DamageInfo damageInfo)
     {
-        UnityEngine.Quaternion originalRotation;
-        UnityEngine.Vector3 rotationEuler;
+        Quaternion rotation;
+        Vector3 rotationEuler;
         float distance;
         float respawnY;
         if (!isDead)
@@ -218,7 +217,7 @@ public class CharacterDamage : MonoBehaviour
             if (isEnemy) GameStatus.enemiesKilled++;
             if (isBoss) GameStatus.bossesKilled++;
             if (LevelStatus.player != null) LevelStatus.player.levelStateMachine.LevelScore(score, showScoreInfo);
-            if (Extensions.get_length(dieSound) != 0) LevelStatus.PlayAudioClip(dieSound[UnityEngine.Random.Range(0, Extensions.get_length(dieSound))], 1f, UnityEngine.Random.Range(0.9f, 1.1f), t.position, vol);
+            if (dieSound.Length != 0) LevelStatus.PlayAudioClip(dieSound[UnityEngine.Random.Range(0, dieSound.Length)], 1f, UnityEngine.Random.Range(0.9f, 1.1f), t.position, vol);
             
             // Directional non-explosion hits, or characters without a ragdoll, play the hit
             // animation first and wait deathTime before the ragdoll swap. Explosions skip straight
@@ -257,11 +256,11 @@ public class CharacterDamage : MonoBehaviour
                 // current rotation.
                 t.position = Respawn.currentRespawn.transform.position;
                 respawnY = Respawn.currentRespawn.transform.rotation.eulerAngles.y;
-                originalRotation = t.rotation;
-                rotationEuler = originalRotation.eulerAngles;
+                rotation = t.rotation;
+                rotationEuler = rotation.eulerAngles;
                 rotationEuler.y = respawnY;
-                originalRotation.eulerAngles = rotationEuler;
-                t.rotation = originalRotation;
+                rotation.eulerAngles = rotationEuler;
+                t.rotation = rotation;
                 yield return new WaitForSeconds(respawnTime);
                 if (controller != null) controller.enabled = true;
                 if (LevelStatus.player != null)
@@ -300,16 +299,16 @@ public class CharacterDamage : MonoBehaviour
     public virtual IEnumerator CheckCollisions()
     {
         Vector3 position;
-        Vector3 vector;
+        Vector3 nearPosition;
         List<Transform> gos = new List<Transform>();
         List<Transform> cos = new List<Transform>();
         if (LevelStatus.player != null) gos.Add(LevelStatus.player.playerTransform.root);
-        GameObject[] items = GameObject.FindGameObjectsWithTag("Friend");
+        GameObject[] friends = GameObject.FindGameObjectsWithTag("Friend");
         int k = 0;
-        for (int len = items.Length; k < len; k++) gos.Add(items[k].transform.root);
-        GameObject[] gameObjectArray2 = GameObject.FindGameObjectsWithTag("Enemy");
+        for (int len = friends.Length; k < len; k++) gos.Add(friends[k].transform.root);
+        GameObject[] enemies = GameObject.FindGameObjectsWithTag("Enemy");
         int j = 0;
-        for (int len2 = gameObjectArray2.Length; j < len2; j++) gos.Add(gameObjectArray2[j].transform.root);
+        for (int len2 = enemies.Length; j < len2; j++) gos.Add(enemies[j].transform.root);
         if (gos.Count == 0) yield break;
         for (int i = 0; i < gos.Count; i++)
         {
@@ -335,9 +334,9 @@ public class CharacterDamage : MonoBehaviour
             {
                 if (cos[i] != null)
                 {
-                    vector = cos[i].position;
-                    vector.y = t.position.y;
-                    if (Vector3.Distance(t.position, vector) > 1f)
+                    nearPosition = cos[i].position;
+                    nearPosition.y = t.position.y;
+                    if (Vector3.Distance(t.position, nearPosition) > 1f)
                     {
                         if (cos[i].gameObject.activeSelf) Physics.IgnoreCollision(cos[i].GetComponent<Collider>(), col, false);
                         cos.RemoveAt(i);
@@ -395,11 +394,11 @@ public class CharacterDamage : MonoBehaviour
         }
         for (int i = 0; i < dst.childCount; i++)
         {
-            Transform t = dst.GetChild(i);
+            Transform dstChild = dst.GetChild(i);
             // Bones are matched by child name one level at a time. Ragdoll children with no
             // same-named source child keep their prefab pose.
-            Transform srcTransform = src.Find(t.name);
-            if (srcTransform != null) CopyTransformsRecurse(srcTransform, t);
+            Transform srcChild = src.Find(dstChild.name);
+            if (srcChild != null) CopyTransformsRecurse(srcChild, dstChild);
         }
     }
 
