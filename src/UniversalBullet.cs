@@ -141,14 +141,9 @@ thisCollider.isTrigger = true;
 }
 if (thisEmitters.Length != 0)
 {
-ParticleSystem[] array = thisEmitters;
-int num = 0;
-int length = array.Length;
-ParticleSystem particleSystem;
-for (; num < length; num++)
+foreach (ParticleSystem emitter in thisEmitters)
 {
-particleSystem = array[num];
-particleSystem.Play(true);
+emitter.Play(true);
 }
 }
 newPos = thisTransform.position;
@@ -193,47 +188,46 @@ BulletUpdate();
 }
 public virtual void BulletUpdate()
 {
-bool flag = true;
 // A bullet stuck in BeforeKill (non-trigger, hasHit set) keeps being pushed forward by safeForce.
 if (hasHit && thisRigidbody != null && !thisCollider.isTrigger && safeForce > 0)
 {
 thisRigidbody.AddRelativeForce(Vector3.forward * safeForce);
 }
-Vector3 vector = Vector3.zero;
-float num = 0;
+Vector3 step = Vector3.zero;
+float stepLength = 0;
 if (thisRigidbody == null)
 {
 newPos = newPos + velocity * Time.deltaTime;
-vector = newPos - oldPos;
-num = vector.magnitude;
+step = newPos - oldPos;
+stepLength = step.magnitude;
 }
 // Kinematic bullets cast whenever they moved at all; rigidbody ones only beyond the extent
 // threshold.
-if (((!(thisRigidbody != null)) ? (num > 0) : ((oldPos - thisRigidbody.position).sqrMagnitude > sqrMinimumExtent)))
+if (((!(thisRigidbody != null)) ? (stepLength > 0) : ((oldPos - thisRigidbody.position).sqrMagnitude > sqrMinimumExtent)))
 {
 if (thisRigidbody != null)
 {
-vector = thisRigidbody.position - oldPos;
-num = vector.magnitude;
+step = thisRigidbody.position - oldPos;
+stepLength = step.magnitude;
 }
 RaycastHit raycastHit = new RaycastHit();
-if (Physics.Raycast(oldPos, vector, out raycastHit, num, bulletLayerMask.value))
+if (Physics.Raycast(oldPos, step, out raycastHit, stepLength, bulletLayerMask.value))
 {
-Quaternion quaternion = Quaternion.FromToRotation(Vector3.up, raycastHit.normal);
+Quaternion surfaceRotation = Quaternion.FromToRotation(Vector3.up, raycastHit.normal);
 // Explosions are spawned half a unit off the surface along its normal.
-Vector3 vector2 = raycastHit.point + raycastHit.normal * 0.5f;
+Vector3 explosionPos = raycastHit.point + raycastHit.normal * 0.5f;
 if (raycastHit.transform.tag == "Glass" || raycastHit.transform.tag == "Water")
 {
 if (raycastHit.transform.tag == "Glass")
 {
 if (bulletGlassImpact.Length != 0)
 {
-Spawner.Spawn(bulletGlassImpact[UnityEngine.Random.Range(0, bulletGlassImpact.Length)], raycastHit.point, quaternion);
+Spawner.Spawn(bulletGlassImpact[UnityEngine.Random.Range(0, bulletGlassImpact.Length)], raycastHit.point, surfaceRotation);
 }
 if (bulletGlassHole.Length != 0)
 {
-GameObject gameObject = Spawner.Spawn(bulletGlassHole[UnityEngine.Random.Range(0, bulletGlassHole.Length)], raycastHit.point, quaternion);
-gameObject.transform.parent = raycastHit.transform;
+GameObject hole = Spawner.Spawn(bulletGlassHole[UnityEngine.Random.Range(0, bulletGlassHole.Length)], raycastHit.point, surfaceRotation);
+hole.transform.parent = raycastHit.transform;
 }
 if (bulletGlassSound.Length != 0)
 {
@@ -244,7 +238,7 @@ else
 {
 if (bulletWaterImpact.Length != 0)
 {
-Spawner.Spawn(bulletWaterImpact[UnityEngine.Random.Range(0, bulletWaterImpact.Length)], raycastHit.point, quaternion);
+Spawner.Spawn(bulletWaterImpact[UnityEngine.Random.Range(0, bulletWaterImpact.Length)], raycastHit.point, surfaceRotation);
 }
 if (bulletWaterSound.Length != 0)
 {
@@ -259,11 +253,11 @@ if (thisRigidbody != null)
 {
 // Moves the bullet just past the surface so the next sweep starts beyond this pane and cannot hit
 // it again.
-thisRigidbody.position = raycastHit.point + vector / num * partialExtent;
+thisRigidbody.position = raycastHit.point + step / stepLength * partialExtent;
 }
 else
 {
-newPos = raycastHit.point + vector / num * 0.1f;
+newPos = raycastHit.point + step / stepLength * 0.1f;
 }
 glassCounter++;
 }
@@ -271,7 +265,7 @@ else
 {
 if (thisRigidbody != null)
 {
-thisRigidbody.position = raycastHit.point - vector / num * partialExtent;
+thisRigidbody.position = raycastHit.point - step / stepLength * partialExtent;
 }
 else
 {
@@ -281,14 +275,14 @@ if (!hasHit && explosion != null)
 {
 // A rigidbody explosive hitting within safeDistance of the shooter does not explode at once; it
 // turns physical and waits in BeforeKill.
-if (thisRigidbody != null && fromWhom != null && !(safeDistance <= 0) && !(Vector3.Distance(fromWhom.position, vector2) >= safeDistance))
+if (thisRigidbody != null && fromWhom != null && !(safeDistance <= 0) && !(Vector3.Distance(fromWhom.position, explosionPos) >= safeDistance))
 {
 hasHit = true;
 StartCoroutine(BeforeKill());
 }
 else
 {
-exp = Spawner.Spawn(explosion, vector2, quaternion);
+exp = Spawner.Spawn(explosion, explosionPos, surfaceRotation);
 exp.SendMessage("FromWhom", fromWhom, SendMessageOptions.DontRequireReceiver);
 }
 }
@@ -299,7 +293,7 @@ else
 {
 if (thisRigidbody != null)
 {
-thisRigidbody.position = raycastHit.point - vector / num * partialExtent;
+thisRigidbody.position = raycastHit.point - step / stepLength * partialExtent;
 }
 else
 {
@@ -309,14 +303,14 @@ if (!hasHit)
 {
 if (explosion != null)
 {
-if (thisRigidbody != null && fromWhom != null && !(safeDistance <= 0) && !(Vector3.Distance(fromWhom.position, vector2) >= safeDistance))
+if (thisRigidbody != null && fromWhom != null && !(safeDistance <= 0) && !(Vector3.Distance(fromWhom.position, explosionPos) >= safeDistance))
 {
 hasHit = true;
 StartCoroutine(BeforeKill());
 }
 else
 {
-exp = Spawner.Spawn(explosion, vector2, quaternion);
+exp = Spawner.Spawn(explosion, explosionPos, surfaceRotation);
 exp.SendMessage("FromWhom", fromWhom, SendMessageOptions.DontRequireReceiver);
 }
 }
@@ -324,12 +318,12 @@ if (raycastHit.transform.tag == "Thing")
 {
 if (bulletThingImpact.Length != 0)
 {
-Spawner.Spawn(bulletThingImpact[UnityEngine.Random.Range(0, bulletThingImpact.Length)], raycastHit.point, quaternion);
+Spawner.Spawn(bulletThingImpact[UnityEngine.Random.Range(0, bulletThingImpact.Length)], raycastHit.point, surfaceRotation);
 }
 if (bulletThingHole.Length != 0)
 {
-GameObject gameObject2 = Spawner.Spawn(bulletThingHole[UnityEngine.Random.Range(0, bulletThingHole.Length)], raycastHit.point, quaternion);
-gameObject2.transform.parent = raycastHit.transform;
+GameObject hole = Spawner.Spawn(bulletThingHole[UnityEngine.Random.Range(0, bulletThingHole.Length)], raycastHit.point, surfaceRotation);
+hole.transform.parent = raycastHit.transform;
 }
 if (bulletThingSound.Length != 0)
 {
@@ -340,12 +334,12 @@ if (raycastHit.transform.tag == "Dirt")
 {
 if (bulletDirtImpact.Length != 0)
 {
-Spawner.Spawn(bulletDirtImpact[UnityEngine.Random.Range(0, bulletDirtImpact.Length)], raycastHit.point, quaternion);
+Spawner.Spawn(bulletDirtImpact[UnityEngine.Random.Range(0, bulletDirtImpact.Length)], raycastHit.point, surfaceRotation);
 }
 if (bulletDirtHole.Length != 0)
 {
-GameObject gameObject3 = Spawner.Spawn(bulletDirtHole[UnityEngine.Random.Range(0, bulletDirtHole.Length)], raycastHit.point, quaternion);
-gameObject3.transform.parent = raycastHit.transform;
+GameObject hole = Spawner.Spawn(bulletDirtHole[UnityEngine.Random.Range(0, bulletDirtHole.Length)], raycastHit.point, surfaceRotation);
+hole.transform.parent = raycastHit.transform;
 }
 if (bulletDirtSound.Length != 0)
 {
@@ -356,12 +350,12 @@ if (raycastHit.transform.tag == "Concrete")
 {
 if (bulletConcreteImpact.Length != 0)
 {
-Spawner.Spawn(bulletConcreteImpact[UnityEngine.Random.Range(0, bulletConcreteImpact.Length)], raycastHit.point, quaternion);
+Spawner.Spawn(bulletConcreteImpact[UnityEngine.Random.Range(0, bulletConcreteImpact.Length)], raycastHit.point, surfaceRotation);
 }
 if (bulletConcreteHole.Length != 0)
 {
-GameObject gameObject4 = Spawner.Spawn(bulletConcreteHole[UnityEngine.Random.Range(0, bulletConcreteHole.Length)], raycastHit.point, quaternion);
-gameObject4.transform.parent = raycastHit.transform;
+GameObject hole = Spawner.Spawn(bulletConcreteHole[UnityEngine.Random.Range(0, bulletConcreteHole.Length)], raycastHit.point, surfaceRotation);
+hole.transform.parent = raycastHit.transform;
 }
 if (bulletConcreteSound.Length != 0)
 {
@@ -372,12 +366,12 @@ if (raycastHit.transform.tag == "Metal")
 {
 if (bulletMetalImpact.Length != 0)
 {
-Spawner.Spawn(bulletMetalImpact[UnityEngine.Random.Range(0, bulletMetalImpact.Length)], raycastHit.point, quaternion);
+Spawner.Spawn(bulletMetalImpact[UnityEngine.Random.Range(0, bulletMetalImpact.Length)], raycastHit.point, surfaceRotation);
 }
 if (bulletMetalHole.Length != 0)
 {
-GameObject gameObject5 = Spawner.Spawn(bulletMetalHole[UnityEngine.Random.Range(0, bulletMetalHole.Length)], raycastHit.point, quaternion);
-gameObject5.transform.parent = raycastHit.transform;
+GameObject hole = Spawner.Spawn(bulletMetalHole[UnityEngine.Random.Range(0, bulletMetalHole.Length)], raycastHit.point, surfaceRotation);
+hole.transform.parent = raycastHit.transform;
 }
 if (bulletMetalSound.Length != 0)
 {
@@ -386,7 +380,7 @@ LevelStatus.PlayAudioClip(bulletMetalSound[UnityEngine.Random.Range(0, bulletMet
 // At most four ricochets: only on Metal, when the angle to the surface's inward normal exceeds 45
 // degrees, and with a 50% roll. Each halves damage; rigidbody bullets also keep only 10..30% of
 // their speed.
-if (ricochets && ricoshetCounter <= 3 && !(Vector3.Angle((!(thisRigidbody != null)) ? vector : thisRigidbody.velocity, -raycastHit.normal) <= 45) && !(UnityEngine.Random.value >= 0.5f))
+if (ricochets && ricoshetCounter <= 3 && !(Vector3.Angle((!(thisRigidbody != null)) ? step : thisRigidbody.velocity, -raycastHit.normal) <= 45) && !(UnityEngine.Random.value >= 0.5f))
 {
 if (thisRigidbody != null)
 {
@@ -411,12 +405,12 @@ if (raycastHit.transform.tag == "Wood")
 {
 if (bulletWoodImpact.Length != 0)
 {
-Spawner.Spawn(bulletWoodImpact[UnityEngine.Random.Range(0, bulletWoodImpact.Length)], raycastHit.point, quaternion);
+Spawner.Spawn(bulletWoodImpact[UnityEngine.Random.Range(0, bulletWoodImpact.Length)], raycastHit.point, surfaceRotation);
 }
 if (bulletWoodHole.Length != 0)
 {
-GameObject gameObject6 = Spawner.Spawn(bulletWoodHole[UnityEngine.Random.Range(0, bulletWoodHole.Length)], raycastHit.point, quaternion);
-gameObject6.transform.parent = raycastHit.transform;
+GameObject hole = Spawner.Spawn(bulletWoodHole[UnityEngine.Random.Range(0, bulletWoodHole.Length)], raycastHit.point, surfaceRotation);
+hole.transform.parent = raycastHit.transform;
 }
 if (bulletWoodSound.Length != 0)
 {
@@ -427,16 +421,15 @@ if (raycastHit.transform.tag == "Flesh" || raycastHit.transform.tag == "Player" 
 {
 // Flesh effects face along the normal with their forward axis, unlike the up-axis rotation used
 // for other surfaces.
-Quaternion quaternion2 = Quaternion.FromToRotation(Vector3.forward, raycastHit.normal);
+Quaternion fleshRotation = Quaternion.FromToRotation(Vector3.forward, raycastHit.normal);
 if (bulletFleshImpact.Length != 0)
 {
-Spawner.Spawn(bulletFleshImpact[UnityEngine.Random.Range(0, bulletFleshImpact.Length)], raycastHit.point, quaternion2);
+Spawner.Spawn(bulletFleshImpact[UnityEngine.Random.Range(0, bulletFleshImpact.Length)], raycastHit.point, fleshRotation);
 }
-// flag is always true here, so splats spawn only while projectorsAllowed is true; the counter
-// tracks how many were made.
-if (bulletFleshSplat.Length != 0 && GameStatus.projectorsAllowed == flag)
+// Splats spawn only while projectorsAllowed is true; the counter tracks how many were made.
+if (bulletFleshSplat.Length != 0 && GameStatus.projectorsAllowed)
 {
-Spawner.Spawn(bulletFleshSplat[UnityEngine.Random.Range(0, bulletFleshSplat.Length)], raycastHit.point, quaternion2);
+Spawner.Spawn(bulletFleshSplat[UnityEngine.Random.Range(0, bulletFleshSplat.Length)], raycastHit.point, fleshRotation);
 GameStatus.projectors++;
 }
 if (bulletFleshSound.Length != 0)
@@ -450,8 +443,8 @@ LevelStatus.PlayAudioClip(bulletFleshSound[UnityEngine.Random.Range(0, bulletFle
 // only for a stuck rigidbody moving faster than 20.
 if (applyForceAndDamage || (hasHit && thisRigidbody != null && !(thisRigidbody.velocity.magnitude <= 20)))
 {
-raycastHit.transform.SendMessageUpwards("ApplyDamage", new DamageInfo(damage, vector, DamageType.Bullet, false, fromWhom), SendMessageOptions.DontRequireReceiver);
-if ((bool)raycastHit.rigidbody)
+raycastHit.transform.SendMessageUpwards("ApplyDamage", new DamageInfo(damage, step, DamageType.Bullet, false, fromWhom), SendMessageOptions.DontRequireReceiver);
+if (raycastHit.rigidbody)
 {
 raycastHit.rigidbody.AddForce(thisTransform.forward * impactForce, ForceMode.Impulse);
 }
@@ -482,14 +475,9 @@ public virtual void StopEmit()
 {
 if (thisEmitters.Length != 0)
 {
-ParticleSystem[] array = thisEmitters;
-int num = 0;
-int length = array.Length;
-ParticleSystem particleSystem;
-for (; num < length; num++)
+foreach (ParticleSystem emitter in thisEmitters)
 {
-particleSystem = array[num];
-particleSystem.Stop(true, ParticleSystemStopBehavior.StopEmitting);
+emitter.Stop(true, ParticleSystemStopBehavior.StopEmitting);
 }
 }
 }
