@@ -96,35 +96,35 @@ if (!useRaycast)
 {
 return;
 }
-bool flag;
+bool attacking;
 if (player != null)
 {
 // Sweeps only while the owner is attacking; oldPos is not refreshed otherwise, so the first sweep
 // after an attack starts can span a long stale path.
-flag = player.tpsAnim.shoot;
+attacking = player.tpsAnim.shoot;
 }
 else
 {
-flag = animalAI != null;
-if (flag)
+attacking = animalAI != null;
+if (attacking)
 {
-flag = (continuous) ? animalAI.attack : animalAI.strike;
+attacking = (continuous) ? animalAI.attack : animalAI.strike;
 }
 }
-if (flag)
+if (attacking)
 {
 Vector3 center = col.bounds.center;
-Vector3 vector = Vector3.zero;
-float num = 0;
+Vector3 move = Vector3.zero;
+float moveLength = 0;
 RaycastHit raycastHit;
 // Casts only once the centre has moved farther than minimumExtent since the last sweep, which is
 // when a trigger could be skipped.
 if (!((oldPos - center).sqrMagnitude <= sqrMinimumExtent))
 {
-vector = center - oldPos;
-num = vector.magnitude;
+move = center - oldPos;
+moveLength = move.magnitude;
 raycastHit = new RaycastHit();
-if (Physics.Raycast(oldPos, vector, out raycastHit, num, damageLayers.value))
+if (Physics.Raycast(oldPos, move, out raycastHit, moveLength, damageLayers.value))
 {
 if (!(Time.time <= strikeTimer))
 {
@@ -164,34 +164,34 @@ if (!(rb.velocity.magnitude >= minSpeed))
 return;
 }
 }
-int num;
-Vector3 vector;
+int layerBit;
+Vector3 direction;
 // Never hits anything under the same root as the wielder.
 if (col.transform.root != transform.root)
 {
 if (isCharacter)
 {
-bool flag;
+bool attacking;
 if (player != null)
 {
-flag = player.tpsAnim.shoot;
+attacking = player.tpsAnim.shoot;
 }
 else
 {
-flag = animalAI != null;
-if (flag)
+attacking = animalAI != null;
+if (attacking)
 {
-flag = (continuous) ? animalAI.attack : animalAI.strike;
+attacking = (continuous) ? animalAI.attack : animalAI.strike;
 }
 }
-if (!flag)
+if (!attacking)
 {
 return;
 }
 }
 // Builds the layer bit; the & 31 keeps the shift in the 0..31 range a LayerMask covers.
-num = 1 << (col.gameObject.layer & 31);
-if ((num & damageLayers.value) != 0)
+layerBit = 1 << (col.gameObject.layer & 31);
+if ((layerBit & damageLayers.value) != 0)
 {
 if (animalAI != null)
 {
@@ -200,18 +200,18 @@ animalAI.strike = false;
 }
 // Cooldown is jittered to 0.75..1.25 of strikeInterval, e.g. 1 s gives 0.75 to 1.25 s.
 strikeTimer = Time.time + UnityEngine.Random.Range(0.75f, 1.25f) * strikeInterval;
-vector = transform.forward;
+direction = transform.forward;
 // Infection is chosen when the random roll is at or below infectionProbability; 0 effectively
 // never infects, 1 always does.
-col.transform.SendMessageUpwards("ApplyDamage", new DamageInfo(damage, vector, ((UnityEngine.Random.value > infectionProbability) ? DamageType.Strike : DamageType.InfectedStrike), false, fromWhom), SendMessageOptions.DontRequireReceiver);
+col.transform.SendMessageUpwards("ApplyDamage", new DamageInfo(damage, direction, ((UnityEngine.Random.value > infectionProbability) ? DamageType.Strike : DamageType.InfectedStrike), false, fromWhom), SendMessageOptions.DontRequireReceiver);
 if (au && sounds.Length != 0)
 {
 au.clip = sounds[UnityEngine.Random.Range(0, sounds.Length)];
 au.Play();
 }
-if ((bool)col.attachedRigidbody)
+if (col.attachedRigidbody)
 {
-col.attachedRigidbody.AddForce(vector * force, ForceMode.Impulse);
+col.attachedRigidbody.AddForce(direction * force, ForceMode.Impulse);
 }
 }
 }
