@@ -3,8 +3,6 @@ using System.Collections;
 using Lean;
 using System;
 using System.Collections.Generic;
-using UnityScript.Lang;
-using Boo.Lang;
 using System.Linq;
 
 [System.Serializable]
@@ -338,16 +336,16 @@ public class Pickup : MonoBehaviour
 				if( tooManyWeapons ){
 					if( player.weapons[player.currentWeapon].weapon == null && player.weapons[player.currentWeapon].droppableWeapon == null ){
 
-						// The loop runs downward, so cArr ends up at the lowest owned slot from 1
+						// The loop runs downward, so dropSlot ends up at the lowest owned slot from 1
 						// upward. If no slot is owned, it keeps the last index. Slot 0 is never
 						// dropped here.
-						int cArr = player.weapons.Length - 1;
+						int dropSlot = player.weapons.Length - 1;
 
 						for( int i = player.weapons.Length - 1; i >= 1; i-- )
 							if( player.weapons[i].hasWeapon )
-								cArr = i;
+								dropSlot = i;
 
-						player.Drop(cArr, false );
+						player.Drop(dropSlot, false );
 					}else
 						player.Drop(player.currentWeapon, false);
 				}
@@ -474,8 +472,8 @@ public class Pickup : MonoBehaviour
 			// Pickups placed on an added level are also checked against this session's unsaved
 			// saveStates list.
 			if( placedOnAddLevel && LevelStatus.gameStatus.saveStates.Count > 0 ){
-				foreach( string ss in LevelStatus.gameStatus.saveStates )
-					if( ss == objectName )
+				foreach( string savedState in LevelStatus.gameStatus.saveStates )
+					if( savedState == objectName )
 						Spawner.Destroy(gameObject);
 				}
 

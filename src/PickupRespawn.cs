@@ -1,7 +1,5 @@
 using UnityEngine;
 using Lean;
-using UnityScript.Lang;
-using Boo.Lang;
 using System;
 
 [System.Serializable]
@@ -20,8 +18,8 @@ public class PickupRespawn : MonoBehaviour
 	public Transform[] respawnPoints;
 	public float respawnDelay;
 	private Transform t;
-	private GameObject p;
-	private GameObject arr;
+	private GameObject prefab;
+	private GameObject spawned;
 	private float pickedUpTime;
 	private bool wasOutside;
 
@@ -49,7 +47,7 @@ public class PickupRespawn : MonoBehaviour
 		// The respawn point and prefab are chosen once per Start and reused for every respawn
 		// after that.
 		t = respawnPoints.Length == 0 ? transform : respawnPoints[UnityEngine.Random.Range(0, respawnPoints.Length)];
-		p =  enemyPrefab[UnityEngine.Random.Range(0, enemyPrefab.Length)];
+		prefab =  enemyPrefab[UnityEngine.Random.Range(0, enemyPrefab.Length)];
 		RunAgain();
 
 	}
@@ -70,9 +68,9 @@ public class PickupRespawn : MonoBehaviour
 		
 		if( wasOutside ){
 			
-			float distToNpc = Vector3.Distance(t.position , LevelStatus.player.playerTransform.position);
+			float distToPlayer = Vector3.Distance(t.position , LevelStatus.player.playerTransform.position);
 			
-			if( distToNpc < spawnRange && ( aiZone == 0 || aiZone == LevelStatus.aiZone )){
+			if( distToPlayer < spawnRange && ( aiZone == 0 || aiZone == LevelStatus.aiZone )){
 				
 				// A respawn needs the previous item gone, the player within range and in the right
 				// zone, and respawnDelay seconds since pick-up.
@@ -82,22 +80,22 @@ public class PickupRespawn : MonoBehaviour
 			}
 		}
 		
-		if( arr != null ){
+		if( spawned != null ){
 			
-			float distToNpc = Vector3.Distance(arr.transform.position , LevelStatus.currCamera.position);
+			float distToCamera = Vector3.Distance(spawned.transform.position , LevelStatus.currCamera.position);
 			
-			if( arr.activeSelf && ( distToNpc > spawnRange || aiZone != 0 && aiZone != LevelStatus.aiZone )){
+			if( spawned.activeSelf && ( distToCamera > spawnRange || aiZone != 0 && aiZone != LevelStatus.aiZone )){
 
 				// With low memory the spawned item is destroyed and may respawn later. Otherwise
 				// it is only hidden, and it is shown again when the camera is back in range.
 				if( GameStatus.lowMemory ){
 					wasOutside = true;
-					Spawner.Destroy( arr );
+					Spawner.Destroy( spawned );
 				}else
-					arr.SetActive(false);
+					spawned.SetActive(false);
 
-			}else if( !arr.activeSelf && distToNpc < spawnRange && ( aiZone == 0 || aiZone == LevelStatus.aiZone) )
-				arr.SetActive(true);
+			}else if( !spawned.activeSelf && distToCamera < spawnRange && ( aiZone == 0 || aiZone == LevelStatus.aiZone) )
+				spawned.SetActive(true);
 				
 		}else if( !wasOutside ){
 			
@@ -111,7 +109,7 @@ public class PickupRespawn : MonoBehaviour
 
 	public virtual void Respawn (){
 		
-		arr = Spawner.Spawn(p , t.position , t.rotation );
+		spawned = Spawner.Spawn(prefab , t.position , t.rotation );
 		
 		if( respawnEffect != null )
 			Spawner.Spawn (respawnEffect, t.position, t.rotation);
@@ -133,8 +131,8 @@ public class PickupRespawn : MonoBehaviour
 		CancelInvoke();
 		wasOutside = true;
 		
-		if( arr != null )
-			Spawner.Destroy( arr );
+		if( spawned != null )
+			Spawner.Destroy( spawned );
 		
 	}
 	
@@ -157,14 +155,14 @@ public class PickupRespawn : MonoBehaviour
 
 	public virtual void OnDrawGizmosSelected (){
 		if( respawnPoints.Length != 0 )
-			foreach( Transform t in respawnPoints ){
-				if( t != null ){
+			foreach( Transform point in respawnPoints ){
+				if( point != null ){
 		        Gizmos.color = new Color( 0,1,1 );
-				Gizmos.DrawWireSphere( t.position , spawnRange );
+				Gizmos.DrawWireSphere( point.position , spawnRange );
 				Gizmos.color = Color.yellow;
-				Gizmos.DrawRay( t.position, Vector3.up * 2 );
+				Gizmos.DrawRay( point.position, Vector3.up * 2 );
 				Gizmos.color = Color.blue;
-				Gizmos.DrawRay( t.position , t.forward );
+				Gizmos.DrawRay( point.position , point.forward );
 		        }
 		    }else {
 		    	Gizmos.color = new Color( 0,1,1 );
