@@ -40,8 +40,7 @@ public class Droppable : MonoBehaviour
             //Getting starting position and spawning target
             Vector3 position = transform.TransformPoint(Vector3.up * initialOffsetY) + randDir * 0.5f;
             
-            DroppableMover dropped = null;
-            dropped = Spawner.Spawn(dropPrefab[Random.Range(0, dropPrefab.Length)].gameObject, position, Quaternion.identity).GetComponent<DroppableMover>();
+            DroppableMover dropped = Spawner.Spawn(dropPrefab[Random.Range(0, dropPrefab.Length)].gameObject, position, Quaternion.identity).GetComponent<DroppableMover>();
             // The throw strength is between 0.2 and 1.2 times the unit direction.
             dropped.Bounce(randDir * (Random.value + 0.2f));
         }

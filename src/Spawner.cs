@@ -3,7 +3,7 @@ using UnityEngine;
 // Spawn/destroy facade. The copy keeps the source's name: save keys and HostagesHuntersZombies compare names.
 public static class Spawner {
 	public static GameObject Spawn(GameObject prefab, Vector3 position, Quaternion rotation) {
-		GameObject copy = (GameObject)UnityEngine.Object.Instantiate(prefab, position, rotation);
+		GameObject copy = UnityEngine.Object.Instantiate(prefab, position, rotation);
 		copy.name = prefab.name;
 		return copy;
 	}
