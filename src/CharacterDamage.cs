@@ -84,10 +84,8 @@ public class CharacterDamage : MonoBehaviour
         }
         if (controller != null)
         {
-            int i = 0;
-            AudioSource[] items = aus;
             // Pitch is reset on every child audio source when the character is re-enabled.
-            for (int len = items.Length; i < len; i++) items[i].pitch = 1f;
+            foreach (AudioSource source in aus) source.pitch = 1f;
         }
     }
 
@@ -300,49 +298,45 @@ public class CharacterDamage : MonoBehaviour
     {
         Vector3 position;
         Vector3 nearPosition;
-        List<Transform> gos = new List<Transform>();
-        List<Transform> cos = new List<Transform>();
-        if (LevelStatus.player != null) gos.Add(LevelStatus.player.playerTransform.root);
-        GameObject[] friends = GameObject.FindGameObjectsWithTag("Friend");
-        int k = 0;
-        for (int len = friends.Length; k < len; k++) gos.Add(friends[k].transform.root);
-        GameObject[] enemies = GameObject.FindGameObjectsWithTag("Enemy");
-        int j = 0;
-        for (int len2 = enemies.Length; j < len2; j++) gos.Add(enemies[j].transform.root);
-        if (gos.Count == 0) yield break;
-        for (int i = 0; i < gos.Count; i++)
+        List<Transform> roots = new List<Transform>();
+        List<Transform> nearRoots = new List<Transform>();
+        if (LevelStatus.player != null) roots.Add(LevelStatus.player.playerTransform.root);
+        foreach (GameObject friend in GameObject.FindGameObjectsWithTag("Friend")) roots.Add(friend.transform.root);
+        foreach (GameObject enemy in GameObject.FindGameObjectsWithTag("Enemy")) roots.Add(enemy.transform.root);
+        if (roots.Count == 0) yield break;
+        for (int i = 0; i < roots.Count; i++)
         {
             // Nearby roots, including the player, friends and enemies within 1 unit on the
             // horizontal plane, ignore collision with this character until they move away.
-            if (gos[i] != t && gos[i].GetComponent<Collider>() != null)
+            if (roots[i] != t && roots[i].GetComponent<Collider>() != null)
             {
-                position = gos[i].position;
+                position = roots[i].position;
                 position.y = t.position.y;
                 if (Vector3.Distance(t.position, position) <= 1f)
                 {
-                    Physics.IgnoreCollision(gos[i].GetComponent<Collider>(), col, true);
-                    cos.Add(gos[i]);
+                    Physics.IgnoreCollision(roots[i].GetComponent<Collider>(), col, true);
+                    nearRoots.Add(roots[i]);
                 }
             }
         }
-        if (cos.Count == 0) yield break;
-        while (cos.Count > 0)
+        if (nearRoots.Count == 0) yield break;
+        while (nearRoots.Count > 0)
         {
             // RemoveAt inside the forward loop skips the following entry. That entry is handled on
             // the next pass, 0.3 s later.
-            for (int i = 0; i < cos.Count; i++)
+            for (int i = 0; i < nearRoots.Count; i++)
             {
-                if (cos[i] != null)
+                if (nearRoots[i] != null)
                 {
-                    nearPosition = cos[i].position;
+                    nearPosition = nearRoots[i].position;
                     nearPosition.y = t.position.y;
                     if (Vector3.Distance(t.position, nearPosition) > 1f)
                     {
-                        if (cos[i].gameObject.activeSelf) Physics.IgnoreCollision(cos[i].GetComponent<Collider>(), col, false);
-                        cos.RemoveAt(i);
+                        if (nearRoots[i].gameObject.activeSelf) Physics.IgnoreCollision(nearRoots[i].GetComponent<Collider>(), col, false);
+                        nearRoots.RemoveAt(i);
                     }
                 }
-                else cos.RemoveAt(i);
+                else nearRoots.RemoveAt(i);
             }
             yield return new WaitForSeconds(0.3f);
         }
@@ -353,11 +347,9 @@ public class CharacterDamage : MonoBehaviour
         // The behaviour list is captured only when hiding, so unhiding re-enables exactly the set
         // that was disabled. Calling HideCharacter(false) before any hide leaves coms null.
         if (hide == true) coms = GetComponents<Behaviour>();
-        int k = 0;
-        Behaviour[] items = coms;
         // This component stays enabled so the running Detonate coroutine and Update keep working
         // while the character is hidden.
-        for (int len = items.Length; k < len; k++) if (items[k] != this) items[k].enabled = !hide;
+        foreach (Behaviour behaviour in coms) if (behaviour != this) behaviour.enabled = !hide;
         for (int i = 0; i < t.childCount; i++) t.GetChild(i).gameObject.SetActive(!hide);
     }
 
