@@ -155,7 +155,7 @@ Strike(coll);
 }
 }
 }
-public virtual void Strike( Collider col )
+public virtual void Strike( Collider other )
 {
 if (considerSpeed && rb != null)
 {
@@ -167,7 +167,7 @@ return;
 int layerBit;
 Vector3 direction;
 // Never hits anything under the same root as the wielder.
-if (col.transform.root != transform.root)
+if (other.transform.root != transform.root)
 {
 if (isCharacter)
 {
@@ -190,7 +190,7 @@ return;
 }
 }
 // Builds the layer bit; the & 31 keeps the shift in the 0..31 range a LayerMask covers.
-layerBit = 1 << (col.gameObject.layer & 31);
+layerBit = 1 << (other.gameObject.layer & 31);
 if ((layerBit & damageLayers.value) != 0)
 {
 if (animalAI != null)
@@ -203,15 +203,15 @@ strikeTimer = Time.time + UnityEngine.Random.Range(0.75f, 1.25f) * strikeInterva
 direction = transform.forward;
 // Infection is chosen when the random roll is at or below infectionProbability; 0 effectively
 // never infects, 1 always does.
-col.transform.SendMessageUpwards("ApplyDamage", new DamageInfo(damage, direction, ((UnityEngine.Random.value > infectionProbability) ? DamageType.Strike : DamageType.InfectedStrike), false, fromWhom), SendMessageOptions.DontRequireReceiver);
+other.transform.SendMessageUpwards("ApplyDamage", new DamageInfo(damage, direction, ((UnityEngine.Random.value > infectionProbability) ? DamageType.Strike : DamageType.InfectedStrike), false, fromWhom), SendMessageOptions.DontRequireReceiver);
 if (au && sounds.Length != 0)
 {
 au.clip = sounds[UnityEngine.Random.Range(0, sounds.Length)];
 au.Play();
 }
-if (col.attachedRigidbody)
+if (other.attachedRigidbody)
 {
-col.attachedRigidbody.AddForce(direction * force, ForceMode.Impulse);
+other.attachedRigidbody.AddForce(direction * force, ForceMode.Impulse);
 }
 }
 }
