@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using UnityScript.Lang;
 using System.Collections;
 
 [Serializable]
@@ -85,10 +84,8 @@ public class CharacterDamage : MonoBehaviour
         }
         if (controller != null)
         {
-            int i = 0;
-            AudioSource[] items = aus;
             // Pitch is reset on every child audio source when the character is re-enabled.
-            for (int len = items.Length; i < len; i++) items[i].pitch = 1f;
+            foreach (AudioSource source in aus) source.pitch = 1f;
         }
     }
 
@@ -202,8 +199,8 @@ public class CharacterDamage : MonoBehaviour
 
     public virtual IEnumerator Detonate(DamageInfo damageInfo)
     {
-        UnityEngine.Quaternion originalRotation;
-        UnityEngine.Vector3 rotationEuler;
+        Quaternion rotation;
+        Vector3 rotationEuler;
         float distance;
         float respawnY;
         if (!isDead)
@@ -218,7 +215,7 @@ public class CharacterDamage : MonoBehaviour
             if (isEnemy) GameStatus.enemiesKilled++;
             if (isBoss) GameStatus.bossesKilled++;
             if (LevelStatus.player != null) LevelStatus.player.levelStateMachine.LevelScore(score, showScoreInfo);
-            if (Extensions.get_length(dieSound) != 0) LevelStatus.PlayAudioClip(dieSound[UnityEngine.Random.Range(0, Extensions.get_length(dieSound))], 1f, UnityEngine.Random.Range(0.9f, 1.1f), t.position, vol);
+            if (dieSound.Length != 0) LevelStatus.PlayAudioClip(dieSound[UnityEngine.Random.Range(0, dieSound.Length)], 1f, UnityEngine.Random.Range(0.9f, 1.1f), t.position, vol);
             
             // Directional non-explosion hits, or characters without a ragdoll, play the hit
             // animation first and wait deathTime before the ragdoll swap. Explosions skip straight
@@ -257,11 +254,11 @@ public class CharacterDamage : MonoBehaviour
                 // current rotation.
                 t.position = Respawn.currentRespawn.transform.position;
                 respawnY = Respawn.currentRespawn.transform.rotation.eulerAngles.y;
-                originalRotation = t.rotation;
-                rotationEuler = originalRotation.eulerAngles;
+                rotation = t.rotation;
+                rotationEuler = rotation.eulerAngles;
                 rotationEuler.y = respawnY;
-                originalRotation.eulerAngles = rotationEuler;
-                t.rotation = originalRotation;
+                rotation.eulerAngles = rotationEuler;
+                t.rotation = rotation;
                 yield return new WaitForSeconds(respawnTime);
                 if (controller != null) controller.enabled = true;
                 if (LevelStatus.player != null)
@@ -300,50 +297,46 @@ public class CharacterDamage : MonoBehaviour
     public virtual IEnumerator CheckCollisions()
     {
         Vector3 position;
-        Vector3 vector;
-        List<Transform> gos = new List<Transform>();
-        List<Transform> cos = new List<Transform>();
-        if (LevelStatus.player != null) gos.Add(LevelStatus.player.playerTransform.root);
-        GameObject[] items = GameObject.FindGameObjectsWithTag("Friend");
-        int k = 0;
-        for (int len = items.Length; k < len; k++) gos.Add(items[k].transform.root);
-        GameObject[] gameObjectArray2 = GameObject.FindGameObjectsWithTag("Enemy");
-        int j = 0;
-        for (int len2 = gameObjectArray2.Length; j < len2; j++) gos.Add(gameObjectArray2[j].transform.root);
-        if (gos.Count == 0) yield break;
-        for (int i = 0; i < gos.Count; i++)
+        Vector3 nearPosition;
+        List<Transform> roots = new List<Transform>();
+        List<Transform> nearRoots = new List<Transform>();
+        if (LevelStatus.player != null) roots.Add(LevelStatus.player.playerTransform.root);
+        foreach (GameObject friend in GameObject.FindGameObjectsWithTag("Friend")) roots.Add(friend.transform.root);
+        foreach (GameObject enemy in GameObject.FindGameObjectsWithTag("Enemy")) roots.Add(enemy.transform.root);
+        if (roots.Count == 0) yield break;
+        for (int i = 0; i < roots.Count; i++)
         {
             // Nearby roots, including the player, friends and enemies within 1 unit on the
             // horizontal plane, ignore collision with this character until they move away.
-            if (gos[i] != t && gos[i].GetComponent<Collider>() != null)
+            if (roots[i] != t && roots[i].GetComponent<Collider>() != null)
             {
-                position = gos[i].position;
+                position = roots[i].position;
                 position.y = t.position.y;
                 if (Vector3.Distance(t.position, position) <= 1f)
                 {
-                    Physics.IgnoreCollision(gos[i].GetComponent<Collider>(), col, true);
-                    cos.Add(gos[i]);
+                    Physics.IgnoreCollision(roots[i].GetComponent<Collider>(), col, true);
+                    nearRoots.Add(roots[i]);
                 }
             }
         }
-        if (cos.Count == 0) yield break;
-        while (cos.Count > 0)
+        if (nearRoots.Count == 0) yield break;
+        while (nearRoots.Count > 0)
         {
             // RemoveAt inside the forward loop skips the following entry. That entry is handled on
             // the next pass, 0.3 s later.
-            for (int i = 0; i < cos.Count; i++)
+            for (int i = 0; i < nearRoots.Count; i++)
             {
-                if (cos[i] != null)
+                if (nearRoots[i] != null)
                 {
-                    vector = cos[i].position;
-                    vector.y = t.position.y;
-                    if (Vector3.Distance(t.position, vector) > 1f)
+                    nearPosition = nearRoots[i].position;
+                    nearPosition.y = t.position.y;
+                    if (Vector3.Distance(t.position, nearPosition) > 1f)
                     {
-                        if (cos[i].gameObject.activeSelf) Physics.IgnoreCollision(cos[i].GetComponent<Collider>(), col, false);
-                        cos.RemoveAt(i);
+                        if (nearRoots[i].gameObject.activeSelf) Physics.IgnoreCollision(nearRoots[i].GetComponent<Collider>(), col, false);
+                        nearRoots.RemoveAt(i);
                     }
                 }
-                else cos.RemoveAt(i);
+                else nearRoots.RemoveAt(i);
             }
             yield return new WaitForSeconds(0.3f);
         }
@@ -354,11 +347,9 @@ public class CharacterDamage : MonoBehaviour
         // The behaviour list is captured only when hiding, so unhiding re-enables exactly the set
         // that was disabled. Calling HideCharacter(false) before any hide leaves coms null.
         if (hide == true) coms = GetComponents<Behaviour>();
-        int k = 0;
-        Behaviour[] items = coms;
         // This component stays enabled so the running Detonate coroutine and Update keep working
         // while the character is hidden.
-        for (int len = items.Length; k < len; k++) if (items[k] != this) items[k].enabled = !hide;
+        foreach (Behaviour behaviour in coms) if (behaviour != this) behaviour.enabled = !hide;
         for (int i = 0; i < t.childCount; i++) t.GetChild(i).gameObject.SetActive(!hide);
     }
 
@@ -395,11 +386,11 @@ public class CharacterDamage : MonoBehaviour
         }
         for (int i = 0; i < dst.childCount; i++)
         {
-            Transform t = dst.GetChild(i);
+            Transform dstChild = dst.GetChild(i);
             // Bones are matched by child name one level at a time. Ragdoll children with no
             // same-named source child keep their prefab pose.
-            Transform srcTransform = src.Find(t.name);
-            if (srcTransform != null) CopyTransformsRecurse(srcTransform, t);
+            Transform srcChild = src.Find(dstChild.name);
+            if (srcChild != null) CopyTransformsRecurse(srcChild, dstChild);
         }
     }
 
