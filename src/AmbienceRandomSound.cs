@@ -2,9 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine.SceneManagement;
-using Boo.Lang.Runtime;
-using UnityScript.Lang;
-using Boo.Lang;
 using UnityEngine;
 using UnityEngine.Rendering;
 using UnityEngine.Events;
@@ -36,13 +33,13 @@ public class AmbienceRandomSound : UnityEngine.MonoBehaviour
 	{
 		// The default array holds one unassigned slot, which needs a clip before anything can
 		// play.
-		this.clips = (AudioClip[])new AudioClip[1];
+		this.clips = new AudioClip[1];
 		this.timeTo = 1f;
 	}
 
 	public virtual void Awake()
 	{
-		this.au = ((Component)this).GetComponent<AudioSource>();
+		this.au = this.GetComponent<AudioSource>();
 		this.au.loop = false;
 		this.au.playOnAwake = false;
 		if (this.muteBackMusic)
@@ -52,7 +49,7 @@ public class AmbienceRandomSound : UnityEngine.MonoBehaviour
 	public virtual void OnEnable()
 	{
 		this.au.pitch = 1f;
-		((MonoBehaviour)this).StartCoroutine(this.PlayAudio());
+		this.StartCoroutine(this.PlayAudio());
 	}
 
 	// A clip cut short by a disable or destroy must not leave the background music paused.
@@ -67,19 +64,19 @@ public class AmbienceRandomSound : UnityEngine.MonoBehaviour
 		yield return new WaitForSeconds(this.fromStartDelay);
 		while (true)
 		{
-			bool flag;
+			bool inTimeWindow;
 			// The bounds are exclusive. When timeFrom >= timeTo the window wraps past midnight, so
 			// 0.8 to 0.2 plays only at night.
 			if (!(this.timeFrom >= this.timeTo))
 			{
-				flag = (LevelStatus.skySystem.time > this.timeFrom && LevelStatus.skySystem.time < this.timeTo);
+				inTimeWindow = (LevelStatus.skySystem.time > this.timeFrom && LevelStatus.skySystem.time < this.timeTo);
 			}
 			else
 			{
-				flag = (LevelStatus.skySystem.time > this.timeFrom || LevelStatus.skySystem.time < this.timeTo);
+				inTimeWindow = (LevelStatus.skySystem.time > this.timeFrom || LevelStatus.skySystem.time < this.timeTo);
 			}
 			// Outside the window the check repeats every frame.
-			if (!flag)
+			if (!inTimeWindow)
 			{
 				yield return null;
 				continue;
@@ -89,7 +86,7 @@ public class AmbienceRandomSound : UnityEngine.MonoBehaviour
 			if (this.backMusic != null)
 				this.backMusic.pause = true;
 			// The pick is uniform, so the same clip can repeat.
-			this.au.clip = this.clips[RuntimeServices.NormalizeArrayIndex(this.clips, UnityEngine.Random.Range(0, this.clips.Length))];
+			this.au.clip = this.clips[UnityEngine.Random.Range(0, this.clips.Length)];
 			this.au.Play();
 			if (this.backMusic != null)
 			{
