@@ -1,8 +1,5 @@
 using System;
 using UnityEngine.SceneManagement;
-using Boo.Lang.Runtime;
-using UnityScript.Lang;
-using Boo.Lang;
 using UnityEngine;
 using UnityEngine.Rendering;
 using UnityEngine.Events;
@@ -67,8 +64,8 @@ public class BackgroundMusic : UnityEngine.MonoBehaviour
 	{
 		if (this.fightMusicSource == null && this.backMusicSource == null)
 		{
-			UnityEngine.Debug.Log((object)"No AudioSource was assigned for BackgroundMusic script!");
-			((Behaviour)this).enabled = false;
+			UnityEngine.Debug.Log("No AudioSource was assigned for BackgroundMusic script!");
+			this.enabled = false;
 		}
 		else
 		{
@@ -82,7 +79,7 @@ public class BackgroundMusic : UnityEngine.MonoBehaviour
 				this.fightMusicSource.bypassReverbZones = true;
 				this.fightMusicSource.loop = true;
 				if (this.fightMusic.Length != 0)
-					this.fightMusicSource.clip = this.fightMusic[RuntimeServices.NormalizeArrayIndex(this.fightMusic, UnityEngine.Random.Range(0, this.fightMusic.Length))];
+					this.fightMusicSource.clip = this.fightMusic[UnityEngine.Random.Range(0, this.fightMusic.Length)];
 				this.fightMusicSource.playOnAwake = false;
 			}
 			if (this.backMusicSource != null)
@@ -93,7 +90,7 @@ public class BackgroundMusic : UnityEngine.MonoBehaviour
 				this.backMusicSource.bypassReverbZones = true;
 				this.backMusicSource.loop = true;
 				if (this.backMusic.Length != 0)
-					this.backMusicSource.clip = this.backMusic[RuntimeServices.NormalizeArrayIndex(this.backMusic, UnityEngine.Random.Range(0, this.backMusic.Length))];
+					this.backMusicSource.clip = this.backMusic[UnityEngine.Random.Range(0, this.backMusic.Length)];
 				this.backMusicSource.playOnAwake = false;
 			}
 		}
@@ -122,13 +119,11 @@ public class BackgroundMusic : UnityEngine.MonoBehaviour
 			{
 				// Volumes chase targets set in the previous frame; mixTime is SmoothDamp's
 				// approximate time to reach them.
-				float volume = Mathf.SmoothDamp(this.fightMusicSource.volume, this.currFightVolume, ref this.fVelocity, this.mixTime);
-				this.fightMusicSource.volume = volume;
+				this.fightMusicSource.volume = Mathf.SmoothDamp(this.fightMusicSource.volume, this.currFightVolume, ref this.fVelocity, this.mixTime);
 			}
 			if (this.backMusicSource != null)
 			{
-				float volume2 = Mathf.SmoothDamp(this.backMusicSource.volume, this.currBackVolume, ref this.bVelocity, this.mixTime);
-				this.backMusicSource.volume = volume2;
+				this.backMusicSource.volume = Mathf.SmoothDamp(this.backMusicSource.volume, this.currBackVolume, ref this.bVelocity, this.mixTime);
 			}
 			if (LevelStatus.fight)
 			{
@@ -144,7 +139,7 @@ public class BackgroundMusic : UnityEngine.MonoBehaviour
 						// per calm-to-fight switch. The calm branch picks once per switch the
 						// other way, including the first calm frame.
 						if (this.changed)
-							this.fightMusicSource.clip = (this.alternateFightMusic.Length != 0 && LevelStatus.player != null && LevelStatus.player == LevelStatus.player.levelStateMachine.alternatePlayer) ? this.alternateFightMusic[RuntimeServices.NormalizeArrayIndex(this.alternateFightMusic, UnityEngine.Random.Range(0, this.alternateFightMusic.Length))] : this.fightMusic[RuntimeServices.NormalizeArrayIndex(this.fightMusic, UnityEngine.Random.Range(0, this.fightMusic.Length))];
+							this.fightMusicSource.clip = (this.alternateFightMusic.Length != 0 && LevelStatus.player != null && LevelStatus.player == LevelStatus.player.levelStateMachine.alternatePlayer) ? this.alternateFightMusic[UnityEngine.Random.Range(0, this.alternateFightMusic.Length)] : this.fightMusic[UnityEngine.Random.Range(0, this.fightMusic.Length)];
 						if (!this.fightMusicSource.isPlaying)
 							this.fightMusicSource.Play();
 					}
@@ -163,7 +158,7 @@ public class BackgroundMusic : UnityEngine.MonoBehaviour
 					if (this.backMusic.Length != 0 && this.backMusicSource != null)
 					{
 						if (!this.changed)
-							this.backMusicSource.clip = (this.alternateBackMusic.Length != 0 && LevelStatus.player != null && LevelStatus.player == LevelStatus.player.levelStateMachine.alternatePlayer) ? this.alternateBackMusic[RuntimeServices.NormalizeArrayIndex(this.alternateBackMusic, UnityEngine.Random.Range(0, this.alternateBackMusic.Length))] : this.backMusic[RuntimeServices.NormalizeArrayIndex(this.backMusic, UnityEngine.Random.Range(0, this.backMusic.Length))];
+							this.backMusicSource.clip = (this.alternateBackMusic.Length != 0 && LevelStatus.player != null && LevelStatus.player == LevelStatus.player.levelStateMachine.alternatePlayer) ? this.alternateBackMusic[UnityEngine.Random.Range(0, this.alternateBackMusic.Length)] : this.backMusic[UnityEngine.Random.Range(0, this.backMusic.Length)];
 						if (!this.backMusicSource.isPlaying)
 							this.backMusicSource.Play();
 					}
@@ -180,8 +175,8 @@ public class BackgroundMusic : UnityEngine.MonoBehaviour
 	public virtual void ResetMusic()
 	{
 		if (this.fightMusic.Length != 0 && this.fightMusicSource != null)
-			this.fightMusicSource.clip = (this.alternateFightMusic.Length != 0 && LevelStatus.player != null && LevelStatus.player == LevelStatus.player.levelStateMachine.alternatePlayer) ? this.alternateFightMusic[RuntimeServices.NormalizeArrayIndex(this.alternateFightMusic, UnityEngine.Random.Range(0, this.alternateFightMusic.Length))] : this.fightMusic[RuntimeServices.NormalizeArrayIndex(this.fightMusic, UnityEngine.Random.Range(0, this.fightMusic.Length))];
+			this.fightMusicSource.clip = (this.alternateFightMusic.Length != 0 && LevelStatus.player != null && LevelStatus.player == LevelStatus.player.levelStateMachine.alternatePlayer) ? this.alternateFightMusic[UnityEngine.Random.Range(0, this.alternateFightMusic.Length)] : this.fightMusic[UnityEngine.Random.Range(0, this.fightMusic.Length)];
 		if (this.backMusic.Length != 0 && this.backMusicSource != null)
-			this.backMusicSource.clip = (this.alternateBackMusic.Length != 0 && LevelStatus.player != null && LevelStatus.player == LevelStatus.player.levelStateMachine.alternatePlayer) ? this.alternateBackMusic[RuntimeServices.NormalizeArrayIndex(this.alternateBackMusic, UnityEngine.Random.Range(0, this.alternateBackMusic.Length))] : this.backMusic[RuntimeServices.NormalizeArrayIndex(this.backMusic, UnityEngine.Random.Range(0, this.backMusic.Length))];
+			this.backMusicSource.clip = (this.alternateBackMusic.Length != 0 && LevelStatus.player != null && LevelStatus.player == LevelStatus.player.levelStateMachine.alternatePlayer) ? this.alternateBackMusic[UnityEngine.Random.Range(0, this.alternateBackMusic.Length)] : this.backMusic[UnityEngine.Random.Range(0, this.backMusic.Length)];
 	}
 }
