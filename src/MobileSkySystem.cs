@@ -1,8 +1,5 @@
 using System;
 using UnityEngine.SceneManagement;
-using Boo.Lang.Runtime;
-using UnityScript.Lang;
-using Boo.Lang;
 using UnityEngine;
 using UnityEngine.Rendering;
 using UnityEngine.Events;
@@ -144,14 +141,14 @@ public class MobileSkySystem : UnityEngine.MonoBehaviour
 		this.soundsScript = (DayNightSounds)UnityEngine.Object.FindObjectOfType(typeof(DayNightSounds));
 		if (this.setRandomTimeOnStart)
 			this.time = (float)UnityEngine.Random.Range(this.randomTimeMin, this.randomTimeMax);
-		this.sr = ((Component)this.clearSkyMesh).GetComponent<Renderer>();
-		this.cr = ((Component)this.cloudsMesh).GetComponent<Renderer>();
-		this.sunLight = ((Component)this.sunDirectLight).GetComponent<Light>();
-		this.moonLight = ((Component)this.moonDirectLight).GetComponent<Light>();
+		this.sr = this.clearSkyMesh.GetComponent<Renderer>();
+		this.cr = this.cloudsMesh.GetComponent<Renderer>();
+		this.sunLight = this.sunDirectLight.GetComponent<Light>();
+		this.moonLight = this.moonDirectLight.GetComponent<Light>();
 		this.initialSkyColor = this.sr.material.GetColor("_Color");
 		// clouds must hold at least one texture; with an empty array, index 0 fails.
-		this.cr.material.SetTexture("_MainTex", (Texture)this.clouds[RuntimeServices.NormalizeArrayIndex(this.clouds, UnityEngine.Random.Range(0, this.clouds.Length))]);
-		((Component)this).transform.localScale = ((Component)this).transform.localScale * this.scaleFactor;
+		this.cr.material.SetTexture("_MainTex", this.clouds[UnityEngine.Random.Range(0, this.clouds.Length)]);
+		this.transform.localScale = this.transform.localScale * this.scaleFactor;
 		this.sunDirectLight.position = this.clearSkyMesh.position;
 		this.moonDirectLight.position = this.clearSkyMesh.position;
 		this.SetTime(this.time);
@@ -182,10 +179,10 @@ public class MobileSkySystem : UnityEngine.MonoBehaviour
 		// time 0..1 maps to one full 360-degree turn about local X, added to the start angles.
 		this.sunDirectLight.localEulerAngles = new Vector3(this.sunStartAngles.x + this.time * 360, this.sunStartAngles.y, this.sunStartAngles.z);
 		this.moonDirectLight.localEulerAngles = new Vector3(this.moonStartAngles.x + this.time * 360, this.moonStartAngles.y, this.moonStartAngles.z);
-		((Component)this.cloudsMesh).transform.Rotate((float)0, this.cloudsSpeed * UnityEngine.Time.deltaTime, (float)0);
+		this.cloudsMesh.transform.Rotate((float)0, this.cloudsSpeed * UnityEngine.Time.deltaTime, (float)0);
 		// Gradient textures are read left to right across the day at mid-height; GetPixelBilinear
 		// needs them readable.
-		Color pixelBilinear = this.sunColorGradient.GetPixelBilinear(this.time, 0.5f);
+		Color sunColor = this.sunColorGradient.GetPixelBilinear(this.time, 0.5f);
 		// Caves replace the gradients with fixed colours, and ambientMult does not apply to them.
 		// Without enableLights, noSunAmbientLight is used.
 		this.currentAmbientLight = ((!this.caves) ? ((!GameStatus.enableLights) ? this.noSunAmbientLight.GetPixelBilinear(this.time, 0.5f) : this.customAmbientLight.GetPixelBilinear(this.time, 0.5f)) * this.ambientMult : this.cavesAmbientColor);
@@ -194,26 +191,26 @@ public class MobileSkySystem : UnityEngine.MonoBehaviour
 		// Below water, fog becomes ambient tinted by uColor; currentFogColor is still kept
 		// current.
 		RenderSettings.fogColor = ((LevelStatus.underwaterScript != null && LevelStatus.underwaterScript.belowWater) ? (this.currentAmbientLight * LevelStatus.underwaterScript.uColor) : this.currentFogColor);
-		Color pixelBilinear2 = this.customCloudsTint.GetPixelBilinear(this.time, 0.5f);
-		Color color = pixelBilinear2 * this.cloudsMult;
+		Color cloudsGradient = this.customCloudsTint.GetPixelBilinear(this.time, 0.5f);
+		Color cloudsTint = cloudsGradient * this.cloudsMult;
 		// The gradient's own alpha is kept, so cloudsMult scales only brightness.
-		color.a = pixelBilinear2.a;
-		this.cr.material.SetColor("_TintColor", color);
-		Color color2 = this.initialSkyColor * this.currentAmbientLight * this.clearSkyMult;
-		color2.a = 1f;
-		this.sr.material.SetColor("_Color", color2);
+		cloudsTint.a = cloudsGradient.a;
+		this.cr.material.SetColor("_TintColor", cloudsTint);
+		Color skyColor = this.initialSkyColor * this.currentAmbientLight * this.clearSkyMult;
+		skyColor.a = 1f;
+		this.sr.material.SetColor("_Color", skyColor);
 		// Clouds swap at most once per day, and only once tint alpha is at or below
 		// changeCloudsMinAlpha, so the swap happens while they are invisible.
-		if (this.cloud < this.day && !(color.a > this.changeCloudsMinAlpha))
+		if (this.cloud < this.day && !(cloudsTint.a > this.changeCloudsMinAlpha))
 		{
-			this.cr.material.SetTexture("_MainTex", (Texture)this.clouds[RuntimeServices.NormalizeArrayIndex(this.clouds, UnityEngine.Random.Range(0, this.clouds.Length))]);
+			this.cr.material.SetTexture("_MainTex", this.clouds[UnityEngine.Random.Range(0, this.clouds.Length)]);
 			this.cloud = this.day;
 		}
 		// Each light is lit only while its billboard is above the sky centre. The moon is also off
 		// while the player's flashlight is on, unless the quality level is above 3.
-		this.sunLight.color = pixelBilinear;
-		((Behaviour)this.sunLight).enabled = (!this.caves && GameStatus.enableLights && this.sunBillboard.position.y > this.clearSkyMesh.position.y);
-		((Behaviour)this.moonLight).enabled = (!this.caves && GameStatus.enableLights && (LevelStatus.player == null || !LevelStatus.player.flashlight || UnityEngine.QualitySettings.GetQualityLevel() > 3) && this.moonBillboard.position.y > this.clearSkyMesh.position.y);
+		this.sunLight.color = sunColor;
+		this.sunLight.enabled = (!this.caves && GameStatus.enableLights && this.sunBillboard.position.y > this.clearSkyMesh.position.y);
+		this.moonLight.enabled = (!this.caves && GameStatus.enableLights && (LevelStatus.player == null || !LevelStatus.player.flashlight || UnityEngine.QualitySettings.GetQualityLevel() > 3) && this.moonBillboard.position.y > this.clearSkyMesh.position.y);
 		if (this.affectTerrain && UnityEngine.Terrain.activeTerrain)
 			UnityEngine.Terrain.activeTerrain.terrainData.wavingGrassTint = this.currentAmbientLight;
 		if (this.nightLightsRoot != null)
@@ -226,7 +223,7 @@ public class MobileSkySystem : UnityEngine.MonoBehaviour
 		if (!(newTime >= this.time))
 		{
 			this.day++;
-			this.cr.material.SetTexture("_MainTex", (Texture)this.clouds[RuntimeServices.NormalizeArrayIndex(this.clouds, UnityEngine.Random.Range(0, this.clouds.Length))]);
+			this.cr.material.SetTexture("_MainTex", this.clouds[UnityEngine.Random.Range(0, this.clouds.Length)]);
 			this.cloud = this.day;
 		}
 		this.time = newTime;
@@ -239,8 +236,8 @@ public class MobileSkySystem : UnityEngine.MonoBehaviour
 		}
 		if (this.soundsScript != null)
 			this.soundsScript.SetupSounds();
-		BaseSeige[] array = UnityEngine.Object.FindObjectsOfType(typeof(BaseSeige)) as BaseSeige[];
-		foreach (BaseSeige baseSeige in array)
+		BaseSeige[] sieges = UnityEngine.Object.FindObjectsOfType(typeof(BaseSeige)) as BaseSeige[];
+		foreach (BaseSeige baseSeige in sieges)
 		{
 			baseSeige.time = -1f;
 			baseSeige.SetTime();
@@ -253,11 +250,11 @@ public class MobileSkySystem : UnityEngine.MonoBehaviour
 		if (!(anyTime >= (float)0))
 			anyTime = this.time;
 		// Day fraction to seconds: 0.75 gives 64800 s, which formats as "18:00" or "18:00:00".
-		float num = anyTime * 86400;
-		float num2 = Mathf.Floor(num / (float)3600);
-		float num3 = Mathf.Floor(num % (float)3600 / (float)60);
-		float num4 = Mathf.Floor(num % (float)3600 % (float)60);
-		return ((num2 >= (float)10) ? num2.ToString() + ":" : "0" + num2.ToString() + ":") + ((num3 >= (float)10) ? num3.ToString() : "0" + num3.ToString()) + ((!showSeconds) ? string.Empty : ":" + ((num4 >= (float)10) ? num4.ToString() : "0" + num4.ToString()));
+		float totalSeconds = anyTime * 86400;
+		float hours = Mathf.Floor(totalSeconds / (float)3600);
+		float minutes = Mathf.Floor(totalSeconds % (float)3600 / (float)60);
+		float seconds = Mathf.Floor(totalSeconds % (float)3600 % (float)60);
+		return ((hours >= (float)10) ? hours.ToString() + ":" : "0" + hours.ToString() + ":") + ((minutes >= (float)10) ? minutes.ToString() : "0" + minutes.ToString()) + ((!showSeconds) ? string.Empty : ":" + ((seconds >= (float)10) ? seconds.ToString() : "0" + seconds.ToString()));
 	}
 
 	/// <summary>
