@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityScript.Lang;
 
 [System.Serializable]
 [AddComponentMenu("Shooter Engine/Misc/Change LOD Distance")]
@@ -19,8 +18,8 @@ public class ChangeLODDistance : MonoBehaviour
 	public virtual void Awake()
 	{
 		// Includes inactive children, so disabled LOD objects also get the new distance.
-		lods = ((Component)this).gameObject.GetComponentsInChildren<LevelOfDetail>(true);
-		trees = ((Component)this).gameObject.GetComponentsInChildren<RandomTree>(true);
+		lods = this.gameObject.GetComponentsInChildren<LevelOfDetail>(true);
+		trees = this.gameObject.GetComponentsInChildren<RandomTree>(true);
 		ChangeLOD();
 	}
 
@@ -31,23 +30,23 @@ public class ChangeLODDistance : MonoBehaviour
 	{
 		LevelOfDetail levelOfDetail;
 		RandomTree randomTree;
-		int num = 0;
+		int lodIndex = 0;
 		LevelOfDetail[] levelOfDetails = lods;
-		int length = ((System.Array)levelOfDetails).Length;
-		while (num < length)
+		int lodCount = levelOfDetails.Length;
+		while (lodIndex < lodCount)
 		{
-			levelOfDetail = levelOfDetails[num];
+			levelOfDetail = levelOfDetails[lodIndex];
 			levelOfDetail.activeDistance = newDistance;
-			num++;
+			lodIndex++;
 		}
-		int num1 = 0;
+		int treeIndex = 0;
 		RandomTree[] randomTrees = trees;
-		int length1 = ((System.Array)randomTrees).Length;
-		while (num1 < length1)
+		int treeCount = randomTrees.Length;
+		while (treeIndex < treeCount)
 		{
-			randomTree = randomTrees[num1];
+			randomTree = randomTrees[treeIndex];
 			randomTree.activeDistance = newDistance;
-			num1++;
+			treeIndex++;
 		}
 	}
 
