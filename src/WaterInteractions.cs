@@ -3,7 +3,6 @@
 // Not optimized for buoyancy and controlled realistic swimming for the moment.
 
 using System;
-using Boo.Lang.Runtime;
 using UnityEngine;
 
 /// <summary>
@@ -163,7 +162,7 @@ public class WaterInteractions : MonoBehaviour {
 		if (Time.deltaTime == 0 || Time.timeScale == 0) return;
 		if (!tr.gameObject.activeSelf) return;
 		
-		float prop = 0;
+		float speed = 0;
 		
 		if (controller != null){ // for character
 			// Waterline values are recomputed only when controller height changes, such as when
@@ -176,7 +175,7 @@ public class WaterInteractions : MonoBehaviour {
 			raycastPos = tr.position + new Vector3( 0, characterOffset, 0);
 			Debug.DrawRay(raycastPos, -Vector3.up * characterHeight, Color.red);
 			
-			prop = controller.velocity.magnitude;
+			speed = controller.velocity.magnitude;
 			
 			grounded = cm.grounded;
 			if (player != null)  jumped = Input.GetButtonDown("Jump") || (player.fpsAnim != null ? player.fpsAnim.fpsJumping.doJump : player.tpsAnim.tpsJumping.doJump);
@@ -187,16 +186,16 @@ public class WaterInteractions : MonoBehaviour {
 			Debug.DrawRay(raycastPos, -Vector3.up * characterHeight, Color.red);
 			
 			if (col.attachedRigidbody != null){
-				prop = col.attachedRigidbody.velocity.magnitude;
-				grounded = prop < jumpImpactSpeed;
+				speed = col.attachedRigidbody.velocity.magnitude;
+				grounded = speed < jumpImpactSpeed;
 				jumped = !grounded;
 			} else {
 				lastPositon = currentPosition;
-				// Without a rigidbody, speed is the normalized horizontal step, so prop is 1 when
+				// Without a rigidbody, speed is the normalized horizontal step, so speed is 1 when
 				// moving and 0 when still.
 				currentPosition = new Vector3(tr.position.x, 0, tr.position.z);
 				Vector3 dir = (currentPosition - lastPositon).normalized;
-				prop = dir.magnitude;
+				speed = dir.magnitude;
 			}
 		}
 		
@@ -284,7 +283,7 @@ public class WaterInteractions : MonoBehaviour {
 					ChangeStandingState(false);
 				}
 				else if (grounded){
-					if (!(prop <= 0.2f)){
+					if (!(speed <= 0.2f)){
 						movementContainer.position = hitBelow.point;
 						// Particles are raised 0.01 above the hit point, presumably to keep them
 						// from sitting inside the surface.
@@ -364,12 +363,12 @@ public class WaterInteractions : MonoBehaviour {
 		}
 	}
 	
-	public void  EmitJumpParticles ( bool  b  ,  Vector3  hitBelow  ){
+	public void  EmitJumpParticles ( bool  impact  ,  Vector3  splashPoint  ){
 		// Small lift keeps the splash just above the surface point.
-		hitBelow.y += 0.01f;
-		GameObject splash = Spawner.Spawn(jumpParticle, hitBelow, Quaternion.identity);
+		splashPoint.y += 0.01f;
+		GameObject splash = Spawner.Spawn(jumpParticle, splashPoint, Quaternion.identity);
 		if (splash.GetComponent<AudioSource>() != null) 
-			if (b)  splash.GetComponent<AudioSource>().PlayOneShot(waterImpactSound, 0.5f * splash.GetComponent<AudioSource>().volume);
+			if (impact)  splash.GetComponent<AudioSource>().PlayOneShot(waterImpactSound, 0.5f * splash.GetComponent<AudioSource>().volume);
 			else splash.GetComponent<AudioSource>().PlayOneShot(waterJumpingSound, 1 * splash.GetComponent<AudioSource>().volume);
 		
 		ParticleSystem emitter = null;
@@ -386,22 +385,22 @@ public class WaterInteractions : MonoBehaviour {
 		tod.timeOut = 2;
 	}
 	
-	public void  ChangeMovementState ( bool  b  ){
+	public void  ChangeMovementState ( bool  emit  ){
 		// Calls repeat each frame, so emitters are only restarted or stopped on an actual state
 		// change.
-		if (b == emitMovement) return;
-		emitMovement = b;
+		if (emit == emitMovement) return;
+		emitMovement = emit;
 		for (int i = 0; i < movementEmitters.Length; i ++){
-			if (b) movementEmitters[i].Play(false);
+			if (emit) movementEmitters[i].Play(false);
 			else movementEmitters[i].Stop(false, ParticleSystemStopBehavior.StopEmitting);
 		}
 	}
 	
-	public void  ChangeStandingState ( bool  b  ){
-		if (b == emitStand) return;
-		emitStand = b;
+	public void  ChangeStandingState ( bool  emit  ){
+		if (emit == emitStand) return;
+		emitStand = emit;
 		for (int i = 0; i < standingEmitters.Length; i ++){
-			if (b) standingEmitters[i].Play(false);
+			if (emit) standingEmitters[i].Play(false);
 			else standingEmitters[i].Stop(false, ParticleSystemStopBehavior.StopEmitting);
 		}
 	}
@@ -411,13 +410,13 @@ public class WaterInteractions : MonoBehaviour {
 	}
 	
 	public void  OnDisable (){
-		if (Equals(movementEmitters, null) && Equals(standingEmitters, null)) return;
+		if (movementEmitters == null && standingEmitters == null) return;
 		{for (int i = 0; i < movementEmitters.Length; i ++) if (movementEmitters[i] != null) movementEmitters[i].Stop(false, ParticleSystemStopBehavior.StopEmitting);};
 		{for (int i = 0; i < standingEmitters.Length; i ++) if (standingEmitters[i] != null) standingEmitters[i].Stop(false, ParticleSystemStopBehavior.StopEmitting);};
 	}
 	
 	public void  OnDestroy (){
-		if (Equals(movementEmitters, null) && Equals(standingEmitters, null)) return;
+		if (movementEmitters == null && standingEmitters == null) return;
 		{for (int i = 0; i < movementEmitters.Length; i ++) if (movementEmitters[i] != null) movementEmitters[i].Stop(false, ParticleSystemStopBehavior.StopEmitting);};
 		{for (int i = 0; i < standingEmitters.Length; i ++) if (standingEmitters[i] != null) standingEmitters[i].Stop(false, ParticleSystemStopBehavior.StopEmitting);};
 		
