@@ -58,9 +58,9 @@ public class BloodPool : MonoBehaviour {
 	private bool moved;
 	
 	/// <summary>
-	/// The b velocity.
+	/// The size velocity.
 	/// </summary>
-	private float bVelocity;
+	private float sizeVelocity;
 	
 	/// <summary>
 	/// Update this instance.
@@ -78,7 +78,7 @@ public class BloodPool : MonoBehaviour {
 				if(!used)
 					StartCoroutine(Drop());
 				else if(projector!=null && !moved)
-					projector.orthographicSize=Mathf.SmoothDamp(projector.orthographicSize,finalSize,ref bVelocity,bleedingTime);
+					projector.orthographicSize=Mathf.SmoothDamp(projector.orthographicSize,finalSize,ref sizeVelocity,bleedingTime);
 				
 				return;
 			}

@@ -27,7 +27,7 @@ public class WaterLevel : MonoBehaviour {
 	     private bool busy;
 	
 	     private float currWaterLevel;
-	     private float bVelocity;
+	     private float levelVelocity;
 
 	public void  Start (){
 		// The surface height at start is the resting level the water returns to.
@@ -48,7 +48,7 @@ public class WaterLevel : MonoBehaviour {
 		if (triggered){
 			// Rising uses upTime below speedWaterLevel and the shorter speedTime above it; falling
 			// uses downTime.
-			float y = Mathf.SmoothDamp(waterSurfToMove.position.y, reached ? currWaterLevel : maxWaterLevel, ref bVelocity, reached ? downTime : waterSurfToMove.position.y >= speedWaterLevel ? speedTime : upTime);
+			float y = Mathf.SmoothDamp(waterSurfToMove.position.y, reached ? currWaterLevel : maxWaterLevel, ref levelVelocity, reached ? downTime : waterSurfToMove.position.y >= speedWaterLevel ? speedTime : upTime);
 			waterSurfToMove.position = new Vector3(waterSurfToMove.position.x, y, waterSurfToMove.position.z);
 			underwaterSurf.position = waterSurfToMove.position;
 			
@@ -56,7 +56,7 @@ public class WaterLevel : MonoBehaviour {
 			
 			if (!reached && LevelStatus.gameStatus.levels[GameStatus.currLevelIndex].quests[GameStatus.currQuestIndex].questState == QuestState.Done){
 				// Zeroing velocity stops leftover upward motion from delaying the descent.
-				bVelocity = 0;
+				levelVelocity = 0;
 				reached = true;
 			}
 			else if (reached){
