@@ -140,7 +140,7 @@ public class MobileSkySystem : UnityEngine.MonoBehaviour
 		LevelStatus.skySystem = this;
 		this.soundsScript = (DayNightSounds)UnityEngine.Object.FindObjectOfType(typeof(DayNightSounds));
 		if (this.setRandomTimeOnStart)
-			this.time = (float)UnityEngine.Random.Range(this.randomTimeMin, this.randomTimeMax);
+			this.time = UnityEngine.Random.Range(this.randomTimeMin, this.randomTimeMax);
 		this.sr = this.clearSkyMesh.GetComponent<Renderer>();
 		this.cr = this.cloudsMesh.GetComponent<Renderer>();
 		this.sunLight = this.sunDirectLight.GetComponent<Light>();
