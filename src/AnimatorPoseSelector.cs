@@ -16,7 +16,7 @@ public class AnimatorPoseSelector : MonoBehaviour
 
     public virtual void Start()
     {
-        avatar = ((Component)this).GetComponent<Animator>();
+        avatar = GetComponent<Animator>();
         SetPose((int)poseOnStart);
     }
 
@@ -25,7 +25,7 @@ public class AnimatorPoseSelector : MonoBehaviour
     /// </summary>
     public virtual void SetPose(int pose)
     {
-        if ((UnityEngine.Object)avatar != (UnityEngine.Object)null)
+        if (avatar != null)
         {
             avatar.SetInteger("pose", pose);
         }
