@@ -1,7 +1,5 @@
 using System;
 using UnityEngine;
-using UnityScript;
-using UnityScript.Lang;
 
 [Serializable]
 [AddComponentMenu("Shooter Engine/ScenarioScripts/Base Seige")]
@@ -61,7 +59,7 @@ public class BaseSeige : MonoBehaviour
 
     public virtual void Awake()
     {
-        t = ((Component)this).transform;
+        t = transform;
         currMaxEnemies = LevelStatus.maxEnemies;
     }
 
@@ -75,34 +73,33 @@ public class BaseSeige : MonoBehaviour
         activated = false;
         entered = true;
         // A random first delay spreads the checks of several sieges across frames.
-        float num = UnityEngine.Random.Range(0, updateInterval);
-        InvokeRepeating("CheckLOD", num, updateInterval);
+        float firstDelay = UnityEngine.Random.Range(0, updateInterval);
+        InvokeRepeating("CheckLOD", firstDelay, updateInterval);
     }
 
     public virtual void CheckLOD()
     {
-        float single = Vector3.Distance(t.position, LevelStatus.currCamera.position);
-        activated = single < activeDistance;
-        BaseSeige baseSeige = this;
+        float cameraDistance = Vector3.Distance(t.position, LevelStatus.currCamera.position);
+        activated = cameraDistance < activeDistance;
         // otherActive is true only when a different siege is registered and it is both in range
         // and busy.
-        bool flag = (UnityEngine.Object)LevelStatus.baseSeige != (UnityEngine.Object)null;
-        if (flag)
+        bool otherSiegeActive = LevelStatus.baseSeige != null;
+        if (otherSiegeActive)
         {
-            flag = (UnityEngine.Object)LevelStatus.baseSeige != (UnityEngine.Object)this;
+            otherSiegeActive = LevelStatus.baseSeige != this;
         }
 
-        if (flag)
+        if (otherSiegeActive)
         {
-            flag = LevelStatus.baseSeige.activated;
+            otherSiegeActive = LevelStatus.baseSeige.activated;
         }
 
-        if (flag)
+        if (otherSiegeActive)
         {
-            flag = LevelStatus.baseSeige.busy;
+            otherSiegeActive = LevelStatus.baseSeige.busy;
         }
 
-        baseSeige.otherActive = flag;
+        otherActive = otherSiegeActive;
         if (activated && !busy)
         {
             // A new window is picked on first use or on re-entering range.
@@ -111,19 +108,19 @@ public class BaseSeige : MonoBehaviour
                 SetTime();
             }
 
-            bool flag1;
+            bool inTimeWindow;
             if (time < endTime)
             {
-                flag1 = LevelStatus.skySystem.time > time && LevelStatus.skySystem.time < endTime;
+                inTimeWindow = LevelStatus.skySystem.time > time && LevelStatus.skySystem.time < endTime;
             }
             else
             {
                 // The window wraps past midnight, e.g. time 0.95 to endTime 0.03, so either side
                 // counts.
-                flag1 = LevelStatus.skySystem.time > time || LevelStatus.skySystem.time < endTime;
+                inTimeWindow = LevelStatus.skySystem.time > time || LevelStatus.skySystem.time < endTime;
             }
 
-            if (flag1 || LevelStatus.aiZone == LevelStatus.player.levelStateMachine.seigeAiZone)
+            if (inTimeWindow || LevelStatus.aiZone == LevelStatus.player.levelStateMachine.seigeAiZone)
             {
                 // Failing the probability roll moves the window instead of retrying each check.
                 if (!(UnityEngine.Random.value > Mathf.Clamp01(probability)))
@@ -175,13 +172,13 @@ public class BaseSeige : MonoBehaviour
 
         // Exactly one random object is enabled; an empty array makes Range(0, 0) return 0 and the
         // loop skip.
-        int num = UnityEngine.Random.Range(0, Extensions.get_length((System.Array)randomObjects));
-        for (int i = 0; i < Extensions.get_length((System.Array)randomObjects); i++)
+        int chosenIndex = UnityEngine.Random.Range(0, randomObjects.Length);
+        for (int i = 0; i < randomObjects.Length; i++)
         {
-            randomObjects[i].SetActive(i == num);
+            randomObjects[i].SetActive(i == chosenIndex);
         }
 
-        if ((UnityEngine.Object)@object != (UnityEngine.Object)null)
+        if (@object != null)
         {
             @object.SetActive(true);
         }
@@ -189,12 +186,12 @@ public class BaseSeige : MonoBehaviour
 
     public virtual void StopAttack()
     {
-        for (int i = 0; i < Extensions.get_length((System.Array)randomObjects); i++)
+        for (int i = 0; i < randomObjects.Length; i++)
         {
             randomObjects[i].SetActive(false);
         }
 
-        if ((UnityEngine.Object)@object != (UnityEngine.Object)null)
+        if (@object != null)
         {
             @object.SetActive(false);
         }
@@ -249,7 +246,7 @@ public class BaseSeige : MonoBehaviour
     public virtual void OnDrawGizmosSelected()
     {
         Gizmos.color = Color.red;
-        Gizmos.DrawWireSphere(((Component)this).transform.position, activeDistance);
+        Gizmos.DrawWireSphere(transform.position, activeDistance);
     }
 
     public virtual void Main()
