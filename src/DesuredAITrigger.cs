@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using UnityEngine;
-using UnityScript.Lang;
 
 [Serializable]
 [AddComponentMenu("Shooter Engine/Misc/Desured AI Trigger")]
@@ -32,16 +31,16 @@ public class DesuredAITrigger : MonoBehaviour
     /// </summary>
     public virtual IEnumerator FindRespawn()
     {
-        if ((UnityEngine.Object)enemyRespawn == (UnityEngine.Object)null && (UnityEngine.Object)enemyMassRespawn == (UnityEngine.Object)null && respawnPath != string.Empty)
+        if (enemyRespawn == null && enemyMassRespawn == null && respawnPath != string.Empty)
         {
             // Yielding a bool only waits one frame; it does not wait until the object exists, so
             // the lookup below can still fail.
-            yield return (object)((UnityEngine.Object)GameObject.Find(respawnPath) != (UnityEngine.Object)null);
-            GameObject enemy = GameObject.Find(respawnPath);
-            if ((UnityEngine.Object)enemy != (UnityEngine.Object)null)
+            yield return GameObject.Find(respawnPath) != null;
+            GameObject respawnObject = GameObject.Find(respawnPath);
+            if (respawnObject != null)
             {
-                enemyRespawn = enemy.GetComponent<EnemyRespawn>();
-                enemyMassRespawn = enemy.GetComponent<EnemyMassRespawn>();
+                enemyRespawn = respawnObject.GetComponent<EnemyRespawn>();
+                enemyMassRespawn = respawnObject.GetComponent<EnemyMassRespawn>();
             }
         }
     }
@@ -52,40 +51,40 @@ public class DesuredAITrigger : MonoBehaviour
     /// </summary>
     public virtual void OnTriggerEnter(Collider col)
     {
-        friend = ((Component)col).gameObject.GetComponent<FriendlyAI>();
-        if ((UnityEngine.Object)friend == (UnityEngine.Object)null)
+        friend = col.gameObject.GetComponent<FriendlyAI>();
+        if (friend == null)
         {
             return;
         }
 
-        int num = default(int);
+        int i = 0;
         // Both spawners are checked, so a friend listed in both, or twice, sends "Action" more
         // than once.
-        if ((UnityEngine.Object)enemyRespawn != (UnityEngine.Object)null && enemyRespawn.arr.Count > 0)
+        if (enemyRespawn != null && enemyRespawn.arr.Count > 0)
         {
-            num = 0;
-            while (num < enemyRespawn.arr.Count)
+            i = 0;
+            while (i < enemyRespawn.arr.Count)
             {
-                if ((UnityEngine.Object)((Component)friend).gameObject == (UnityEngine.Object)enemyRespawn.arr[num] && (UnityEngine.Object)actionObject != (UnityEngine.Object)null)
+                if (friend.gameObject == enemyRespawn.arr[i] && actionObject != null)
                 {
                     actionObject.SendMessage("Action", SendMessageOptions.DontRequireReceiver);
                 }
 
-                num++;
+                i++;
             }
         }
 
-        if ((UnityEngine.Object)enemyMassRespawn != (UnityEngine.Object)null && enemyMassRespawn.arr.Count > 0)
+        if (enemyMassRespawn != null && enemyMassRespawn.arr.Count > 0)
         {
-            num = 0;
-            while (num < enemyMassRespawn.arr.Count)
+            i = 0;
+            while (i < enemyMassRespawn.arr.Count)
             {
-                if ((UnityEngine.Object)((Component)friend).gameObject == (UnityEngine.Object)enemyMassRespawn.arr[num] && (UnityEngine.Object)actionObject != (UnityEngine.Object)null)
+                if (friend.gameObject == enemyMassRespawn.arr[i] && actionObject != null)
                 {
                     actionObject.SendMessage("Action", SendMessageOptions.DontRequireReceiver);
                 }
 
-                num++;
+                i++;
             }
         }
     }
