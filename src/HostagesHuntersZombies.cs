@@ -158,7 +158,7 @@ public class HostagesHuntersZombies : MonoBehaviour {
 		while (true) {
 			int a;
 			int index = 0;
-			bool yepp = false;
+			bool alreadyUsed = false;
 			GameObject newRespawn = null;
 			//заложники
 			if (hostages.Count < hostagesNumber) {
@@ -167,17 +167,17 @@ public class HostagesHuntersZombies : MonoBehaviour {
 					index = Random.Range(0, respawnsToReuse.Length);
 					// The first hostage needs no duplicate check because the lists are still
 					// empty.
-					newRespawn = (GameObject)Spawner.Spawn(respawnsToReuse[index].gameObject, respawnsToReuse[index].transform.position, respawnsToReuse[index].transform.rotation);
+					newRespawn = Spawner.Spawn(respawnsToReuse[index].gameObject, respawnsToReuse[index].transform.position, respawnsToReuse[index].transform.rotation);
 					newRespawn.transform.parent = respawnsRoot.transform;
 					hostages.Add(newRespawn.GetComponent<EnemyMassRespawn>());
 				} else {
 					//точки для заложников
-					yepp = false;
+					alreadyUsed = false;
 					index = Random.Range(0, respawnsToReuse.Length);
 					//проверяем - уже был создан этот спавн
-					for (a = 0; a < hostages.Count; a++) if (hostages[a].gameObject.name == respawnsToReuse[index].gameObject.name) yepp = true;
-					if (yepp == false) {
-						newRespawn = (GameObject)Spawner.Spawn(respawnsToReuse[index].gameObject, respawnsToReuse[index].transform.position, respawnsToReuse[index].transform.rotation);
+					for (a = 0; a < hostages.Count; a++) if (hostages[a].gameObject.name == respawnsToReuse[index].gameObject.name) alreadyUsed = true;
+					if (alreadyUsed == false) {
+						newRespawn = Spawner.Spawn(respawnsToReuse[index].gameObject, respawnsToReuse[index].transform.position, respawnsToReuse[index].transform.rotation);
 						newRespawn.transform.parent = respawnsRoot.transform;
 						hostages.Add(newRespawn.GetComponent<EnemyMassRespawn>());
 					}
@@ -186,26 +186,26 @@ public class HostagesHuntersZombies : MonoBehaviour {
 				//точки охотников
 				if (hunters.Count == 0) {
 					//точки для охотников
-					yepp = false;
+					alreadyUsed = false;
 					index = Random.Range(0, respawnsToReuse.Length);
 					//проверяем - уже был создан этот спавн для заложника
-					for (a = 0; a < hostages.Count; a++) if (hostages[a].gameObject.name == respawnsToReuse[index].gameObject.name) yepp = true;
-					if (yepp == false) {
-						newRespawn = (GameObject)Spawner.Spawn(respawnsToReuse[index].gameObject, respawnsToReuse[index].transform.position, respawnsToReuse[index].transform.rotation);
+					for (a = 0; a < hostages.Count; a++) if (hostages[a].gameObject.name == respawnsToReuse[index].gameObject.name) alreadyUsed = true;
+					if (alreadyUsed == false) {
+						newRespawn = Spawner.Spawn(respawnsToReuse[index].gameObject, respawnsToReuse[index].transform.position, respawnsToReuse[index].transform.rotation);
 						newRespawn.transform.parent = respawnsRoot.transform;
 						hunters.Add(newRespawn.GetComponent<EnemyMassRespawn>());
 					}
 				} else {
 					//точки для охотников
-					yepp = false;
+					alreadyUsed = false;
 					index = Random.Range(0, respawnsToReuse.Length);
 					//проверяем - уже был создан этот спавн для заложника
-					for (a = 0; a < hostages.Count; a++) if (hostages[a].gameObject.name == respawnsToReuse[index].gameObject.name) yepp = true;
-					if (yepp == false) {
+					for (a = 0; a < hostages.Count; a++) if (hostages[a].gameObject.name == respawnsToReuse[index].gameObject.name) alreadyUsed = true;
+					if (alreadyUsed == false) {
 						//проверяем - уже был создан этот спавн для охотника
-						for (a = 0; a < hunters.Count; a++) if (hunters[a].gameObject.name == respawnsToReuse[index].gameObject.name) yepp = true;
-						if (yepp == false) {
-							newRespawn = (GameObject)Spawner.Spawn(respawnsToReuse[index].gameObject, respawnsToReuse[index].transform.position, respawnsToReuse[index].transform.rotation);
+						for (a = 0; a < hunters.Count; a++) if (hunters[a].gameObject.name == respawnsToReuse[index].gameObject.name) alreadyUsed = true;
+						if (alreadyUsed == false) {
+							newRespawn = Spawner.Spawn(respawnsToReuse[index].gameObject, respawnsToReuse[index].transform.position, respawnsToReuse[index].transform.rotation);
 							newRespawn.transform.parent = respawnsRoot.transform;
 							hunters.Add(newRespawn.GetComponent<EnemyMassRespawn>());
 						}
