@@ -75,7 +75,7 @@ public class AIAnimation : MonoBehaviour
 
 	private AIWeapons aiWeapons;
 
-	private LegAnimator la;
+	private LegAnimator legAnimator;
 
 	private ArmIK armIK;
 
@@ -87,7 +87,7 @@ public class AIAnimation : MonoBehaviour
 
 	private float speedDampTime = 0.2f;
 
-	private float random;
+	private float lastIdleIndex;
 
 	private float crouchValue;
 
@@ -168,7 +168,7 @@ public class AIAnimation : MonoBehaviour
 			if (a != null && hasWeapon)
 			{
 				i = 0;
-                for (int i2 = aiAnims.Length; i < i2; i++)
+                for (int count = aiAnims.Length; i < count; i++)
 				{
 					if (i != weaponIndex)
 					{
@@ -206,7 +206,7 @@ public class AIAnimation : MonoBehaviour
 				i = 0;
 				for (int j = aiIdle.idleAnimations.Length; i < j; i++)
 				{
-					if (!(null != aiIdle.idleAnimations[i]))
+					if (aiIdle.idleAnimations[i] == null)
 					{
 						continue;
 					}
@@ -225,7 +225,7 @@ public class AIAnimation : MonoBehaviour
 			}
 			aiIdle.doWaiting = true;
 		}
-		if (!(a != null))
+		if (a == null)
 		{
 			return;
 		}
@@ -255,9 +255,9 @@ public class AIAnimation : MonoBehaviour
 		}
 		else
 		{
-			la = GetComponent<LegAnimator>();
+			legAnimator = GetComponent<LegAnimator>();
 			// Without the no-locomotion mode a LegAnimator must be present.
-			la.startAutomatically = true;
+			legAnimator.startAutomatically = true;
 		}
 	}
 
@@ -413,19 +413,19 @@ public class AIAnimation : MonoBehaviour
 			// Legacy clips are checked by state time, Animator by idleLengthTimer.
 			if ((!waiting && Time.time > aiIdle.idleTimer + aiIdle.idleTimeThreshold) || (waiting && ((a != null) ? a[aiIdle.waitingAnimation.name].time >= aiIdle.waitingAnimation.length : Time.time >= aiIdle.idleLengthTimer)))
 			{
-				// The integer Range excludes the maximum, so num is a valid index. A null entry
+				// The integer Range excludes the maximum, so idleIndex is a valid index. A null entry
 				// ends idling and restarts the timer.
-				int num = UnityEngine.Random.Range(0, aiIdle.idleAnimations.Length);
-				if (aiIdle.idleAnimations[num] != null)
+				int idleIndex = UnityEngine.Random.Range(0, aiIdle.idleAnimations.Length);
+				if (aiIdle.idleAnimations[idleIndex] != null)
 				{
-					random = num;
+					lastIdleIndex = idleIndex;
 					if (a != null && aiIdle.idleAnimSpine != null)
 					{
-						aiIdle.waitingAnimation = a["idleAnimation" + num].clip;
+						aiIdle.waitingAnimation = a["idleAnimation" + idleIndex].clip;
 					}
 					else
 					{
-						aiIdle.waitingAnimation = aiIdle.idleAnimations[num];
+						aiIdle.waitingAnimation = aiIdle.idleAnimations[idleIndex];
 					}
 					if (a != null)
 					{
@@ -438,11 +438,11 @@ public class AIAnimation : MonoBehaviour
 						aiIdle.idleLengthTimer = Time.time + aiIdle.waitingAnimation.length;
 						avatar.SetBool("idle", true);
 					}
-					// idleSounds is indexed with the same num, so a non-empty sound array must be
+					// idleSounds is indexed with the same idleIndex, so a non-empty sound array must be
 					// at least as long as idleAnimations.
-					if (aiIdle.idleSounds.Length != 0 && aiIdle.idleSounds[num] != null)
+					if (aiIdle.idleSounds.Length != 0 && aiIdle.idleSounds[idleIndex] != null)
 					{
-						au.clip = aiIdle.idleSounds[num];
+						au.clip = aiIdle.idleSounds[idleIndex];
 						au.volume = vol;
 						au.Play();
 					}
@@ -586,9 +586,9 @@ public class AIAnimation : MonoBehaviour
 				// firing.
 				avatar.SetFloat("fire", (!aim) ? 0f : ((!(aiWeapons.universalWeapons[aiWeapons.weaponIndex] != null) || !aiWeapons.universalWeapons[aiWeapons.weaponIndex].shoot) ? 0.5f : 1f));
 			}
-			// random holds the last chosen idle index as a float, damped toward the Animator's
+			// The last chosen idle index, as a float, is damped toward the Animator's
 			// waiting parameter.
-			avatar.SetFloat("waiting", random, speedDampTime, Time.deltaTime);
+			avatar.SetFloat("waiting", lastIdleIndex, speedDampTime, Time.deltaTime);
 			if (useCrouchLayer)
 			{
 				// SmoothStep is fed 20 × deltaTime, about 0.32 at 60 fps, so the crouch layer
@@ -601,7 +601,7 @@ public class AIAnimation : MonoBehaviour
 
 	public virtual void UpdateFacingDirection()
 	{
-		if (!(null != cm) || !cm.canControl || aiDamage.noRepeat || cd.isDead)
+		if (cm == null || !cm.canControl || aiDamage.noRepeat || cd.isDead)
 		{
 			return;
 		}
@@ -627,8 +627,8 @@ public class AIAnimation : MonoBehaviour
 	{
 		// This returns the fraction of the gap that covers at most the given degrees. A 30° gap
 		// with a 6° step gives 0.2, and any smaller gap snaps fully.
-		float t2 = Mathf.Min(1f, angle / Vector3.Angle(from, to));
-		return Vector3.Slerp(from, to, t2);
+		float fraction = Mathf.Min(1f, angle / Vector3.Angle(from, to));
+		return Vector3.Slerp(from, to, fraction);
 	}
 
 	public virtual void StopIdle()
@@ -674,7 +674,7 @@ public class AIAnimation : MonoBehaviour
 
 	public virtual void SetSpeed(float speed)
 	{
-		if (!(null == cm))
+		if (cm != null)
 		{
 			// Speeds at or below minMovementSpeed stop the motor completely.
 			if (!(speed > aiMovement.minMovementSpeed))
@@ -721,17 +721,17 @@ public class AIAnimation : MonoBehaviour
 			// in between compound the reduction.
 			if (aiMovement.minMovementSpeed > 0)
 			{
-				Vector3 lhs = t.TransformDirection(Vector3.forward);
-				float num = Vector3.Dot(lhs, direction.normalized);
-				num = Mathf.Clamp01(num);
-				cm.movement.maxForwardSpeed = cm.movement.maxForwardSpeed * num;
+				Vector3 forward = t.TransformDirection(Vector3.forward);
+				float speedFactor = Vector3.Dot(forward, direction.normalized);
+				speedFactor = Mathf.Clamp01(speedFactor);
+				cm.movement.maxForwardSpeed = cm.movement.maxForwardSpeed * speedFactor;
 			}
 			// Movement always goes along the local forward axis. The direction only steers through
 			// facingDirection.
-			Vector3 vector = Vector3.forward;
-			if (!(vector.magnitude <= 1f))
+			Vector3 moveDirection = Vector3.forward;
+			if (!(moveDirection.magnitude <= 1f))
 			{
-				vector = vector.normalized;
+				moveDirection = moveDirection.normalized;
 			}
 			if (!(cm.movement.maxForwardSpeed > aiMovement.minMovementSpeed))
 			{
@@ -739,7 +739,7 @@ public class AIAnimation : MonoBehaviour
 			}
 			else
 			{
-				cm.inputMoveDirection = t.TransformDirection(vector);
+				cm.inputMoveDirection = t.TransformDirection(moveDirection);
 			}
 		}
 	}
@@ -748,12 +748,12 @@ public class AIAnimation : MonoBehaviour
 	{
 		if (!aiDamage.noRepeat && !cd.isDead)
 		{
-			Vector3 vector = -Vector3.forward;
-			if (!(vector.magnitude <= 1f))
+			Vector3 moveDirection = -Vector3.forward;
+			if (!(moveDirection.magnitude <= 1f))
 			{
-				vector = vector.normalized;
+				moveDirection = moveDirection.normalized;
 			}
-			cm.inputMoveDirection = t.TransformDirection(vector);
+			cm.inputMoveDirection = t.TransformDirection(moveDirection);
 		}
 	}
 
@@ -795,7 +795,7 @@ public class AIAnimation : MonoBehaviour
 
 	public virtual IEnumerator PlayDamageAnim(DamageInfo damageInfo)
 	{
-		if (!(null == cd))
+		if (cd != null)
 		{
 			// Hits are ignored while a hit reaction is playing, when no impact set exists, or, on
 			// death, when no death set exists.
@@ -805,26 +805,26 @@ public class AIAnimation : MonoBehaviour
 			}
 			// The heavy set is used when the hit is heavy and heavy clips exist, or when only
 			// heavy clips exist.
-			bool something = damageInfo.heavyDamage && aiDamage.impactHeavyFront.Length != 0 || (aiDamage.impactFront.Length == 0 && aiDamage.impactHeavyFront.Length != 0);
+			bool heavy = damageInfo.heavyDamage && aiDamage.impactHeavyFront.Length != 0 || (aiDamage.impactFront.Length == 0 && aiDamage.impactHeavyFront.Length != 0);
 			aiDamage.noRepeat = true;
 			busy = true;
 			StopIdle();
 			// This is the flattened vector from the hit back toward its source. The move pushes
 			// the character along the hit direction by impactForce.
-			Vector3 vector = -damageInfo.direction;
-			vector.y = 0f;
-			vector = vector.normalized;
-			controller.Move(controller.velocity * Time.deltaTime - vector * aiDamage.impactForce);
-			vector = t.InverseTransformDirection(vector);
+			Vector3 hitDirection = -damageInfo.direction;
+			hitDirection.y = 0f;
+			hitDirection = hitDirection.normalized;
+			controller.Move(controller.velocity * Time.deltaTime - hitDirection * aiDamage.impactForce);
+			hitDirection = t.InverseTransformDirection(hitDirection);
 			if (cd.hitPoints <= 0 || aiDamage.stopOnImpact)
 			{
 				cm.canControl = false;
 			}
 			// Front and back win ties. A positive local z means the hit came from ahead, and a
 			// negative local x means it came from the left.
-			if (!(Mathf.Abs(vector.z) < Mathf.Abs(vector.x)))
+			if (!(Mathf.Abs(hitDirection.z) < Mathf.Abs(hitDirection.x)))
 			{
-				if (vector.z > 0)
+				if (hitDirection.z > 0)
 				{
 					if (avatar != null)
 					{
@@ -832,7 +832,7 @@ public class AIAnimation : MonoBehaviour
 					}
 					if (cd.hitPoints > 0)
 					{
-						aiDamage.damageAnimation = (!something) ? aiDamage.impactFront[UnityEngine.Random.Range(0, aiDamage.impactFront.Length)] : aiDamage.impactHeavyFront[UnityEngine.Random.Range(0, aiDamage.impactHeavyFront.Length)];
+						aiDamage.damageAnimation = (!heavy) ? aiDamage.impactFront[UnityEngine.Random.Range(0, aiDamage.impactFront.Length)] : aiDamage.impactHeavyFront[UnityEngine.Random.Range(0, aiDamage.impactHeavyFront.Length)];
 					}
 					else if (aiDamage.deathFront.Length != 0)
 					{
@@ -847,7 +847,7 @@ public class AIAnimation : MonoBehaviour
 					}
 					if (cd.hitPoints > 0)
 					{
-						aiDamage.damageAnimation = ((!something) ? aiDamage.impactBack[UnityEngine.Random.Range(0, aiDamage.impactBack.Length)] : aiDamage.impactHeavyBack[UnityEngine.Random.Range(0, aiDamage.impactHeavyBack.Length)]);
+						aiDamage.damageAnimation = ((!heavy) ? aiDamage.impactBack[UnityEngine.Random.Range(0, aiDamage.impactBack.Length)] : aiDamage.impactHeavyBack[UnityEngine.Random.Range(0, aiDamage.impactHeavyBack.Length)]);
 					}
 					else if (aiDamage.deathFront.Length != 0)
 					{
@@ -857,7 +857,7 @@ public class AIAnimation : MonoBehaviour
 			}
 			else
 			{
-				if (vector.x < 0)
+				if (hitDirection.x < 0)
 				{
 					if (avatar != null)
 					{
@@ -865,7 +865,7 @@ public class AIAnimation : MonoBehaviour
 					}
 					if (cd.hitPoints > 0)
 					{
-						aiDamage.damageAnimation = ((!something) ? aiDamage.impactLeft[UnityEngine.Random.Range(0, aiDamage.impactLeft.Length)] : aiDamage.impactHeavyLeft[UnityEngine.Random.Range(0, aiDamage.impactHeavyLeft.Length)]);
+						aiDamage.damageAnimation = ((!heavy) ? aiDamage.impactLeft[UnityEngine.Random.Range(0, aiDamage.impactLeft.Length)] : aiDamage.impactHeavyLeft[UnityEngine.Random.Range(0, aiDamage.impactHeavyLeft.Length)]);
 					}
 					else if (aiDamage.deathFront.Length != 0)
 					{
@@ -880,7 +880,7 @@ public class AIAnimation : MonoBehaviour
 					}
 					if (cd.hitPoints > 0)
 					{
-						aiDamage.damageAnimation = ((!something) ? aiDamage.impactRight[UnityEngine.Random.Range(0, aiDamage.impactRight.Length)] : aiDamage.impactHeavyRight[UnityEngine.Random.Range(0, aiDamage.impactHeavyRight.Length)]);
+						aiDamage.damageAnimation = ((!heavy) ? aiDamage.impactRight[UnityEngine.Random.Range(0, aiDamage.impactRight.Length)] : aiDamage.impactHeavyRight[UnityEngine.Random.Range(0, aiDamage.impactHeavyRight.Length)]);
 					}
 					else if (aiDamage.deathFront.Length != 0)
 					{
@@ -901,7 +901,7 @@ public class AIAnimation : MonoBehaviour
 			{
 				if (cd.hitPoints > 0)
 				{
-					avatar.SetTrigger((!something) ? "medDamageTrigger" : "heavyDamageTrigger");
+					avatar.SetTrigger((!heavy) ? "medDamageTrigger" : "heavyDamageTrigger");
 				}
 				else
 				{
