@@ -811,7 +811,7 @@ public class EnemyAI : MonoBehaviour
     // Called from waypoints.
     public virtual AutoWayPoint  PickNextWaypoint (AutoWayPoint currentWaypoint)
     {
-		var hit	=	transform.TransformDirection (Vector3.forward);
+		var preferredDirection	=	transform.TransformDirection (Vector3.forward);
 		
         // With no danger, a linked next waypoint always wins over scoring.
         if (!danger && dangerEnemy == null && currentWaypoint != null && currentWaypoint.nextWaypoint != null)	return	currentWaypoint.nextWaypoint;
@@ -819,7 +819,7 @@ public class EnemyAI : MonoBehaviour
         {
 	        // With a known danger enemy, the scoring direction points away from it, so waypoints
 	        // behind the enemy are favoured.
-	        if (dangerEnemy != null)	hit	=	t.position - dangerEnemy.position;
+	        if (dangerEnemy != null)	preferredDirection	=	t.position - dangerEnemy.position;
         	
 	        var selectedWaypoint	=	currentWaypoint;	// The waypoint that has the biggest dot product with the character's direction (used if there's no connected waypoints).
 	        var minDistance			=	1000000f;			// Used to select the closest waypoint from avaliable.
@@ -827,8 +827,8 @@ public class EnemyAI : MonoBehaviour
 	        
 	        // In danger every level waypoint is a candidate; otherwise only those connected to
 	        // currentWaypoint, which then must not be null.
-	        var useCurrent			=	danger || dangerEnemy != null ? LevelStatus.waypoints.Count : currentWaypoint.connected.Count;
-	        for (var i = 0; i < useCurrent; i++)
+	        var candidateCount		=	danger || dangerEnemy != null ? LevelStatus.waypoints.Count : currentWaypoint.connected.Count;
+	        for (var i = 0; i < candidateCount; i++)
 	        {
 	            var nextWayPoint	=	danger || dangerEnemy != null ? LevelStatus.waypoints[i] : currentWaypoint.connected[i];
 	            if (nextWayPoint != null)
@@ -840,17 +840,17 @@ public class EnemyAI : MonoBehaviour
 		            {
 			            if (danger)
 			            {
-				            var dotDist	=	Vector3.Distance(waypointPosition, t.position);
-				            if (dotDist < minDistance)
+				            var waypointDistance	=	Vector3.Distance(waypointPosition, t.position);
+				            if (waypointDistance < minDistance)
 				            {
-								minDistance		=	dotDist;
+								minDistance		=	waypointDistance;
 								selectedWaypoint	=	nextWayPoint;
 	                		}
 			            }
 			            else
 			            {
 				            var relative	=	Vector3.Normalize(waypointPosition - t.position);
-				            var dot			=	Vector3.Dot(relative, hit);
+				            var dot			=	Vector3.Dot(relative, preferredDirection);
 				            if(dot > maxDot)
 				            {
 				                maxDot				=	dot;
