@@ -118,8 +118,8 @@ public class EnemyMassRespawn : MonoBehaviour
         {
             if (prefabRecognition  ==  Recognition.Auto)
             {
-                int i  =  0;
-                int n  =  0;
+                int prefabCount  =  0;
+                int scriptedCount  =  0;
                 for (int j  =  0; j < randomEnemy.Length; j++)
                 {
                     // An empty prefab array or a null entry disables the component, so later code
@@ -130,12 +130,12 @@ public class EnemyMassRespawn : MonoBehaviour
                         {
                             if (randomEnemy[j].enemyPrefab[k] != null)
                             {
-                                i++;
+                                prefabCount++;
                                 CharacterDamage cd  =  randomEnemy[j].enemyPrefab[k].GetComponent<CharacterDamage>();
                                 DamageReceiver dr  =  randomEnemy[j].enemyPrefab[k].GetComponent<DamageReceiver>();
                                 if (cd != null)
                                 {
-                                    n++;
+                                    scriptedCount++;
                                     // Bosses count as enemies; the sign of counter later decides
                                     // whether enemyAliveCount or friendAliveCount is kept for this
                                     // spawner.
@@ -146,7 +146,7 @@ public class EnemyMassRespawn : MonoBehaviour
                                 }
 								else if (dr != null)
                                 {
-                                    n++;
+                                    scriptedCount++;
                                     if (dr.isEnemy || dr.isBoss)
                                         counter++;
                                     else
@@ -168,11 +168,11 @@ public class EnemyMassRespawn : MonoBehaviour
                         return;
                     }
                 }
-                // Rejects a mix of kinds: with i non-null prefabs, |counter| must equal i (all
-                // enemies or all friends) or counter must be 0 with n 0 (none has a damage
-                // script). E.g. 3 enemies and 1 friend give counter 2 against i 4, so the
-                // component disables itself.
-                if ((counter == 0 && n != 0) || ((counter != 0) && (Mathf.Abs (counter) != i)))
+                // Rejects a mix of kinds: with prefabCount non-null prefabs, |counter| must equal
+                // prefabCount (all enemies or all friends) or counter must be 0 with scriptedCount 0
+                // (none has a damage script). E.g. 3 enemies and 1 friend give counter 2 against
+                // prefabCount 4, so the component disables itself.
+                if ((counter == 0 && scriptedCount != 0) || ((counter != 0) && (Mathf.Abs (counter) != prefabCount)))
                 {
 					Debug.LogError ("Use only one of three variants of prefabs - enemies, friends, or without CharacterDamage or DamageReciever scripts", transform);
                     enabled  =  false;
@@ -232,33 +232,33 @@ public class EnemyMassRespawn : MonoBehaviour
                 if (arr[i] != null)
                 {
                     float dist  =  Vector3.Distance (arr[i].transform.position, LevelStatus.currCamera.position);
-                    bool seeCam  =  false;
+                    bool unseen  =  false;
                     if (dist < disableRange)
                     {
 						// A character counts as unseen when it is behind the camera (angle over 90
 						// degrees) or something blocks the line to it; only unseen ones may use
 						// the shorter invisibleMinRange.
-						seeCam  =  (Vector3.Angle (LevelStatus.currCamera.TransformDirection (Vector3.forward), arr[i].transform.position - LevelStatus.currCamera.position) > 90) ||
+						unseen  =  (Vector3.Angle (LevelStatus.currCamera.TransformDirection (Vector3.forward), arr[i].transform.position - LevelStatus.currCamera.position) > 90) ||
 									Physics.Linecast (arr[i].transform.position + Vector3.up, LevelStatus.currCamera.position, LevelStatus.player != null ? LevelStatus.player.camTransform.GetComponent<CameraAimTargets>().aimRaycastMask.value : ~0);
                     }
                     CharacterDamage cd  =  arr[i].GetComponent<CharacterDamage>();
                     DamageReceiver dr  =  arr[i].GetComponent<DamageReceiver>();
                     bool isBoss  =  cd != null && cd.isBoss || dr != null && dr.isBoss;
                     bool recruit  =  IsRecruit (arr[i]);
-                    bool speed  =  true;
-                    // speed gates re-enabling: the boss and alive caps must allow it, and the
+                    bool mayEnable  =  true;
+                    // mayEnable gates re-enabling: the boss and alive caps must allow it, and the
                     // character must not pop in near the camera. Recruits are exempt from the
                     // distance rule.
                     if (counter > 0)
-                        speed  =  (!doNotSpawnIfBossAlive || LevelStatus.bossAliveCount <= 0) && (LevelStatus.maxEnemies <= 0 || LevelStatus.enemyAliveCount < LevelStatus.maxEnemies) && dist > (!seeCam ? enableMinRange : invisibleMinRange);
+                        mayEnable  =  (!doNotSpawnIfBossAlive || LevelStatus.bossAliveCount <= 0) && (LevelStatus.maxEnemies <= 0 || LevelStatus.enemyAliveCount < LevelStatus.maxEnemies) && dist > (!unseen ? enableMinRange : invisibleMinRange);
                     else if (counter < 0)
-                        speed  =  (!doNotSpawnIfBossAlive || LevelStatus.bossAliveCount <= 0) && (LevelStatus.maxFriends <= 0 || LevelStatus.friendAliveCount < LevelStatus.maxFriends) && 
-								 (dist > (!seeCam ? enableMinRange : invisibleMinRange) || recruit);
+                        mayEnable  =  (!doNotSpawnIfBossAlive || LevelStatus.bossAliveCount <= 0) && (LevelStatus.maxFriends <= 0 || LevelStatus.friendAliveCount < LevelStatus.maxFriends) && 
+								 (dist > (!unseen ? enableMinRange : invisibleMinRange) || recruit);
                     if (arr[i].activeSelf)
                     {
                         // Street traffic mode hides unseen characters already at enableMinRange
                         // instead of disableRange.
-                        if (dist > ((streetTrafficMode && seeCam != false) ? enableMinRange : disableRange)
+                        if (dist > ((streetTrafficMode && unseen != false) ? enableMinRange : disableRange)
                         || ((aiZone != 0 && aiZone != LevelStatus.aiZone) || (disableInCaves && LevelStatus.skySystem.caves && !recruit)))
                         {
                             // Every deactivation undoes the alive counters, and every activation
@@ -274,14 +274,14 @@ public class EnemyMassRespawn : MonoBehaviour
                         }
                     }
                     if (!GameStatus.fade && !arr[i].activeSelf
-                    && dist < ((streetTrafficMode && seeCam != false) ? enableMinRange : disableRange)
+                    && dist < ((streetTrafficMode && unseen != false) ? enableMinRange : disableRange)
                     && (aiZone == 0 || aiZone == LevelStatus.aiZone) && (!disableInCaves || !LevelStatus.skySystem.caves || recruit))
                     {
                         // Objects with no damage script are never counted, so they skip the caps
                         // and come back unconditionally.
                         if (cd != null || dr != null)
                         {
-                            if (speed)
+                            if (mayEnable)
                             {
                                 arr[i].SetActive (true);
 								if (selectEnemyWeapon)
@@ -411,38 +411,38 @@ public class EnemyMassRespawn : MonoBehaviour
 					yield return new WaitForSeconds (Random.Range (randomEnemy[enemyIndex].respawnDelayMin, randomEnemy[enemyIndex].respawnDelayMax)); 
 					respawnDelay  =  false;
 				}
-				bool res  =  false;
-				// res stops spawning while the global cap for this spawner's kind is reached; a
+				bool capReached  =  false;
+				// capReached stops spawning while the global cap for this spawner's kind is reached; a
 				// cap of 0 or less means no limit.
 				if (counter > 0)
-					res  =  (LevelStatus.maxEnemies > 0 && LevelStatus.enemyAliveCount >= LevelStatus.maxEnemies);
+					capReached  =  (LevelStatus.maxEnemies > 0 && LevelStatus.enemyAliveCount >= LevelStatus.maxEnemies);
 				else if (counter < 0)
-					res  =  (LevelStatus.maxFriends > 0 && LevelStatus.friendAliveCount >= LevelStatus.maxFriends);
-				if (wasOutside && doRespawn && !res
+					capReached  =  (LevelStatus.maxFriends > 0 && LevelStatus.friendAliveCount >= LevelStatus.maxFriends);
+				if (wasOutside && doRespawn && !capReached
 				&& ((aiZone == 0 || aiZone == LevelStatus.aiZone) && !(disableInCaves && LevelStatus.skySystem.caves)))
 				{
 					if (numberOfEnemies > respawnedEnemies)
 					{
 						List<GameObject> outSpawnPoint  =  new List<GameObject> ();
-						bool seeCam  =  false; 
+						bool unseen  =  false; 
 						float dist  =  0;
 						foreach (GameObject point in randomEnemy[enemyIndex].respawnPoint)
 						{
-							seeCam  =  false; 
+							unseen  =  false; 
 							// Visibility is tested only when it can change the outcome; otherwise
 							// every point is treated as seen and measured against minSpawnRange
 							// from the player.
 							if (onInvisiblePoints || streetTrafficMode || invisibleMinRange < minSpawnRange)
 							{
-								seeCam  =  (Vector3.Angle (LevelStatus.currCamera.TransformDirection (Vector3.forward), point.transform.position - LevelStatus.currCamera.position) > 90) ||
+								unseen  =  (Vector3.Angle (LevelStatus.currCamera.TransformDirection (Vector3.forward), point.transform.position - LevelStatus.currCamera.position) > 90) ||
 											Physics.Linecast (point.transform.position + Vector3.up, LevelStatus.currCamera.position, LevelStatus.player != null ? LevelStatus.player.camTransform.GetComponent<CameraAimTargets>().aimRaycastMask.value : ~0);
 							}
-							dist  =  Vector3.Distance (point.transform.position, !seeCam ? LevelStatus.player.playerTransform.root.position : LevelStatus.currCamera.position);
-							// Street traffic mode never uses points the camera can see. Other
+							dist  =  Vector3.Distance (point.transform.position, !unseen ? LevelStatus.player.playerTransform.root.position : LevelStatus.currCamera.position);
+							// Street traffic mode never uses points hidden from the camera. Other
 							// points must be past the minimum range and inside disableRange of the
 							// camera.
-							if (!(streetTrafficMode && seeCam != false))
-								if (!(dist <= (!seeCam ? minSpawnRange : invisibleMinRange)))
+							if (!(streetTrafficMode && unseen != false))
+								if (!(dist <= (!unseen ? minSpawnRange : invisibleMinRange)))
 									if (!(Vector3.Distance (point.transform.position, LevelStatus.currCamera.position) >= disableRange))
 										outSpawnPoint.Add (point);
 						}
@@ -450,15 +450,15 @@ public class EnemyMassRespawn : MonoBehaviour
 						// enableMinRange away when seen, so spawns there do not appear in view.
 						foreach (GameObject point in randomEnemy[enemyIndex].invSpawnPoint)
 						{
-							seeCam  =  false; 
+							unseen  =  false; 
 							if (streetTrafficMode || invisibleMinRange < enableMinRange)
 							{
-								seeCam  =  (Vector3.Angle (LevelStatus.currCamera.TransformDirection (Vector3.forward), point.transform.position - LevelStatus.currCamera.position) > 90) ||
+								unseen  =  (Vector3.Angle (LevelStatus.currCamera.TransformDirection (Vector3.forward), point.transform.position - LevelStatus.currCamera.position) > 90) ||
 											Physics.Linecast (point.transform.position + Vector3.up, LevelStatus.currCamera.position, LevelStatus.player != null ? LevelStatus.player.camTransform.GetComponent<CameraAimTargets>().aimRaycastMask.value : ~0);
 							}
 							dist  =  Vector3.Distance (point.transform.position, LevelStatus.currCamera.position);
-							if (!(streetTrafficMode && seeCam != false))
-								if (!(dist <= (!seeCam ? enableMinRange : invisibleMinRange)))
+							if (!(streetTrafficMode && unseen != false))
+								if (!(dist <= (!unseen ? enableMinRange : invisibleMinRange)))
 									if (!(Vector3.Distance (point.transform.position, LevelStatus.currCamera.position) >= disableRange))
 										outSpawnPoint.Add (point);
 						}
@@ -473,8 +473,8 @@ public class EnemyMassRespawn : MonoBehaviour
 							LevelStatus.bossAliveCount++;
 						else if (doNotSpawnIfBossAlive && LevelStatus.bossAliveCount > 0)
 							yield break;
-						GameObject point1  =  outSpawnPoint[Random.Range (0, outSpawnPoint.Count)];
-						GameObject newEnemy  =  Spawner.Spawn (enemy, point1.transform.position, point1.transform.rotation);
+						GameObject spawnPoint  =  outSpawnPoint[Random.Range (0, outSpawnPoint.Count)];
+						GameObject newEnemy  =  Spawner.Spawn (enemy, spawnPoint.transform.position, spawnPoint.transform.rotation);
 						arr.Add (newEnemy);
 						respawnedEnemies  =  respawnedEnemies + 1;
 						// The first member of a group resets destroyedEnemies and fixes the day
@@ -495,19 +495,19 @@ public class EnemyMassRespawn : MonoBehaviour
 						// The effect and sound only play at regular respawn points with a clear
 						// line to the camera; points listed in invSpawnPoint stay silent.
 						if (randomEnemy[enemyIndex].respawnEffect != null || randomEnemy[enemyIndex].respawnSound != null)
-							if (!Physics.Linecast (point1.transform.position + Vector3.up, LevelStatus.currCamera.position, LevelStatus.player != null ? LevelStatus.player.camTransform.GetComponent<CameraAimTargets>().aimRaycastMask.value : ~0))
+							if (!Physics.Linecast (spawnPoint.transform.position + Vector3.up, LevelStatus.currCamera.position, LevelStatus.player != null ? LevelStatus.player.camTransform.GetComponent<CameraAimTargets>().aimRaycastMask.value : ~0))
 							{
-								bool invSpawn  =  true;
+								bool showEffect  =  true;
 								if (randomEnemy[enemyIndex].invSpawnPoint.Length > 0)
-									foreach (GameObject point2 in randomEnemy[enemyIndex].invSpawnPoint)
-										if (point2 == point1)
-											invSpawn  =  false;
-								if (invSpawn)
+									foreach (GameObject invPoint in randomEnemy[enemyIndex].invSpawnPoint)
+										if (invPoint == spawnPoint)
+											showEffect  =  false;
+								if (showEffect)
 								{
 									if (randomEnemy[enemyIndex].respawnEffect != null)
-										Spawner.Spawn (randomEnemy[enemyIndex].respawnEffect, point1.transform.position, point1.transform.rotation);
+										Spawner.Spawn (randomEnemy[enemyIndex].respawnEffect, spawnPoint.transform.position, spawnPoint.transform.rotation);
 									if (randomEnemy[enemyIndex].respawnSound != null)
-										LevelStatus.PlayAudioClip (randomEnemy[enemyIndex].respawnSound, 1.0f, Random.Range (0.9f, 1.1f), point1.transform.position, randomEnemy[enemyIndex].respawnVolume);
+										LevelStatus.PlayAudioClip (randomEnemy[enemyIndex].respawnSound, 1.0f, Random.Range (0.9f, 1.1f), spawnPoint.transform.position, randomEnemy[enemyIndex].respawnVolume);
 								}
 							}
 						doRespawn  =  false;
