@@ -113,18 +113,18 @@ public class EnemyRespawn : MonoBehaviour
   {
    if (prefabRecognition == PrefabRecognition.Auto)
    {
-    int n = 0;
-    int n2 = 0;
+    int prefabCount = 0;
+    int scriptedCount = 0;
     for (int c = 0; c < randomEnemy.Length; c++) if (randomEnemy[c].enemyPrefab.Length != 0)
     {
      for (int d = 0; d < randomEnemy[c].enemyPrefab.Length; d++) if (randomEnemy[c].enemyPrefab[d] != null)
      {
-      n++;
+      prefabCount++;
       CharacterDamage cd = randomEnemy[c].enemyPrefab[d].GetComponent<CharacterDamage>();
       DamageReceiver dr = randomEnemy[c].enemyPrefab[d].GetComponent<DamageReceiver>();
       if (cd != null)
       {
-       n2++;
+       scriptedCount++;
        // The sign of counter decides the side for the whole component: positive counts against
        // enemy limits, negative against friend limits, zero against none.
        if (cd.isEnemy || cd.isBoss) counter++;
@@ -132,7 +132,7 @@ public class EnemyRespawn : MonoBehaviour
       }
       else if (dr != null)
       {
-       n2++;
+       scriptedCount++;
        if (dr.isEnemy || dr.isBoss) counter++;
        else counter--;
       }
@@ -151,9 +151,9 @@ public class EnemyRespawn : MonoBehaviour
      return;
     }
     // Fails only when the prefabs disagree, with counter summing +1 per enemy/boss and -1 per
-    // friend. Example: 3 enemies give counter 3 = n, accepted; 2 enemies and 1 friend give 1 ≠ 3,
-    // rejected; all untagged give counter 0 with n2 0, accepted.
-    if (counter == 0 && n2 != 0 || counter != 0 && Mathf.Abs(counter) != n)
+    // friend. Example: 3 enemies give counter 3 = prefabCount, accepted; 2 enemies and 1 friend give 1 ≠ 3,
+    // rejected; all untagged give counter 0 with scriptedCount 0, accepted.
+    if (counter == 0 && scriptedCount != 0 || counter != 0 && Mathf.Abs(counter) != prefabCount)
     {
      Debug.LogError("Use only one of three variants of prefabs - enemies, friends, or without CharacterDamage or DamageReciever scripts", transform);
      enabled = false;
@@ -200,16 +200,16 @@ public class EnemyRespawn : MonoBehaviour
   // Outside time mode, units become destroyable once the sky day changes, except for a plain
   // one-time spawner with oneTimeEveryDay off.
   timeToDestroy = (respawnType == RespawnIf.SpecificTime ? !timeToRespawn : ((!oneTimeRespawn || oneTimeEveryDay) && day != LevelStatus.skySystem.day));
-  int n = 0;
+  int inPlay = 0;
   if (arr.Count > 0)
   {
    for (int c = 0; c < arr.Count; c++) if (arr[c] != null)
    {
-    float dist2 = Vector3.Distance(arr[c].transform.position, LevelStatus.currCamera.position);
+    float camDist = Vector3.Distance(arr[c].transform.position, LevelStatus.currCamera.position);
     bool isInvisible = false;
     // A unit counts as invisible when it is behind the camera (angle over 90) or something in the
     // aim mask blocks the line to it. Units past disableRange are never checked and stay visible.
-    if (dist2 < disableRange) isInvisible = (Vector3.Angle(LevelStatus.currCamera.TransformDirection(Vector3.forward), arr[c].transform.position - LevelStatus.currCamera.position) > 90 || Physics.Linecast(arr[c].transform.position + Vector3.up, LevelStatus.currCamera.position, LevelStatus.player != null ? LevelStatus.player.camTransform.GetComponent<CameraAimTargets>().aimRaycastMask.value : -1));
+    if (camDist < disableRange) isInvisible = (Vector3.Angle(LevelStatus.currCamera.TransformDirection(Vector3.forward), arr[c].transform.position - LevelStatus.currCamera.position) > 90 || Physics.Linecast(arr[c].transform.position + Vector3.up, LevelStatus.currCamera.position, LevelStatus.player != null ? LevelStatus.player.camTransform.GetComponent<CameraAimTargets>().aimRaycastMask.value : -1));
     bool isBoss = false;
     CharacterDamage cd = arr[c].GetComponent<CharacterDamage>();
     DamageReceiver dr = arr[c].GetComponent<DamageReceiver>();
@@ -219,13 +219,13 @@ public class EnemyRespawn : MonoBehaviour
     bool pass = true;
     // Enemies come back only out of sight range; friends also come back when recruited, however
     // close.
-    if (counter > 0) pass = (!doNotSpawnIfBossAlive || LevelStatus.bossAliveCount <= 0) && (LevelStatus.maxEnemies <= 0 || LevelStatus.enemyAliveCount < LevelStatus.maxEnemies) && (dist2 > (!isInvisible ? enableMinRange : invisibleMinRange));
-    else if (counter < 0) pass = (!doNotSpawnIfBossAlive || LevelStatus.bossAliveCount <= 0) && (LevelStatus.maxFriends <= 0 || LevelStatus.friendAliveCount < LevelStatus.maxFriends) && ((dist2 > (!isInvisible ? enableMinRange : invisibleMinRange)) || isRecruit);
+    if (counter > 0) pass = (!doNotSpawnIfBossAlive || LevelStatus.bossAliveCount <= 0) && (LevelStatus.maxEnemies <= 0 || LevelStatus.enemyAliveCount < LevelStatus.maxEnemies) && (camDist > (!isInvisible ? enableMinRange : invisibleMinRange));
+    else if (counter < 0) pass = (!doNotSpawnIfBossAlive || LevelStatus.bossAliveCount <= 0) && (LevelStatus.maxFriends <= 0 || LevelStatus.friendAliveCount < LevelStatus.maxFriends) && ((camDist > (!isInvisible ? enableMinRange : invisibleMinRange)) || isRecruit);
     if (arr[c].activeSelf)
     {
      // In traffic mode hidden units drop out already at enableMinRange, so cars vanish out of view
      // sooner than disableRange.
-     if (dist2 > (streetTrafficMode && isInvisible == true ? enableMinRange : disableRange) || (aiZone != 0 && aiZone != LevelStatus.aiZone) || (disableInCaves && LevelStatus.skySystem.caves && !isRecruit))
+     if (camDist > (streetTrafficMode && isInvisible == true ? enableMinRange : disableRange) || (aiZone != 0 && aiZone != LevelStatus.aiZone) || (disableInCaves && LevelStatus.skySystem.caves && !isRecruit))
      {
       arr[c].SetActive(false); // отключить дальних, дабы не грузить систему имеющимся ИИ
       // Alive counters must move with every SetActive change, or the global limits drift.
@@ -236,7 +236,7 @@ public class EnemyRespawn : MonoBehaviour
     }
     if (!GameStatus.fade && !arr[c].activeSelf)
     {
-     if (dist2 < (streetTrafficMode && isInvisible == true ? enableMinRange : disableRange))
+     if (camDist < (streetTrafficMode && isInvisible == true ? enableMinRange : disableRange))
      {
       if (aiZone == 0 || aiZone == LevelStatus.aiZone)
       {
@@ -259,10 +259,10 @@ public class EnemyRespawn : MonoBehaviour
       }
      }
     }
-    // n counts units still in play; when it stays zero the low-memory purge below may clear the
+    // inPlay counts units still in play; when it stays zero the low-memory purge below may clear the
     // group.
-    if (arr[c].activeSelf || isRecruit) n++;
-    if (dist2 > disableRange && timeToDestroy && !doNotDestroyUntilKilled && !isRecruit)
+    if (arr[c].activeSelf || isRecruit) inPlay++;
+    if (camDist > disableRange && timeToDestroy && !doNotDestroyUntilKilled && !isRecruit)
     {
      Spawner.Destroy(arr[c]);
      destroyedEnemies++;
@@ -274,7 +274,7 @@ public class EnemyRespawn : MonoBehaviour
    else arr.RemoveAt(c);
    // This check runs inside the loop, once per element, and clears the list only when the player
    // is 1.5 times spawnRange away.
-   if (GameStatus.lowMemory && !doNotDestroyUntilKilled && arr.Count > 0 && n == 0 && dist > spawnRange * 1.5f)
+   if (GameStatus.lowMemory && !doNotDestroyUntilKilled && arr.Count > 0 && inPlay == 0 && dist > spawnRange * 1.5f)
    {
     if (!wasOutside)
     {
@@ -341,42 +341,41 @@ public class EnemyRespawn : MonoBehaviour
     else if (counter < 0) pass = (LevelStatus.maxFriends > 0 && LevelStatus.friendAliveCount + numberOfEnemies > LevelStatus.maxFriends);
     if (wasOutside && !pass && (aiZone == 0 || aiZone == LevelStatus.aiZone) && (!disableInCaves || !LevelStatus.skySystem.caves))
     {
-     List<GameObject> arr = new List<GameObject>();
-     bool isVisible = false;
-     // A one-element array holds the current point's distance.
-     float[] distInVis = new float[] {0};
+     List<GameObject> spawnPoints = new List<GameObject>();
+     bool isInvisible = false;
+     float pointDist = 0;
 
      for (int v = 0; v < randomEnemy[enemyIndex].respawnPoint.Length; v++)
      {
-     	isVisible = false;
+     	isInvisible = false;
       if (onInvisiblePoints || streetTrafficMode || invisibleMinRange < minSpawnRange)
       {
-       isVisible = (Vector3.Angle(LevelStatus.currCamera.TransformDirection(Vector3.forward), randomEnemy[enemyIndex].respawnPoint[v].transform.position - LevelStatus.currCamera.position) > 90 || Physics.Linecast(randomEnemy[enemyIndex].respawnPoint[v].transform.position + Vector3.up, LevelStatus.currCamera.position, LevelStatus.player != null ? LevelStatus.player.camTransform.GetComponent<CameraAimTargets>().aimRaycastMask.value : -1));
+       isInvisible = (Vector3.Angle(LevelStatus.currCamera.TransformDirection(Vector3.forward), randomEnemy[enemyIndex].respawnPoint[v].transform.position - LevelStatus.currCamera.position) > 90 || Physics.Linecast(randomEnemy[enemyIndex].respawnPoint[v].transform.position + Vector3.up, LevelStatus.currCamera.position, LevelStatus.player != null ? LevelStatus.player.camTransform.GetComponent<CameraAimTargets>().aimRaycastMask.value : -1));
       }
-      // Hidden points measure from the player root, visible ones from the camera, so each side
+      // Points in view measure from the player root, hidden ones from the camera, so each side
       // uses its own minimum range.
-      distInVis[0] = Vector3.Distance(randomEnemy[enemyIndex].respawnPoint[v].transform.position, isVisible == false ? LevelStatus.player.playerTransform.root.position : LevelStatus.currCamera.position);
-      // In traffic mode only points the camera cannot see are used. A point must be past its
+      pointDist = Vector3.Distance(randomEnemy[enemyIndex].respawnPoint[v].transform.position, isInvisible == false ? LevelStatus.player.playerTransform.root.position : LevelStatus.currCamera.position);
+      // In traffic mode only points the camera can see are used. A point must be past its
       // minimum range and closer to the camera than disableRange.
-      if (!streetTrafficMode || isVisible == false) if (!(distInVis[0] <= (isVisible == false ? minSpawnRange : invisibleMinRange)) && !(Vector3.Distance(randomEnemy[enemyIndex].respawnPoint[v].transform.position, LevelStatus.currCamera.position) >= disableRange)) arr.Add(randomEnemy[enemyIndex].respawnPoint[v]);
+      if (!streetTrafficMode || isInvisible == false) if (!(pointDist <= (isInvisible == false ? minSpawnRange : invisibleMinRange)) && !(Vector3.Distance(randomEnemy[enemyIndex].respawnPoint[v].transform.position, LevelStatus.currCamera.position) >= disableRange)) spawnPoints.Add(randomEnemy[enemyIndex].respawnPoint[v]);
      }
      for (int v = 0; v < randomEnemy[enemyIndex].invSpawnPoint.Length; v++)
      {
-     	isVisible = false;
+     	isInvisible = false;
       // Points in invSpawnPoint use enableMinRange as their minimum when seen, so units do not pop
       // in within view.
       if (streetTrafficMode || invisibleMinRange < enableMinRange)
       {
-       isVisible = (Vector3.Angle(LevelStatus.currCamera.TransformDirection(Vector3.forward), randomEnemy[enemyIndex].invSpawnPoint[v].transform.position - LevelStatus.currCamera.position) > 90 || Physics.Linecast(randomEnemy[enemyIndex].invSpawnPoint[v].transform.position + Vector3.up, LevelStatus.currCamera.position, LevelStatus.player != null ? LevelStatus.player.camTransform.GetComponent<CameraAimTargets>().aimRaycastMask.value : -1));
+       isInvisible = (Vector3.Angle(LevelStatus.currCamera.TransformDirection(Vector3.forward), randomEnemy[enemyIndex].invSpawnPoint[v].transform.position - LevelStatus.currCamera.position) > 90 || Physics.Linecast(randomEnemy[enemyIndex].invSpawnPoint[v].transform.position + Vector3.up, LevelStatus.currCamera.position, LevelStatus.player != null ? LevelStatus.player.camTransform.GetComponent<CameraAimTargets>().aimRaycastMask.value : -1));
       }
-      distInVis[0] = Vector3.Distance(randomEnemy[enemyIndex].invSpawnPoint[v].transform.position, LevelStatus.currCamera.position);
-      if (!streetTrafficMode || isVisible == false) if (!(distInVis[0] <= (isVisible == false ? enableMinRange : invisibleMinRange)) && !(Vector3.Distance(randomEnemy[enemyIndex].invSpawnPoint[v].transform.position, LevelStatus.currCamera.position) >= disableRange)) arr.Add(randomEnemy[enemyIndex].invSpawnPoint[v]);
+      pointDist = Vector3.Distance(randomEnemy[enemyIndex].invSpawnPoint[v].transform.position, LevelStatus.currCamera.position);
+      if (!streetTrafficMode || isInvisible == false) if (!(pointDist <= (isInvisible == false ? enableMinRange : invisibleMinRange)) && !(Vector3.Distance(randomEnemy[enemyIndex].invSpawnPoint[v].transform.position, LevelStatus.currCamera.position) >= disableRange)) spawnPoints.Add(randomEnemy[enemyIndex].invSpawnPoint[v]);
      }
 
-     if (arr.Count != 0)
+     if (spawnPoints.Count != 0)
      {
-      GameObject target = arr[Random.Range(0, arr.Count)];
-      bool isVisible2 = true;
+      GameObject target = spawnPoints[Random.Range(0, spawnPoints.Count)];
+      bool showEffect = true;
       if (!randomEnemy[enemyIndex].spawnInGrid)
       {
        for (int n = 0; n < numberOfEnemies; n++)
@@ -403,11 +402,11 @@ public class EnemyRespawn : MonoBehaviour
          {
           if (randomEnemy[enemyIndex].invSpawnPoint.Length != 0)
           {
-           // Spawning at a hidden point suppresses the effect and sound. isVisible2 stays false
+           // Spawning at a hidden point suppresses the effect and sound. showEffect stays false
            // for the rest of this group.
-           for (int v = 0; v < randomEnemy[enemyIndex].invSpawnPoint.Length; v++) if (randomEnemy[enemyIndex].invSpawnPoint[v] == target) isVisible2 = false;
+           for (int v = 0; v < randomEnemy[enemyIndex].invSpawnPoint.Length; v++) if (randomEnemy[enemyIndex].invSpawnPoint[v] == target) showEffect = false;
           }
-          if (isVisible2)
+          if (showEffect)
           {
            if (randomEnemy[enemyIndex].respawnEffect != null) Spawner.Spawn(randomEnemy[enemyIndex].respawnEffect, spawnPos, target.transform.rotation);
            if (randomEnemy[enemyIndex].respawnSound != null) LevelStatus.PlayAudioClip(randomEnemy[enemyIndex].respawnSound, 1, Random.Range(0.9f, 1.1f), spawnPos, randomEnemy[enemyIndex].respawnVolume);
@@ -438,9 +437,9 @@ public class EnemyRespawn : MonoBehaviour
          {
           if (randomEnemy[enemyIndex].invSpawnPoint.Length != 0)
           {
-           for (int v = 0; v < randomEnemy[enemyIndex].invSpawnPoint.Length; v++) if (randomEnemy[enemyIndex].invSpawnPoint[v] == target) isVisible2 = false;
+           for (int v = 0; v < randomEnemy[enemyIndex].invSpawnPoint.Length; v++) if (randomEnemy[enemyIndex].invSpawnPoint[v] == target) showEffect = false;
           }
-          if (isVisible2)
+          if (showEffect)
           {
            if (randomEnemy[enemyIndex].respawnEffect != null) Spawner.Spawn(randomEnemy[enemyIndex].respawnEffect, spawnPos, target.transform.rotation);
            if (randomEnemy[enemyIndex].respawnSound != null) LevelStatus.PlayAudioClip(randomEnemy[enemyIndex].respawnSound, 1, Random.Range(0.9f, 1.1f), spawnPos, randomEnemy[enemyIndex].respawnVolume);
