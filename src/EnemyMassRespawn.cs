@@ -677,14 +677,14 @@ public class EnemyMassRespawn : MonoBehaviour
 	public virtual bool IsRecruit (GameObject enemy)
 	{
         FriendlyAI friendlyAI  =  enemy.GetComponent<FriendlyAI>();
-		return (friendlyAI != null && friendlyAI.isRecruit) ? true : false;
+		return friendlyAI != null && friendlyAI.isRecruit;
 	}
 	
 	public virtual bool IsBoss (GameObject enemy)
 	{
         CharacterDamage cd  =  enemy.GetComponent<CharacterDamage>();
         DamageReceiver dr  =  enemy.GetComponent<DamageReceiver>();
-		return (cd != null && cd.isBoss || dr != null && dr.isBoss) ? true : false;
+		return cd != null && cd.isBoss || dr != null && dr.isBoss;
 	}
         
     /// <summary>
