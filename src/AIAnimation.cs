@@ -584,7 +584,7 @@ public class AIAnimation : MonoBehaviour
 				}
 				// Values are 0 when not aiming, 0.5 when aiming and 1 when the current weapon is
 				// firing.
-				avatar.SetFloat("fire", (!aim) ? 0f : ((!(aiWeapons.universalWeapons[aiWeapons.weaponIndex] != null) || !aiWeapons.universalWeapons[aiWeapons.weaponIndex].shoot) ? 0.5f : 1f));
+				avatar.SetFloat("fire", (!aim) ? 0f : ((aiWeapons.universalWeapons[aiWeapons.weaponIndex] == null || !aiWeapons.universalWeapons[aiWeapons.weaponIndex].shoot) ? 0.5f : 1f));
 			}
 			// The last chosen idle index, as a float, is damped toward the Animator's
 			// waiting parameter.
