@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using UnityEngine;
-using UnityScript.Lang;
 
 [Serializable]
 public class AddForceOnStart : MonoBehaviour
@@ -20,8 +19,8 @@ public class AddForceOnStart : MonoBehaviour
     /// </summary>
     public virtual IEnumerator Start()
     {
-        yield return (object)new UnityEngine.WaitForSeconds(fromStartDelay);
-        ((Component)this).GetComponent<Rigidbody>().velocity = ((Component)this).transform.TransformDirection(0, 0, velocity);
+        yield return new WaitForSeconds(fromStartDelay);
+        GetComponent<Rigidbody>().velocity = transform.TransformDirection(0, 0, velocity);
     }
 
     public virtual void Main()

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using UnityScript.Lang;
 
 [Serializable]
 [AddComponentMenu("Shooter Engine/Misc/Destroy Object By Name")]
@@ -19,10 +18,10 @@ public class DestroyObjectByName : MonoBehaviour
 
     public virtual void OnTriggerEnter(Collider col)
     {
-        if (((Component)col).gameObject.name == nameToDestroy)
+        if (col.gameObject.name == nameToDestroy)
         {
             // Removal goes through Spawner rather than Object.Destroy.
-            Spawner.Destroy(((Component)col).gameObject);
+            Spawner.Destroy(col.gameObject);
         }
     }
 
@@ -32,9 +31,9 @@ public class DestroyObjectByName : MonoBehaviour
     /// </summary>
     public virtual void Reset()
     {
-        if ((UnityEngine.Object)((Component)this).GetComponent<Rigidbody>() != (UnityEngine.Object)null)
+        if (GetComponent<Rigidbody>() != null)
         {
-            ((Component)this).GetComponent<Rigidbody>().isKinematic = true;
+            GetComponent<Rigidbody>().isKinematic = true;
         }
     }
 

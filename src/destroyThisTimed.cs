@@ -8,5 +8,5 @@ public class destroyThisTimed : UnityEngine.MonoBehaviour
     /// <summary>
     /// Destruction is scheduled once at Start, so later changes to destroyTime do nothing.
     /// </summary>
-    public virtual void Start() => UnityEngine.Object.Destroy((UnityEngine.Object)((UnityEngine.Component)this).gameObject, this.destroyTime);
+    public virtual void Start() => UnityEngine.Object.Destroy(gameObject, this.destroyTime);
 }

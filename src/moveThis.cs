@@ -10,5 +10,5 @@ public class moveThis : UnityEngine.MonoBehaviour
     /// <summary>
     /// Speeds are units per second along local axes, because Translate defaults to Space.Self.
     /// </summary>
-    public virtual void Update() => ((UnityEngine.Component)this).transform.Translate(new UnityEngine.Vector3(translationSpeedX, translationSpeedY, translationSpeedZ) * UnityEngine.Time.deltaTime);
+    public virtual void Update() => transform.Translate(new UnityEngine.Vector3(translationSpeedX, translationSpeedY, translationSpeedZ) * UnityEngine.Time.deltaTime);
 }

@@ -1,8 +1,5 @@
 using System;
 using UnityEngine.SceneManagement;
-using Boo.Lang.Runtime;
-using UnityScript.Lang;
-using Boo.Lang;
 using UnityEngine;
 using UnityEngine.Rendering;
 using UnityEngine.Events;
@@ -89,10 +86,10 @@ public class moveThisAdvanced : UnityEngine.MonoBehaviour
 		this.translationSpeedY = Mathf.Lerp(this.translationSpeedY, this.dampeningTargetAtNextSecond, this.dampeningTime);
 		this.dampeningTargetAtNextSecond = this.translationSpeedZ * this.dampening;
 		this.translationSpeedZ = Mathf.Lerp(this.translationSpeedZ, this.dampeningTargetAtNextSecond, this.dampeningTime);
-		((UnityEngine.Component)this).transform.Translate(new UnityEngine.Vector3(this.translationSpeedX, this.translationSpeedY, this.translationSpeedZ) * UnityEngine.Time.deltaTime);
+		transform.Translate(new UnityEngine.Vector3(this.translationSpeedX, this.translationSpeedY, this.translationSpeedZ) * UnityEngine.Time.deltaTime);
 		// gravityAdd grows without bound along world Y, separate from the local motion above. With
 		// gravity -10, after 2 s it moves the object at -20 units per second.
 		this.gravityAdd += this.gravity * UnityEngine.Time.deltaTime;
-		((UnityEngine.Component)this).transform.Translate(new UnityEngine.Vector3(0, this.gravityAdd, 0) * UnityEngine.Time.deltaTime, UnityEngine.Space.World);
+		transform.Translate(new UnityEngine.Vector3(0, this.gravityAdd, 0) * UnityEngine.Time.deltaTime, UnityEngine.Space.World);
 	}
 }

@@ -10,5 +10,5 @@ public class rotateThis : UnityEngine.MonoBehaviour
     /// <summary>
     /// Degrees per second about local axes; the default spins 90 degrees per second about X.
     /// </summary>
-    public virtual void Update() => ((UnityEngine.Component)this).transform.Rotate(new UnityEngine.Vector3(rotationSpeedX, rotationSpeedY, rotationSpeedZ) * UnityEngine.Time.deltaTime);
+    public virtual void Update() => transform.Rotate(new UnityEngine.Vector3(rotationSpeedX, rotationSpeedY, rotationSpeedZ) * UnityEngine.Time.deltaTime);
 }
