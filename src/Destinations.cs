@@ -1,8 +1,6 @@
 using UnityEngine;
 using Lean;
 using System;
-using UnityScript.Lang;
-using Boo.Lang;
 
 [System.Serializable]
 public class Destinations  {
