@@ -90,9 +90,9 @@ public class Trigger : MonoBehaviour
                 break;
             case TriggerType.AllSpawnEnemiesKilled:
                 if (actionObject != null)
-                    enemyRespawn = (EnemyRespawn)actionObject.GetComponent(typeof(EnemyRespawn));
+                    enemyRespawn = actionObject.GetComponent<EnemyRespawn>();
                 if (actionObject != null)
-                    enemyMassRespawn = (EnemyMassRespawn)actionObject.GetComponent(typeof(EnemyMassRespawn));
+                    enemyMassRespawn = actionObject.GetComponent<EnemyMassRespawn>();
                 break;
             case TriggerType.OnStartQuestNumber:
                 // Checked only once at start. It fires if the game is already at or past this
@@ -111,8 +111,6 @@ public class Trigger : MonoBehaviour
 
     public void Update()
     {
-        bool runet = true;
-
         // Closes a running AnimatedCamera early. Touch can skip it only once 2 seconds have passed
         // since it started (see endTime). Checked before the action key, so the press that starts
         // a shot does not also end it.
@@ -130,27 +128,27 @@ public class Trigger : MonoBehaviour
             // The key and item conditions have no edge guard. They call Action every frame while
             // true, and only busy and used stop repeats.
             case TriggerType.PlayerHasFirstKey:
-                if (LevelStatus.player.hasFirstKey == runet)
+                if (LevelStatus.player.hasFirstKey)
                     StartCoroutine(Action());
                 break;
             case TriggerType.PlayerUsedFirstKey:
-                if (LevelStatus.player.firstKeyUsed == runet)
+                if (LevelStatus.player.firstKeyUsed)
                     StartCoroutine(Action());
                 break;
             case TriggerType.PlayerHasSecondKey:
-                if (LevelStatus.player.hasSecondKey == runet)
+                if (LevelStatus.player.hasSecondKey)
                     StartCoroutine(Action());
                 break;
             case TriggerType.PlayerUsedSecondKey:
-                if (LevelStatus.player.secondKeyUsed == runet)
+                if (LevelStatus.player.secondKeyUsed)
                     StartCoroutine(Action());
                 break;
             case TriggerType.PlayerHasThirdKey:
-                if (LevelStatus.player.hasThirdKey == runet)
+                if (LevelStatus.player.hasThirdKey)
                     StartCoroutine(Action());
                 break;
             case TriggerType.PlayerUsedThirdKey:
-                if (LevelStatus.player.thirdKeyUsed == runet)
+                if (LevelStatus.player.thirdKeyUsed)
                     StartCoroutine(Action());
                 break;
             // Exact match: once itemsFound moves past foundItemNumber, this no longer fires.
@@ -163,7 +161,7 @@ public class Trigger : MonoBehaviour
             case TriggerType.PlayerDetectedEnemy:
                 if (!triggered && LevelStatus.player.playerSpeech.wasDetected)
                 {
-                    triggered = runet;
+                    triggered = true;
                     StartCoroutine(Action());
                 }
                 else
@@ -177,7 +175,7 @@ public class Trigger : MonoBehaviour
                     GameStatus.currQuestIndex == foundItemNumber &&
                     LevelStatus.gameStatus.levels[GameStatus.currLevelIndex].quests[GameStatus.currQuestIndex].questState == QuestState.Activated)
                 {
-                    triggered = runet;
+                    triggered = true;
                     StartCoroutine(Action());
                 }
                 break;
@@ -189,7 +187,7 @@ public class Trigger : MonoBehaviour
                     LevelStatus.gameStatus.levels[GameStatus.currLevelIndex].quests[GameStatus.currQuestIndex].number == LevelStatus.gameStatus.completedQuestsCounter &&
                     LevelStatus.gameStatus.levels[GameStatus.currLevelIndex].quests[GameStatus.currQuestIndex].questState == QuestState.Done)
                 {
-                    triggered = runet;
+                    triggered = true;
                     StartCoroutine(Action());
                 }
                 break;
@@ -198,7 +196,7 @@ public class Trigger : MonoBehaviour
             case TriggerType.OnPlayerDeath:
                 if (!triggered && LevelStatus.player.isDead)
                 {
-                    triggered = runet;
+                    triggered = true;
                     StartCoroutine(Action());
                 }
                 else
@@ -210,7 +208,7 @@ public class Trigger : MonoBehaviour
             case TriggerType.OnGamePaused:
                 if (!triggered && Time.timeScale == 0)
                 {
-                    triggered = runet;
+                    triggered = true;
                     StartCoroutine(Action());
                 }
                 else
@@ -261,8 +259,8 @@ public class Trigger : MonoBehaviour
 
             // A random start offset between 0 and 1 second spreads out the checks of many triggers
             // that were enabled on the same frame.
-            float upDateCheckTime = UnityEngine.Random.Range((float)0, (float)1);
-            InvokeRepeating("CheckRespawn", upDateCheckTime, 1f);
+            float firstCheckDelay = UnityEngine.Random.Range(0f, 1f);
+            InvokeRepeating("CheckRespawn", firstCheckDelay, 1f);
         }
 
         if (triggerType == TriggerType.OnNextDayStarted)
@@ -289,17 +287,17 @@ public class Trigger : MonoBehaviour
     /// </summary>
     public IEnumerator OnDamage()
     {
-        GameObject[] dkr;
+        GameObject[] damageObjects;
         while (true)
         {
-            dkr = GameObject.FindGameObjectsWithTag("Damage");
+            damageObjects = GameObject.FindGameObjectsWithTag("Damage");
             // A rise only raises the baseline. Starting from 0, the first poll that finds any
             // tagged objects just records them and does not fire.
-            if (getDamageFrom < (int)dkr.Length)
+            if (getDamageFrom < damageObjects.Length)
             {
-                getDamageFrom = (int)dkr.Length;
+                getDamageFrom = damageObjects.Length;
             }
-            else if (getDamageFrom > (int)dkr.Length)
+            else if (getDamageFrom > damageObjects.Length)
             {
                 StartCoroutine(Action());
                 used = true;
@@ -307,8 +305,8 @@ public class Trigger : MonoBehaviour
             }
             yield return new WaitForSeconds(
                 UnityEngine.Random.Range(
-                (float)((float)0.2), 
-                (float)((float)0.5)));
+                0.2f, 
+                0.5f));
         }
     }
 
@@ -327,21 +325,21 @@ public class Trigger : MonoBehaviour
     {
         if (!allSpawned)
         {
-            bool w = false;
-            if (enemyRespawn != null && !enemyRespawn.wasOutside && enemyRespawn.arr.Count > 0) w = true;
-            if (enemyMassRespawn != null && enemyMassRespawn.respawnedEnemies == enemyMassRespawn.numberOfEnemies) w = true;
+            bool waveOut = false;
+            if (enemyRespawn != null && !enemyRespawn.wasOutside && enemyRespawn.arr.Count > 0) waveOut = true;
+            if (enemyMassRespawn != null && enemyMassRespawn.respawnedEnemies == enemyMassRespawn.numberOfEnemies) waveOut = true;
 
             // Once allSpawned turns true it is never reset here. Only OnEnable resets it, which
             // includes the ReEnableScript path.
-            allSpawned = w;
+            allSpawned = waveOut;
         }
         else
         {
-            bool w = false;
-            if (enemyRespawn != null && enemyRespawn.arr.Count == 0 && enemyRespawn.destroyedEnemies < enemyRespawn.numberOfEnemies) w = true;
-            if (enemyMassRespawn != null && enemyMassRespawn.arr.Count == 0 && enemyMassRespawn.destroyedEnemies < enemyMassRespawn.numberOfEnemies) w = true;
+            bool waveCleared = false;
+            if (enemyRespawn != null && enemyRespawn.arr.Count == 0 && enemyRespawn.destroyedEnemies < enemyRespawn.numberOfEnemies) waveCleared = true;
+            if (enemyMassRespawn != null && enemyMassRespawn.arr.Count == 0 && enemyMassRespawn.destroyedEnemies < enemyMassRespawn.numberOfEnemies) waveCleared = true;
 
-            enemiesKilled = w;
+            enemiesKilled = waveCleared;
         }
 
         if (enemiesKilled)
@@ -708,8 +706,8 @@ public class Trigger : MonoBehaviour
                 break;
             case ActionType.SetPlayerAsEnemyForRespawn:
                 Check();
-                if (actionObject != null) enemyRespawn = (EnemyRespawn)actionObject.GetComponent(typeof(EnemyRespawn));
-                if (actionObject != null) enemyMassRespawn = (EnemyMassRespawn)actionObject.GetComponent(typeof(EnemyMassRespawn));
+                if (actionObject != null) enemyRespawn = actionObject.GetComponent<EnemyRespawn>();
+                if (actionObject != null) enemyMassRespawn = actionObject.GetComponent<EnemyMassRespawn>();
                 if (enemyRespawn != null)
                 {
                     // Makes the player the current enemy of the spawner. Every live spawned unit
@@ -760,8 +758,8 @@ public class Trigger : MonoBehaviour
                 LevelStatus.skySystem.SetTime(Mathf.Clamp01(audioNewVolume));
                 break;
             case ActionType.NewWaypointNameForRespawn:
-                if (actionObject != null) enemyRespawn = (EnemyRespawn)actionObject.GetComponent(typeof(EnemyRespawn));
-                if (actionObject != null) enemyMassRespawn = (EnemyMassRespawn)actionObject.GetComponent(typeof(EnemyMassRespawn));
+                if (actionObject != null) enemyRespawn = actionObject.GetComponent<EnemyRespawn>();
+                if (actionObject != null) enemyMassRespawn = actionObject.GetComponent<EnemyMassRespawn>();
                 if (enemyRespawn != null)
                 {
                     // Future spawns get a single waypoint group named by infoText. Units already
