@@ -49,8 +49,8 @@ public class QuestStatus : MonoBehaviour
 		GameStatus.questScore = questCompletionReward;
 		if (questGoal != null)
 		{
-			int questGoalState = (int)LevelStatus.gameStatus.levels[GameStatus.currLevelIndex].quests[GameStatus.currQuestIndex].questState;
-			questGoal.SetActive(questGoalState == 2);
+			QuestState questGoalState = LevelStatus.gameStatus.levels[GameStatus.currLevelIndex].quests[GameStatus.currQuestIndex].questState;
+			questGoal.SetActive(questGoalState == QuestState.Completed);
 		}
 		// Swaps in the alternate player. The current player is kept in currPlayer and deactivated
 		// before the new one is placed.
@@ -206,43 +206,43 @@ public class QuestStatus : MonoBehaviour
 	{
 		if (!used)
 		{
-			bool cond1;
+			bool enemiesDone;
 			if (needToKillAllEnemies)
 			{
 				if (questEnemies > 0 || questBosses > 0)
 				{
-					cond1 = GameStatus.enemiesKilled >= wereEnemies + questEnemies;
-					if (cond1)
+					enemiesDone = GameStatus.enemiesKilled >= wereEnemies + questEnemies;
+					if (enemiesDone)
 					{
-						cond1 = GameStatus.bossesKilled >= wereBosses + questBosses;
+						enemiesDone = GameStatus.bossesKilled >= wereBosses + questBosses;
 					}
 				}
 				else
-					cond1 = CheckEnemies();
+					enemiesDone = CheckEnemies();
 			}
 			else
-				cond1 = !needToKillAllEnemies;
-			if (cond1)
+				enemiesDone = !needToKillAllEnemies;
+			if (enemiesDone)
 			{
-				bool cond2 = !needToFindAllItems || ((itemsNeeded > 0) ? GameStatus.itemsFound >= wereItems + itemsNeeded : CheckItems());
-				if (cond2)
+				bool itemsDone = !needToFindAllItems || ((itemsNeeded > 0) ? GameStatus.itemsFound >= wereItems + itemsNeeded : CheckItems());
+				if (itemsDone)
 				{
-					bool cond3;
+					bool doorsDone;
 					if (needToOpenAllDoors)
 					{
-						cond3 = LevelStatus.player.firstKeyUsed;
-						if (cond3)
+						doorsDone = LevelStatus.player.firstKeyUsed;
+						if (doorsDone)
 						{
-							cond3 = LevelStatus.player.secondKeyUsed;
+							doorsDone = LevelStatus.player.secondKeyUsed;
 						}
-						if (cond3)
+						if (doorsDone)
 						{
-							cond3 = LevelStatus.player.thirdKeyUsed;
+							doorsDone = LevelStatus.player.thirdKeyUsed;
 						}
 					}
 					else
-						cond3 = !needToOpenAllDoors;
-					if (cond3)
+						doorsDone = !needToOpenAllDoors;
+					if (doorsDone)
 					{
 						if (!needToDestroyObjects || CheckObjects())
 						{
@@ -276,33 +276,33 @@ public class QuestStatus : MonoBehaviour
 	{
 		if (!allSpawned)
 		{
-			bool cond = true;
+			bool allOut = true;
 			foreach (EnemyRespawn respawn in enemyRespawns)
 			{
 				if (respawn.wasOutside)
-					cond = false;
+					allOut = false;
 			}
 			foreach (EnemyMassRespawn respawn in enemyMassRespawns)
 			{
 				if (respawn.respawnedEnemies < respawn.numberOfEnemies)
-					cond = false;
+					allOut = false;
 			}
-			allSpawned = cond;
+			allSpawned = allOut;
 		}
 		else
 		{
-			bool cond = true;
+			bool noneAlive = true;
 			foreach (EnemyRespawn respawn in enemyRespawns)
 			{
 				if (respawn.arr.Count > 0 || respawn.destroyedEnemies > respawn.numberOfEnemies)
-					cond = false;
+					noneAlive = false;
 			}
 			foreach (EnemyMassRespawn respawn in enemyMassRespawns)
 			{
 				if (respawn.arr.Count > 0 || respawn.destroyedEnemies > respawn.numberOfEnemies)
-					cond = false;
+					noneAlive = false;
 			}
-			enemiesKilled = cond;
+			enemiesKilled = noneAlive;
 		}
 		return enemiesKilled;
 	}
