@@ -282,38 +282,38 @@ public class Shop:MonoBehaviour
 		bool isEmpty = true;
 		int itemCost;
 		float buttonWidth;
-		int iCarrier = 0;
-		bool boolCarrier = false;
+		int carriedCount = 0;
+		bool limitReached = false;
 		// Selling pays comission of the price; buying charges the full price.
-		float comCarrier = currentPage != ShopPage.Buy ? comission : 1.0f;
+		float priceFactor = currentPage != ShopPage.Buy ? comission : 1.0f;
 
 		scrollPosition = GUILayout.BeginScrollView(scrollPosition);
 		GUILayout.BeginHorizontal();
 
-		// iCarrier counts what the player would carry: weapons owned plus weapons in the basket,
+		// carriedCount counts what the player would carry: weapons owned plus weapons in the basket,
 		// or food held plus food in the basket. It is then compared with the carrying limits.
 		if (currentPage == ShopPage.Buy) {
 			if (typeToolbarInt == 0) {
-				iCarrier = LevelStatus.player.GetWeaponsCount();
+				carriedCount = LevelStatus.player.GetWeaponsCount();
 
 				for (ii = 0; ii < buyer.Count; ii++) {
 					if (buyer[ii].goodsType == PickupType.Weapon) {
-						iCarrier += buyer[ii].amount;
+						carriedCount += buyer[ii].amount;
 					}
 				}
 			} 
             else if (typeToolbarInt == 2) {
-				iCarrier = 0;
+				carriedCount = 0;
 
 				for (ii = 0; ii < LevelStatus.player.inventory.Length; ii++) {
 					if (LevelStatus.player.inventory[ii].inventoryType == PickupType.Food) {
-						iCarrier += LevelStatus.player.inventory[ii].amount;
+						carriedCount += LevelStatus.player.inventory[ii].amount;
 					}
 				}
 
 				for (ii = 0; ii < buyer.Count; ii++) {
 					if (buyer[ii].goodsType == PickupType.Food) {
-						iCarrier += buyer[ii].amount;
+						carriedCount += buyer[ii].amount;
 					}
 				}
 			}
@@ -358,8 +358,8 @@ public class Shop:MonoBehaviour
                 // points and comission 0.7 gives 35. The division is done in float because the
                 // price and the points are cast; both operands are not necessarily int.
                 itemCost = currentPage == ShopPage.Sell && arr[i].goodsType == PickupType.Armor ?
-                    Mathf.RoundToInt(arr[i].price * (arr[i].points / arr[i].maxPoints) * comCarrier) :
-                    Mathf.RoundToInt(arr[i].price * comCarrier);
+                    Mathf.RoundToInt(arr[i].price * (arr[i].points / arr[i].maxPoints) * priceFactor) :
+                    Mathf.RoundToInt(arr[i].price * priceFactor);
 
                 buttonWidth = typeToolbarInt != 0 ? LevelStatus.gameStatus.shopGuiStyles.buttonWidth : LevelStatus.gameStatus.shopGuiStyles.buttonWidth * 2;
 
@@ -375,10 +375,10 @@ public class Shop:MonoBehaviour
 							// Food limits apply across all food rows of the same type, while the
 							// other limits apply only to the matching index row.
 							if (buyer[ii].goodsType == arr[i].goodsType) {
-								boolCarrier = false;
+								limitReached = false;
 
 								if (currentPage == ShopPage.Buy && buyer[ii].goodsType == PickupType.Food) {
-									boolCarrier = iCarrier >= LevelStatus.player.maxCarriedFood;
+									limitReached = carriedCount >= LevelStatus.player.maxCarriedFood;
 								}
 
 								if (buyer[ii].index == arr[i].index) {
@@ -387,30 +387,30 @@ public class Shop:MonoBehaviour
 										if (buyer[ii].goodsType == PickupType.Weapon) {
 											// One of each weapon: refused if it is already in the
 											// basket or owned, or if the weapon limit is reached.
-											boolCarrier = buyer[ii].amount >= 1 || LevelStatus.player.weapons[arr[i].index].hasWeapon ||
-														  iCarrier >= LevelStatus.player.maxCarriedWeapons;
+											limitReached = buyer[ii].amount >= 1 || LevelStatus.player.weapons[arr[i].index].hasWeapon ||
+														  carriedCount >= LevelStatus.player.maxCarriedWeapons;
 										}
 										else if (buyer[ii].goodsType == PickupType.Ammo) {
 											// Ammo is limited so that clips held plus clips in the
 											// basket stay below the weapon's maximum clips.
-											boolCarrier = buyer[ii].amount + LevelStatus.player.weapons[arr[i].index].weapon.clips >= LevelStatus.player.weapons[arr[i].index].weaponMaxClips;
+											limitReached = buyer[ii].amount + LevelStatus.player.weapons[arr[i].index].weapon.clips >= LevelStatus.player.weapons[arr[i].index].weaponMaxClips;
                                         }
                                         else if (buyer[ii].goodsType == PickupType.HealthBag) {
-											boolCarrier = buyer[ii].amount + LevelStatus.player.inventory[arr[i].index].amount >= LevelStatus.player.maxCarriedHealthBags;
+											limitReached = buyer[ii].amount + LevelStatus.player.inventory[arr[i].index].amount >= LevelStatus.player.maxCarriedHealthBags;
 										}
 										else if (buyer[ii].goodsType == PickupType.Armor) {
-											boolCarrier = buyer[ii].amount >= 1 || LevelStatus.player.playerHealth.hasArmor;
+											limitReached = buyer[ii].amount >= 1 || LevelStatus.player.playerHealth.hasArmor;
 										}
 									}
 
-									if (!boolCarrier) {
+									if (!limitReached) {
 										buyer[ii].amount = buyer[ii].amount + 1;
 										arr[i].amount = arr[i].amount - 1;
 
 										// A price that differs from full price marks a partly used
 										// item, and its name shows the remaining percent. Points
 										// 30 of 60 shows "50%".
-										goodsName = itemCost == Mathf.RoundToInt(arr[i].price * comCarrier) ? arr[i].name : arr[i].name + " " + Mathf.RoundToInt(arr[i].points / arr[i].maxPoints * 100) + "%";
+										goodsName = itemCost == Mathf.RoundToInt(arr[i].price * priceFactor) ? arr[i].name : arr[i].name + " " + Mathf.RoundToInt(arr[i].points / arr[i].maxPoints * 100) + "%";
 									}
 									else {
 										StartCoroutine(NotEnough("Can't carry more!"));
@@ -427,12 +427,12 @@ public class Shop:MonoBehaviour
 				GUILayout.BeginHorizontal();
 				// Partly used items use the marked style for price and count.
 				GUILayout.Label(itemCost.ToString(),
-								itemCost == Mathf.RoundToInt(arr[i].price * comCarrier) ?
+								itemCost == Mathf.RoundToInt(arr[i].price * priceFactor) ?
 								LevelStatus.gameStatus.shopGuiStyles.labelGuiStyle :
 								LevelStatus.gameStatus.shopGuiStyles.markedGuiStyle);
 				GUILayout.FlexibleSpace();
 				GUILayout.Label(arr[i].amount.ToString(),
-								itemCost == Mathf.RoundToInt(arr[i].price * comCarrier) ?
+								itemCost == Mathf.RoundToInt(arr[i].price * priceFactor) ?
 								LevelStatus.gameStatus.shopGuiStyles.labelGuiStyle :
 								LevelStatus.gameStatus.shopGuiStyles.markedGuiStyle);
 				GUILayout.EndHorizontal();
@@ -472,8 +472,8 @@ public class Shop:MonoBehaviour
 				isEmpty = false;
 
                 prices[i] = currentPage == ShopPage.Sell && buyer[i].goodsType == PickupType.Armor ?
-                Mathf.RoundToInt(buyer[i].price * (buyer[i].points / buyer[i].maxPoints) * comCarrier) :
-                Mathf.RoundToInt(buyer[i].price * comCarrier);
+                Mathf.RoundToInt(buyer[i].price * (buyer[i].points / buyer[i].maxPoints) * priceFactor) :
+                Mathf.RoundToInt(buyer[i].price * priceFactor);
 
 				buttonWidth = typeToolbarInt != 0 ? LevelStatus.gameStatus.shopGuiStyles.buttonWidth : LevelStatus.gameStatus.shopGuiStyles.buttonWidth * 2;
 
@@ -484,18 +484,18 @@ public class Shop:MonoBehaviour
 							arr[ii].amount = arr[ii].amount + 1;
 							buyer[i].amount = buyer[i].amount - 1;
 
-							goodsName = prices[i] == Mathf.RoundToInt(buyer[i].price * comCarrier) ?
+							goodsName = prices[i] == Mathf.RoundToInt(buyer[i].price * priceFactor) ?
 										buyer[i].name : buyer[i].name + " " + Mathf.RoundToInt(buyer[i].points / buyer[i].maxPoints * 100) + "%";
 						}
 					}
 				}
 
 				GUILayout.BeginHorizontal();
-				GUILayout.Label(prices[i].ToString(), prices[i] == Mathf.RoundToInt(buyer[i].price * comCarrier) ?
+				GUILayout.Label(prices[i].ToString(), prices[i] == Mathf.RoundToInt(buyer[i].price * priceFactor) ?
 																		LevelStatus.gameStatus.shopGuiStyles.labelGuiStyle :
 																		LevelStatus.gameStatus.shopGuiStyles.markedGuiStyle);
 				GUILayout.FlexibleSpace();
-				GUILayout.Label(buyer[i].amount.ToString(), prices[i] == Mathf.RoundToInt(buyer[i].price * comCarrier) ?
+				GUILayout.Label(buyer[i].amount.ToString(), prices[i] == Mathf.RoundToInt(buyer[i].price * priceFactor) ?
 																		LevelStatus.gameStatus.shopGuiStyles.labelGuiStyle :
 																		LevelStatus.gameStatus.shopGuiStyles.markedGuiStyle);
 				GUILayout.EndHorizontal();
@@ -654,15 +654,15 @@ public class Shop:MonoBehaviour
 			}
 				
 			for (i = 0; i < LevelStatus.player.inventory.Length; i++) {
-				int ii = LevelStatus.player.inventory[i].amount;
+				int sellableAmount = LevelStatus.player.inventory[i].amount;
 
 				// A partly used inventory item is kept back and not offered for sale; one of 3
 				// items with used points leaves 2 to sell.
 				if(LevelStatus.player.inventory[i].points < LevelStatus.player.inventory[i].maxPoints)
-					ii--;
+					sellableAmount--;
 
-                if (ii > 0) {
-					player.Add (new Goods (LevelStatus.player.inventory[i].inventoryType, i, ii, LevelStatus.player.inventory[i].price, LevelStatus.player.inventory[i].points, LevelStatus.player.inventory[i].maxPoints, LevelStatus.player.inventory[i].inventoryName, LevelStatus.player.inventory[i].inventoryTexture));
+                if (sellableAmount > 0) {
+					player.Add (new Goods (LevelStatus.player.inventory[i].inventoryType, i, sellableAmount, LevelStatus.player.inventory[i].price, LevelStatus.player.inventory[i].points, LevelStatus.player.inventory[i].maxPoints, LevelStatus.player.inventory[i].inventoryName, LevelStatus.player.inventory[i].inventoryTexture));
                 }
 			}
 			
@@ -805,16 +805,16 @@ public class Shop:MonoBehaviour
         if (currentPage == ShopPage.Sell) {
 			for (i = 0; i < buyer.Count; i++) {
 				if (buyer[i].amount > 0) {
-					bool boolCarrier = false;
+					bool merged = false;
 
 					for (int ii = 0; ii < seller.Count; ii++) {
 						if (seller[ii].goodsType == buyer[i].goodsType && seller[ii].index == buyer[i].index) {
 							seller[ii].amount = seller[ii].amount + buyer[i].amount;
-							boolCarrier = true;
+							merged = true;
 						}
 					}
 
-					if (!boolCarrier) {
+					if (!merged) {
 						seller.Add (new Goods (buyer[i].goodsType, buyer[i].index, buyer[i].amount, buyer[i].price, buyer[i].points, buyer[i].maxPoints, buyer[i].name, buyer[i].texture));
 					}
 				}
