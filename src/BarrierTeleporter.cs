@@ -24,7 +24,7 @@ public class BarrierTeleporter : MonoBehaviour {
 	/// <summary>
 	/// My controller.
 	/// </summary>
-	private CharacterController c;
+	private CharacterController controller;
 	
 	/// <summary>
 	/// Raises the controller collider hit event.
@@ -37,11 +37,11 @@ public class BarrierTeleporter : MonoBehaviour {
 		// Only static barriers cause a push; a barrier with a rigidbody is ignored.
 		if(hit.gameObject.CompareTag(barrierTag) && hit.rigidbody==null)
 		{
-			c=GetComponent<CharacterController>();
+			controller=GetComponent<CharacterController>();
 			// The controller is turned off before moving the transform, because an enabled
 			// CharacterController can override a direct position change.
-			c.detectCollisions=false;
-			c.enabled=false;
+			controller.detectCollisions=false;
+			controller.enabled=false;
 			// The player is lifted by teleportHeight and pushed back against the hit normal by
 			// teleportDistance, away from the barrier face.
 			transform.position=transform.position+Vector3.up*teleportHeight-hit.normal*teleportDistance;
@@ -56,8 +56,8 @@ public class BarrierTeleporter : MonoBehaviour {
 	{
 		// Collisions are restored 0.2 seconds later, and then Teleport is sent to any listeners on
 		// this object.
-		c.enabled=true;
-		c.detectCollisions=true;
+		controller.enabled=true;
+		controller.detectCollisions=true;
 		SendMessage("Teleport",SendMessageOptions.DontRequireReceiver);
 	}
 }
