@@ -104,7 +104,7 @@ public class CarringTheBags : MonoBehaviour
 				  !player.tpsAnim.tpsJumping.jump && Mathf.Abs(player.controller.velocity.y) > 0.01f;
 		
 		// jump latches only when a jump starts while moving, and holds until the jump flag clears.
-		if (player.tpsAnim.tpsJumping.jump && moving != false)
+		if (player.tpsAnim.tpsJumping.jump && moving)
 		{
 			jump = true;
 		}
