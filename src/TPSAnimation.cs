@@ -2,8 +2,6 @@ using UnityEngine;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Boo.Lang.Runtime;
-using UnityScript.Lang;
 using Object = UnityEngine.Object;
 
 [Serializable]
@@ -240,10 +238,10 @@ public class TPSAnimation : MonoBehaviour
             // Each weapon slot gets its own copies of the clips, named by prefix plus index (for
             // example "reload2"). The coroutines look the clips up by the same names, so the names
             // must stay in step.
-            SetupAnimation(tpsAnims[i].reloadAnim, RuntimeServices.op_Addition("reload", i), 3, spine);
-            SetupAnimation(tpsAnims[i].crouchReloadAnim, RuntimeServices.op_Addition("creload", i), 3, spine);
-            SetupAnimation(tpsAnims[i].changeWeaponAnim, RuntimeServices.op_Addition("changeWeapon", i), 3, spine);
-            SetupAnimation(tpsAnims[i].crouchChangeWeapon, RuntimeServices.op_Addition("cchangeWeapon", i), 3, spine);
+            SetupAnimation(tpsAnims[i].reloadAnim, "reload" + i, 3, spine);
+            SetupAnimation(tpsAnims[i].crouchReloadAnim, "creload" + i, 3, spine);
+            SetupAnimation(tpsAnims[i].changeWeaponAnim, "changeWeapon" + i, 3, spine);
+            SetupAnimation(tpsAnims[i].crouchChangeWeapon, "cchangeWeapon" + i, 3, spine);
         }
         SetupAnimation(deactivateAnimation, "deactivateUpperBody", 2, spine);
         if (ladderClimbAnimation != null)
@@ -302,7 +300,7 @@ public class TPSAnimation : MonoBehaviour
                     // With an idle spine set, the idle clips are copied under indexed names and
                     // masked to the upper body. Without one, the original clip plays on layer 1
                     // over the whole body.
-                    SetupAnimation(tpsIdle.idleAnimations[i], RuntimeServices.op_Addition("idleAnimation", i), 2, tpsIdle.idleAnimSpine);
+                    SetupAnimation(tpsIdle.idleAnimations[i], "idleAnimation" + i, 2, tpsIdle.idleAnimSpine);
                 }
                 else
                 {
@@ -761,7 +759,7 @@ public class TPSAnimation : MonoBehaviour
             if (!waiting && (LevelStatus.introIsPlaying && !moved && !stopWaiting || Time.time > tpsIdle.idleTimer + tpsIdle.idleTimeThreshold) || waiting && !(a[tpsIdle.waitingAnimation].time < a[tpsIdle.waitingAnimation].length))
             {
                 int num4 = UnityEngine.Random.Range(0, tpsIdle.idleAnimations.Length);
-                tpsIdle.waitingAnimation = tpsIdle.idleAnimSpine != null ? a[RuntimeServices.op_Addition("idleAnimation", num4)].name : tpsIdle.idleAnimations[num4].name;
+                tpsIdle.waitingAnimation = tpsIdle.idleAnimSpine != null ? a["idleAnimation" + num4].name : tpsIdle.idleAnimations[num4].name;
                 a[tpsIdle.waitingAnimation].time = 0f;
                 a[tpsIdle.waitingAnimation].wrapMode = WrapMode.ClampForever;
                 a.CrossFade(tpsIdle.waitingAnimation, 0.3f);
@@ -1332,13 +1330,13 @@ public class TPSAnimation : MonoBehaviour
         }
         reloading = true;
         int num = player.currentWeapon;
-        if (!crouch && a[RuntimeServices.op_Addition("reload", player.currentWeapon)] != null)
+        if (!crouch && a["reload" + player.currentWeapon] != null)
         {
-            a.CrossFade(RuntimeServices.op_Addition("reload", player.currentWeapon), 0.3f);
+            a.CrossFade("reload" + player.currentWeapon, 0.3f);
         }
-        else if (a[RuntimeServices.op_Addition("creload", player.currentWeapon)] != null)
+        else if (a["creload" + player.currentWeapon] != null)
         {
-            a.CrossFade(RuntimeServices.op_Addition("creload", player.currentWeapon), 0.3f);
+            a.CrossFade("creload" + player.currentWeapon, 0.3f);
         }
         while (true)
         {
@@ -1347,13 +1345,13 @@ public class TPSAnimation : MonoBehaviour
             // dropped.
             if (reloadTime <= 0f || num != player.currentWeapon)
             {
-                if (a[RuntimeServices.op_Addition("reload", num)] != null && a.IsPlaying(RuntimeServices.op_Addition("reload", num)))
+                if (a["reload" + num] != null && a.IsPlaying("reload" + num))
                 {
-                    a.Stop(RuntimeServices.op_Addition("reload", num));
+                    a.Stop("reload" + num);
                 }
-                else if (a[RuntimeServices.op_Addition("creload", num)] != null)
+                else if (a["creload" + num] != null)
                 {
-                    a.Stop(RuntimeServices.op_Addition("creload", num));
+                    a.Stop("creload" + num);
                 }
                 gunIsEmpty = false;
                 reloading = false;
@@ -1372,11 +1370,11 @@ public class TPSAnimation : MonoBehaviour
         weaponChanged = true;
         if (!crouch)
         {
-            a.CrossFade(RuntimeServices.op_Addition("changeWeapon", player.currentWeapon), 0.3f);
+            a.CrossFade("changeWeapon" + player.currentWeapon, 0.3f);
         }
         else
         {
-            a.CrossFade(RuntimeServices.op_Addition("cchangeWeapon", player.currentWeapon), 0.3f);
+            a.CrossFade("cchangeWeapon" + player.currentWeapon, 0.3f);
         }
         if (tpsAnims[player.currentWeapon].setTimeForChange)
         {
@@ -1384,19 +1382,19 @@ public class TPSAnimation : MonoBehaviour
         }
         else if (!crouch)
         {
-            yield return new WaitForSeconds(a[RuntimeServices.op_Addition("changeWeapon", player.currentWeapon)].length);
+            yield return new WaitForSeconds(a["changeWeapon" + player.currentWeapon].length);
         }
         else if (crouch)
         {
-            yield return new WaitForSeconds(a[RuntimeServices.op_Addition("cchangeWeapon", player.currentWeapon)].length);
+            yield return new WaitForSeconds(a["cchangeWeapon" + player.currentWeapon].length);
         }
-        if (a.IsPlaying(RuntimeServices.op_Addition("changeWeapon", player.currentWeapon)))
+        if (a.IsPlaying("changeWeapon" + player.currentWeapon))
         {
-            a.Stop(RuntimeServices.op_Addition("changeWeapon", player.currentWeapon));
+            a.Stop("changeWeapon" + player.currentWeapon);
         }
         else
         {
-            a.Stop(RuntimeServices.op_Addition("cchangeWeapon", player.currentWeapon));
+            a.Stop("cchangeWeapon" + player.currentWeapon);
         }
         if (!deactivate)
         {
@@ -1438,7 +1436,7 @@ public class TPSAnimation : MonoBehaviour
         }
         else
         {
-            yield return new WaitForSeconds(deactivateTime - a[RuntimeServices.op_Addition("cchangeWeapon", player.currentWeapon)].length);
+            yield return new WaitForSeconds(deactivateTime - a["cchangeWeapon" + player.currentWeapon].length);
         }
         a.Stop("deactivateUpperBody");
         BroadcastMessage("SelectCurrentWeapon", player.currentWeapon, SendMessageOptions.DontRequireReceiver);
