@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Object = UnityEngine.Object;
 
 [Serializable]
 [AddComponentMenu("Shooter Engine/Player/TPS Animation")]
@@ -332,16 +331,16 @@ public class TPSAnimation : MonoBehaviour
 
     public virtual void SetupAnimations(AnimationClip[] damageAnimations, bool additive)
     {
-        foreach (AnimationClip animationClip2 in damageAnimations)
+        foreach (AnimationClip animationClip in damageAnimations)
         {
-            a[animationClip2.name].wrapMode = WrapMode.Once;
+            a[animationClip.name].wrapMode = WrapMode.Once;
             if (additive)
             {
-                a[animationClip2.name].blendMode = AnimationBlendMode.Additive;
+                a[animationClip.name].blendMode = AnimationBlendMode.Additive;
             }
             // Damage clips use layer 100 so that they override every locomotion, aim and
             // upper-body layer.
-            a[animationClip2.name].layer = 100;
+            a[animationClip.name].layer = 100;
         }
     }
 
@@ -374,7 +373,7 @@ public class TPSAnimation : MonoBehaviour
         float mouseX = Input.touchCount != 0 ? (tpsCam.cameraJoystick != null ? tpsCam.cameraJoystick.position.x : 0) : Input.GetAxis("Mouse X") * LevelStatus.gameStatus.mouseMultiplier + (Input.GetAxis("Horizontal3") + Input.GetAxis("Horizontal4") + rightPad.x) * LevelStatus.gameStatus.gamepadMultiplier;
         float mouseY = Input.touchCount != 0 ? (tpsCam.cameraJoystick != null ? tpsCam.cameraJoystick.position.y : 0) : Input.GetAxis("Mouse Y") * LevelStatus.gameStatus.mouseMultiplier + (Input.GetAxis("Vertical3") + Input.GetAxis("Vertical4") + rightPad.y) * LevelStatus.gameStatus.gamepadMultiplier;
         float horizontal = Input.touchCount != 0 ? (tpsMovement.movementJoystick != null ? tpsMovement.movementJoystick.position.x : 0) : Input.GetAxis("Horizontal") + Input.GetAxis("Horizontal2") + leftPad.x;
-        float num = Input.touchCount != 0 ? (tpsMovement.movementJoystick != null ? tpsMovement.movementJoystick.position.y : 0) : Input.GetAxis("Vertical") + Input.GetAxis("Vertical2") + leftPad.y;
+        float vertical = Input.touchCount != 0 ? (tpsMovement.movementJoystick != null ? tpsMovement.movementJoystick.position.y : 0) : Input.GetAxis("Vertical") + Input.GetAxis("Vertical2") + leftPad.y;
         if (!LevelStatus.pauseMenu.hideGUI)
         {
             // Look speed is scaled by the camera's FOV multiplier, so aiming while zoomed turns
@@ -390,19 +389,19 @@ public class TPSAnimation : MonoBehaviour
             }
             // The follow camera only steers toward the direction of travel while the player runs
             // freely in third person: not aiming, not busy and not looking down the sights.
-            bool flag = !PlayerSpeech.autoAim && !aim && !busy && tpsCam.startThirdPerson && !TPSCamera.downSight;
-            bool flag2 = flag && Mathf.Abs(horizontal) > 0.25f;
-            if (flag2)
+            bool freeFollow = !PlayerSpeech.autoAim && !aim && !busy && tpsCam.startThirdPerson && !TPSCamera.downSight;
+            bool sidewaysFollow = freeFollow && Mathf.Abs(horizontal) > 0.25f;
+            if (sidewaysFollow)
             {
                 unfinished = true;
             }
             // `unfinished` keeps the camera swinging after a sideways press until the mouse moves,
             // follow mode stops, or the input becomes purely forward.
-            if (!flag || Mathf.Abs(mouseX) > 0 || (!(Mathf.Abs(horizontal) >= 0.25f) && num != 0f))
+            if (!freeFollow || Mathf.Abs(mouseX) > 0 || (!(Mathf.Abs(horizontal) >= 0.25f) && vertical != 0f))
             {
                 unfinished = false;
             }
-            if (flag2 || unfinished)
+            if (sidewaysFollow || unfinished)
             {
                 inputX = Mathf.LerpAngle(inputX, lookRot.eulerAngles.y, Time.deltaTime * tpsCam.followSpeed);
             }
@@ -449,18 +448,18 @@ public class TPSAnimation : MonoBehaviour
         }
         if (GameStatus.useGyro && GameStatus.fullVR || GameStatus.headsetMode)
         {
-            Quaternion quaternion = Quaternion.Euler(inputY, 0f, 0f);
-            Quaternion quaternion2 = Quaternion.Euler(0f, inputX, 0f);
+            Quaternion pitchRotation = Quaternion.Euler(inputY, 0f, 0f);
+            Quaternion yawRotation = Quaternion.Euler(0f, inputX, 0f);
             // A smoothing value of 1 means the raw attitude is used. Lower values slerp toward it
             // each frame, which trades lag for less jitter.
             gyroFiltered = GameStatus.gyroSmoothing != 1f ? Quaternion.Slerp(gyroFiltered, gyro.attitude, GameStatus.gyroSmoothing) : gyro.attitude;
             if (GameStatus.headsetMode)
             {
-                gyroRotation = quaternion2 * ConvertRotation(referenceRotation * gyroFiltered);
+                gyroRotation = yawRotation * ConvertRotation(referenceRotation * gyroFiltered);
             }
             else if (GameStatus.fingerRotation)
             {
-                gyroRotation = quaternion2 * ConvertRotation(referenceRotation * gyroFiltered) * quaternion;
+                gyroRotation = yawRotation * ConvertRotation(referenceRotation * gyroFiltered) * pitchRotation;
             }
             else
             {
@@ -499,30 +498,30 @@ public class TPSAnimation : MonoBehaviour
             // axis is used.
             if (PlayerSpeech.autoAim ? (!tpsCam.startThirdPerson || TPSCamera.downSight) : (aim && !busy || !tpsCam.startThirdPerson || TPSCamera.downSight))
             {
-                directionVector = cm.ladderClimbing ? new Vector3(0f, num, 0f) : new Vector3(horizontal, 0f, num);
+                directionVector = cm.ladderClimbing ? new Vector3(0f, vertical, 0f) : new Vector3(horizontal, 0f, vertical);
             }
             else
             {
-                directionVector = cm.ladderClimbing ? new Vector3(0f, 0f, -num) : new Vector3(horizontal, num, 0f);
+                directionVector = cm.ladderClimbing ? new Vector3(0f, 0f, -vertical) : new Vector3(horizontal, vertical, 0f);
             }
             if (directionVector != Vector3.zero)
             {
                 // The vector is normalised, its length capped at 1 and then squared, which gives a
                 // quadratic response curve. For example, a stick at 0.5 moves at 0.25 of full
                 // speed.
-                float num2 = directionVector.magnitude;
-                directionVector /= num2;
-                num2 = Mathf.Min(1f, num2);
-                num2 *= num2;
-                directionVector *= num2;
+                float inputMagnitude = directionVector.magnitude;
+                directionVector /= inputMagnitude;
+                inputMagnitude = Mathf.Min(1f, inputMagnitude);
+                inputMagnitude *= inputMagnitude;
+                directionVector *= inputMagnitude;
             }
             if (PlayerSpeech.autoAim ? (tpsCam.startThirdPerson && !TPSCamera.downSight) : ((!aim || busy) && tpsCam.startThirdPerson && !TPSCamera.downSight))
             {
                 directionVector = (!PlayerSpeech.fightOn ? camRotation : PlayerSpeech.enemyRotation) * directionVector;
                 // The camera-relative vector is rotated so that the camera's back axis lines up
                 // with the character's up. This turns the X/Y stick plane into the ground plane.
-                Quaternion quaternion3 = Quaternion.FromToRotation((!PlayerSpeech.fightOn ? camRotation : PlayerSpeech.enemyRotation) * -Vector3.forward, t.up);
-                directionVector = quaternion3 * directionVector;
+                Quaternion cameraToGround = Quaternion.FromToRotation((!PlayerSpeech.fightOn ? camRotation : PlayerSpeech.enemyRotation) * -Vector3.forward, t.up);
+                directionVector = cameraToGround * directionVector;
             }
             // Holding shift or turning run off inverts the default gait. The hunger branches below
             // apply only when the player is asking to run.
@@ -615,10 +614,10 @@ public class TPSAnimation : MonoBehaviour
                 cm.inputMoveDirection = PlayerSpeech.autoAim && tpsCam.startThirdPerson && !TPSCamera.downSight ? directionVector : t.rotation * directionVector;
                 // Aiming turns the body toward the camera yaw at a third of the rate used when not
                 // aiming.
-                float num3 = Mathf.LerpAngle(t.localRotation.eulerAngles.y, PlayerSpeech.autoAim && tpsCam.startThirdPerson && !TPSCamera.downSight ? PlayerSpeech.enemyRotation.eulerAngles.y : camRotation.eulerAngles.y, aim && !busy ? Time.deltaTime * tpsCam.maxInertialSpeed * 0.25f : Time.deltaTime * tpsCam.maxInertialSpeed * 0.75f);
+                float bodyYaw = Mathf.LerpAngle(t.localRotation.eulerAngles.y, PlayerSpeech.autoAim && tpsCam.startThirdPerson && !TPSCamera.downSight ? PlayerSpeech.enemyRotation.eulerAngles.y : camRotation.eulerAngles.y, aim && !busy ? Time.deltaTime * tpsCam.maxInertialSpeed * 0.25f : Time.deltaTime * tpsCam.maxInertialSpeed * 0.75f);
                 Quaternion localRotation = t.localRotation;
                 Vector3 eulerAngles = localRotation.eulerAngles;
-                eulerAngles.y = num3;
+                eulerAngles.y = bodyYaw;
                 localRotation.eulerAngles = eulerAngles;
                 t.localRotation = localRotation;
             }
@@ -634,7 +633,7 @@ public class TPSAnimation : MonoBehaviour
         // Update2 is sent after movement input is settled, so receivers see this frame's direction
         // and flags.
         BroadcastMessage("Update2", SendMessageOptions.DontRequireReceiver);
-        int i = default(int);
+        int i = 0;
         if (ladderClimbAnimation != null && cm.ladderClimbing)
         {
             a.CrossFade(ladderClimbAnimation.name, 0.2f);
@@ -758,16 +757,16 @@ public class TPSAnimation : MonoBehaviour
             // played to its end. During intros it is chosen right away.
             if (!waiting && (LevelStatus.introIsPlaying && !moved && !stopWaiting || Time.time > tpsIdle.idleTimer + tpsIdle.idleTimeThreshold) || waiting && !(a[tpsIdle.waitingAnimation].time < a[tpsIdle.waitingAnimation].length))
             {
-                int num4 = UnityEngine.Random.Range(0, tpsIdle.idleAnimations.Length);
-                tpsIdle.waitingAnimation = tpsIdle.idleAnimSpine != null ? a["idleAnimation" + num4].name : tpsIdle.idleAnimations[num4].name;
+                int idleIndex = UnityEngine.Random.Range(0, tpsIdle.idleAnimations.Length);
+                tpsIdle.waitingAnimation = tpsIdle.idleAnimSpine != null ? a["idleAnimation" + idleIndex].name : tpsIdle.idleAnimations[idleIndex].name;
                 a[tpsIdle.waitingAnimation].time = 0f;
                 a[tpsIdle.waitingAnimation].wrapMode = WrapMode.ClampForever;
                 a.CrossFade(tpsIdle.waitingAnimation, 0.3f);
                 // idleSounds is indexed by the same random index, so it must line up with
                 // idleAnimations.
-                if (tpsIdle.idleSounds.Length != 0 && tpsIdle.idleSounds[num4] != null && !LevelStatus.introIsPlaying)
+                if (tpsIdle.idleSounds.Length != 0 && tpsIdle.idleSounds[idleIndex] != null && !LevelStatus.introIsPlaying)
                 {
-                    au.clip = tpsIdle.idleSounds[num4];
+                    au.clip = tpsIdle.idleSounds[idleIndex];
                     au.volume = vol;
                     au.Play();
                 }
@@ -792,7 +791,7 @@ public class TPSAnimation : MonoBehaviour
         {
             crouchWeight = CrossFadeDown(crouchWeight, 0.35f);
         }
-        float num5 = 1f - crouchWeight;
+        float standWeight = 1f - crouchWeight;
         if (shoot)
         {
             aimWeight = CrossFadeUp(aimWeight, 0.1f);
@@ -808,10 +807,10 @@ public class TPSAnimation : MonoBehaviour
             aimWeight = CrossFadeDown(aimWeight, 0.3f);
             fireWeight = CrossFadeDown(fireWeight, 0.1f);
         }
-        float num6 = 1f - aimWeight;
+        float noAimWeight = 1f - aimWeight;
         // Aim and fire are split so that the aim pose plus the fire pose always add up to
         // aimWeight.
-        float num7 = aimWeight - fireWeight;
+        float aimPoseWeight = aimWeight - fireWeight;
         if (tpsJumping.jump || (!tpsJumping.jump && tpsJumping.fallingTimer > tpsJumping.fallTimeThreshold) || cm.ladderClimbing || sliding || tpsDamage.noRepeat)
         {
             groundedWeight = CrossFadeDown(groundedWeight, 0.2f);
@@ -820,7 +819,7 @@ public class TPSAnimation : MonoBehaviour
         {
             groundedWeight = CrossFadeUp(groundedWeight, 0.1f);
         }
-        float num8 = 1f;
+        float locomotionWeight = 1f;
         i = 0;
         while (i < player.weapons.Length)
         {
@@ -828,24 +827,24 @@ public class TPSAnimation : MonoBehaviour
             {
                 // The stance weights are products of crouch, aim and grounded factors. Standing
                 // idle, for example, is (1-crouch)*(1-aim)*grounded.
-                a[tpsAnims[i].normalGroup].weight = num5 * num6 * groundedWeight;
+                a[tpsAnims[i].normalGroup].weight = standWeight * noAimWeight * groundedWeight;
                 if (tpsAnims[i].crouchGroup != string.Empty)
                 {
-                    a[tpsAnims[i].crouchGroup].weight = crouchWeight * num6 * groundedWeight;
+                    a[tpsAnims[i].crouchGroup].weight = crouchWeight * noAimWeight * groundedWeight;
                 }
                 if (player.weapons[player.currentWeapon].weapon != null || player.weapons[player.currentWeapon].hasWeapon)
                 {
                     if (tpsAnims[i].normalAimGroup != string.Empty)
                     {
-                        a[tpsAnims[i].normalAimGroup].weight = num5 * num7 * groundedWeight;
+                        a[tpsAnims[i].normalAimGroup].weight = standWeight * aimPoseWeight * groundedWeight;
                     }
                     if (tpsAnims[i].crouchAimGroup != string.Empty)
                     {
-                        a[tpsAnims[i].crouchAimGroup].weight = crouchWeight * num7 * groundedWeight;
+                        a[tpsAnims[i].crouchAimGroup].weight = crouchWeight * aimPoseWeight * groundedWeight;
                     }
                     if (tpsAnims[i].normalFireGroup != string.Empty)
                     {
-                        a[tpsAnims[i].normalFireGroup].weight = num5 * fireWeight * groundedWeight;
+                        a[tpsAnims[i].normalFireGroup].weight = standWeight * fireWeight * groundedWeight;
                     }
                     if (tpsAnims[i].crouchFireGroup != string.Empty)
                     {
@@ -858,11 +857,11 @@ public class TPSAnimation : MonoBehaviour
                     {
                         // Locomotion is scaled down by the combined weight of the stop poses for
                         // the current stance, so they do not blend twice.
-                        num8 *= 1f - (a[tpsAnims[i].noLocomotionStand.name].weight + a[tpsAnims[i].noLocomotionStandAim.name].weight + a[tpsAnims[i].noLocomotionStandFire.name].weight);
+                        locomotionWeight *= 1f - (a[tpsAnims[i].noLocomotionStand.name].weight + a[tpsAnims[i].noLocomotionStandAim.name].weight + a[tpsAnims[i].noLocomotionStandFire.name].weight);
                     }
                     else
                     {
-                        num8 *= 1f - (a[tpsAnims[i].noLocomotionCrouch.name].weight + a[tpsAnims[i].noLocomotionCrouchAim.name].weight + a[tpsAnims[i].noLocomotionCrouchFire.name].weight);
+                        locomotionWeight *= 1f - (a[tpsAnims[i].noLocomotionCrouch.name].weight + a[tpsAnims[i].noLocomotionCrouchAim.name].weight + a[tpsAnims[i].noLocomotionCrouchFire.name].weight);
                     }
                 }
             }
@@ -902,7 +901,7 @@ public class TPSAnimation : MonoBehaviour
         }
         if (noLocomotionOnStops)
         {
-            a["LocomotionSystem"].weight = num8;
+            a["LocomotionSystem"].weight = locomotionWeight;
         }
         if (player.weapons[player.currentWeapon].weapon != null || player.weapons[player.currentWeapon].hasWeapon)
         {
@@ -1015,9 +1014,7 @@ public class TPSAnimation : MonoBehaviour
                     }
                     if (aimWeapons.Length != 0 && !(aimWeight <= 0f))
                     {
-                        AimWeapons[] array = aimWeapons;
-
-                        foreach (AimWeapons aimWeapon in array)
+                        foreach (AimWeapons aimWeapon in aimWeapons)
                         {
                             aimWeapon.on = true;
                         }
@@ -1028,11 +1025,11 @@ public class TPSAnimation : MonoBehaviour
                 {
                     if (headLookControl.segments[i].useForAiming)
                     {
-                        headLookControl.segments[i].effect = player.weapons[player.currentWeapon].weapon != null ? aimWeight : num6;
+                        headLookControl.segments[i].effect = player.weapons[player.currentWeapon].weapon != null ? aimWeight : noAimWeight;
                     }
                     else
                     {
-                        headLookControl.segments[i].effect = player.weapons[player.currentWeapon].weapon != null ? num6 : aimWeight;
+                        headLookControl.segments[i].effect = player.weapons[player.currentWeapon].weapon != null ? noAimWeight : aimWeight;
                     }
                     i++;
                 }
@@ -1051,11 +1048,9 @@ public class TPSAnimation : MonoBehaviour
                 }
                 if (aimWeapons.Length != 0)
                 {
-                    AimWeapons[] array2 = aimWeapons;
-
-                    foreach (AimWeapons aimWeapon2 in array2)
+                    foreach (AimWeapons aimWeapon in aimWeapons)
                     {
-                        aimWeapon2.on = false;
+                        aimWeapon.on = false;
                     }
                 }
                 if (!busy && !(groundedWeight <= 0f) && !waiting && !deactivate)
@@ -1069,7 +1064,7 @@ public class TPSAnimation : MonoBehaviour
                         }
                         else
                         {
-                            headLookControl.segments[i].effect = num6;
+                            headLookControl.segments[i].effect = noAimWeight;
                         }
                         i++;
                     }
@@ -1118,7 +1113,7 @@ public class TPSAnimation : MonoBehaviour
                     }
                     else
                     {
-                        headLookControl.segments[i].effect = num6;
+                        headLookControl.segments[i].effect = noAimWeight;
                     }
                     i++;
                 }
@@ -1134,9 +1129,9 @@ public class TPSAnimation : MonoBehaviour
             }
         }
         // The model smoothly follows the crouch or stand offset over about 0.1 seconds.
-        float num9 = Mathf.SmoothDamp(player.playerTransform.localPosition.y, playerObjectPos, ref playerObjectVelocity, 0.1f);
+        float playerObjectY = Mathf.SmoothDamp(player.playerTransform.localPosition.y, playerObjectPos, ref playerObjectVelocity, 0.1f);
         Vector3 localPosition = player.playerTransform.localPosition;
-        localPosition.y = num9;
+        localPosition.y = playerObjectY;
         player.playerTransform.localPosition = localPosition;
         if (Input.GetButtonDown("Crouch"))
         {
@@ -1157,12 +1152,12 @@ public class TPSAnimation : MonoBehaviour
             // Turning in the air is slowed by the ratio of air to ground acceleration. For
             // example, a speed of 360 with accelerations of 20 over 30 gives 240 degrees per
             // second.
-            float num = cm.grounded ? tpsMovement.maxRotationSpeed : tpsMovement.maxRotationSpeed * cm.movement.maxAirAcceleration / cm.movement.maxGroundAcceleration;
-            Vector3 vector = ConstantSlerp(t.forward, facingDirection, num * Time.deltaTime);
+            float rotationSpeed = cm.grounded ? tpsMovement.maxRotationSpeed : tpsMovement.maxRotationSpeed * cm.movement.maxAirAcceleration / cm.movement.maxGroundAcceleration;
+            Vector3 newForward = ConstantSlerp(t.forward, facingDirection, rotationSpeed * Time.deltaTime);
             // After the slerp, the vector is projected onto the plane of the up axis so that
             // LookRotation never tilts the body.
-            vector = ProjectOntoPlane(vector, t.up);
-            t.rotation = Quaternion.LookRotation(vector, t.up);
+            newForward = ProjectOntoPlane(newForward, t.up);
+            t.rotation = Quaternion.LookRotation(newForward, t.up);
         }
     }
 
@@ -1176,8 +1171,8 @@ public class TPSAnimation : MonoBehaviour
         // The slerp fraction is the step divided by the remaining angle, so each call turns by at
         // most `angle` degrees. For example, a 30 degree step with 90 degrees left gives t=0.333.
         // When from equals to, Angle is 0, the division gives infinity and Min caps it at 1.
-        float num = Mathf.Min(1f, angle / Vector3.Angle(from, to));
-        return Vector3.Slerp(from, to, num);
+        float fraction = Mathf.Min(1f, angle / Vector3.Angle(from, to));
+        return Vector3.Slerp(from, to, fraction);
     }
 
     public virtual float CrossFadeUp(float weight, float fadeTime)
@@ -1225,9 +1220,9 @@ public class TPSAnimation : MonoBehaviour
             // The centre is placed so that the capsule bottom stays at skinWidth above the
             // transform origin. For example, a height of 0.9 with a skin of 0.08 gives a centre y
             // of 0.53.
-            float num = controller.height * 0.5f + controller.skinWidth;
+            float centerY = controller.height * 0.5f + controller.skinWidth;
             Vector3 center = controller.center;
-            center.y = num;
+            center.y = centerY;
             controller.center = center;
             // The visual model is only given a target here; Update eases it toward that target
             // with SmoothDamp, which avoids a snap.
@@ -1237,9 +1232,9 @@ public class TPSAnimation : MonoBehaviour
         else
         {
             controller.height = currControllerHeight;
-            float num2 = controller.height * 0.5f + controller.skinWidth;
+            float centerY = controller.height * 0.5f + controller.skinWidth;
             Vector3 center = controller.center;
-            center.y = num2;
+            center.y = centerY;
             controller.center = center;
             playerObjectPos = currPlayerObjectY;
             crouch = false;
@@ -1295,12 +1290,12 @@ public class TPSAnimation : MonoBehaviour
         {
             Vector3 direction = position - t.position;
             direction.y = 0f;
-            float num = Vector3.Angle(t.forward, direction);
+            float angleToTarget = Vector3.Angle(t.forward, direction);
             float dist = Vector3.Distance(t.position, position);
             // The walk ends when the character faces within 5 degrees of the target and is within
             // minDistance. moved stays true while deactivate is running, so that coroutine still
             // owns input.
-            if (num < 5f && dist <= minDistance)
+            if (angleToTarget < 5f && dist <= minDistance)
             {
                 cm.inputMoveDirection = Vector3.zero;
                 if (!deactivate)
@@ -1329,7 +1324,7 @@ public class TPSAnimation : MonoBehaviour
             yield break;
         }
         reloading = true;
-        int num = player.currentWeapon;
+        int slot = player.currentWeapon;
         if (!crouch && a["reload" + player.currentWeapon] != null)
         {
             a.CrossFade("reload" + player.currentWeapon, 0.3f);
@@ -1343,15 +1338,15 @@ public class TPSAnimation : MonoBehaviour
             reloadTime -= Time.deltaTime;
             // The reload also ends early when the weapon slot changes, so the old slot's state is
             // dropped.
-            if (reloadTime <= 0f || num != player.currentWeapon)
+            if (reloadTime <= 0f || slot != player.currentWeapon)
             {
-                if (a["reload" + num] != null && a.IsPlaying("reload" + num))
+                if (a["reload" + slot] != null && a.IsPlaying("reload" + slot))
                 {
-                    a.Stop("reload" + num);
+                    a.Stop("reload" + slot);
                 }
-                else if (a["creload" + num] != null)
+                else if (a["creload" + slot] != null)
                 {
-                    a.Stop("creload" + num);
+                    a.Stop("creload" + slot);
                 }
                 gunIsEmpty = false;
                 reloading = false;
@@ -1625,12 +1620,12 @@ public class TPSAnimation : MonoBehaviour
     {
         if (onlyHorizontal)
         {
-            Vector3 vector = tpsCam.transform.forward;
-            vector.y = 0f;
+            Vector3 flatForward = tpsCam.transform.forward;
+            flatForward.y = 0f;
             // A camera looking straight up or down has no horizontal heading, so identity is used.
             // Any other camera takes its base yaw from the player's transform and not from the
             // camera itself.
-            if (vector == Vector3.zero)
+            if (flatForward == Vector3.zero)
             {
                 cameraBase = Quaternion.identity;
             }
