@@ -1,7 +1,5 @@
 using System;
 using UnityEngine;
-using UnityScript;
-using UnityScript.Lang;
 
 [Serializable]
 [AddComponentMenu("Shooter Engine/Player/Unarmed TPSPlayer Corrections")]
@@ -52,32 +50,32 @@ public class UnarmedTPSPlayerCorrections : MonoBehaviour
     /// </summary>
     public virtual void Awake()
     {
-        cm = ((Component)this).GetComponent<CharacterMotor>();
-        player = ((Component)this).GetComponent<Player>();
-        tpsAnim = ((Component)this).GetComponent<TPSAnimation>();
+        cm = GetComponent<CharacterMotor>();
+        player = GetComponent<Player>();
+        tpsAnim = GetComponent<TPSAnimation>();
         currForwardSpeed = cm.movement.maxForwardSpeed;
         currWalkMultiplier = tpsAnim.tpsMovement.walkMultiplier;
         currLandCrouchAmount = tpsAnim.tpsJumping.jumpLandCrouchAmount;
         // Unarmed means the slot has no weapon object, is not held, or uses this component's stand
         // clip as its no-locomotion pose.
-        bool flag = (UnityEngine.Object)player.weapons[player.currentWeapon].weapon == (UnityEngine.Object)null;
-        if (!flag)
+        bool isUnarmed = player.weapons[player.currentWeapon].weapon == null;
+        if (!isUnarmed)
         {
-            flag = !player.weapons[player.currentWeapon].hasWeapon;
+            isUnarmed = !player.weapons[player.currentWeapon].hasWeapon;
         }
 
-        if (!flag)
+        if (!isUnarmed)
         {
-            flag = (UnityEngine.Object)tpsAnim.tpsAnims[player.currentWeapon].noLocomotionStand == (UnityEngine.Object)noLocomotionStand;
+            isUnarmed = tpsAnim.tpsAnims[player.currentWeapon].noLocomotionStand == noLocomotionStand;
         }
 
-        unarmed = flag;
-        idleAnimations = new UnityScript.Lang.Array((System.Collections.IEnumerable)tpsAnim.tpsIdle.idleAnimations);
+        unarmed = isUnarmed;
+        idleAnimations = new UnityScript.Lang.Array(tpsAnim.tpsIdle.idleAnimations);
     }
 
     public virtual void Update()
     {
-        if ((UnityEngine.Object)player.weapons[player.currentWeapon].weapon == (UnityEngine.Object)null || !player.weapons[player.currentWeapon].hasWeapon || (UnityEngine.Object)tpsAnim.tpsAnims[player.currentWeapon].noLocomotionStand == (UnityEngine.Object)noLocomotionStand)
+        if (player.weapons[player.currentWeapon].weapon == null || !player.weapons[player.currentWeapon].hasWeapon || tpsAnim.tpsAnims[player.currentWeapon].noLocomotionStand == noLocomotionStand)
         {
             // Runs once per switch: unarmed is set false after applying, so it re-applies only
             // after an armed frame or when checkAgain is set.
@@ -85,23 +83,15 @@ public class UnarmedTPSPlayerCorrections : MonoBehaviour
             {
                 // Keeps the first idleAnimsSize saved clips; indexing the saved list assumes it
                 // holds at least idleAnimsSize entries.
-                if (Extensions.get_length((System.Array)tpsAnim.tpsIdle.idleAnimations) != idleAnimsSize)
+                if (tpsAnim.tpsIdle.idleAnimations.Length != idleAnimsSize)
                 {
-                    tpsAnim.tpsIdle.idleAnimations = ((AnimationClip[])(new AnimationClip[idleAnimsSize]));
+                    tpsAnim.tpsIdle.idleAnimations = new AnimationClip[idleAnimsSize];
                     i = 0;
-                    while (i < Extensions.get_length((System.Array)tpsAnim.tpsIdle.idleAnimations))
+                    while (i < tpsAnim.tpsIdle.idleAnimations.Length)
                     {
-                        AnimationClip[] animationClips = tpsAnim.tpsIdle.idleAnimations;
-                        int num = i;
-                        object obj1 = idleAnimations[i];
-                        if (!(obj1 is AnimationClip))
-                        {
-                            // Entries come from an untyped Array, so they are coerced before
-                            // storing.
-                            obj1 = Boo.Lang.Runtime.RuntimeServices.Coerce(obj1, typeof(AnimationClip));
-                        }
-
-                        animationClips[num] = (AnimationClip)obj1;
+                        // Entries come from an untyped Array, so they are cast back before
+                        // storing.
+                        tpsAnim.tpsIdle.idleAnimations[i] = (AnimationClip)idleAnimations[i];
                         i++;
                     }
                 }
@@ -117,21 +107,13 @@ public class UnarmedTPSPlayerCorrections : MonoBehaviour
         {
             // A length equal to idleAnimsSize is taken as the trimmed unarmed list, so the full
             // saved list is copied back.
-            if (Extensions.get_length((System.Array)tpsAnim.tpsIdle.idleAnimations) == idleAnimsSize)
+            if (tpsAnim.tpsIdle.idleAnimations.Length == idleAnimsSize)
             {
-                tpsAnim.tpsIdle.idleAnimations = ((AnimationClip[])(new AnimationClip[idleAnimations.length]));
+                tpsAnim.tpsIdle.idleAnimations = new AnimationClip[idleAnimations.length];
                 i = 0;
-                while (i < Extensions.get_length((System.Array)tpsAnim.tpsIdle.idleAnimations))
+                while (i < tpsAnim.tpsIdle.idleAnimations.Length)
                 {
-                    AnimationClip[] animationClips1 = tpsAnim.tpsIdle.idleAnimations;
-                    int num1 = i;
-                    object obj2 = idleAnimations[i];
-                    if (!(obj2 is AnimationClip))
-                    {
-                        obj2 = Boo.Lang.Runtime.RuntimeServices.Coerce(obj2, typeof(AnimationClip));
-                    }
-
-                    animationClips1[num1] = (AnimationClip)obj2;
+                    tpsAnim.tpsIdle.idleAnimations[i] = (AnimationClip)idleAnimations[i];
                     i++;
                 }
             }
