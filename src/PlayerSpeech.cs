@@ -281,14 +281,14 @@ public class PlayerSpeech : UnityEngine.MonoBehaviour
             {
                 if (friendDetectionSound.Length != 0 && !(UnityEngine.Time.time <= friendDetectionTimer))
                 {
-                    bool f = false;
+                    bool alreadyListed = false;
                     // An ally is announced only once: the first sighting of one not yet listed
                     // adds every Friend-tagged collider within friendLostDistance to
                     // detectedFriends, so allies standing nearby are not greeted separately later.
                     for (int i = 0; i < detectedFriends.Count; i++)
                         if (friend == detectedFriends[i])
-                            f = true;
-                    if (!f)
+                            alreadyListed = true;
+                    if (!alreadyListed)
                     {
                         UnityEngine.Collider[] hitColliders = UnityEngine.Physics.OverlapSphere(player.playerTransform.position, friendLostDistance);
 
@@ -342,10 +342,10 @@ public class PlayerSpeech : UnityEngine.MonoBehaviour
         // barrel rather than the camera.
         if (player.weapons[player.currentWeapon].weapon != null)
         {
-            UnityEngine.Transform tempTransform = player.weapons[player.currentWeapon].weapon.sightTarget;
+            UnityEngine.Transform sightTarget = player.weapons[player.currentWeapon].weapon.sightTarget;
 
-            UnityEngine.Vector3 direction = tempTransform.TransformDirection(UnityEngine.Vector3.forward);
-            UnityEngine.Ray ray = new UnityEngine.Ray(tempTransform.position, direction);
+            UnityEngine.Vector3 direction = sightTarget.TransformDirection(UnityEngine.Vector3.forward);
+            UnityEngine.Ray ray = new UnityEngine.Ray(sightTarget.position, direction);
 
             UnityEngine.RaycastHit hit = new UnityEngine.RaycastHit();
 
