@@ -1309,9 +1309,9 @@ public class TPSAnimation : MonoBehaviour
             // facing.
             facingDirection = facingDirection.magnitude <= 1f ? facingDirection : facingDirection.normalized;
             UpdateFacingDirection(facingDirection);
-            Vector3 directionVector = Vector3.forward;
-            directionVector = directionVector.magnitude <= 1f ? directionVector : directionVector.normalized;
-            cm.inputMoveDirection = dist <= minDistance ? Vector3.zero : t.TransformDirection(directionVector);
+            Vector3 moveDirection = Vector3.forward;
+            moveDirection = moveDirection.magnitude <= 1f ? moveDirection : moveDirection.normalized;
+            cm.inputMoveDirection = dist <= minDistance ? Vector3.zero : t.TransformDirection(moveDirection);
             yield return null;
         }
     }
