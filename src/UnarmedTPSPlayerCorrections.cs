@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using UnityEngine;
 
 [Serializable]
@@ -32,7 +33,7 @@ public class UnarmedTPSPlayerCorrections : MonoBehaviour
 
     private bool unarmed;
 
-    private UnityScript.Lang.Array idleAnimations;
+    private List<AnimationClip> idleAnimations;
 
     private int i;
 
@@ -70,7 +71,7 @@ public class UnarmedTPSPlayerCorrections : MonoBehaviour
         }
 
         unarmed = isUnarmed;
-        idleAnimations = new UnityScript.Lang.Array(tpsAnim.tpsIdle.idleAnimations);
+        idleAnimations = new List<AnimationClip>(tpsAnim.tpsIdle.idleAnimations);
     }
 
     public virtual void Update()
@@ -89,9 +90,7 @@ public class UnarmedTPSPlayerCorrections : MonoBehaviour
                     i = 0;
                     while (i < tpsAnim.tpsIdle.idleAnimations.Length)
                     {
-                        // Entries come from an untyped Array, so they are cast back before
-                        // storing.
-                        tpsAnim.tpsIdle.idleAnimations[i] = (AnimationClip)idleAnimations[i];
+                        tpsAnim.tpsIdle.idleAnimations[i] = idleAnimations[i];
                         i++;
                     }
                 }
@@ -109,11 +108,11 @@ public class UnarmedTPSPlayerCorrections : MonoBehaviour
             // saved list is copied back.
             if (tpsAnim.tpsIdle.idleAnimations.Length == idleAnimsSize)
             {
-                tpsAnim.tpsIdle.idleAnimations = new AnimationClip[idleAnimations.length];
+                tpsAnim.tpsIdle.idleAnimations = new AnimationClip[idleAnimations.Count];
                 i = 0;
                 while (i < tpsAnim.tpsIdle.idleAnimations.Length)
                 {
-                    tpsAnim.tpsIdle.idleAnimations[i] = (AnimationClip)idleAnimations[i];
+                    tpsAnim.tpsIdle.idleAnimations[i] = idleAnimations[i];
                     i++;
                 }
             }
