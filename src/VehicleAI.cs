@@ -1,9 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using UnityScript;
-using UnityScript.Lang;
-using Boo.Lang.Runtime;
 using UnityEngine;
 using UnityEngine.AI;
 using VehiclePathType = EnemyPathType;
@@ -485,7 +482,7 @@ public class VehicleAI : MonoBehaviour
 			
 			// Flee direction is recomputed from the last known enemy position, which is updated
 			// only when the enemy is still seen after the minimum flee time.
-			runDirection = UnityEngine.Vector3.Normalize(enemyPosition - t.position);
+			runDirection = Vector3.Normalize(enemyPosition - t.position);
 			runDirection.y = 0;
 			
 			runPos = t.position - runDirection * fleeDistance;
@@ -743,9 +740,9 @@ public class VehicleAI : MonoBehaviour
 			return;
 		}
 
-		Collider[] array = Physics.OverlapSphere(t.position, attackRange, lookFromLayerMask.value);
+		Collider[] colliders = Physics.OverlapSphere(t.position, attackRange, lookFromLayerMask.value);
 		
-		foreach (Collider collider in array)
+		foreach (Collider collider in colliders)
 		{
 			// Only units on the same side are alerted, and never the spotting collider itself.
 			if ((friendly ? collider.CompareTag("Friend") : collider.CompareTag("Enemy")) && collider.transform != lookFrom)
@@ -1102,12 +1099,12 @@ public class VehicleAI : MonoBehaviour
 			// With a danger enemy, the reference direction points away from that enemy, so the
 			// best dot product picks the waypoint most directly away. Otherwise it favours the
 			// waypoint most straight ahead.
-			Vector3 minusNormal = dangerEnemy != null ? t.position - dangerEnemy.position : t.TransformDirection(Vector3.forward);
+			Vector3 preferredDirection = dangerEnemy != null ? t.position - dangerEnemy.position : t.TransformDirection(Vector3.forward);
 		
 			AutoWayPoint nextWaypoint = currentWaypoint;
 		
-			float curDist = 1000000.0f;
-			float curDot = -10.0f;
+			float closestDist = 1000000.0f;
+			float bestDot = -10.0f;
 			
 			// The loop bound and the element source must agree. In calm state it walks this
 			// waypoint's connections, which needs a non-null currentWaypoint. Under danger or a
@@ -1131,22 +1128,22 @@ public class VehicleAI : MonoBehaviour
 							{
 								float distance = Vector3.Distance(nodePosition, t.position);
 						
-								if (distance < curDist)
+								if (distance < closestDist)
 								{
-									curDist = distance;
+									closestDist = distance;
 							
 									nextWaypoint = connectedNode;
 								}
 							}
 							else
 							{
-								Vector3 minusWaypoint = Vector3.Normalize(nodePosition - t.position);
+								Vector3 toWaypoint = Vector3.Normalize(nodePosition - t.position);
 							
-								float gDot = Vector3.Dot(minusWaypoint, minusNormal);
+								float dot = Vector3.Dot(toWaypoint, preferredDirection);
 							
-								if (gDot > curDot)
+								if (dot > bestDot)
 								{
-									curDot = gDot;
+									bestDot = dot;
 							
 									nextWaypoint = connectedNode;
 								}
@@ -1171,20 +1168,20 @@ public class VehicleAI : MonoBehaviour
 				targets.Add(LevelStatus.player.playerObject);
 			}
 			
-			GameObject[] array2 = GameObject.FindGameObjectsWithTag("Friend");
+			GameObject[] friends = GameObject.FindGameObjectsWithTag("Friend");
 			
-			foreach (GameObject item2 in array2)
+			foreach (GameObject friend in friends)
 			{
-				targets.Add(item2);
+				targets.Add(friend);
 			}
 		}
 		else
 		{
-			GameObject[] array = GameObject.FindGameObjectsWithTag("Enemy");
+			GameObject[] enemies = GameObject.FindGameObjectsWithTag("Enemy");
 			
-			foreach (GameObject item in array)
+			foreach (GameObject enemy in enemies)
 			{
-				targets.Add(item);
+				targets.Add(enemy);
 			}
 		}
 		
@@ -1254,9 +1251,5 @@ public class VehicleAI : MonoBehaviour
 		}
 		
 		return target;
-	}
-	
-	public virtual void Main ()
-	{
 	}
 }
