@@ -171,9 +171,9 @@ public class FriendlyAI : MonoBehaviour
 		
 		if (aimWeapons.Length > 0)
 		{
-			foreach (AimWeapons i in aimWeapons)
+			foreach (AimWeapons aimWeapon in aimWeapons)
 			{
-				i.on = false;
+				aimWeapon.on = false;
 			}
 		}
 		StartCoroutine(Patrol());
@@ -282,28 +282,28 @@ public class FriendlyAI : MonoBehaviour
 			// The controller center sits at half the new height plus skinWidth so its bottom stays
 			// on the ground. Example: height 1.2 with skinWidth 0.08 puts center.y at 0.68.
 			float halfP = aiAnim.controller.height * 0.5f + aiAnim.controller.skinWidth;
-			Vector3 temp = aiAnim.controller.center;
-			temp.y = halfP;    
-			aiAnim.controller.center = temp;
+			Vector3 center = aiAnim.controller.center;
+			center.y = halfP;    
+			aiAnim.controller.center = center;
 			
 			float currentY = aiAnim.crouchedLookFromY;
-			Vector3 lookY = lookFrom.localPosition;
-			lookY.y = currentY;
-			lookFrom.localPosition = lookY;
+			Vector3 lookFromPosition = lookFrom.localPosition;
+			lookFromPosition.y = currentY;
+			lookFrom.localPosition = lookFromPosition;
 		}
 		else
 		{
 			aiAnim.controller.height = aiAnim.currControllerHeight;
 			
 			float halfP = aiAnim.controller.height * 0.5f + aiAnim.controller.skinWidth;
-			Vector3 temp = aiAnim.controller.center;
-			temp.y = halfP;    
-			aiAnim.controller.center = temp;
+			Vector3 center = aiAnim.controller.center;
+			center.y = halfP;    
+			aiAnim.controller.center = center;
 			
 			float currentY = currLookFromY;
-			Vector3 lookY = lookFrom.localPosition;
-			lookY.y = currentY;
-			lookFrom.localPosition = lookY;
+			Vector3 lookFromPosition = lookFrom.localPosition;
+			lookFromPosition.y = currentY;
+			lookFrom.localPosition = lookFromPosition;
 		}
 		
 		busy = false;
@@ -663,10 +663,10 @@ public class FriendlyAI : MonoBehaviour
 				}
 				
 				//player's direction
-				Vector3 tempDir = t.TransformDirection(Vector3.forward);
+				Vector3 forward = t.TransformDirection(Vector3.forward);
 				Vector3 playerDir = !attackEnemy ? LevelStatus.player.playerTransform.position - t.position : closestEnemy.position - t.position;
 				playerDir.y = 0;
-				float dotPlayer = Vector3.Angle(playerDir, tempDir);
+				float facingAngle = Vector3.Angle(playerDir, forward);
 				
 				//----player----
 				if(CanSeeTarget(LevelStatus.player.playerTransform, playerLostDistance))
@@ -690,7 +690,7 @@ public class FriendlyAI : MonoBehaviour
 						if(distance <= minDistanceToPlayer)
 						{
 							reached = true;
-							if(!attackEnemy && dotPlayer > angleToPlayer) RotateTowards(LevelStatus.player.playerTransform.position);
+							if(!attackEnemy && facingAngle > angleToPlayer) RotateTowards(LevelStatus.player.playerTransform.position);
 							
 							// The greeting plays only once and not during LevelStatus.fight.
 							// playerDetection is set even when it is skipped.
@@ -706,7 +706,7 @@ public class FriendlyAI : MonoBehaviour
 						aiAnim.SetSpeed(0);
 						if (attackEnemy)
 						{
-							if (dotPlayer > angleToPlayer) RotateTowards(closestEnemy.position);
+							if (facingAngle > angleToPlayer) RotateTowards(closestEnemy.position);
 							SetHeadLookEffect(closestEnemy, 0, 1, 10);
 						}
 						else SetHeadLookEffect(LevelStatus.player.playerTransform, 0, aiAnim.waiting ? 0 : 1, 10);
@@ -728,7 +728,7 @@ public class FriendlyAI : MonoBehaviour
 						aiAnim.SetSpeed(0);
 						if (attackEnemy)
 						{
-							if (dotPlayer > angleToPlayer) RotateTowards(closestEnemy.position);
+							if (facingAngle > angleToPlayer) RotateTowards(closestEnemy.position);
 							SetHeadLookEffect(closestEnemy, 0, 1, 10);
 						}
 						else SetHeadLookEffect(LevelStatus.player.playerTransform, 0, 0, 10);
@@ -757,22 +757,22 @@ public class FriendlyAI : MonoBehaviour
 	{
 		if(closestEnemy == null || !closestEnemy.gameObject.activeInHierarchy || aiAnim.busy) return false;
 
-		Transform tempWeap = null;
-		if(aiWeapons.universalWeapons[aiWeapons.weaponIndex] != null) tempWeap = aiWeapons.universalWeapons[aiWeapons.weaponIndex].transform;
+		Transform weapon = null;
+		if(aiWeapons.universalWeapons[aiWeapons.weaponIndex] != null) weapon = aiWeapons.universalWeapons[aiWeapons.weaponIndex].transform;
 
 		if(aiWeapons.universalWeapons[aiWeapons.weaponIndex] != null)
 		{
 			RaycastHit hit = new RaycastHit();
-			Vector3 toEnemy = closestEnemy.position - tempWeap.position;
+			Vector3 toEnemy = closestEnemy.position - weapon.position;
 			// There are two tests: eye to enemy, then weapon muzzle along toEnemy up to
 			// attackRange. Either one hitting something other than closestEnemy blocks firing,
 			// while missing everything still counts as aimed.
-			bool is_hit = Physics.Linecast(lookFrom.position, closestEnemy.position, out hit, lookFromLayerMask.value);
-			if(is_hit && hit.transform != closestEnemy) return false;
+			bool isHit = Physics.Linecast(lookFrom.position, closestEnemy.position, out hit, lookFromLayerMask.value);
+			if(isHit && hit.transform != closestEnemy) return false;
 			// The ray's length is attackRange, not the actual distance to the enemy, so a wall
 			// behind the enemy does not matter once the enemy itself is hit.
-			is_hit = Physics.Raycast(tempWeap.position, toEnemy, out hit, attackRange, lookFromLayerMask.value);
-			if(is_hit && hit.transform != closestEnemy) return false;
+			isHit = Physics.Raycast(weapon.position, toEnemy, out hit, attackRange, lookFromLayerMask.value);
+			if(isHit && hit.transform != closestEnemy) return false;
 		}
 		
 		return true;
@@ -796,24 +796,24 @@ public class FriendlyAI : MonoBehaviour
 	{
 		if(enemy == null) return;
 		
-		Collider[] cs = Physics.OverlapSphere(t.position, attackRange, lookFromLayerMask);
-		foreach (Collider i in cs)
+		Collider[] colliders = Physics.OverlapSphere(t.position, attackRange, lookFromLayerMask);
+		foreach (Collider collider in colliders)
 		{
 			// lookFrom carries the "Friend" tag, so the NPC's own eye collider is excluded here to
 			// avoid messaging itself.
-			if(i.CompareTag("Friend") && i.transform != lookFrom)
+			if(collider.CompareTag("Friend") && collider.transform != lookFrom)
 			{
 				// While alive, a player or friend attacker is reported to nearby friends as a
 				// DangerEnemy, which makes unarmed ones flee, and is never sent as a SetEnemy
 				// target in this branch.
 				if(aiAnim.cd.hitPoints > 0 && (enemy.CompareTag("Player") || enemy.CompareTag("Friend")))
 				{
-					i.transform.root.SendMessage("DangerEnemy", enemy, SendMessageOptions.DontRequireReceiver);
+					collider.transform.root.SendMessage("DangerEnemy", enemy, SendMessageOptions.DontRequireReceiver);
 					continue;
 				}
 				// A player attacker is passed on as SetEnemy only when Accedentally() is false. A
 				// friend attacker is never passed on, and any other enemy always is.
-				if(enemy.CompareTag("Player") ? !Accedentally() : !enemy.CompareTag("Friend")) i.transform.root.SendMessage("SetEnemy", enemy, SendMessageOptions.DontRequireReceiver);
+				if(enemy.CompareTag("Player") ? !Accedentally() : !enemy.CompareTag("Friend")) collider.transform.root.SendMessage("SetEnemy", enemy, SendMessageOptions.DontRequireReceiver);
 			}
 		}
 	}
@@ -846,10 +846,10 @@ public class FriendlyAI : MonoBehaviour
 	
 	public virtual bool Accedentally ()
 	{
-		Transform tempWeap = LevelStatus.player.playerWeapons.transform;
+		Transform weapons = LevelStatus.player.playerWeapons.transform;
 		// A hit counts as accidental during LevelStatus.fight, or when the player's weapon points
 		// within 60 degrees of PlayerSpeech.enemy.
-		return LevelStatus.fight || (PlayerSpeech.enemy != null && Vector3.Angle(tempWeap.TransformDirection(Vector3.forward), PlayerSpeech.enemy.position - tempWeap.position) < 60) ? true : false;
+		return LevelStatus.fight || (PlayerSpeech.enemy != null && Vector3.Angle(weapons.TransformDirection(Vector3.forward), PlayerSpeech.enemy.position - weapons.position) < 60);
 	}
 
 	public virtual IEnumerator ForceEnemy (Transform enemy)
@@ -874,10 +874,10 @@ public class FriendlyAI : MonoBehaviour
 		
 		if(aimWeapons.Length > 0)
 		{
-			foreach (AimWeapons i in aimWeapons)
+			foreach (AimWeapons aimWeapon in aimWeapons)
 			{
-				i.on = true;
-				i.customTargetSettings.customTarget = closestEnemy;
+				aimWeapon.on = true;
+				aimWeapon.customTargetSettings.customTarget = closestEnemy;
 			}
 		}
 		
@@ -885,8 +885,7 @@ public class FriendlyAI : MonoBehaviour
 		
 		if(aiAnim.a != null) aiAnim.a.CrossFade("aiming" + aiAnim.weaponIndex, 0.1f);
 		
-		float burstInterval = default(float);
-		burstInterval = Random.Range(burstIntervalMin, burstIntervalMax);
+		float burstInterval = Random.Range(burstIntervalMin, burstIntervalMax);
 		
 		// The aiming phase lasts burstIntervalMin to burstIntervalMax. It aborts if the target is
 		// lost or aiAnim is busy.
@@ -940,9 +939,9 @@ public class FriendlyAI : MonoBehaviour
 		aiAnim.aim = false;
 		if(aimWeapons.Length > 0)
 		{
-			foreach (AimWeapons i in aimWeapons)
+			foreach (AimWeapons aimWeapon in aimWeapons)
 			{
-				i.on = false;
+				aimWeapon.on = false;
 			}
 		}
 		
@@ -998,10 +997,10 @@ public class FriendlyAI : MonoBehaviour
 				
 				//chase
 				//direction in front of the NPC
-				Vector3 tempDir = t.TransformDirection(Vector3.forward);
+				Vector3 forward = t.TransformDirection(Vector3.forward);
 				Vector3 toEnemy = closestEnemy.position - t.position;
 				toEnemy.y = 0;
-				float dot = Vector3.Angle(toEnemy, tempDir);
+				float angle = Vector3.Angle(toEnemy, forward);
 				// An enemy coming within moveOnRange re-enables chasing and searching, even if
 				// they were turned off in the inspector.
 				if(dist < moveOnRange)
@@ -1027,7 +1026,7 @@ public class FriendlyAI : MonoBehaviour
 					if(dist < shootRange && ((dist <= dontComeCloserRange || Mathf.Abs(dist - currDistance) > shootDistStep) || (Time.time > shootTimer)))
 					{
 						RotateTowards(closestEnemy.position);
-						if(dot < shootAngle && !aiAnim.busy)
+						if(angle < shootAngle && !aiAnim.busy)
 						{
 							if((beforeShootSound.Length > 0 || beforeShootTransmit.Length > 0) && Time.time > beforeShootTimer)
 							{
@@ -1078,12 +1077,12 @@ public class FriendlyAI : MonoBehaviour
 	{
 		// An enemy is searched for searchTimeMin to searchTimeMax seconds, the player for 60 to
 		// 120.
-		float max = target == closestEnemy ? Random.Range(searchTimeMin, searchTimeMax) : Random.Range(60, 120);
+		float timeout = target == closestEnemy ? Random.Range(searchTimeMin, searchTimeMax) : Random.Range(60, 120);
 		// The enemy's live position is tracked only until changePos, roughly the first
 		// intuitiveSearchTime seconds. After that the NPC goes to the last known point.
-		float changePos = max - Random.Range(0.8f, 1.25f) * intuitiveSearchTime;
+		float changePos = timeout - Random.Range(0.8f, 1.25f) * intuitiveSearchTime;
 		Vector3 position = target.root.position;
-		while(max > 0)
+		while(timeout > 0)
 		{
 			if(target == null || !target.gameObject.activeInHierarchy || danger || dangerEnemy != null || commandMove || (commandCease && target == closestEnemy)) yield break;
 			
@@ -1093,7 +1092,7 @@ public class FriendlyAI : MonoBehaviour
 			if(CanSeeTarget(closestEnemy, !commandCease ? attackRange : moveOnRange)) yield break;
 			
 			//keep tracking the enemy's position for a short time
-			if(target == closestEnemy) { if(max > changePos) position = closestEnemy.root.position; }
+			if(target == closestEnemy) { if(timeout > changePos) position = closestEnemy.root.position; }
 			else position = LevelStatus.player.playerTransform.root.position;
 			SetHeadLookEffect(closestEnemy, 0, 0, 5);
 			
@@ -1111,7 +1110,7 @@ public class FriendlyAI : MonoBehaviour
 			
 			aiAnim.SetSpeed(usePathfinding == FriendlyPathType.AStar && aiAnim.reachedEndOfPath ? 0 : aiAnim.aiMovement.runSpeed);
 			FindPath(position);
-			max -= Time.deltaTime;
+			timeout -= Time.deltaTime;
 			yield return null;
 		}
 	}
@@ -1206,10 +1205,10 @@ public class FriendlyAI : MonoBehaviour
 		AutoWayPoint nextWaypoint = currentWaypoint;
 		
 		//in danger search the closest waypoint, otherwise the one lying most in the forward direction
-		float min = 1000000f;
+		float closestDistance = 1000000f;
 		// The dot of two unit vectors is at least -1, so -10 lets the first valid candidate always
 		// win. If no candidate passes, currentWaypoint is returned unchanged.
-		float max = -10f;
+		float bestDot = -10f;
 		// In the calm case only the connected list of currentWaypoint is scanned, so
 		// currentWaypoint must not be null here. In danger every level waypoint is scanned and the
 		// closest one above the water level wins.
@@ -1229,18 +1228,18 @@ public class FriendlyAI : MonoBehaviour
 			float distance = Vector3.Distance(relative, t.position);
 			if(danger)
 			{
-				if(distance < min)
+				if(distance < closestDistance)
 				{
-					min = distance;
+					closestDistance = distance;
 					nextWaypoint = wp;
 				}
 			}
 			else
 			{
 				float dot = Vector3.Dot(nextDestination, forward);
-				if(dot > max)
+				if(dot > bestDot)
 				{
-					max = dot;
+					bestDot = dot;
 					nextWaypoint = wp;
 				}
 			}
@@ -1367,21 +1366,21 @@ public class FriendlyAI : MonoBehaviour
 	public virtual IEnumerator CommandMoveReached ()
 	{
 		// A random 0.1 to 1.1 s delay staggers several recruits reporting at once.
-		float min = Random.Range(0.1f, 1.1f);
-		yield return new WaitForSeconds(min);
+		float wait = Random.Range(0.1f, 1.1f);
+		yield return new WaitForSeconds(wait);
 		
 		if(numberedSound.Length > 0 && LevelStatus.player.recruitFriend.recruitedFriends.Count > 1)
 		{
-			min = 0;
+			wait = 0;
 			for(int i = 0; i < LevelStatus.player.recruitFriend.recruitedFriends.Count; i++) if(LevelStatus.player.recruitFriend.recruitedFriends[i] == this)
 			{
 				// numberedSound is indexed by squad position + 1, so it needs at least
 				// recruitedFriends.Count + 1 entries.
-				min = numberedSound[i + 1].length;
+				wait = numberedSound[i + 1].length;
 				StartCoroutine(IndexedSpeak(numberedSound[i + 1], numberedTransmit.Length == 0 ? null : numberedTransmit[i + 1], 0));
 			}
 			
-			yield return new WaitForSeconds(min + 0.1f);
+			yield return new WaitForSeconds(wait + 0.1f);
 		}
 
 		StartCoroutine(MaySpeak(readySound, readyTransmit, 0));
