@@ -207,7 +207,7 @@ public class AnimalAI : MonoBehaviour
 		{
 			if(attackAnim.Length != 0 && useAttackAnim)
 			{
-				foreach(AnimationClip aaa in attackAnim)
+				foreach(AnimationClip attackClip in attackAnim)
 				{
 					if(attackAnimSpine != null)
 					{
@@ -215,13 +215,13 @@ public class AnimalAI : MonoBehaviour
 						// masked to the spine bone, so an attack plays on the upper body while the
 						// legs keep their locomotion. Shoot looks clips up under the same suffixed
 						// name, so the two must match.
-						a.AddClip(a[aaa.name].clip, aaa.name + "UpperBody");
-						a[aaa.name + "UpperBody"].AddMixingTransform(attackAnimSpine);
+						a.AddClip(a[attackClip.name].clip, attackClip.name + "UpperBody");
+						a[attackClip.name + "UpperBody"].AddMixingTransform(attackAnimSpine);
 					}
 
-					a[attackAnimSpine != null ? aaa.name + "UpperBody" : aaa.name].wrapMode = WrapMode.Once;
+					a[attackAnimSpine != null ? attackClip.name + "UpperBody" : attackClip.name].wrapMode = WrapMode.Once;
 					if(animalNoLocomotion.hasNoLocomotion)
-						a[attackAnimSpine != null ? aaa.name + "UpperBody" : aaa.name].layer = 2;
+						a[attackAnimSpine != null ? attackClip.name + "UpperBody" : attackClip.name].layer = 2;
 				}
 			}
 		}
@@ -230,11 +230,11 @@ public class AnimalAI : MonoBehaviour
 		{
 			if(a != null)
 			{
-				foreach(AnimationClip aa in animalJumping.jumpAnim)
+				foreach(AnimationClip jumpClip in animalJumping.jumpAnim)
 				{	
-					a[aa.name].wrapMode = WrapMode.ClampForever;
+					a[jumpClip.name].wrapMode = WrapMode.ClampForever;
 					if(animalNoLocomotion.hasNoLocomotion)
-						a[aa.name].layer = 1;
+						a[jumpClip.name].layer = 1;
 				}
 			}
 			// Jumping is enabled only when jump clips exist. grounded starts false so that the
@@ -327,15 +327,15 @@ public class AnimalAI : MonoBehaviour
 	// -----------------------------------------------------------
 	public virtual void  SetupAnimations ( AnimationClip[] damageAnimations ,   bool additive )
 	{
-		foreach(AnimationClip aa in damageAnimations)
+		foreach(AnimationClip clip in damageAnimations)
 		{
 			// ClampForever holds the last frame, so a death pose stays in place. Layer 100 keeps
 			// damage clips above the idle, jump and attack layers used above.
-			a[aa.name].wrapMode = WrapMode.ClampForever;
+			a[clip.name].wrapMode = WrapMode.ClampForever;
 			if(additive)
-				a[aa.name].blendMode = AnimationBlendMode.Additive;
+				a[clip.name].blendMode = AnimationBlendMode.Additive;
 			if(animalNoLocomotion.hasNoLocomotion)
-				a[aa.name].layer = 100;
+				a[clip.name].layer = 100;
 		}
 	}
 
@@ -412,17 +412,17 @@ public class AnimalAI : MonoBehaviour
 				animalJumping.jump = true;
 				animalJumping.startingHeight = t.position.y;
 
-				int s = UnityEngine.Random.Range(0, animalJumping.jumpAnim.Length);
+				int jumpIndex = UnityEngine.Random.Range(0, animalJumping.jumpAnim.Length);
 				if(a != null)
 				{
-					animalJumping.jumpingAnimation = animalJumping.jumpAnim[s];
+					animalJumping.jumpingAnimation = animalJumping.jumpAnim[jumpIndex];
 					a.CrossFade(animalJumping.jumpingAnimation.name, 0.1f);
 					a[animalJumping.jumpingAnimation.name].time = animalJumping.jumpTimeStart;
 					a[animalJumping.jumpingAnimation.name].wrapMode = WrapMode.ClampForever;
 				}
 				else
 				{
-					randomJumping = s;
+					randomJumping = jumpIndex;
 					avatar.SetBool("jump", true);
 				}
 			}
@@ -476,17 +476,17 @@ public class AnimalAI : MonoBehaviour
 				animalJumping.fallingTimer += Time.deltaTime;
 				if(animalJumping.fallingTimer >= animalJumping.fallTimeThreshold && !animalJumping.jump)
 				{	
-					int k = UnityEngine.Random.Range(0, animalJumping.jumpAnim.Length);
+					int jumpIndex = UnityEngine.Random.Range(0, animalJumping.jumpAnim.Length);
 					if(a != null)
 					{
-						animalJumping.jumpingAnimation = animalJumping.jumpAnim[k];
+						animalJumping.jumpingAnimation = animalJumping.jumpAnim[jumpIndex];
 						a.CrossFade(animalJumping.jumpingAnimation.name, 0.2f);
 						a[animalJumping.jumpingAnimation.name].time = animalJumping.jumpTimeStart;
 						a[animalJumping.jumpingAnimation.name].wrapMode = WrapMode.ClampForever;
 					}
 					else
 					{
-						randomJumping = k;
+						randomJumping = jumpIndex;
 						avatar.SetBool("jump", true);
 					}
 				}
@@ -517,16 +517,16 @@ public class AnimalAI : MonoBehaviour
 			if((!waiting && Time.time > animalIdle.idleTimer + animalIdle.idleTimeThreshold) || 
 			   (waiting && (a != null ? a[animalIdle.waitingAnimation.name].time >= animalIdle.waitingAnimation.length : Time.time >= animalIdle.idleLengthTimer)))
 			{ 
-				int j = UnityEngine.Random.Range(0, animalIdle.idleAnim.Length);
+				int idleIndex = UnityEngine.Random.Range(0, animalIdle.idleAnim.Length);
 				// A null entry in idleAnim ends idling instead of playing. Empty slots reduce how
 				// often an idle clip plays.
-				if(animalIdle.idleAnim[j] != null)
+				if(animalIdle.idleAnim[idleIndex] != null)
 				{
-					randomWaiting = j;
+					randomWaiting = idleIndex;
 					if(a != null && animalIdle.idleAnimSpine != null)
-						animalIdle.waitingAnimation = a["idleAnimation" + j].clip;
+						animalIdle.waitingAnimation = a["idleAnimation" + idleIndex].clip;
 					else
-						animalIdle.waitingAnimation = animalIdle.idleAnim[j];
+						animalIdle.waitingAnimation = animalIdle.idleAnim[idleIndex];
 
 					if(a != null)
 					{
@@ -542,9 +542,9 @@ public class AnimalAI : MonoBehaviour
 
 					// idleSounds is indexed in parallel with idleAnim. When it is not empty it
 					// must be at least as long as idleAnim.
-					if(animalIdle.idleSounds.Length != 0 && animalIdle.idleSounds[j] != null)
+					if(animalIdle.idleSounds.Length != 0 && animalIdle.idleSounds[idleIndex] != null)
 					{
-						au.clip = animalIdle.idleSounds[j];
+						au.clip = animalIdle.idleSounds[idleIndex];
 						au.volume = vol;
 						au.Play();
 						playing = true;
@@ -947,7 +947,7 @@ public class AnimalAI : MonoBehaviour
 	{
 		// Leaves the current waypoint at once, steering away from dangerEnemy when one is set.
 		curWayPoint = PickNextWaypoint(curWayPoint);
-		Transform temp = dangerEnemy;
+		Transform lastDangerEnemy = dangerEnemy;
 
 		SetStopTimeout();
 
@@ -989,14 +989,14 @@ public class AnimalAI : MonoBehaviour
 
 			// A new waypoint is picked on the repath interval, when the threatening enemy changes,
 			// or when the current waypoint is reached.
-			if(Time.time > panicRepathTimer || (danger ? dangerEnemy != null : dangerEnemy != temp) || 
+			if(Time.time > panicRepathTimer || (danger ? dangerEnemy != null : dangerEnemy != lastDangerEnemy) || 
 			   (curWayPoint != null && Vector3.Distance(curWayPoint.transform.position, t.position) < pickNextWaypointDistance))
 			{
 				if(danger)
 					dangerEnemy = null;
 
-				if(dangerEnemy != temp)
-					temp = dangerEnemy;
+				if(dangerEnemy != lastDangerEnemy)
+					lastDangerEnemy = dangerEnemy;
 
 				// pick next waypoint from current
 				if(curWayPoint != null)
@@ -1097,7 +1097,7 @@ public class AnimalAI : MonoBehaviour
 				yield break;
 
 			float dist    = Vector3.Distance(t.position, LevelStatus.player.playerTransform.position);
-			// stop following the player after K_Distance
+			// stop following the player after playerLostDistance
 			if(dist > playerLostDistance)
 			{ 
 				playerDetected = false;
@@ -1207,18 +1207,18 @@ public class AnimalAI : MonoBehaviour
 
 		// Allies are found with lookFromLayerMask. The own lookFrom is skipped so the animal
 		// doesn't alert itself.
-		Collider[] c = Physics.OverlapSphere(t.position, sightRange, lookFromLayerMask.value);
+		Collider[] colliders = Physics.OverlapSphere(t.position, sightRange, lookFromLayerMask.value);
 
-		foreach(Collider cc in c)
+		foreach(Collider collider in colliders)
 		{
-			if((!friendly ? cc.CompareTag("Enemy") : cc.CompareTag("Friend")) && cc.transform != lookFrom)
+			if((!friendly ? collider.CompareTag("Enemy") : collider.CompareTag("Friend")) && collider.transform != lookFrom)
 			{
 				// Friendly animals told about the player or an ally get DangerEnemy, which makes
 				// them run. Otherwise SetEnemy makes them attack.
 				if(friendly && (enemy.CompareTag("Player") || enemy.CompareTag("Friend")))
-					cc.transform.root.SendMessage("DangerEnemy", enemy, SendMessageOptions.DontRequireReceiver);
+					collider.transform.root.SendMessage("DangerEnemy", enemy, SendMessageOptions.DontRequireReceiver);
 				else
-					cc.transform.root.SendMessage("SetEnemy", enemy, SendMessageOptions.DontRequireReceiver);
+					collider.transform.root.SendMessage("SetEnemy", enemy, SendMessageOptions.DontRequireReceiver);
 			}
 		}
 	}
@@ -1276,8 +1276,8 @@ public class AnimalAI : MonoBehaviour
 	// -----------------------------------------------------------
 	public virtual bool  Accedentally ()
 	{
-		Transform tempT = LevelStatus.player.playerWeapons.transform;
-		return (LevelStatus.fight || (PlayerSpeech.enemy != null && Vector3.Angle(tempT.TransformDirection(Vector3.forward), PlayerSpeech.enemy.position - tempT.position) < 60f)) ? true : false;
+		Transform weapons = LevelStatus.player.playerWeapons.transform;
+		return LevelStatus.fight || (PlayerSpeech.enemy != null && Vector3.Angle(weapons.TransformDirection(Vector3.forward), PlayerSpeech.enemy.position - weapons.position) < 60f);
 	}
 	
 	// -----------------------------------------------------------
@@ -1313,10 +1313,10 @@ public class AnimalAI : MonoBehaviour
 
 			// With no attack clips, the index spans the sounds instead. When the two arrays have
 			// the same length, clip and sound share the index so they match.
-			int k = UnityEngine.Random.Range(0, attackAnim.Length == 0 ? attackSound.Length : attackAnim.Length);
+			int attackIndex = UnityEngine.Random.Range(0, attackAnim.Length == 0 ? attackSound.Length : attackAnim.Length);
 
 			if(attackSound.Length != 0)
-				StartCoroutine(PlaySounds(attackSound[attackSound.Length != attackAnim.Length ? UnityEngine.Random.Range(0, attackSound.Length) : k], vol));
+				StartCoroutine(PlaySounds(attackSound[attackSound.Length != attackAnim.Length ? UnityEngine.Random.Range(0, attackSound.Length) : attackIndex], vol));
 			
 			if(jumpWhenAttack)
 			{
@@ -1329,8 +1329,8 @@ public class AnimalAI : MonoBehaviour
 
 			if(attackAnim.Length != 0 && useAttackAnim)
 			{
-				randomAttack = k;
-				attackAnimation = a != null ? (attackAnimSpine != null ? a[attackAnim[k].name + "UpperBody"].clip : a[attackAnim[k].name].clip) : attackAnim[k];
+				randomAttack = attackIndex;
+				attackAnimation = a != null ? (attackAnimSpine != null ? a[attackAnim[attackIndex].name + "UpperBody"].clip : a[attackAnim[attackIndex].name].clip) : attackAnim[attackIndex];
 
 				if(a != null)
 					a.CrossFade(attackAnimation.name, 0.2f);
@@ -1386,8 +1386,8 @@ public class AnimalAI : MonoBehaviour
 	public virtual IEnumerator  AttackPlayer ()
 	{
 		Vector3 lastPos = Vector3.zero;
-		Transform temp = null;
-		CharacterMotor tempCM = null;
+		Transform cachedTarget = null;
+		CharacterMotor targetMotor = null;
 		Vector3 predictedPos = Vector3.zero;
 
 		float currentTimer = Time.time;
@@ -1495,24 +1495,24 @@ public class AnimalAI : MonoBehaviour
 
 						if(usePredictedPos)
 						{ 
-							if(target != temp)
+							if(target != cachedTarget)
 							{ 
-								tempCM = target.root.GetComponent<CharacterMotor>();
-								temp = target;
+								targetMotor = target.root.GetComponent<CharacterMotor>();
+								cachedTarget = target;
 							}
 					
-							if(tempCM != null)
+							if(targetMotor != null)
 							{ 
 								// Target speed is taken from movement since the last frame. The
 								// lead grows with speed, capped at twice jumpRange, and is scaled
 								// up only between jumpRange and twice jumpRange. For example, with
 								// jumpRange 2.5, speed 5 and distance 5, the lead is 5.
-								float veloMag = (lastPos - target.root.position).magnitude / Time.deltaTime;
-								float l = Mathf.Lerp(0, jumpRange * 2f, Mathf.InverseLerp(0, jumpRange * 2f, veloMag));
-								float oldPos = Mathf.Lerp(0, l, Mathf.InverseLerp(jumpRange, jumpRange * 2f, dist));	
+								float targetSpeed = (lastPos - target.root.position).magnitude / Time.deltaTime;
+								float cappedSpeed = Mathf.Lerp(0, jumpRange * 2f, Mathf.InverseLerp(0, jumpRange * 2f, targetSpeed));
+								float lead = Mathf.Lerp(0, cappedSpeed, Mathf.InverseLerp(jumpRange, jumpRange * 2f, dist));	
 
 								// calculate prediction to shoot at
-								predictedPos = target.root.position + tempCM.inputMoveDirection * oldPos;
+								predictedPos = target.root.position + targetMotor.inputMoveDirection * lead;
 						
 								// simple prediction errors adjustment
 								if(Physics.Linecast(target.root.position + Vector3.up * 0.5f, predictedPos + Vector3.up * 0.5f, 1))
@@ -1526,7 +1526,7 @@ public class AnimalAI : MonoBehaviour
 							}
 						}
 
-						FindPath(tempCM != null ? predictedPos : target.root.position);
+						FindPath(targetMotor != null ? predictedPos : target.root.position);
 
 						if(Time.time > barkTimer)
 						{
@@ -1855,41 +1855,41 @@ public class AnimalAI : MonoBehaviour
 			Vector3 dangerDir = dangerEnemy != null ? t.position - dangerEnemy.position : t.TransformDirection(Vector3.forward);
 
 			AutoWayPoint closest = currentWaypoint;
-			float dist   = 1000000f;
-			float curAng = -10f;
+			float closestDist = 1000000f;
+			float bestDot = -10f;
 
 			// go through connected waypoints to find closest one
 			for(int n = 0;n < (!danger && dangerEnemy == null ? currentWaypoint.connected.Count : LevelStatus.waypoints.Count);n++)
 			{
-				AutoWayPoint allCurInfo = !danger && dangerEnemy == null ? currentWaypoint.connected[n] : LevelStatus.waypoints[n];
-				if(allCurInfo != null)
+				AutoWayPoint waypoint = !danger && dangerEnemy == null ? currentWaypoint.connected[n] : LevelStatus.waypoints[n];
+				if(waypoint != null)
 				{
-					Vector3 allCurPos = allCurInfo.transform.position;
+					Vector3 waypointPos = waypoint.transform.position;
 					// In danger, waypoints at or below water level are skipped, so a drowning
 					// animal heads for dry land.
-					if(allCurInfo != currentWaypoint && !(danger && allCurPos.y <= cd.waterLevel))
+					if(waypoint != currentWaypoint && !(danger && waypointPos.y <= cd.waterLevel))
 					{
 						if(danger)
 						{
 							// find closest waypoint
-							float waypointDist = Vector3.Distance(allCurPos, t.position);
-							if(!(waypointDist >= dist))
+							float waypointDist = Vector3.Distance(waypointPos, t.position);
+							if(!(waypointDist >= closestDist))
 							{
-								dist    = waypointDist;
-								closest = allCurInfo;
+								closestDist = waypointDist;
+								closest = waypoint;
 							}
 						}
 						else
 						{
 							// find closest direction to player or the furthest from enemy
-							Vector3 dir = Vector3.Normalize(allCurPos - t.position);
+							Vector3 dir = Vector3.Normalize(waypointPos - t.position);
 							// Without danger it takes the connection that best matches dangerDir:
 							// directly away from dangerEnemy, or straight ahead.
-							float ang = Vector3.Dot(dir, dangerDir);
-							if(!(ang <= curAng))
+							float dot = Vector3.Dot(dir, dangerDir);
+							if(!(dot <= bestDot))
 							{ 
-								curAng = ang;
-								closest = allCurInfo;
+								bestDot = dot;
+								closest = waypoint;
 							}
 						}
 					}
@@ -1907,22 +1907,22 @@ public class AnimalAI : MonoBehaviour
 	public virtual GameObject  FindClosest ()
 	{ 
 		List<GameObject> all = new List<GameObject>();
-		GameObject[] allAI;
-		GameObject[] allPlayer;
+		GameObject[] friends;
+		GameObject[] enemies;
 
 		if(!friendly)
 		{
 			if(LevelStatus.player != null)
 				all.Add(LevelStatus.player.playerObject);
-			allAI = GameObject.FindGameObjectsWithTag("Friend");
-			foreach(GameObject a in allAI) 
-				all.Add(a);
+			friends = GameObject.FindGameObjectsWithTag("Friend");
+			foreach(GameObject friend in friends) 
+				all.Add(friend);
 		}
 		else
 		{ 
-			allPlayer = GameObject.FindGameObjectsWithTag("Enemy"); 
-			foreach(GameObject p in allPlayer) 
-				all.Add(p);
+			enemies = GameObject.FindGameObjectsWithTag("Enemy"); 
+			foreach(GameObject enemy in enemies) 
+				all.Add(enemy);
 		}
 
 		GameObject bestOne = null;
@@ -1931,14 +1931,14 @@ public class AnimalAI : MonoBehaviour
 
 		for(int n = 0;n < all.Count;n++)
 		{ 
-			Vector3 dist = all[n].transform.position - pos;
-			float allDist = dist.sqrMagnitude;
+			Vector3 offset = all[n].transform.position - pos;
+			float sqrDist = offset.sqrMagnitude;
 			// Closest by squared distance among candidates that are visible within sightRange.
 			// Returns null when none is visible.
-			if(!(allDist >= closestDist) && CanSeeTarget(all[n].transform, sightRange))
+			if(!(sqrDist >= closestDist) && CanSeeTarget(all[n].transform, sightRange))
 			{ 
 				bestOne = all[n];
-				closestDist = allDist;
+				closestDist = sqrDist;
 			}
 		}
 		return bestOne;
@@ -2002,12 +2002,12 @@ public class AnimalAI : MonoBehaviour
 		Vector3 projectPlayerPos;
 		
 		// check if there is distance to the hit and save the position
-		RaycastHit Hit = new RaycastHit();
-		if(Physics.Raycast(target, -Vector3.up, out Hit,  gridProjectionDist, gridProjectionMask.value)) 
+		RaycastHit hit = new RaycastHit();
+		if(Physics.Raycast(target, -Vector3.up, out hit,  gridProjectionDist, gridProjectionMask.value)) 
 		{
 			// draw line to the point
-			Debug.DrawRay(target, -Vector3.up * Hit.distance,  Color.cyan);
-			projectPlayerPos = Hit.point;
+			Debug.DrawRay(target, -Vector3.up * hit.distance,  Color.cyan);
+			projectPlayerPos = hit.point;
 		}
 		else
 			projectPlayerPos = target;
@@ -2105,9 +2105,9 @@ public class AnimalAI : MonoBehaviour
 
 			if(a != null)
 			{
-				AnimationState aa = a[animalDamage.damageAnimation.name];
-				aa.time = 0;
-				aa.wrapMode = WrapMode.ClampForever;
+				AnimationState state = a[animalDamage.damageAnimation.name];
+				state.time = 0;
+				state.wrapMode = WrapMode.ClampForever;
 				a.CrossFade(animalDamage.damageAnimation.name, 0.1f);
 			}
 			else if (cd.hitPoints <= 0)
