@@ -69,7 +69,7 @@ public class Radar : MonoBehaviour
     private int currFloor;
 
     private float repathTimer = -1;
-    private Vector3 pos;
+    private Vector3 lastGoodPosition;
 
     /// <summary>
     /// Shared by all radars. It cycles 0.5, 1, 2, 4, then back to 0.5.
@@ -157,7 +157,7 @@ public class Radar : MonoBehaviour
             if (!LevelStatus.player.isDead)
             {
                 //set radar position <player position>
-                t.position = t.position = new Vector3(LevelStatus.player.playerTransform.position.x, t.position.y, LevelStatus.player.playerTransform.position.z);
+                t.position = new Vector3(LevelStatus.player.playerTransform.position.x, t.position.y, LevelStatus.player.playerTransform.position.z);
             }
 
             //set radar rotation <camera eulerangles y>
@@ -227,35 +227,35 @@ public class Radar : MonoBehaviour
                                 lr.SetPosition(i, corner);
                             }
 
-                            Vector3 a = LevelStatus.player.agent.nextPosition - LevelStatus.player.t.position;
-                            float aMagnitude = a.sqrMagnitude;
+                            Vector3 agentOffset = LevelStatus.player.agent.nextPosition - LevelStatus.player.t.position;
+                            float agentOffsetSqr = agentOffset.sqrMagnitude;
 
-                            Vector3 b = a;
-                            float bMagnitude = aMagnitude;
+                            Vector3 lastGoodOffset = agentOffset;
+                            float lastGoodOffsetSqr = agentOffsetSqr;
 
                             // Squared distances, so 10 means about 3.16 units. While the agent is
-                            // near the player, pos records the last good position.
-                            if (aMagnitude < 10) pos = LevelStatus.player.t.position;
+                            // near the player, lastGoodPosition keeps the player's position.
+                            if (agentOffsetSqr < 10) lastGoodPosition = LevelStatus.player.t.position;
                             else
                             {
-                                b = pos - LevelStatus.player.t.position;
-                                bMagnitude = b.sqrMagnitude;
+                                lastGoodOffset = lastGoodPosition - LevelStatus.player.t.position;
+                                lastGoodOffsetSqr = lastGoodOffset.sqrMagnitude;
                             }
 
-                            Vector3 c = LevelStatus.player.agent.steeringTarget - LevelStatus.player.t.position;
-                            c.y = 0;
+                            Vector3 toSteering = LevelStatus.player.agent.steeringTarget - LevelStatus.player.t.position;
+                            toSteering.y = 0;
 
-                            Vector3 d = target.position - LevelStatus.player.agent.steeringTarget;
-                            d.y = 0;
+                            Vector3 steeringToTarget = target.position - LevelStatus.player.agent.steeringTarget;
+                            steeringToTarget.y = 0;
 
                             // The agent has drifted from both the player and the last good
                             // position, so it is disabled and re-enabled on the next repath.
-                            if(aMagnitude > 10 && bMagnitude > 10)
+                            if(agentOffsetSqr > 10 && lastGoodOffsetSqr > 10)
                             {
-                                pos = LevelStatus.player.t.position;
+                                lastGoodPosition = LevelStatus.player.t.position;
                                 LevelStatus.player.agent.enabled = false;
                             }
-                            else if (Vector3.Angle(c, d) > 45) LevelStatus.player.agent.ResetPath();
+                            else if (Vector3.Angle(toSteering, steeringToTarget) > 45) LevelStatus.player.agent.ResetPath();
                         }
                         else
                         {
@@ -414,19 +414,19 @@ public class Radar : MonoBehaviour
     {
         // Converts the viewport width to a viewport height that gives a square in pixels. For
         // example, on 1920x1080, a width of 0.2 gives 384 px and a height of about 0.356.
-        float ar = radarCam.rect.width * Screen.width; //Keep width constant
-        ar /= Screen.height; //Calculate height
+        float viewportHeight = radarCam.rect.width * Screen.width; //Keep width constant
+        viewportHeight /= Screen.height; //Calculate height
 
         if (snap == RadarSnap.Top)
         {
             // Keeps the top edge fixed while the height changes.
-            float newPos = radarCam.rect.yMax - ar;
+            float newPos = radarCam.rect.yMax - viewportHeight;
             Rect rectPos = radarCam.rect;
             rectPos.y = newPos;
             radarCam.rect = rectPos;
         }
 
-        float newHeight = ar;
+        float newHeight = viewportHeight;
         Rect rectHeight = radarCam.rect;
         rectHeight.height = newHeight;
         radarCam.rect = rectHeight;
