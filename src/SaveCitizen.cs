@@ -8,7 +8,7 @@ public class SaveCitizen : MonoBehaviour {
 	public bool moveCitizenThroughBarrier = true;
 	public bool useHostageReward = true;
 	
-	CharacterController c;
+	CharacterController citizenController;
 	FriendlyAI friend;
 	bool busy;
 	
@@ -22,14 +22,14 @@ public class SaveCitizen : MonoBehaviour {
 		if(busy || friend == null || !friend.playerDetected || friend.aiAnim.hasWeapon || friend.playerLostDistance != LevelStatus.player.levelStateMachine.hostages.hostagesPlayerLostDist) return;
 			
 		if(moveCitizenThroughBarrier) {
-			// While busy, other citizens entering are ignored, not queued, since c holds only one
-			// controller.
+			// While busy, other citizens entering are ignored, not queued, since citizenController
+			// holds only one controller.
 			busy = true;
-			c = friend.gameObject.GetComponent<CharacterController>();
-			c.detectCollisions = false;
+			citizenController = friend.gameObject.GetComponent<CharacterController>();
+			citizenController.detectCollisions = false;
 			// The controller is off so the position can be set directly: 2 units up plus 2 along
 			// this trigger's up.
-			c.enabled = false;
+			citizenController.enabled = false;
 			friend.transform.position = friend.transform.position + Vector3.up*2 + transform.up*2; 
 			// Collisions return 0.2 seconds later, once the citizen is past the barrier.
 			Invoke("EnableController", 0.2f);
@@ -50,8 +50,8 @@ public class SaveCitizen : MonoBehaviour {
 	}
 	
 	public void EnableController () {
-		c.enabled = true;
-		c.detectCollisions = true;
+		citizenController.enabled = true;
+		citizenController.detectCollisions = true;
 		busy = false;	
 	}
 }
