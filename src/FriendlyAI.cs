@@ -281,9 +281,9 @@ public class FriendlyAI : MonoBehaviour
 			
 			// The controller center sits at half the new height plus skinWidth so its bottom stays
 			// on the ground. Example: height 1.2 with skinWidth 0.08 puts center.y at 0.68.
-			float halfP = aiAnim.controller.height * 0.5f + aiAnim.controller.skinWidth;
+			float centerY = aiAnim.controller.height * 0.5f + aiAnim.controller.skinWidth;
 			Vector3 center = aiAnim.controller.center;
-			center.y = halfP;    
+			center.y = centerY;    
 			aiAnim.controller.center = center;
 			
 			float currentY = aiAnim.crouchedLookFromY;
@@ -295,9 +295,9 @@ public class FriendlyAI : MonoBehaviour
 		{
 			aiAnim.controller.height = aiAnim.currControllerHeight;
 			
-			float halfP = aiAnim.controller.height * 0.5f + aiAnim.controller.skinWidth;
+			float centerY = aiAnim.controller.height * 0.5f + aiAnim.controller.skinWidth;
 			Vector3 center = aiAnim.controller.center;
-			center.y = halfP;    
+			center.y = centerY;    
 			aiAnim.controller.center = center;
 			
 			float currentY = currLookFromY;
