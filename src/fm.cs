@@ -201,7 +201,7 @@ public class fm : MonoBehaviour
                 i = 0;
                 for (; i < LevelStatus.player.recruitFriend.recruitedFriends.Count; i++)
                     if (LevelStatus.player.recruitFriend.recruitedFriends[i] != null)
-                        if (Input.GetKeyDown(RuntimeServices.op_Addition("f", (i + 1).ToString())))
+                        if (Input.GetKeyDown("f" + (i + 1).ToString()))
                             ShowCommandMenu(i);
             }
         }
@@ -408,7 +408,7 @@ public class fm : MonoBehaviour
         // Indices 0 to 5 map to fixed "To one" … "To six" titles, -1 addresses every recruit, and
         // any higher index falls back to "To " plus the raw index. For example, index 7 gives "To
         // 7".
-        dialogTitle = i != -1 ? i != 0 ? i != 1 ? i != 2 ? i != 3 ? i != 4 ? i != 5 ? RuntimeServices.op_Addition("To ", i.ToString()) : "To six" : "To five" : "To four" : "To three" : "To two" : "To one" : "To all recruits";
+        dialogTitle = i != -1 ? i != 0 ? i != 1 ? i != 2 ? i != 3 ? i != 4 ? i != 5 ? "To " + i.ToString() : "To six" : "To five" : "To four" : "To three" : "To two" : "To one" : "To all recruits";
         StartCoroutine(Skip());
     }
 
@@ -774,13 +774,13 @@ public class fm : MonoBehaviour
 
     public virtual void VolumeControl()
     {
-        GUILayout.Label(RuntimeServices.op_Addition(RuntimeServices.op_Addition(Lean.LeanLocalization.GetTranslationText("Main volume:"), " "), GameStatus.listenerVolume.ToString("f1")));
+        GUILayout.Label(Lean.LeanLocalization.GetTranslationText("Main volume:") + " " + GameStatus.listenerVolume.ToString("f1"));
         scrollFloat = GameStatus.listenerVolume;
         // scrollFloat stores the value from before the slider is drawn. During a touch scroll the
         // slider is fed that stored value and ends up unchanged.
         GameStatus.listenerVolume = GUILayout.HorizontalSlider(!scroll ? GameStatus.listenerVolume : scrollFloat, 0f, 1f);
         AudioListener.volume = GameStatus.listenerVolume;
-        GUILayout.Label(RuntimeServices.op_Addition(RuntimeServices.op_Addition(Lean.LeanLocalization.GetTranslationText("Music volume:"), " "), GameStatus.musicVolume.ToString("f1")));
+        GUILayout.Label(Lean.LeanLocalization.GetTranslationText("Music volume:") + " " + GameStatus.musicVolume.ToString("f1"));
         scrollFloat = GameStatus.musicVolume;
         GameStatus.musicVolume = GUILayout.HorizontalSlider(!scroll ? GameStatus.musicVolume : scrollFloat, 0f, 1f);
     }
@@ -802,7 +802,7 @@ public class fm : MonoBehaviour
             Resolution[] array = resolutions;
             int k = array.Length;
             for (; j < k; j++)
-                if (GUILayout.Button(RuntimeServices.op_Addition(RuntimeServices.op_Addition(array[j].width, "x"), array[j].height))) {
+                if (GUILayout.Button(array[j].width + "x" + array[j].height)) {
                     // Browser builds always request fullscreen when changing resolution.
                     if (Screen.fullScreen || IsBrowser()) {
                         Screen.SetResolution(array[j].width, array[j].height, true);
@@ -840,14 +840,14 @@ public class fm : MonoBehaviour
                 }
             GUILayout.EndScrollView();
             if (Screen.fullScreen || GameStatus.fullscreenMode) {
-                GUILayout.Label(RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition(Lean.LeanLocalization.GetTranslationText("Fullscreen mode:"), " "), GameStatus.savedRes.width), "x"), GameStatus.savedRes.height));
+                GUILayout.Label(Lean.LeanLocalization.GetTranslationText("Fullscreen mode:") + " " + GameStatus.savedRes.width + "x" + GameStatus.savedRes.height);
                 if (GUILayout.Button(Lean.LeanLocalization.GetTranslationText("Exit fullscreen mode"))) {
                     GameStatus.fullscreenMode = false;
                     if (Screen.fullScreen)
                         Screen.fullScreen = false;
                 }
             } else {
-                GUILayout.Label(RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition(Lean.LeanLocalization.GetTranslationText("Window mode:"), " "), Screen.width), "x"), Screen.height));
+                GUILayout.Label(Lean.LeanLocalization.GetTranslationText("Window mode:") + " " + Screen.width + "x" + Screen.height);
                 if (!IsBrowser() && GUILayout.Button(Lean.LeanLocalization.GetTranslationText("Switch to fullscreen mode"))) {
                     GameStatus.fullscreenMode = true;
                     Screen.SetResolution(GameStatus.savedRes.width, GameStatus.savedRes.height, true);
@@ -864,7 +864,7 @@ public class fm : MonoBehaviour
         string[] names = QualitySettings.names;
         for (int i = 0; i < ((Array)names).Length; i++)
             if (i == QualitySettings.GetQualityLevel())
-                GUILayout.Label(RuntimeServices.op_Addition(RuntimeServices.op_Addition(Lean.LeanLocalization.GetTranslationText("Quality:"), " "), Lean.LeanLocalization.GetTranslationText(names[i])));
+                GUILayout.Label(Lean.LeanLocalization.GetTranslationText("Quality:") + " " + Lean.LeanLocalization.GetTranslationText(names[i]));
         GUILayout.BeginHorizontal();
         if (GUILayout.Button(Lean.LeanLocalization.GetTranslationText("Decrease")))
             QualitySettings.DecreaseLevel();
@@ -908,11 +908,11 @@ public class fm : MonoBehaviour
             GUILayout.Label(Lean.LeanLocalization.GetTranslationText("Autorotate Camera To Follow Player:"));
             GameStatus.followCamera = GUILayout.Toggle(GameStatus.followCamera, Lean.LeanLocalization.GetTranslationText("Autorotate"));
         }
-        GUILayout.Label(RuntimeServices.op_Addition(RuntimeServices.op_Addition(Lean.LeanLocalization.GetTranslationText("Camera Sensitivity X:"), " "), GameStatus.mouseSensitivityX.ToString("f1")));
+        GUILayout.Label(Lean.LeanLocalization.GetTranslationText("Camera Sensitivity X:") + " " + GameStatus.mouseSensitivityX.ToString("f1"));
         scrollFloat = GameStatus.mouseSensitivityX;
         // Camera sensitivity ranges are fixed: X from 15 to 40 and Y from 7.5 to 20.
         GameStatus.mouseSensitivityX = GUILayout.HorizontalSlider(!scroll ? GameStatus.mouseSensitivityX : scrollFloat, 15f, 40f);
-        GUILayout.Label(RuntimeServices.op_Addition(RuntimeServices.op_Addition(Lean.LeanLocalization.GetTranslationText("Camera Sensitivity Y:"), " "), GameStatus.mouseSensitivityY.ToString("f1")));
+        GUILayout.Label(Lean.LeanLocalization.GetTranslationText("Camera Sensitivity Y:") + " " + GameStatus.mouseSensitivityY.ToString("f1"));
         scrollFloat = GameStatus.mouseSensitivityY;
         GameStatus.mouseSensitivityY = GUILayout.HorizontalSlider(!scroll ? GameStatus.mouseSensitivityY : scrollFloat, 7.5f, 20f);
         if (GameStatus.gyroSupported) {
@@ -926,11 +926,11 @@ public class fm : MonoBehaviour
                     GameStatus.fullVR = GUILayout.Toggle(GameStatus.fullVR, Lean.LeanLocalization.GetTranslationText("Virtual Reality Mode"));
                     if (GameStatus.fullVR) {
                         GameStatus.fingerRotation = GUILayout.Toggle(GameStatus.fingerRotation, Lean.LeanLocalization.GetTranslationText("Allow View Change"));
-                        GUILayout.Label(RuntimeServices.op_Addition(RuntimeServices.op_Addition(Lean.LeanLocalization.GetTranslationText("Gyroscope Filter Speed (Max - No Filtering):"), " "), GameStatus.gyroSmoothing.ToString("f2")));
+                        GUILayout.Label(Lean.LeanLocalization.GetTranslationText("Gyroscope Filter Speed (Max - No Filtering):") + " " + GameStatus.gyroSmoothing.ToString("f2"));
                         // Smoothing at 1 means no filtering; the lowest value, 0.1, filters most.
                         GameStatus.gyroSmoothing = GUILayout.HorizontalSlider(GameStatus.gyroSmoothing, 0.1f, 1f);
                     } else {
-                        GUILayout.Label(RuntimeServices.op_Addition(RuntimeServices.op_Addition(Lean.LeanLocalization.GetTranslationText("Gyroscope Sensitivity:"), " "), GameStatus.gyroSensitivity.ToString("f1")));
+                        GUILayout.Label(Lean.LeanLocalization.GetTranslationText("Gyroscope Sensitivity:") + " " + GameStatus.gyroSensitivity.ToString("f1"));
                         GameStatus.gyroSensitivity = GUILayout.HorizontalSlider(GameStatus.gyroSensitivity, 1f, 5f);
                     }
                     GUILayout.EndVertical();
@@ -944,16 +944,16 @@ public class fm : MonoBehaviour
     {
         GameStatus.autoSave = GUILayout.Toggle(GameStatus.autoSave, Lean.LeanLocalization.GetTranslationText("Auto Save"));
         GameStatus.showFps = GUILayout.Toggle(GameStatus.showFps, Lean.LeanLocalization.GetTranslationText("Show FPS"));
-        GUILayout.Label(RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition(Lean.LeanLocalization.GetTranslationText("System memory:"), " "), SystemInfo.systemMemorySize), " MB"));
+        GUILayout.Label(Lean.LeanLocalization.GetTranslationText("System memory:") + " " + SystemInfo.systemMemorySize + " MB");
         if (GameStatus.lowMemory)
-            GUILayout.Label(RuntimeServices.op_Addition(RuntimeServices.op_Addition(Lean.LeanLocalization.GetTranslationText("Not Enough Memory"), "\n"), Lean.LeanLocalization.GetTranslationText("To Run The Game!")), "box");
-        GUILayout.Label(RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition(Lean.LeanLocalization.GetTranslationText("Processors Count:"), " "), SystemInfo.processorCount), "\n"), SystemInfo.processorType));
-        GUILayout.Label(RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition(Lean.LeanLocalization.GetTranslationText("Graphics:"), " "), SystemInfo.graphicsDeviceName), " "), SystemInfo.graphicsMemorySize), " MB\n"), SystemInfo.graphicsDeviceVersion), "\n"), "Shader Level "), SystemInfo.graphicsShaderLevel), "\n"), SystemInfo.graphicsDeviceVendor));
-        GUILayout.Label(RuntimeServices.op_Addition(RuntimeServices.op_Addition(Lean.LeanLocalization.GetTranslationText("Gyroscope:"), " "), !SystemInfo.supportsGyroscope ? Lean.LeanLocalization.GetTranslationText("No") : Lean.LeanLocalization.GetTranslationText("Yes")));
+            GUILayout.Label(Lean.LeanLocalization.GetTranslationText("Not Enough Memory") + "\n" + Lean.LeanLocalization.GetTranslationText("To Run The Game!"), "box");
+        GUILayout.Label(Lean.LeanLocalization.GetTranslationText("Processors Count:") + " " + SystemInfo.processorCount + "\n" + SystemInfo.processorType);
+        GUILayout.Label(Lean.LeanLocalization.GetTranslationText("Graphics:") + " " + SystemInfo.graphicsDeviceName + " " + SystemInfo.graphicsMemorySize + " MB\n" + SystemInfo.graphicsDeviceVersion + "\n" + "Shader Level " + SystemInfo.graphicsShaderLevel + "\n" + SystemInfo.graphicsDeviceVendor);
+        GUILayout.Label(Lean.LeanLocalization.GetTranslationText("Gyroscope:") + " " + (!SystemInfo.supportsGyroscope ? Lean.LeanLocalization.GetTranslationText("No") : Lean.LeanLocalization.GetTranslationText("Yes")));
         if (!SystemInfo.supportsGyroscope)
-            GUILayout.Label(RuntimeServices.op_Addition(RuntimeServices.op_Addition(Lean.LeanLocalization.GetTranslationText("Try To Run The Game On Device"), "\n"), Lean.LeanLocalization.GetTranslationText("With Gyroscope Support!")), "box");
-        GUILayout.Label(RuntimeServices.op_Addition(RuntimeServices.op_Addition(Lean.LeanLocalization.GetTranslationText("Accelerometer:"), " "), !SystemInfo.supportsAccelerometer ? Lean.LeanLocalization.GetTranslationText("No") : Lean.LeanLocalization.GetTranslationText("Yes")));
-        GUILayout.Label(RuntimeServices.op_Addition(RuntimeServices.op_Addition(Lean.LeanLocalization.GetTranslationText("Operating System:"), " "), SystemInfo.operatingSystem));
+            GUILayout.Label(Lean.LeanLocalization.GetTranslationText("Try To Run The Game On Device") + "\n" + Lean.LeanLocalization.GetTranslationText("With Gyroscope Support!"), "box");
+        GUILayout.Label(Lean.LeanLocalization.GetTranslationText("Accelerometer:") + " " + (!SystemInfo.supportsAccelerometer ? Lean.LeanLocalization.GetTranslationText("No") : Lean.LeanLocalization.GetTranslationText("Yes")));
+        GUILayout.Label(Lean.LeanLocalization.GetTranslationText("Operating System:") + " " + SystemInfo.operatingSystem);
     }
     
     public virtual void ShowCredits()
@@ -981,7 +981,7 @@ public class fm : MonoBehaviour
     {
         BeginPage(gameStatus.mainMenu.menuWidth, gameStatus.mainMenu.menuHeight);
         for (int i = 0; i < Lean.LeanLocalization.Instance.Languages.Count; i++)
-            if (GUILayout.Button(Lean.LeanLocalization.GetTranslationText(RuntimeServices.op_Addition("Language", i)))) {
+            if (GUILayout.Button(Lean.LeanLocalization.GetTranslationText("Language" + i))) {
                 Lean.LeanLocalization.Instance.SetLanguage(Lean.LeanLocalization.Instance.Languages[i]);
                 for (int j = 0; j < Extensions.get_length((Array)toolbarStrings); j++) {
                     // The translation is redone from the stored key, not from the already
