@@ -2,9 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using UnityScript.Lang;
-using Boo.Lang.Runtime;
-using Array = System.Array;
 
 [Serializable]
 [AddComponentMenu("Shooter Engine/GUI/Pause Menu")]
@@ -135,12 +132,12 @@ public class fm : MonoBehaviour
     {
         // Only translates once. origToolbar keeps the untranslated keys so a later language change
         // can translate from the source text again.
-        if (((Array)origToolbar).Length == 0) {
+        if (origToolbar.Length == 0) {
             // Waits one frame so the localization component has loaded its language before the
             // lookup.
             yield return null;
-            origToolbar = new string [Extensions.get_length((Array)toolbarStrings)];
-            for (int i = 0; i < Extensions.get_length((Array)origToolbar); i++) {
+            origToolbar = new string [toolbarStrings.Length];
+            for (int i = 0; i < origToolbar.Length; i++) {
                 origToolbar[i] = toolbarStrings[i];
                 toolbarStrings[i] = Lean.LeanLocalization.GetTranslationText(toolbarStrings[i]);
             }
@@ -327,7 +324,7 @@ public class fm : MonoBehaviour
                 }
         // In arcade mode Load Game appears once level 0 is done and more levels exist. In story
         // mode it appears once the first quest of level 0 has been activated or finished.
-        loadLevels = gameStatus.arcadeMode ? Extensions.get_length((Array)gameStatus.levels) > 1 && gameStatus.levels[0].levelDone : gameStatus.levels[0].quests[0].questState != QuestState.NotActivated || gameStatus.levels[0].quests[0].questDone;
+        loadLevels = gameStatus.arcadeMode ? gameStatus.levels.Length > 1 && gameStatus.levels[0].levelDone : gameStatus.levels[0].quests[0].questState != QuestState.NotActivated || gameStatus.levels[0].quests[0].questDone;
         if (loadLevels && GUILayout.Button(Lean.LeanLocalization.GetTranslationText("Load Game")))
             currentPage = Pages.LoadLevels;
         if (playerOK && !gameStatus.endless && GUILayout.Button(Lean.LeanLocalization.GetTranslationText("Save Game"))) {
@@ -346,8 +343,8 @@ public class fm : MonoBehaviour
                 gameStatus.resume = false;
                 gameStatus.endless = true;
                 // Endless War always starts at the final quest of the final level.
-                GameStatus.currQuestIndex = Extensions.get_length((Array)gameStatus.levels[Extensions.get_length((Array)gameStatus.levels) - 1].quests) - 1;
-                GameStatus.LoadLevelWithProgress(gameStatus.levels[Extensions.get_length((Array)gameStatus.levels) - 1].level, gameStatus.levels[Extensions.get_length((Array)gameStatus.levels) - 1].loadFadeTexture);
+                GameStatus.currQuestIndex = gameStatus.levels[gameStatus.levels.Length - 1].quests.Length - 1;
+                GameStatus.LoadLevelWithProgress(gameStatus.levels[gameStatus.levels.Length - 1].level, gameStatus.levels[gameStatus.levels.Length - 1].loadFadeTexture);
             }
         if (playerOK && gameStatus.endless && GUILayout.Button(Lean.LeanLocalization.GetTranslationText("Save Endless"))) {
             UnPauseGame();
@@ -685,35 +682,35 @@ public class fm : MonoBehaviour
         int resumeQuest = 0;
         // resumeLevel becomes one past the last finished level, not counting the final level. It
         // stays 0 when nothing is done.
-        for (int i = 0; i < Extensions.get_length((Array)gameStatus.levels) - 1; i++)
+        for (int i = 0; i < gameStatus.levels.Length - 1; i++)
             if (gameStatus.levels[i].levelDone)
                 resumeLevel = i + 1;
         if (!gameStatus.arcadeMode) {
-            for (int i = 0; i < Extensions.get_length((Array)gameStatus.levels[resumeLevel].quests); i++)
+            for (int i = 0; i < gameStatus.levels[resumeLevel].quests.Length; i++)
                 if (PlayerPrefs.GetInt(gameStatus.levels[resumeLevel].quests[i].level) == 3 && gameStatus.levels[resumeLevel].quests[i].number > resumeQuest)
                     resumeQuest = gameStatus.levels[resumeLevel].quests[i].number;
             if (gameStatus.resumeLevelIndex >= resumeLevel && gameStatus.resumeQuestIndex != -1)
-                if (gameStatus.resumeQuestNumber == resumeQuest && resumeQuest < Extensions.get_length((Array)gameStatus.levels[resumeLevel].quests) || gameStatus.resumeQuestNumber > resumeQuest && gameStatus.resumeQuestNumber <= Extensions.get_length((Array)gameStatus.levels[resumeLevel].quests))
+                if (gameStatus.resumeQuestNumber == resumeQuest && resumeQuest < gameStatus.levels[resumeLevel].quests.Length || gameStatus.resumeQuestNumber > resumeQuest && gameStatus.resumeQuestNumber <= gameStatus.levels[resumeLevel].quests.Length)
                     ShowHorizontal(gameStatus.resumeLevelIndex, gameStatus.resumeQuestIndex, true, "Load current");
         } else if (resumeLevel > 1 && !gameStatus.levels[resumeLevel].levelDone)
             ShowHorizontal(resumeLevel, -1, false, "Load current");
         scrollPosition = GUILayout.BeginScrollView(scrollPosition);
-        for (completedLevel = 0; completedLevel < Extensions.get_length((Array)gameStatus.levels); completedLevel++) {
+        for (completedLevel = 0; completedLevel < gameStatus.levels.Length; completedLevel++) {
             if (!gameStatus.arcadeMode) {
                 // Quest numbers are 1-based while array slots are 0-based. Unfinished quests are
                 // looked up by their number to find which slot holds quest i.
-                for (int i = 1; i <= Extensions.get_length((Array)gameStatus.levels[completedLevel].quests); i++)
+                for (int i = 1; i <= gameStatus.levels[completedLevel].quests.Length; i++)
                     if (gameStatus.levels[completedLevel].quests[i - 1].questDone)
                         ShowHorizontal(completedLevel, i - 1, false, "Load");
                     else {
-                        for (int j = 0; j < Extensions.get_length((Array)gameStatus.levels[completedLevel].quests); j++)
+                        for (int j = 0; j < gameStatus.levels[completedLevel].quests.Length; j++)
                             if (gameStatus.levels[completedLevel].quests[j].number == i && PlayerPrefs.GetInt(gameStatus.levels[completedLevel].quests[j].level) == 3)
                                 ShowHorizontal(completedLevel, j, false, "Load");
                     }
             }
             // Finishing a level unlocks loading the next one, with quest index -1 meaning the
             // whole level.
-            if (gameStatus.levels[completedLevel].levelDone && completedLevel < Extensions.get_length((Array)gameStatus.levels) - 1)
+            if (gameStatus.levels[completedLevel].levelDone && completedLevel < gameStatus.levels.Length - 1)
                 ShowHorizontal(completedLevel + 1, -1, false, "Load");
         }
         EndPage();
@@ -788,7 +785,7 @@ public class fm : MonoBehaviour
     public virtual void Qualities()
     {
         Resolution[] resolutions = Screen.resolutions;
-        if (Extensions.get_length((Array)resolutions) > 1 || Application.isEditor) {
+        if (resolutions.Length > 1 || Application.isEditor) {
             if (!Screen.fullScreen)
                 GUILayout.Label(Lean.LeanLocalization.GetTranslationText("Select fullscreen resolution:"));
             else
@@ -862,7 +859,7 @@ public class fm : MonoBehaviour
         GameStatus.enableLights = GUILayout.Toggle(GameStatus.enableLights, Lean.LeanLocalization.GetTranslationText("Enable lights and shadows"));
         GameStatus.enableEffects = GUILayout.Toggle(GameStatus.enableEffects, Lean.LeanLocalization.GetTranslationText("Enable camera effects"));
         string[] names = QualitySettings.names;
-        for (int i = 0; i < ((Array)names).Length; i++)
+        for (int i = 0; i < names.Length; i++)
             if (i == QualitySettings.GetQualityLevel())
                 GUILayout.Label(Lean.LeanLocalization.GetTranslationText("Quality:") + " " + Lean.LeanLocalization.GetTranslationText(names[i]));
         GUILayout.BeginHorizontal();
@@ -959,7 +956,7 @@ public class fm : MonoBehaviour
     public virtual void ShowCredits()
     {
         BeginPage(gameStatus.mainMenu.menuWidth, gameStatus.mainMenu.menuHeight);
-        for (int i = 0; i < Extensions.get_length((Array)gameStatus.mainMenu.credits); i++)
+        for (int i = 0; i < gameStatus.mainMenu.credits.Length; i++)
             GUILayout.Label(Lean.LeanLocalization.GetTranslationText(gameStatus.mainMenu.credits[i]));
         GUILayout.BeginHorizontal();
         GUILayout.FlexibleSpace();
@@ -968,7 +965,7 @@ public class fm : MonoBehaviour
         GUILayout.FlexibleSpace();
         GUILayout.EndHorizontal();
         GUILayout.BeginHorizontal();
-        for (int i = 0; i < Extensions.get_length((Array)gameStatus.mainMenu.creditIcons); i++) {
+        for (int i = 0; i < gameStatus.mainMenu.creditIcons.Length; i++) {
             GUILayout.FlexibleSpace();
             GUILayout.Label(gameStatus.mainMenu.creditIcons[i]);
         }
@@ -983,7 +980,7 @@ public class fm : MonoBehaviour
         for (int i = 0; i < Lean.LeanLocalization.Instance.Languages.Count; i++)
             if (GUILayout.Button(Lean.LeanLocalization.GetTranslationText("Language" + i))) {
                 Lean.LeanLocalization.Instance.SetLanguage(Lean.LeanLocalization.Instance.Languages[i]);
-                for (int j = 0; j < Extensions.get_length((Array)toolbarStrings); j++) {
+                for (int j = 0; j < toolbarStrings.Length; j++) {
                     // The translation is redone from the stored key, not from the already
                     // translated label.
                     toolbarStrings[j] = origToolbar[j];
@@ -1029,7 +1026,7 @@ public class fm : MonoBehaviour
         BeginPage(gameStatus.mainMenu.menuWidth * 0.75f, gameStatus.mainMenu.menuHeight * (index != -2 ? 1f : 0.75f));
         int i;
         if (index == -2) {
-            for (int j = 0; j < Extensions.get_length((Array)dialogText); j++)
+            for (int j = 0; j < dialogText.Length; j++)
                 GUILayout.Label(Lean.LeanLocalization.GetTranslationText(dialogText[j]));
         } else {
             i = 0;
@@ -1176,7 +1173,7 @@ public class fm : MonoBehaviour
         // number must also beat the stored resume quest number: strictly greater, or equal when
         // the quest is Done. Two cases bypass the number test: endless mode, or the last quest of
         // the resume level already stored with state 3.
-        bool b = !isMainMenu && gameStatus.resumeGame && !gameStatus.arcadeMode && !LevelStatus.player.isDead && !LevelStatus.pauseMenu.gameOver && !(GameStatus.currQuestIndex == -1) && GameStatus.currLevelIndex >= gameStatus.resumeLevelIndex && GameStatus.currQuestIndex >= gameStatus.resumeQuestIndex && !(gameStatus.levels[GameStatus.currLevelIndex].quests[GameStatus.currQuestIndex].questState == QuestState.Activated) && !(gameStatus.levels[GameStatus.currLevelIndex].quests[GameStatus.currQuestIndex].questState == QuestState.Completed) && (gameStatus.endless || (!(GameStatus.currLevelIndex >= gameStatus.resumeLevelIndex && gameStatus.levels[GameStatus.currLevelIndex].quests[GameStatus.currQuestIndex].questState == QuestState.Done) ? gameStatus.levels[GameStatus.currLevelIndex].quests[GameStatus.currQuestIndex].number > gameStatus.resumeQuestNumber : gameStatus.levels[GameStatus.currLevelIndex].quests[GameStatus.currQuestIndex].number >= gameStatus.resumeQuestNumber) || GameStatus.currLevelIndex == gameStatus.resumeLevelIndex && gameStatus.resumeQuestNumber == Extensions.get_length((Array)gameStatus.levels[GameStatus.currLevelIndex].quests) && gameStatus.resumeQuestState == 3);
+        bool b = !isMainMenu && gameStatus.resumeGame && !gameStatus.arcadeMode && !LevelStatus.player.isDead && !LevelStatus.pauseMenu.gameOver && !(GameStatus.currQuestIndex == -1) && GameStatus.currLevelIndex >= gameStatus.resumeLevelIndex && GameStatus.currQuestIndex >= gameStatus.resumeQuestIndex && !(gameStatus.levels[GameStatus.currLevelIndex].quests[GameStatus.currQuestIndex].questState == QuestState.Activated) && !(gameStatus.levels[GameStatus.currLevelIndex].quests[GameStatus.currQuestIndex].questState == QuestState.Completed) && (gameStatus.endless || (!(GameStatus.currLevelIndex >= gameStatus.resumeLevelIndex && gameStatus.levels[GameStatus.currLevelIndex].quests[GameStatus.currQuestIndex].questState == QuestState.Done) ? gameStatus.levels[GameStatus.currLevelIndex].quests[GameStatus.currQuestIndex].number > gameStatus.resumeQuestNumber : gameStatus.levels[GameStatus.currLevelIndex].quests[GameStatus.currQuestIndex].number >= gameStatus.resumeQuestNumber) || GameStatus.currLevelIndex == gameStatus.resumeLevelIndex && gameStatus.resumeQuestNumber == gameStatus.levels[GameStatus.currLevelIndex].quests.Length && gameStatus.resumeQuestState == 3);
         bool flag1 = b;
         // playerOK gates the Save buttons in PauseMenu and the auto-save on quit, so it is
         // recomputed on every pause rather than cached.
