@@ -687,7 +687,7 @@ public class fm : MonoBehaviour
                 resumeLevel = i + 1;
         if (!gameStatus.arcadeMode) {
             for (int i = 0; i < gameStatus.levels[resumeLevel].quests.Length; i++)
-                if (PlayerPrefs.GetInt(gameStatus.levels[resumeLevel].quests[i].level) == 3 && gameStatus.levels[resumeLevel].quests[i].number > resumeQuest)
+                if (PlayerPrefs.GetInt(gameStatus.levels[resumeLevel].quests[i].level) == (int)QuestState.Done && gameStatus.levels[resumeLevel].quests[i].number > resumeQuest)
                     resumeQuest = gameStatus.levels[resumeLevel].quests[i].number;
             if (gameStatus.resumeLevelIndex >= resumeLevel && gameStatus.resumeQuestIndex != -1)
                 if (gameStatus.resumeQuestNumber == resumeQuest && resumeQuest < gameStatus.levels[resumeLevel].quests.Length || gameStatus.resumeQuestNumber > resumeQuest && gameStatus.resumeQuestNumber <= gameStatus.levels[resumeLevel].quests.Length)
@@ -704,7 +704,7 @@ public class fm : MonoBehaviour
                         ShowHorizontal(completedLevel, i - 1, false, "Load");
                     else {
                         for (int j = 0; j < gameStatus.levels[completedLevel].quests.Length; j++)
-                            if (gameStatus.levels[completedLevel].quests[j].number == i && PlayerPrefs.GetInt(gameStatus.levels[completedLevel].quests[j].level) == 3)
+                            if (gameStatus.levels[completedLevel].quests[j].number == i && PlayerPrefs.GetInt(gameStatus.levels[completedLevel].quests[j].level) == (int)QuestState.Done)
                                 ShowHorizontal(completedLevel, j, false, "Load");
                     }
             }
@@ -1172,8 +1172,8 @@ public class fm : MonoBehaviour
         // the stored resume point. The current quest must be neither Activated nor Completed. Its
         // number must also beat the stored resume quest number: strictly greater, or equal when
         // the quest is Done. Two cases bypass the number test: endless mode, or the last quest of
-        // the resume level already stored with state 3.
-        bool b = !isMainMenu && gameStatus.resumeGame && !gameStatus.arcadeMode && !LevelStatus.player.isDead && !LevelStatus.pauseMenu.gameOver && !(GameStatus.currQuestIndex == -1) && GameStatus.currLevelIndex >= gameStatus.resumeLevelIndex && GameStatus.currQuestIndex >= gameStatus.resumeQuestIndex && !(gameStatus.levels[GameStatus.currLevelIndex].quests[GameStatus.currQuestIndex].questState == QuestState.Activated) && !(gameStatus.levels[GameStatus.currLevelIndex].quests[GameStatus.currQuestIndex].questState == QuestState.Completed) && (gameStatus.endless || (!(GameStatus.currLevelIndex >= gameStatus.resumeLevelIndex && gameStatus.levels[GameStatus.currLevelIndex].quests[GameStatus.currQuestIndex].questState == QuestState.Done) ? gameStatus.levels[GameStatus.currLevelIndex].quests[GameStatus.currQuestIndex].number > gameStatus.resumeQuestNumber : gameStatus.levels[GameStatus.currLevelIndex].quests[GameStatus.currQuestIndex].number >= gameStatus.resumeQuestNumber) || GameStatus.currLevelIndex == gameStatus.resumeLevelIndex && gameStatus.resumeQuestNumber == gameStatus.levels[GameStatus.currLevelIndex].quests.Length && gameStatus.resumeQuestState == 3);
+        // the resume level already stored as Done.
+        bool b = !isMainMenu && gameStatus.resumeGame && !gameStatus.arcadeMode && !LevelStatus.player.isDead && !LevelStatus.pauseMenu.gameOver && !(GameStatus.currQuestIndex == -1) && GameStatus.currLevelIndex >= gameStatus.resumeLevelIndex && GameStatus.currQuestIndex >= gameStatus.resumeQuestIndex && !(gameStatus.levels[GameStatus.currLevelIndex].quests[GameStatus.currQuestIndex].questState == QuestState.Activated) && !(gameStatus.levels[GameStatus.currLevelIndex].quests[GameStatus.currQuestIndex].questState == QuestState.Completed) && (gameStatus.endless || (!(GameStatus.currLevelIndex >= gameStatus.resumeLevelIndex && gameStatus.levels[GameStatus.currLevelIndex].quests[GameStatus.currQuestIndex].questState == QuestState.Done) ? gameStatus.levels[GameStatus.currLevelIndex].quests[GameStatus.currQuestIndex].number > gameStatus.resumeQuestNumber : gameStatus.levels[GameStatus.currLevelIndex].quests[GameStatus.currQuestIndex].number >= gameStatus.resumeQuestNumber) || GameStatus.currLevelIndex == gameStatus.resumeLevelIndex && gameStatus.resumeQuestNumber == gameStatus.levels[GameStatus.currLevelIndex].quests.Length && gameStatus.resumeQuestState == (int)QuestState.Done);
         bool flag1 = b;
         // playerOK gates the Save buttons in PauseMenu and the auto-save on quit, so it is
         // recomputed on every pause rather than cached.
