@@ -175,7 +175,6 @@ public class fm : MonoBehaviour
             // Escape only pauses when no page is open and skip is clear.
             if (!skip && Input.GetKeyDown("escape"))
                 PauseGame();
-            int i = 0;
             if (showDestination) {
                 if (!skip && Input.GetMouseButtonDown(0)) {
                     RaycastHit hitInfo = new RaycastHit();
@@ -183,8 +182,7 @@ public class fm : MonoBehaviour
                     // The ray is limited to 100 units and to the command navmesh mask, so clicks
                     // on other layers place no destination.
                     if (Physics.Raycast(ray, out hitInfo, 100f, (int)LevelStatus.player.playerSpeech.commands.navmeshMask)) {
-                        i = 0;
-                        for (; i < LevelStatus.player.recruitFriend.recruitedFriends.Count; i++)
+                        for (int i = 0; i < LevelStatus.player.recruitFriend.recruitedFriends.Count; i++)
                             if (LevelStatus.player.recruitFriend.recruitedFriends[i] != null)
                                 if (recruitNumber == -1 || i == recruitNumber)
                                     LevelStatus.player.recruitFriend.recruitedFriends[i].gameObject.SendMessage("CommandMove", recruitNumber != -1 ? hitInfo.point : hitInfo.point + LevelStatus.player.transform.TransformDirection(LevelStatus.player.recruitFriend.recruitedFriends[i].offsetFromPlayer), SendMessageOptions.DontRequireReceiver);
@@ -195,8 +193,7 @@ public class fm : MonoBehaviour
             } else if (LevelStatus.player != null && LevelStatus.player.recruitFriend != null && LevelStatus.player.recruitFriend.recruitedFriends.Count > 0) {
                 if (LevelStatus.player.recruitFriend.recruitedFriends.Count > 1 && Input.GetKeyDown("f12"))
                     ShowCommandMenu(-1);
-                i = 0;
-                for (; i < LevelStatus.player.recruitFriend.recruitedFriends.Count; i++)
+                for (int i = 0; i < LevelStatus.player.recruitFriend.recruitedFriends.Count; i++)
                     if (LevelStatus.player.recruitFriend.recruitedFriends[i] != null)
                         if (Input.GetKeyDown("f" + (i + 1).ToString()))
                             ShowCommandMenu(i);
@@ -270,10 +267,10 @@ public class fm : MonoBehaviour
                 // Inertia fades the release velocity to zero over inertiaDuration seconds. For
                 // example, a 0.75 s duration and a velocity of 400 give about 200 per second at
                 // 0.375 s.
-                float num = (Time.time - timeTouchPhaseEnded) / inertiaDuration;
-                float num2 = Mathf.Lerp(scrollVelocity, 0f, num);
-                scrollPosition.y = scrollPosition.y + num2 * Time.deltaTime;
-                if (!(num < 1))
+                float inertiaProgress = (Time.time - timeTouchPhaseEnded) / inertiaDuration;
+                float inertiaVelocity = Mathf.Lerp(scrollVelocity, 0f, inertiaProgress);
+                scrollPosition.y = scrollPosition.y + inertiaVelocity * Time.deltaTime;
+                if (!(inertiaProgress < 1))
                     scrollVelocity = 0;
             }
         } else {
@@ -605,13 +602,13 @@ public class fm : MonoBehaviour
         if (GameStatus.isTablet)
             GUILayout.BeginArea(new Rect(Screen.width / (2 * GameStatus.guiMult) - width * 0.5f, Screen.height / (2 * GameStatus.guiMult) - height * 0.5f, width, height), Lean.LeanLocalization.GetTranslationText(screenTitle), gameStatus.mainMenu.backGuiStyle);
         else {
-            // flag is true when the page fits with top padding on both sides, and then the page is
+            // fitsScreen is true when the page fits with top padding on both sides, and then the page is
             // centred. Otherwise it is pinned below the top padding.
-            bool flag = (Screen.height / GameStatus.guiMult > height + GUI.skin.window.padding.top * 2);
+            bool fitsScreen = (Screen.height / GameStatus.guiMult > height + GUI.skin.window.padding.top * 2);
             // A page taller than the scaled screen is cut to fit below the top padding.
             if (!(Screen.height / GameStatus.guiMult >= height + GUI.skin.window.padding.top))
                 height = Screen.height / GameStatus.guiMult - GUI.skin.window.padding.top;
-            GUILayout.BeginArea(new Rect(Screen.width / (2 * GameStatus.guiMult) - width * 0.5f, !flag ? GUI.skin.window.padding.top : Screen.height / (2 * GameStatus.guiMult) - height * 0.5f, width, height), Lean.LeanLocalization.GetTranslationText(screenTitle), gameStatus.mainMenu.backGuiStyle);
+            GUILayout.BeginArea(new Rect(Screen.width / (2 * GameStatus.guiMult) - width * 0.5f, !fitsScreen ? GUI.skin.window.padding.top : Screen.height / (2 * GameStatus.guiMult) - height * 0.5f, width, height), Lean.LeanLocalization.GetTranslationText(screenTitle), gameStatus.mainMenu.backGuiStyle);
         }
         if (gameStatus.mainMenu.backGuiStyle != "window") {
             if (currentPage == Pages.LoadLevels)
@@ -677,7 +674,6 @@ public class fm : MonoBehaviour
     {
         BeginPage(gameStatus.mainMenu.menuWidth, gameStatus.mainMenu.menuHeight);
         int completedLevel;
-        completedLevel = default(int);
         int resumeLevel = 0;
         int resumeQuest = 0;
         // resumeLevel becomes one past the last finished level, not counting the final level. It
@@ -757,14 +753,13 @@ public class fm : MonoBehaviour
         BeginPage(gameStatus.mainMenu.menuWidth, gameStatus.mainMenu.menuHeight);
         toolbarInt = GUILayout.Toolbar(toolbarInt, toolbarStrings);
         scrollPosition = GUILayout.BeginScrollView(scrollPosition);
-        int i = toolbarInt;
-        if (i == 0)
+        if (toolbarInt == 0)
             VolumeControl();
-        else if (i == 1)
+        else if (toolbarInt == 1)
             Qualities();
-        else if (i == 2)
+        else if (toolbarInt == 2)
             GameSettings();
-        else if (i == 3)
+        else if (toolbarInt == 3)
             ShowDevice();
         EndPage();
     }
@@ -791,34 +786,31 @@ public class fm : MonoBehaviour
             else
                 GUILayout.Label(Lean.LeanLocalization.GetTranslationText("Select resolution:"));
             scrollPosition2 = GUILayout.BeginScrollView(scrollPosition2, GUILayout.Width(0), GUILayout.Height(gameStatus.mainMenu.menuHeight * 0.25f));
-            float num;
-            float num2;
+            float newWidth;
+            float oldWidth;
             float ex;
-            GUIScaling gUIScaling;
-            int j = 0;
-            Resolution[] array = resolutions;
-            int k = array.Length;
-            for (; j < k; j++)
-                if (GUILayout.Button(array[j].width + "x" + array[j].height)) {
+            GUIScaling guiScaling;
+            foreach (Resolution resolution in resolutions)
+                if (GUILayout.Button(resolution.width + "x" + resolution.height)) {
                     // Browser builds always request fullscreen when changing resolution.
                     if (Screen.fullScreen || IsBrowser()) {
-                        Screen.SetResolution(array[j].width, array[j].height, true);
+                        Screen.SetResolution(resolution.width, resolution.height, true);
                         GameStatus.fullscreenMode = true;
                     } else {
-                        Screen.SetResolution(array[j].width, array[j].height, false);
+                        Screen.SetResolution(resolution.width, resolution.height, false);
                         GameStatus.fullscreenMode = false;
                     }
                     // Scale factor equals the new width divided by the previous saved width. Going
                     // from 1280 to 1920 wide gives 1.5, which multiplies guiMult, HUD bar widths,
                     // the radar and progress bars.
-                    num = array[j].width;
-                    num2 = GameStatus.savedRes.width;
-                    ex = num / num2;
+                    newWidth = resolution.width;
+                    oldWidth = GameStatus.savedRes.width;
+                    ex = newWidth / oldWidth;
                     GameStatus.guiMult *= ex;
-                    gUIScaling = UnityEngine.Object.FindObjectOfType(typeof(GUIScaling)) as GUIScaling;
-                    if (gUIScaling != null) {
-                        gUIScaling.ScaleGUI(ex);
-                        gUIScaling.ScaleSticks();
+                    guiScaling = UnityEngine.Object.FindObjectOfType(typeof(GUIScaling)) as GUIScaling;
+                    if (guiScaling != null) {
+                        guiScaling.ScaleGUI(ex);
+                        guiScaling.ScaleSticks();
                     }
                     if (LevelStatus.radar != null)
                         LevelStatus.radar.ScaleRadar();
@@ -833,7 +825,7 @@ public class fm : MonoBehaviour
                     gameStatus.ScaleProgress(ex);
                     // savedRes must be updated last, because the factor above is computed from the
                     // old width.
-                    GameStatus.savedRes = array[j];
+                    GameStatus.savedRes = resolution;
                 }
             GUILayout.EndScrollView();
             if (Screen.fullScreen || GameStatus.fullscreenMode) {
@@ -997,10 +989,7 @@ public class fm : MonoBehaviour
         // An empty task string shows nothing.
         if (GameStatus.currLevelTask == string.Empty)
             return;
-        string[] array = new string[] {
-            GameStatus.currLevelTask
-        };
-        Dialog("Current Task", array, null, null);
+        Dialog("Current Task", new string[] { GameStatus.currLevelTask }, null, null);
         StartCoroutine(LevelStatus.buttonController.SetNewTask(GameStatus.currLevelTask, false, 0f));
     }
 
@@ -1024,12 +1013,10 @@ public class fm : MonoBehaviour
     public virtual void ShowDialog(int index)
     {
         BeginPage(gameStatus.mainMenu.menuWidth * 0.75f, gameStatus.mainMenu.menuHeight * (index != -2 ? 1f : 0.75f));
-        int i;
         if (index == -2) {
             for (int j = 0; j < dialogText.Length; j++)
                 GUILayout.Label(Lean.LeanLocalization.GetTranslationText(dialogText[j]));
         } else {
-            i = 0;
             if (GUILayout.Button(Lean.LeanLocalization.GetTranslationText("Move to ..."))) {
                 StartCoroutine(LevelStatus.player.playerSpeech.SayCommand(1, index));
                 CloseDialog();
@@ -1038,8 +1025,7 @@ public class fm : MonoBehaviour
                 StartCoroutine(Skip());
             }
             if (GUILayout.Button(Lean.LeanLocalization.GetTranslationText("Return To Formation"))) {
-                i = 0;
-                for (; i < LevelStatus.player.recruitFriend.recruitedFriends.Count; i++)
+                for (int i = 0; i < LevelStatus.player.recruitFriend.recruitedFriends.Count; i++)
                     if (LevelStatus.player.recruitFriend.recruitedFriends[i] != null)
                         if (index == -1 || i == index)
                             LevelStatus.player.recruitFriend.recruitedFriends[i].gameObject.SendMessage("CommandReturn", SendMessageOptions.DontRequireReceiver);
@@ -1047,8 +1033,7 @@ public class fm : MonoBehaviour
                 CloseDialog();
             }
             if (GUILayout.Button(Lean.LeanLocalization.GetTranslationText("Cease Fire"))) {
-                i = 0;
-                for (; i < LevelStatus.player.recruitFriend.recruitedFriends.Count; i++)
+                for (int i = 0; i < LevelStatus.player.recruitFriend.recruitedFriends.Count; i++)
                     if (LevelStatus.player.recruitFriend.recruitedFriends[i] != null)
                         if (index == -1 || i == index)
                             LevelStatus.player.recruitFriend.recruitedFriends[i].gameObject.SendMessage("CommandCeaseFire", SendMessageOptions.DontRequireReceiver);
@@ -1056,8 +1041,7 @@ public class fm : MonoBehaviour
                 CloseDialog();
             }
             if (GUILayout.Button(Lean.LeanLocalization.GetTranslationText("Fire At Will"))) {
-                i = 0;
-                for (; i < LevelStatus.player.recruitFriend.recruitedFriends.Count; i++)
+                for (int i = 0; i < LevelStatus.player.recruitFriend.recruitedFriends.Count; i++)
                     if (LevelStatus.player.recruitFriend.recruitedFriends[i] != null)
                         if (index == -1 || i == index)
                             LevelStatus.player.recruitFriend.recruitedFriends[i].gameObject.SendMessage("CommandFireAtWill", SendMessageOptions.DontRequireReceiver);
@@ -1065,8 +1049,7 @@ public class fm : MonoBehaviour
                 CloseDialog();
             }
             if (GUILayout.Button(Lean.LeanLocalization.GetTranslationText("Dismiss"))) {
-                i = 0;
-                for (; i < LevelStatus.player.recruitFriend.recruitedFriends.Count; i++)
+                for (int i = 0; i < LevelStatus.player.recruitFriend.recruitedFriends.Count; i++)
                     if (LevelStatus.player.recruitFriend.recruitedFriends[i] != null)
                         if (index == -1 || i == index) {
                             LevelStatus.player.recruitFriend.recruitedFriends[i].Dismiss();
@@ -1137,11 +1120,8 @@ public class fm : MonoBehaviour
     public virtual void HideGUI(bool hide)
     {
         hideGUI = hide;
-        HideGuiWhenPaused[] array = hideScripts;
-        int i = 0;
-        int j = array.Length;
-        for (; i < j; i++)
-            array[i].DidPause(hide);
+        foreach (HideGuiWhenPaused hideScript in hideScripts)
+            hideScript.DidPause(hide);
     }
 
     public virtual void LockCursor(bool @lock)
@@ -1173,11 +1153,10 @@ public class fm : MonoBehaviour
         // number must also beat the stored resume quest number: strictly greater, or equal when
         // the quest is Done. Two cases bypass the number test: endless mode, or the last quest of
         // the resume level already stored as Done.
-        bool b = !isMainMenu && gameStatus.resumeGame && !gameStatus.arcadeMode && !LevelStatus.player.isDead && !LevelStatus.pauseMenu.gameOver && !(GameStatus.currQuestIndex == -1) && GameStatus.currLevelIndex >= gameStatus.resumeLevelIndex && GameStatus.currQuestIndex >= gameStatus.resumeQuestIndex && !(gameStatus.levels[GameStatus.currLevelIndex].quests[GameStatus.currQuestIndex].questState == QuestState.Activated) && !(gameStatus.levels[GameStatus.currLevelIndex].quests[GameStatus.currQuestIndex].questState == QuestState.Completed) && (gameStatus.endless || (!(GameStatus.currLevelIndex >= gameStatus.resumeLevelIndex && gameStatus.levels[GameStatus.currLevelIndex].quests[GameStatus.currQuestIndex].questState == QuestState.Done) ? gameStatus.levels[GameStatus.currLevelIndex].quests[GameStatus.currQuestIndex].number > gameStatus.resumeQuestNumber : gameStatus.levels[GameStatus.currLevelIndex].quests[GameStatus.currQuestIndex].number >= gameStatus.resumeQuestNumber) || GameStatus.currLevelIndex == gameStatus.resumeLevelIndex && gameStatus.resumeQuestNumber == gameStatus.levels[GameStatus.currLevelIndex].quests.Length && gameStatus.resumeQuestState == (int)QuestState.Done);
-        bool flag1 = b;
+        bool canSave = !isMainMenu && gameStatus.resumeGame && !gameStatus.arcadeMode && !LevelStatus.player.isDead && !LevelStatus.pauseMenu.gameOver && !(GameStatus.currQuestIndex == -1) && GameStatus.currLevelIndex >= gameStatus.resumeLevelIndex && GameStatus.currQuestIndex >= gameStatus.resumeQuestIndex && !(gameStatus.levels[GameStatus.currLevelIndex].quests[GameStatus.currQuestIndex].questState == QuestState.Activated) && !(gameStatus.levels[GameStatus.currLevelIndex].quests[GameStatus.currQuestIndex].questState == QuestState.Completed) && (gameStatus.endless || (!(GameStatus.currLevelIndex >= gameStatus.resumeLevelIndex && gameStatus.levels[GameStatus.currLevelIndex].quests[GameStatus.currQuestIndex].questState == QuestState.Done) ? gameStatus.levels[GameStatus.currLevelIndex].quests[GameStatus.currQuestIndex].number > gameStatus.resumeQuestNumber : gameStatus.levels[GameStatus.currLevelIndex].quests[GameStatus.currQuestIndex].number >= gameStatus.resumeQuestNumber) || GameStatus.currLevelIndex == gameStatus.resumeLevelIndex && gameStatus.resumeQuestNumber == gameStatus.levels[GameStatus.currLevelIndex].quests.Length && gameStatus.resumeQuestState == (int)QuestState.Done);
         // playerOK gates the Save buttons in PauseMenu and the auto-save on quit, so it is
         // recomputed on every pause rather than cached.
-        playerOK = flag1 && PlayerOK();
+        playerOK = canSave && PlayerOK();
     }
 
     public virtual bool PlayerOK()
@@ -1185,8 +1164,7 @@ public class fm : MonoBehaviour
         // Saving is refused while the player is low on health, falling past the fall threshold or
         // underwater. Health must exceed 10 hit points, or 20 when infected. The fall is read from
         // the third-person animator, else from the first-person one.
-        bool result = LevelStatus.player != null && LevelStatus.player.playerHealth.hitPoints > (!LevelStatus.player.playerHealth.infected ? 10f : 20f) && (LevelStatus.player.tpsAnim != null ? LevelStatus.player.tpsAnim.tpsJumping.fallingTimer < LevelStatus.player.tpsAnim.tpsJumping.fallTimeThreshold : LevelStatus.player.fpsAnim.fpsJumping.fallingTimer < LevelStatus.player.fpsAnim.fpsJumping.fallTimeThreshold) && !LevelStatus.player.underWater;
-        return result;
+        return LevelStatus.player != null && LevelStatus.player.playerHealth.hitPoints > (!LevelStatus.player.playerHealth.infected ? 10f : 20f) && (LevelStatus.player.tpsAnim != null ? LevelStatus.player.tpsAnim.tpsJumping.fallingTimer < LevelStatus.player.tpsAnim.tpsJumping.fallTimeThreshold : LevelStatus.player.fpsAnim.fpsJumping.fallingTimer < LevelStatus.player.fpsAnim.fpsJumping.fallTimeThreshold) && !LevelStatus.player.underWater;
     }
 
     public virtual void ShowLegal()
