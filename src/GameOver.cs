@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using Boo.Lang.Runtime;
 
 [Serializable]
 [AddComponentMenu("Shooter Engine/Level/Game Over")]
@@ -54,7 +53,7 @@ public class GameOver : MonoBehaviour
 			}
 
 			GUI.color = gameStatus.mainMenu.guiColor;
-			GUI.matrix = Matrix4x4.TRS(Vector3.zero, new Quaternion(0,0,0,1), new Vector3(GameStatus.guiMult, GameStatus.guiMult, 1f));
+			GUI.matrix = Matrix4x4.TRS(Vector3.zero, Quaternion.identity, new Vector3(GameStatus.guiMult, GameStatus.guiMult, 1f));
 			// The area begins 5% down the screen. Sizes are divided by guiMult because the matrix
 			// above scales by it; at 2x on a 1024x768 screen the area is 512 wide.
 			GUILayout.BeginArea(new Rect(0, Screen.height / GameStatus.guiMult * 0.05f, Screen.width / GameStatus.guiMult, (Screen.height - Screen.height * 0.05f) / GameStatus.guiMult));
@@ -66,17 +65,17 @@ public class GameOver : MonoBehaviour
 			// shown as a new high score with no previous line.
 			if (previousRecord == 0)
 			{
-				GUILayout.Label(RuntimeServices.op_Addition(RuntimeServices.op_Addition(Lean.LeanLocalization.GetTranslationText("Your New High Score:"), " "), GameStatus.totalScore), gameStatus.mainMenu.textGuiStyle);
+				GUILayout.Label(Lean.LeanLocalization.GetTranslationText("Your New High Score:") + " " + GameStatus.totalScore, gameStatus.mainMenu.textGuiStyle);
 			}
 			else if (previousRecord < GameStatus.totalScore)
 			{
-				GUILayout.Label(RuntimeServices.op_Addition(RuntimeServices.op_Addition(Lean.LeanLocalization.GetTranslationText("Your New High Score:"), " "), GameStatus.totalScore), gameStatus.mainMenu.textGuiStyle);
-				GUILayout.Label(RuntimeServices.op_Addition(RuntimeServices.op_Addition(Lean.LeanLocalization.GetTranslationText("Your Previous High Score:"), " "), previousRecord), gameStatus.mainMenu.textGuiStyle);
+				GUILayout.Label(Lean.LeanLocalization.GetTranslationText("Your New High Score:") + " " + GameStatus.totalScore, gameStatus.mainMenu.textGuiStyle);
+				GUILayout.Label(Lean.LeanLocalization.GetTranslationText("Your Previous High Score:") + " " + previousRecord, gameStatus.mainMenu.textGuiStyle);
 			}
 			else if (previousRecord >= GameStatus.totalScore)
 			{
-				GUILayout.Label(RuntimeServices.op_Addition(RuntimeServices.op_Addition(Lean.LeanLocalization.GetTranslationText("Your Score:"), " "), GameStatus.totalScore), gameStatus.mainMenu.textGuiStyle);
-				GUILayout.Label(RuntimeServices.op_Addition(RuntimeServices.op_Addition(Lean.LeanLocalization.GetTranslationText("Your High Score:"), " "), previousRecord), gameStatus.mainMenu.textGuiStyle);
+				GUILayout.Label(Lean.LeanLocalization.GetTranslationText("Your Score:") + " " + GameStatus.totalScore, gameStatus.mainMenu.textGuiStyle);
+				GUILayout.Label(Lean.LeanLocalization.GetTranslationText("Your High Score:") + " " + previousRecord, gameStatus.mainMenu.textGuiStyle);
 			}
 
 			GUILayout.FlexibleSpace();
