@@ -1,5 +1,4 @@
 using System;
-using Boo.Lang.Runtime;
 using UnityEngine;
 using Lean;
 
@@ -10,10 +9,6 @@ public class Score : MonoBehaviour
 	private GameStatus gameStatus;
 
 	private bool isLoading;
-
-        public Score()
-	{
-	}
 
 	public virtual void Start()
 	{
@@ -26,13 +21,13 @@ public class Score : MonoBehaviour
 
 	public virtual void Update()
 	{
-		if ((bool)Input.anyKeyDown || Input.touchCount > 0)
+		if (Input.anyKeyDown || Input.touchCount > 0)
 		{
 			if (!isLoading)
 			{
 				// Input during the fade-in is ignored, so a key held from the previous level
 				// cannot skip this screen.
-				if (!((double)Time.timeSinceLevelLoad <= (double)gameStatus.mainMenu.fadeTime))
+				if (!(Time.timeSinceLevelLoad <= gameStatus.mainMenu.fadeTime))
 				{
 					GameStatus.LoadLevelWithProgress(GameStatus.nextLevel, GameStatus.nextTexture);
 					// Set once so repeated input cannot start a second load.
@@ -56,7 +51,7 @@ public class Score : MonoBehaviour
 			// divided by guiMult.
 			GUI.matrix = Matrix4x4.TRS(Vector3.zero, Quaternion.identity, new Vector3(GameStatus.guiMult, GameStatus.guiMult, 1f));
 			// Leaves a top margin of 5% of the screen height; the area covers the remaining 95%.
-			GUILayout.BeginArea(new Rect(0f, (float)Screen.height / (float)GameStatus.guiMult * 0.05f, (float)Screen.width / (float)GameStatus.guiMult, ((float)Screen.height - (float)Screen.height * 0.05f) / (float)GameStatus.guiMult));
+			GUILayout.BeginArea(new Rect(0f, Screen.height / GameStatus.guiMult * 0.05f, Screen.width / GameStatus.guiMult, (Screen.height - Screen.height * 0.05f) / GameStatus.guiMult));
 			GUILayout.BeginVertical();
 			// With one level or fewer the game title replaces the level name and the per-level
 			// block is skipped.
@@ -113,9 +108,9 @@ public class Score : MonoBehaviour
 	/// </summary>
 	public virtual string TimeConverter(float sec)
 	{
-		float num = Mathf.Floor(sec / 3600f);
-		float num2 = Mathf.Floor(sec % 3600f / 60f);
-		float num3 = Mathf.Floor(sec % 3600f % 60f);
-		return ((num >= 10f) ? num.ToString() : ("0" + num)) + ":" + ((num2 >= 10f) ? num2.ToString() : ("0" + num2)) + ":" + ((num3 >= 10f) ? num3.ToString() : ("0" + num3));
+		float hours = Mathf.Floor(sec / 3600f);
+		float minutes = Mathf.Floor(sec % 3600f / 60f);
+		float seconds = Mathf.Floor(sec % 3600f % 60f);
+		return ((hours >= 10f) ? hours.ToString() : ("0" + hours)) + ":" + ((minutes >= 10f) ? minutes.ToString() : ("0" + minutes)) + ":" + ((seconds >= 10f) ? seconds.ToString() : ("0" + seconds));
 	}
 }
