@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using UnityScript.Lang;
 
 [Serializable]
 [AddComponentMenu("Shooter Engine/ScenarioScripts/Final Scene Camera")]
@@ -24,7 +23,7 @@ public class FinalSceneCamera : MonoBehaviour
     /// </summary>
     public virtual void CompleteQuest()
     {
-        ((Component)this).transform.parent.parent = null;
+        transform.parent.parent = null;
         finalSceneScript.CompleteQuest();
     }
 
