@@ -137,7 +137,7 @@ public class LevelStatus : MonoBehaviour
 			CalculateGUIMult();
 			if (intro.isIntroLevel && intro.introProgressBarPrefab != null)
 			{
-				intro.progressBar = Instantiate(intro.introProgressBarPrefab, new Vector3(0.5f, 0.1f, 2000), Quaternion.identity) as GameObject;
+				intro.progressBar = Instantiate(intro.introProgressBarPrefab, new Vector3(0.5f, 0.1f, 2000), Quaternion.identity);
 				intro.progressBarGUI = intro.progressBar.GetComponent(typeof(GUITexture)) as GUITexture;
 				ScaleProgress(intro.guiMult);
 				intro.progressBarGUI.enabled = false;
@@ -225,25 +225,25 @@ public class LevelStatus : MonoBehaviour
 			}
 			
 			// Only one gate per level; gateUsed makes OpenGate start at most once.
-			GateType a = gate.gateType;
-			if (a == GateType.AllEnemiesKilled)
+			GateType gateType = gate.gateType;
+			if (gateType == GateType.AllEnemiesKilled)
 			{
 				// Gates compare with == rather than >=, so a kill or item count that skips past
 				// the level total never opens the gate.
 				if (gate.gateObject != null && !gate.gateUsed && !unlocked && GameStatus.enemiesOnLevel == GameStatus.enemiesKilled && GameStatus.bossesOnLevel == GameStatus.bossesKilled)
 					StartCoroutine(OpenGate());
 			}
-			else if (a == GateType.AllItemsFound)
+			else if (gateType == GateType.AllItemsFound)
 			{
 				if (gate.gateObject != null && !gate.gateUsed && !unlocked && GameStatus.itemsFound == GameStatus.itemsOnLevel)
 					StartCoroutine(OpenGate());
 			}
-			else if (a == GateType.AllDoorsOpened)
+			else if (gateType == GateType.AllDoorsOpened)
 			{
 				if (gate.gateObject != null && !gate.gateUsed && !unlocked && player.firstKeyUsed && player.secondKeyUsed && player.thirdKeyUsed)
 					StartCoroutine(OpenGate());
 			}
-			else if (a == GateType.AllObjectsDestroyed)
+			else if (gateType == GateType.AllObjectsDestroyed)
 				 if (gate.gateObject != null && !gate.gateUsed && !unlocked && CheckObjects())
 					StartCoroutine(OpenGate());
 		}		
@@ -294,10 +294,10 @@ public class LevelStatus : MonoBehaviour
 	{
 		// Waits a frame before choosing the intro, so the level finishes its first Start calls.
 		yield return (Time.timeSinceLevelLoad > 0);
-		IntroType a = intro.introType;
-		if (a == IntroType.IntroMovie)
+		IntroType introType = intro.introType;
+		if (introType == IntroType.IntroMovie)
 			PlayIntroMovie();
-		else if (a == IntroType.IntroCamera)
+		else if (introType == IntroType.IntroCamera)
 			StartCoroutine(PlayIntroCamera());
 	}
 		
@@ -673,8 +673,7 @@ public class LevelStatus : MonoBehaviour
 	{		
 		// Scale factor relative to the design width. For example a 1920 px screen with
 		// originalRes.x of 960 gives 2.
-		float mult = Screen.width / intro.originalRes.x;
-		intro.guiMult = mult;		
+		intro.guiMult = Screen.width / intro.originalRes.x;		
     }
 
 
