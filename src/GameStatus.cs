@@ -231,7 +231,7 @@ public class GameStatus : MonoBehaviour
 			
             if(mainMenu.progressBarPrefab != null)
             {
-                mainMenu.progressBar = Instantiate(mainMenu.progressBarPrefab, new Vector3(0.5f, 0.1f, 2000), Quaternion.identity) as GameObject;
+                mainMenu.progressBar = Instantiate(mainMenu.progressBarPrefab, new Vector3(0.5f, 0.1f, 2000), Quaternion.identity);
                 mainMenu.progressBarGUI = mainMenu.progressBar.GetComponent<GUITexture>();
                 ScaleProgress(guiMult);
                 mainMenu.progressBarGUI.enabled = false;
@@ -1189,8 +1189,7 @@ public class GameStatus : MonoBehaviour
 		if(guiMult != 0)
 			return;
             
-        float x = Screen.width/mainMenu.originalRes.x;
-        guiMult = x;
+        guiMult = Screen.width/mainMenu.originalRes.x;
 	}
 	
     public virtual void ScaleProgress(float mult)
