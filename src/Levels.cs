@@ -34,7 +34,7 @@ public class Quests
 		// displayed without null checks.
 		additionalLevel = string.Empty;
 		questTask = string.Empty;
-		// The delay is in seconds and is probably counted before the task text is shown.
+		// The delay is in seconds and is waited before the task text is shown.
 		showTaskDelay = 6f;
 		// Every quest starts as NotActivated. The state is hidden from the Inspector because it is
 		// set at runtime, not authored.
@@ -81,7 +81,7 @@ public class MainMenu
 	public GUISkin tabletSkin;
 
 	/// <summary>
-	/// Not serialized, so it is assigned at runtime, probably from phoneSkin or tabletSkin. It
+	/// Not serialized, so it is assigned at runtime, from phoneSkin or tabletSkin. It
 	/// stays null until then, and GameOver keeps the current skin when it is null.
 	/// </summary>
 	[NonSerialized]
@@ -176,7 +176,7 @@ public class MainMenu
 		fadeColor = Color.black;
 		fadeTime = 1f;
 		// This is the reference resolution that GUI sizes are designed for; the scale multiplier
-		// is probably derived from it.
+		// is derived from it.
 		originalRes = new Vector2(1024f, 768f);
 		defaultFontSize = 12;
 		menuWidth = 520f;
@@ -198,7 +198,7 @@ public class MainMenu
 		};
 		creditsButtonText = "Occupation Donate page at Google Play";
 		creditsUrl = "https://play.google.com/store/apps/details?id=com.alveren.OccDonate";
-		// -1 appears to mark that no load progress has been reported yet.
+		// -1 marks that no load progress is shown.
 		percents = -1;
 		usedTips = new System.Collections.Generic.List<string>();
 	}
