@@ -788,7 +788,7 @@ public class fm : MonoBehaviour
             scrollPosition2 = GUILayout.BeginScrollView(scrollPosition2, GUILayout.Width(0), GUILayout.Height(gameStatus.mainMenu.menuHeight * 0.25f));
             float newWidth;
             float oldWidth;
-            float ex;
+            float scaleFactor;
             GUIScaling guiScaling;
             foreach (Resolution resolution in resolutions)
                 if (GUILayout.Button(resolution.width + "x" + resolution.height)) {
@@ -805,24 +805,24 @@ public class fm : MonoBehaviour
                     // the radar and progress bars.
                     newWidth = resolution.width;
                     oldWidth = GameStatus.savedRes.width;
-                    ex = newWidth / oldWidth;
-                    GameStatus.guiMult *= ex;
+                    scaleFactor = newWidth / oldWidth;
+                    GameStatus.guiMult *= scaleFactor;
                     guiScaling = UnityEngine.Object.FindObjectOfType(typeof(GUIScaling)) as GUIScaling;
                     if (guiScaling != null) {
-                        guiScaling.ScaleGUI(ex);
+                        guiScaling.ScaleGUI(scaleFactor);
                         guiScaling.ScaleSticks();
                     }
                     if (LevelStatus.radar != null)
                         LevelStatus.radar.ScaleRadar();
                     if (LevelStatus.player != null) {
-                        healthGUIWidth *= ex;
-                        oxigenGUIWidth *= ex;
-                        foodGUIWidth *= ex;
-                        armorGUIWidth *= ex;
+                        healthGUIWidth *= scaleFactor;
+                        oxigenGUIWidth *= scaleFactor;
+                        foodGUIWidth *= scaleFactor;
+                        armorGUIWidth *= scaleFactor;
                         // The player's Start is rerun so its HUD picks up the rescaled widths.
                         LevelStatus.player.Start();
                     }
-                    gameStatus.ScaleProgress(ex);
+                    gameStatus.ScaleProgress(scaleFactor);
                     // savedRes must be updated last, because the factor above is computed from the
                     // old width.
                     GameStatus.savedRes = resolution;
