@@ -2,9 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using UnityScript.Lang;
-using Boo.Lang.Runtime;
-using Array = System.Array;
 
 [Serializable]
 [AddComponentMenu("Shooter Engine/GUI/Pause Menu")]
@@ -135,12 +132,12 @@ public class fm : MonoBehaviour
     {
         // Only translates once. origToolbar keeps the untranslated keys so a later language change
         // can translate from the source text again.
-        if (((Array)origToolbar).Length == 0) {
+        if (origToolbar.Length == 0) {
             // Waits one frame so the localization component has loaded its language before the
             // lookup.
             yield return null;
-            origToolbar = new string [Extensions.get_length((Array)toolbarStrings)];
-            for (int i = 0; i < Extensions.get_length((Array)origToolbar); i++) {
+            origToolbar = new string [toolbarStrings.Length];
+            for (int i = 0; i < origToolbar.Length; i++) {
                 origToolbar[i] = toolbarStrings[i];
                 toolbarStrings[i] = Lean.LeanLocalization.GetTranslationText(toolbarStrings[i]);
             }
@@ -178,7 +175,6 @@ public class fm : MonoBehaviour
             // Escape only pauses when no page is open and skip is clear.
             if (!skip && Input.GetKeyDown("escape"))
                 PauseGame();
-            int i = 0;
             if (showDestination) {
                 if (!skip && Input.GetMouseButtonDown(0)) {
                     RaycastHit hitInfo = new RaycastHit();
@@ -186,8 +182,7 @@ public class fm : MonoBehaviour
                     // The ray is limited to 100 units and to the command navmesh mask, so clicks
                     // on other layers place no destination.
                     if (Physics.Raycast(ray, out hitInfo, 100f, (int)LevelStatus.player.playerSpeech.commands.navmeshMask)) {
-                        i = 0;
-                        for (; i < LevelStatus.player.recruitFriend.recruitedFriends.Count; i++)
+                        for (int i = 0; i < LevelStatus.player.recruitFriend.recruitedFriends.Count; i++)
                             if (LevelStatus.player.recruitFriend.recruitedFriends[i] != null)
                                 if (recruitNumber == -1 || i == recruitNumber)
                                     LevelStatus.player.recruitFriend.recruitedFriends[i].gameObject.SendMessage("CommandMove", recruitNumber != -1 ? hitInfo.point : hitInfo.point + LevelStatus.player.transform.TransformDirection(LevelStatus.player.recruitFriend.recruitedFriends[i].offsetFromPlayer), SendMessageOptions.DontRequireReceiver);
@@ -198,10 +193,9 @@ public class fm : MonoBehaviour
             } else if (LevelStatus.player != null && LevelStatus.player.recruitFriend != null && LevelStatus.player.recruitFriend.recruitedFriends.Count > 0) {
                 if (LevelStatus.player.recruitFriend.recruitedFriends.Count > 1 && Input.GetKeyDown("f12"))
                     ShowCommandMenu(-1);
-                i = 0;
-                for (; i < LevelStatus.player.recruitFriend.recruitedFriends.Count; i++)
+                for (int i = 0; i < LevelStatus.player.recruitFriend.recruitedFriends.Count; i++)
                     if (LevelStatus.player.recruitFriend.recruitedFriends[i] != null)
-                        if (Input.GetKeyDown(RuntimeServices.op_Addition("f", (i + 1).ToString())))
+                        if (Input.GetKeyDown("f" + (i + 1).ToString()))
                             ShowCommandMenu(i);
             }
         }
@@ -273,10 +267,10 @@ public class fm : MonoBehaviour
                 // Inertia fades the release velocity to zero over inertiaDuration seconds. For
                 // example, a 0.75 s duration and a velocity of 400 give about 200 per second at
                 // 0.375 s.
-                float num = (Time.time - timeTouchPhaseEnded) / inertiaDuration;
-                float num2 = Mathf.Lerp(scrollVelocity, 0f, num);
-                scrollPosition.y = scrollPosition.y + num2 * Time.deltaTime;
-                if (!(num < 1))
+                float inertiaProgress = (Time.time - timeTouchPhaseEnded) / inertiaDuration;
+                float inertiaVelocity = Mathf.Lerp(scrollVelocity, 0f, inertiaProgress);
+                scrollPosition.y = scrollPosition.y + inertiaVelocity * Time.deltaTime;
+                if (!(inertiaProgress < 1))
                     scrollVelocity = 0;
             }
         } else {
@@ -327,7 +321,7 @@ public class fm : MonoBehaviour
                 }
         // In arcade mode Load Game appears once level 0 is done and more levels exist. In story
         // mode it appears once the first quest of level 0 has been activated or finished.
-        loadLevels = gameStatus.arcadeMode ? Extensions.get_length((Array)gameStatus.levels) > 1 && gameStatus.levels[0].levelDone : gameStatus.levels[0].quests[0].questState != QuestState.NotActivated || gameStatus.levels[0].quests[0].questDone;
+        loadLevels = gameStatus.arcadeMode ? gameStatus.levels.Length > 1 && gameStatus.levels[0].levelDone : gameStatus.levels[0].quests[0].questState != QuestState.NotActivated || gameStatus.levels[0].quests[0].questDone;
         if (loadLevels && GUILayout.Button(Lean.LeanLocalization.GetTranslationText("Load Game")))
             currentPage = Pages.LoadLevels;
         if (playerOK && !gameStatus.endless && GUILayout.Button(Lean.LeanLocalization.GetTranslationText("Save Game"))) {
@@ -346,8 +340,8 @@ public class fm : MonoBehaviour
                 gameStatus.resume = false;
                 gameStatus.endless = true;
                 // Endless War always starts at the final quest of the final level.
-                GameStatus.currQuestIndex = Extensions.get_length((Array)gameStatus.levels[Extensions.get_length((Array)gameStatus.levels) - 1].quests) - 1;
-                GameStatus.LoadLevelWithProgress(gameStatus.levels[Extensions.get_length((Array)gameStatus.levels) - 1].level, gameStatus.levels[Extensions.get_length((Array)gameStatus.levels) - 1].loadFadeTexture);
+                GameStatus.currQuestIndex = gameStatus.levels[gameStatus.levels.Length - 1].quests.Length - 1;
+                GameStatus.LoadLevelWithProgress(gameStatus.levels[gameStatus.levels.Length - 1].level, gameStatus.levels[gameStatus.levels.Length - 1].loadFadeTexture);
             }
         if (playerOK && gameStatus.endless && GUILayout.Button(Lean.LeanLocalization.GetTranslationText("Save Endless"))) {
             UnPauseGame();
@@ -408,7 +402,7 @@ public class fm : MonoBehaviour
         // Indices 0 to 5 map to fixed "To one" … "To six" titles, -1 addresses every recruit, and
         // any higher index falls back to "To " plus the raw index. For example, index 7 gives "To
         // 7".
-        dialogTitle = i != -1 ? i != 0 ? i != 1 ? i != 2 ? i != 3 ? i != 4 ? i != 5 ? RuntimeServices.op_Addition("To ", i.ToString()) : "To six" : "To five" : "To four" : "To three" : "To two" : "To one" : "To all recruits";
+        dialogTitle = i != -1 ? i != 0 ? i != 1 ? i != 2 ? i != 3 ? i != 4 ? i != 5 ? "To " + i.ToString() : "To six" : "To five" : "To four" : "To three" : "To two" : "To one" : "To all recruits";
         StartCoroutine(Skip());
     }
 
@@ -608,13 +602,13 @@ public class fm : MonoBehaviour
         if (GameStatus.isTablet)
             GUILayout.BeginArea(new Rect(Screen.width / (2 * GameStatus.guiMult) - width * 0.5f, Screen.height / (2 * GameStatus.guiMult) - height * 0.5f, width, height), Lean.LeanLocalization.GetTranslationText(screenTitle), gameStatus.mainMenu.backGuiStyle);
         else {
-            // flag is true when the page fits with top padding on both sides, and then the page is
+            // fitsScreen is true when the page fits with top padding on both sides, and then the page is
             // centred. Otherwise it is pinned below the top padding.
-            bool flag = (Screen.height / GameStatus.guiMult > height + GUI.skin.window.padding.top * 2);
+            bool fitsScreen = (Screen.height / GameStatus.guiMult > height + GUI.skin.window.padding.top * 2);
             // A page taller than the scaled screen is cut to fit below the top padding.
             if (!(Screen.height / GameStatus.guiMult >= height + GUI.skin.window.padding.top))
                 height = Screen.height / GameStatus.guiMult - GUI.skin.window.padding.top;
-            GUILayout.BeginArea(new Rect(Screen.width / (2 * GameStatus.guiMult) - width * 0.5f, !flag ? GUI.skin.window.padding.top : Screen.height / (2 * GameStatus.guiMult) - height * 0.5f, width, height), Lean.LeanLocalization.GetTranslationText(screenTitle), gameStatus.mainMenu.backGuiStyle);
+            GUILayout.BeginArea(new Rect(Screen.width / (2 * GameStatus.guiMult) - width * 0.5f, !fitsScreen ? GUI.skin.window.padding.top : Screen.height / (2 * GameStatus.guiMult) - height * 0.5f, width, height), Lean.LeanLocalization.GetTranslationText(screenTitle), gameStatus.mainMenu.backGuiStyle);
         }
         if (gameStatus.mainMenu.backGuiStyle != "window") {
             if (currentPage == Pages.LoadLevels)
@@ -680,40 +674,39 @@ public class fm : MonoBehaviour
     {
         BeginPage(gameStatus.mainMenu.menuWidth, gameStatus.mainMenu.menuHeight);
         int completedLevel;
-        completedLevel = default(int);
         int resumeLevel = 0;
         int resumeQuest = 0;
         // resumeLevel becomes one past the last finished level, not counting the final level. It
         // stays 0 when nothing is done.
-        for (int i = 0; i < Extensions.get_length((Array)gameStatus.levels) - 1; i++)
+        for (int i = 0; i < gameStatus.levels.Length - 1; i++)
             if (gameStatus.levels[i].levelDone)
                 resumeLevel = i + 1;
         if (!gameStatus.arcadeMode) {
-            for (int i = 0; i < Extensions.get_length((Array)gameStatus.levels[resumeLevel].quests); i++)
-                if (PlayerPrefs.GetInt(gameStatus.levels[resumeLevel].quests[i].level) == 3 && gameStatus.levels[resumeLevel].quests[i].number > resumeQuest)
+            for (int i = 0; i < gameStatus.levels[resumeLevel].quests.Length; i++)
+                if (PlayerPrefs.GetInt(gameStatus.levels[resumeLevel].quests[i].level) == (int)QuestState.Done && gameStatus.levels[resumeLevel].quests[i].number > resumeQuest)
                     resumeQuest = gameStatus.levels[resumeLevel].quests[i].number;
             if (gameStatus.resumeLevelIndex >= resumeLevel && gameStatus.resumeQuestIndex != -1)
-                if (gameStatus.resumeQuestNumber == resumeQuest && resumeQuest < Extensions.get_length((Array)gameStatus.levels[resumeLevel].quests) || gameStatus.resumeQuestNumber > resumeQuest && gameStatus.resumeQuestNumber <= Extensions.get_length((Array)gameStatus.levels[resumeLevel].quests))
+                if (gameStatus.resumeQuestNumber == resumeQuest && resumeQuest < gameStatus.levels[resumeLevel].quests.Length || gameStatus.resumeQuestNumber > resumeQuest && gameStatus.resumeQuestNumber <= gameStatus.levels[resumeLevel].quests.Length)
                     ShowHorizontal(gameStatus.resumeLevelIndex, gameStatus.resumeQuestIndex, true, "Load current");
         } else if (resumeLevel > 1 && !gameStatus.levels[resumeLevel].levelDone)
             ShowHorizontal(resumeLevel, -1, false, "Load current");
         scrollPosition = GUILayout.BeginScrollView(scrollPosition);
-        for (completedLevel = 0; completedLevel < Extensions.get_length((Array)gameStatus.levels); completedLevel++) {
+        for (completedLevel = 0; completedLevel < gameStatus.levels.Length; completedLevel++) {
             if (!gameStatus.arcadeMode) {
                 // Quest numbers are 1-based while array slots are 0-based. Unfinished quests are
                 // looked up by their number to find which slot holds quest i.
-                for (int i = 1; i <= Extensions.get_length((Array)gameStatus.levels[completedLevel].quests); i++)
+                for (int i = 1; i <= gameStatus.levels[completedLevel].quests.Length; i++)
                     if (gameStatus.levels[completedLevel].quests[i - 1].questDone)
                         ShowHorizontal(completedLevel, i - 1, false, "Load");
                     else {
-                        for (int j = 0; j < Extensions.get_length((Array)gameStatus.levels[completedLevel].quests); j++)
-                            if (gameStatus.levels[completedLevel].quests[j].number == i && PlayerPrefs.GetInt(gameStatus.levels[completedLevel].quests[j].level) == 3)
+                        for (int j = 0; j < gameStatus.levels[completedLevel].quests.Length; j++)
+                            if (gameStatus.levels[completedLevel].quests[j].number == i && PlayerPrefs.GetInt(gameStatus.levels[completedLevel].quests[j].level) == (int)QuestState.Done)
                                 ShowHorizontal(completedLevel, j, false, "Load");
                     }
             }
             // Finishing a level unlocks loading the next one, with quest index -1 meaning the
             // whole level.
-            if (gameStatus.levels[completedLevel].levelDone && completedLevel < Extensions.get_length((Array)gameStatus.levels) - 1)
+            if (gameStatus.levels[completedLevel].levelDone && completedLevel < gameStatus.levels.Length - 1)
                 ShowHorizontal(completedLevel + 1, -1, false, "Load");
         }
         EndPage();
@@ -760,27 +753,26 @@ public class fm : MonoBehaviour
         BeginPage(gameStatus.mainMenu.menuWidth, gameStatus.mainMenu.menuHeight);
         toolbarInt = GUILayout.Toolbar(toolbarInt, toolbarStrings);
         scrollPosition = GUILayout.BeginScrollView(scrollPosition);
-        int i = toolbarInt;
-        if (i == 0)
+        if (toolbarInt == 0)
             VolumeControl();
-        else if (i == 1)
+        else if (toolbarInt == 1)
             Qualities();
-        else if (i == 2)
+        else if (toolbarInt == 2)
             GameSettings();
-        else if (i == 3)
+        else if (toolbarInt == 3)
             ShowDevice();
         EndPage();
     }
 
     public virtual void VolumeControl()
     {
-        GUILayout.Label(RuntimeServices.op_Addition(RuntimeServices.op_Addition(Lean.LeanLocalization.GetTranslationText("Main volume:"), " "), GameStatus.listenerVolume.ToString("f1")));
+        GUILayout.Label(Lean.LeanLocalization.GetTranslationText("Main volume:") + " " + GameStatus.listenerVolume.ToString("f1"));
         scrollFloat = GameStatus.listenerVolume;
         // scrollFloat stores the value from before the slider is drawn. During a touch scroll the
         // slider is fed that stored value and ends up unchanged.
         GameStatus.listenerVolume = GUILayout.HorizontalSlider(!scroll ? GameStatus.listenerVolume : scrollFloat, 0f, 1f);
         AudioListener.volume = GameStatus.listenerVolume;
-        GUILayout.Label(RuntimeServices.op_Addition(RuntimeServices.op_Addition(Lean.LeanLocalization.GetTranslationText("Music volume:"), " "), GameStatus.musicVolume.ToString("f1")));
+        GUILayout.Label(Lean.LeanLocalization.GetTranslationText("Music volume:") + " " + GameStatus.musicVolume.ToString("f1"));
         scrollFloat = GameStatus.musicVolume;
         GameStatus.musicVolume = GUILayout.HorizontalSlider(!scroll ? GameStatus.musicVolume : scrollFloat, 0f, 1f);
     }
@@ -788,66 +780,63 @@ public class fm : MonoBehaviour
     public virtual void Qualities()
     {
         Resolution[] resolutions = Screen.resolutions;
-        if (Extensions.get_length((Array)resolutions) > 1 || Application.isEditor) {
+        if (resolutions.Length > 1 || Application.isEditor) {
             if (!Screen.fullScreen)
                 GUILayout.Label(Lean.LeanLocalization.GetTranslationText("Select fullscreen resolution:"));
             else
                 GUILayout.Label(Lean.LeanLocalization.GetTranslationText("Select resolution:"));
             scrollPosition2 = GUILayout.BeginScrollView(scrollPosition2, GUILayout.Width(0), GUILayout.Height(gameStatus.mainMenu.menuHeight * 0.25f));
-            float num;
-            float num2;
-            float ex;
-            GUIScaling gUIScaling;
-            int j = 0;
-            Resolution[] array = resolutions;
-            int k = array.Length;
-            for (; j < k; j++)
-                if (GUILayout.Button(RuntimeServices.op_Addition(RuntimeServices.op_Addition(array[j].width, "x"), array[j].height))) {
+            float newWidth;
+            float oldWidth;
+            float scaleFactor;
+            GUIScaling guiScaling;
+            foreach (Resolution resolution in resolutions)
+                if (GUILayout.Button(resolution.width + "x" + resolution.height)) {
                     // Browser builds always request fullscreen when changing resolution.
                     if (Screen.fullScreen || IsBrowser()) {
-                        Screen.SetResolution(array[j].width, array[j].height, true);
+                        Screen.SetResolution(resolution.width, resolution.height, true);
                         GameStatus.fullscreenMode = true;
                     } else {
-                        Screen.SetResolution(array[j].width, array[j].height, false);
+                        Screen.SetResolution(resolution.width, resolution.height, false);
                         GameStatus.fullscreenMode = false;
                     }
                     // Scale factor equals the new width divided by the previous saved width. Going
                     // from 1280 to 1920 wide gives 1.5, which multiplies guiMult, HUD bar widths,
                     // the radar and progress bars.
-                    num = array[j].width;
-                    num2 = GameStatus.savedRes.width;
-                    ex = num / num2;
-                    GameStatus.guiMult *= ex;
-                    gUIScaling = UnityEngine.Object.FindObjectOfType(typeof(GUIScaling)) as GUIScaling;
-                    if (gUIScaling != null) {
-                        gUIScaling.ScaleGUI(ex);
-                        gUIScaling.ScaleSticks();
+                    newWidth = resolution.width;
+                    oldWidth = GameStatus.savedRes.width;
+                    scaleFactor = newWidth / oldWidth;
+                    GameStatus.guiMult *= scaleFactor;
+                    guiScaling = UnityEngine.Object.FindObjectOfType(typeof(GUIScaling)) as GUIScaling;
+                    if (guiScaling != null) {
+                        guiScaling.ScaleGUI(scaleFactor);
+                        guiScaling.ScaleSticks();
                     }
                     if (LevelStatus.radar != null)
                         LevelStatus.radar.ScaleRadar();
                     if (LevelStatus.player != null) {
-                        healthGUIWidth *= ex;
-                        oxigenGUIWidth *= ex;
-                        foodGUIWidth *= ex;
-                        armorGUIWidth *= ex;
+                        healthGUIWidth *= scaleFactor;
+                        oxigenGUIWidth *= scaleFactor;
+                        foodGUIWidth *= scaleFactor;
+                        armorGUIWidth *= scaleFactor;
                         // The player's Start is rerun so its HUD picks up the rescaled widths.
                         LevelStatus.player.Start();
                     }
-                    gameStatus.ScaleProgress(ex);
+                    gameStatus.ScaleProgress(scaleFactor);
                     // savedRes must be updated last, because the factor above is computed from the
                     // old width.
-                    GameStatus.savedRes = array[j];
+                    GameStatus.savedRes = resolution;
                 }
             GUILayout.EndScrollView();
             if (Screen.fullScreen || GameStatus.fullscreenMode) {
-                GUILayout.Label(RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition(Lean.LeanLocalization.GetTranslationText("Fullscreen mode:"), " "), GameStatus.savedRes.width), "x"), GameStatus.savedRes.height));
+                GUILayout.Label(Lean.LeanLocalization.GetTranslationText("Fullscreen mode:") + " " + GameStatus.savedRes.width + "x" + GameStatus.savedRes.height);
                 if (GUILayout.Button(Lean.LeanLocalization.GetTranslationText("Exit fullscreen mode"))) {
                     GameStatus.fullscreenMode = false;
                     if (Screen.fullScreen)
                         Screen.fullScreen = false;
                 }
             } else {
-                GUILayout.Label(RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition(Lean.LeanLocalization.GetTranslationText("Window mode:"), " "), Screen.width), "x"), Screen.height));
+                GUILayout.Label(Lean.LeanLocalization.GetTranslationText("Window mode:") + " " + Screen.width + "x" + Screen.height);
                 if (!IsBrowser() && GUILayout.Button(Lean.LeanLocalization.GetTranslationText("Switch to fullscreen mode"))) {
                     GameStatus.fullscreenMode = true;
                     Screen.SetResolution(GameStatus.savedRes.width, GameStatus.savedRes.height, true);
@@ -862,9 +851,9 @@ public class fm : MonoBehaviour
         GameStatus.enableLights = GUILayout.Toggle(GameStatus.enableLights, Lean.LeanLocalization.GetTranslationText("Enable lights and shadows"));
         GameStatus.enableEffects = GUILayout.Toggle(GameStatus.enableEffects, Lean.LeanLocalization.GetTranslationText("Enable camera effects"));
         string[] names = QualitySettings.names;
-        for (int i = 0; i < ((Array)names).Length; i++)
+        for (int i = 0; i < names.Length; i++)
             if (i == QualitySettings.GetQualityLevel())
-                GUILayout.Label(RuntimeServices.op_Addition(RuntimeServices.op_Addition(Lean.LeanLocalization.GetTranslationText("Quality:"), " "), Lean.LeanLocalization.GetTranslationText(names[i])));
+                GUILayout.Label(Lean.LeanLocalization.GetTranslationText("Quality:") + " " + Lean.LeanLocalization.GetTranslationText(names[i]));
         GUILayout.BeginHorizontal();
         if (GUILayout.Button(Lean.LeanLocalization.GetTranslationText("Decrease")))
             QualitySettings.DecreaseLevel();
@@ -908,11 +897,11 @@ public class fm : MonoBehaviour
             GUILayout.Label(Lean.LeanLocalization.GetTranslationText("Autorotate Camera To Follow Player:"));
             GameStatus.followCamera = GUILayout.Toggle(GameStatus.followCamera, Lean.LeanLocalization.GetTranslationText("Autorotate"));
         }
-        GUILayout.Label(RuntimeServices.op_Addition(RuntimeServices.op_Addition(Lean.LeanLocalization.GetTranslationText("Camera Sensitivity X:"), " "), GameStatus.mouseSensitivityX.ToString("f1")));
+        GUILayout.Label(Lean.LeanLocalization.GetTranslationText("Camera Sensitivity X:") + " " + GameStatus.mouseSensitivityX.ToString("f1"));
         scrollFloat = GameStatus.mouseSensitivityX;
         // Camera sensitivity ranges are fixed: X from 15 to 40 and Y from 7.5 to 20.
         GameStatus.mouseSensitivityX = GUILayout.HorizontalSlider(!scroll ? GameStatus.mouseSensitivityX : scrollFloat, 15f, 40f);
-        GUILayout.Label(RuntimeServices.op_Addition(RuntimeServices.op_Addition(Lean.LeanLocalization.GetTranslationText("Camera Sensitivity Y:"), " "), GameStatus.mouseSensitivityY.ToString("f1")));
+        GUILayout.Label(Lean.LeanLocalization.GetTranslationText("Camera Sensitivity Y:") + " " + GameStatus.mouseSensitivityY.ToString("f1"));
         scrollFloat = GameStatus.mouseSensitivityY;
         GameStatus.mouseSensitivityY = GUILayout.HorizontalSlider(!scroll ? GameStatus.mouseSensitivityY : scrollFloat, 7.5f, 20f);
         if (GameStatus.gyroSupported) {
@@ -926,11 +915,11 @@ public class fm : MonoBehaviour
                     GameStatus.fullVR = GUILayout.Toggle(GameStatus.fullVR, Lean.LeanLocalization.GetTranslationText("Virtual Reality Mode"));
                     if (GameStatus.fullVR) {
                         GameStatus.fingerRotation = GUILayout.Toggle(GameStatus.fingerRotation, Lean.LeanLocalization.GetTranslationText("Allow View Change"));
-                        GUILayout.Label(RuntimeServices.op_Addition(RuntimeServices.op_Addition(Lean.LeanLocalization.GetTranslationText("Gyroscope Filter Speed (Max - No Filtering):"), " "), GameStatus.gyroSmoothing.ToString("f2")));
+                        GUILayout.Label(Lean.LeanLocalization.GetTranslationText("Gyroscope Filter Speed (Max - No Filtering):") + " " + GameStatus.gyroSmoothing.ToString("f2"));
                         // Smoothing at 1 means no filtering; the lowest value, 0.1, filters most.
                         GameStatus.gyroSmoothing = GUILayout.HorizontalSlider(GameStatus.gyroSmoothing, 0.1f, 1f);
                     } else {
-                        GUILayout.Label(RuntimeServices.op_Addition(RuntimeServices.op_Addition(Lean.LeanLocalization.GetTranslationText("Gyroscope Sensitivity:"), " "), GameStatus.gyroSensitivity.ToString("f1")));
+                        GUILayout.Label(Lean.LeanLocalization.GetTranslationText("Gyroscope Sensitivity:") + " " + GameStatus.gyroSensitivity.ToString("f1"));
                         GameStatus.gyroSensitivity = GUILayout.HorizontalSlider(GameStatus.gyroSensitivity, 1f, 5f);
                     }
                     GUILayout.EndVertical();
@@ -944,22 +933,22 @@ public class fm : MonoBehaviour
     {
         GameStatus.autoSave = GUILayout.Toggle(GameStatus.autoSave, Lean.LeanLocalization.GetTranslationText("Auto Save"));
         GameStatus.showFps = GUILayout.Toggle(GameStatus.showFps, Lean.LeanLocalization.GetTranslationText("Show FPS"));
-        GUILayout.Label(RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition(Lean.LeanLocalization.GetTranslationText("System memory:"), " "), SystemInfo.systemMemorySize), " MB"));
+        GUILayout.Label(Lean.LeanLocalization.GetTranslationText("System memory:") + " " + SystemInfo.systemMemorySize + " MB");
         if (GameStatus.lowMemory)
-            GUILayout.Label(RuntimeServices.op_Addition(RuntimeServices.op_Addition(Lean.LeanLocalization.GetTranslationText("Not Enough Memory"), "\n"), Lean.LeanLocalization.GetTranslationText("To Run The Game!")), "box");
-        GUILayout.Label(RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition(Lean.LeanLocalization.GetTranslationText("Processors Count:"), " "), SystemInfo.processorCount), "\n"), SystemInfo.processorType));
-        GUILayout.Label(RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition(Lean.LeanLocalization.GetTranslationText("Graphics:"), " "), SystemInfo.graphicsDeviceName), " "), SystemInfo.graphicsMemorySize), " MB\n"), SystemInfo.graphicsDeviceVersion), "\n"), "Shader Level "), SystemInfo.graphicsShaderLevel), "\n"), SystemInfo.graphicsDeviceVendor));
-        GUILayout.Label(RuntimeServices.op_Addition(RuntimeServices.op_Addition(Lean.LeanLocalization.GetTranslationText("Gyroscope:"), " "), !SystemInfo.supportsGyroscope ? Lean.LeanLocalization.GetTranslationText("No") : Lean.LeanLocalization.GetTranslationText("Yes")));
+            GUILayout.Label(Lean.LeanLocalization.GetTranslationText("Not Enough Memory") + "\n" + Lean.LeanLocalization.GetTranslationText("To Run The Game!"), "box");
+        GUILayout.Label(Lean.LeanLocalization.GetTranslationText("Processors Count:") + " " + SystemInfo.processorCount + "\n" + SystemInfo.processorType);
+        GUILayout.Label(Lean.LeanLocalization.GetTranslationText("Graphics:") + " " + SystemInfo.graphicsDeviceName + " " + SystemInfo.graphicsMemorySize + " MB\n" + SystemInfo.graphicsDeviceVersion + "\n" + "Shader Level " + SystemInfo.graphicsShaderLevel + "\n" + SystemInfo.graphicsDeviceVendor);
+        GUILayout.Label(Lean.LeanLocalization.GetTranslationText("Gyroscope:") + " " + (!SystemInfo.supportsGyroscope ? Lean.LeanLocalization.GetTranslationText("No") : Lean.LeanLocalization.GetTranslationText("Yes")));
         if (!SystemInfo.supportsGyroscope)
-            GUILayout.Label(RuntimeServices.op_Addition(RuntimeServices.op_Addition(Lean.LeanLocalization.GetTranslationText("Try To Run The Game On Device"), "\n"), Lean.LeanLocalization.GetTranslationText("With Gyroscope Support!")), "box");
-        GUILayout.Label(RuntimeServices.op_Addition(RuntimeServices.op_Addition(Lean.LeanLocalization.GetTranslationText("Accelerometer:"), " "), !SystemInfo.supportsAccelerometer ? Lean.LeanLocalization.GetTranslationText("No") : Lean.LeanLocalization.GetTranslationText("Yes")));
-        GUILayout.Label(RuntimeServices.op_Addition(RuntimeServices.op_Addition(Lean.LeanLocalization.GetTranslationText("Operating System:"), " "), SystemInfo.operatingSystem));
+            GUILayout.Label(Lean.LeanLocalization.GetTranslationText("Try To Run The Game On Device") + "\n" + Lean.LeanLocalization.GetTranslationText("With Gyroscope Support!"), "box");
+        GUILayout.Label(Lean.LeanLocalization.GetTranslationText("Accelerometer:") + " " + (!SystemInfo.supportsAccelerometer ? Lean.LeanLocalization.GetTranslationText("No") : Lean.LeanLocalization.GetTranslationText("Yes")));
+        GUILayout.Label(Lean.LeanLocalization.GetTranslationText("Operating System:") + " " + SystemInfo.operatingSystem);
     }
     
     public virtual void ShowCredits()
     {
         BeginPage(gameStatus.mainMenu.menuWidth, gameStatus.mainMenu.menuHeight);
-        for (int i = 0; i < Extensions.get_length((Array)gameStatus.mainMenu.credits); i++)
+        for (int i = 0; i < gameStatus.mainMenu.credits.Length; i++)
             GUILayout.Label(Lean.LeanLocalization.GetTranslationText(gameStatus.mainMenu.credits[i]));
         GUILayout.BeginHorizontal();
         GUILayout.FlexibleSpace();
@@ -968,7 +957,7 @@ public class fm : MonoBehaviour
         GUILayout.FlexibleSpace();
         GUILayout.EndHorizontal();
         GUILayout.BeginHorizontal();
-        for (int i = 0; i < Extensions.get_length((Array)gameStatus.mainMenu.creditIcons); i++) {
+        for (int i = 0; i < gameStatus.mainMenu.creditIcons.Length; i++) {
             GUILayout.FlexibleSpace();
             GUILayout.Label(gameStatus.mainMenu.creditIcons[i]);
         }
@@ -981,9 +970,9 @@ public class fm : MonoBehaviour
     {
         BeginPage(gameStatus.mainMenu.menuWidth, gameStatus.mainMenu.menuHeight);
         for (int i = 0; i < Lean.LeanLocalization.Instance.Languages.Count; i++)
-            if (GUILayout.Button(Lean.LeanLocalization.GetTranslationText(RuntimeServices.op_Addition("Language", i)))) {
+            if (GUILayout.Button(Lean.LeanLocalization.GetTranslationText("Language" + i))) {
                 Lean.LeanLocalization.Instance.SetLanguage(Lean.LeanLocalization.Instance.Languages[i]);
-                for (int j = 0; j < Extensions.get_length((Array)toolbarStrings); j++) {
+                for (int j = 0; j < toolbarStrings.Length; j++) {
                     // The translation is redone from the stored key, not from the already
                     // translated label.
                     toolbarStrings[j] = origToolbar[j];
@@ -1000,10 +989,7 @@ public class fm : MonoBehaviour
         // An empty task string shows nothing.
         if (GameStatus.currLevelTask == string.Empty)
             return;
-        string[] array = new string[] {
-            GameStatus.currLevelTask
-        };
-        Dialog("Current Task", array, null, null);
+        Dialog("Current Task", new string[] { GameStatus.currLevelTask }, null, null);
         StartCoroutine(LevelStatus.buttonController.SetNewTask(GameStatus.currLevelTask, false, 0f));
     }
 
@@ -1027,12 +1013,10 @@ public class fm : MonoBehaviour
     public virtual void ShowDialog(int index)
     {
         BeginPage(gameStatus.mainMenu.menuWidth * 0.75f, gameStatus.mainMenu.menuHeight * (index != -2 ? 1f : 0.75f));
-        int i;
         if (index == -2) {
-            for (int j = 0; j < Extensions.get_length((Array)dialogText); j++)
+            for (int j = 0; j < dialogText.Length; j++)
                 GUILayout.Label(Lean.LeanLocalization.GetTranslationText(dialogText[j]));
         } else {
-            i = 0;
             if (GUILayout.Button(Lean.LeanLocalization.GetTranslationText("Move to ..."))) {
                 StartCoroutine(LevelStatus.player.playerSpeech.SayCommand(1, index));
                 CloseDialog();
@@ -1041,8 +1025,7 @@ public class fm : MonoBehaviour
                 StartCoroutine(Skip());
             }
             if (GUILayout.Button(Lean.LeanLocalization.GetTranslationText("Return To Formation"))) {
-                i = 0;
-                for (; i < LevelStatus.player.recruitFriend.recruitedFriends.Count; i++)
+                for (int i = 0; i < LevelStatus.player.recruitFriend.recruitedFriends.Count; i++)
                     if (LevelStatus.player.recruitFriend.recruitedFriends[i] != null)
                         if (index == -1 || i == index)
                             LevelStatus.player.recruitFriend.recruitedFriends[i].gameObject.SendMessage("CommandReturn", SendMessageOptions.DontRequireReceiver);
@@ -1050,8 +1033,7 @@ public class fm : MonoBehaviour
                 CloseDialog();
             }
             if (GUILayout.Button(Lean.LeanLocalization.GetTranslationText("Cease Fire"))) {
-                i = 0;
-                for (; i < LevelStatus.player.recruitFriend.recruitedFriends.Count; i++)
+                for (int i = 0; i < LevelStatus.player.recruitFriend.recruitedFriends.Count; i++)
                     if (LevelStatus.player.recruitFriend.recruitedFriends[i] != null)
                         if (index == -1 || i == index)
                             LevelStatus.player.recruitFriend.recruitedFriends[i].gameObject.SendMessage("CommandCeaseFire", SendMessageOptions.DontRequireReceiver);
@@ -1059,8 +1041,7 @@ public class fm : MonoBehaviour
                 CloseDialog();
             }
             if (GUILayout.Button(Lean.LeanLocalization.GetTranslationText("Fire At Will"))) {
-                i = 0;
-                for (; i < LevelStatus.player.recruitFriend.recruitedFriends.Count; i++)
+                for (int i = 0; i < LevelStatus.player.recruitFriend.recruitedFriends.Count; i++)
                     if (LevelStatus.player.recruitFriend.recruitedFriends[i] != null)
                         if (index == -1 || i == index)
                             LevelStatus.player.recruitFriend.recruitedFriends[i].gameObject.SendMessage("CommandFireAtWill", SendMessageOptions.DontRequireReceiver);
@@ -1068,8 +1049,7 @@ public class fm : MonoBehaviour
                 CloseDialog();
             }
             if (GUILayout.Button(Lean.LeanLocalization.GetTranslationText("Dismiss"))) {
-                i = 0;
-                for (; i < LevelStatus.player.recruitFriend.recruitedFriends.Count; i++)
+                for (int i = 0; i < LevelStatus.player.recruitFriend.recruitedFriends.Count; i++)
                     if (LevelStatus.player.recruitFriend.recruitedFriends[i] != null)
                         if (index == -1 || i == index) {
                             LevelStatus.player.recruitFriend.recruitedFriends[i].Dismiss();
@@ -1140,11 +1120,8 @@ public class fm : MonoBehaviour
     public virtual void HideGUI(bool hide)
     {
         hideGUI = hide;
-        HideGuiWhenPaused[] array = hideScripts;
-        int i = 0;
-        int j = array.Length;
-        for (; i < j; i++)
-            array[i].DidPause(hide);
+        foreach (HideGuiWhenPaused hideScript in hideScripts)
+            hideScript.DidPause(hide);
     }
 
     public virtual void LockCursor(bool @lock)
@@ -1175,12 +1152,11 @@ public class fm : MonoBehaviour
         // the stored resume point. The current quest must be neither Activated nor Completed. Its
         // number must also beat the stored resume quest number: strictly greater, or equal when
         // the quest is Done. Two cases bypass the number test: endless mode, or the last quest of
-        // the resume level already stored with state 3.
-        bool b = !isMainMenu && gameStatus.resumeGame && !gameStatus.arcadeMode && !LevelStatus.player.isDead && !LevelStatus.pauseMenu.gameOver && !(GameStatus.currQuestIndex == -1) && GameStatus.currLevelIndex >= gameStatus.resumeLevelIndex && GameStatus.currQuestIndex >= gameStatus.resumeQuestIndex && !(gameStatus.levels[GameStatus.currLevelIndex].quests[GameStatus.currQuestIndex].questState == QuestState.Activated) && !(gameStatus.levels[GameStatus.currLevelIndex].quests[GameStatus.currQuestIndex].questState == QuestState.Completed) && (gameStatus.endless || (!(GameStatus.currLevelIndex >= gameStatus.resumeLevelIndex && gameStatus.levels[GameStatus.currLevelIndex].quests[GameStatus.currQuestIndex].questState == QuestState.Done) ? gameStatus.levels[GameStatus.currLevelIndex].quests[GameStatus.currQuestIndex].number > gameStatus.resumeQuestNumber : gameStatus.levels[GameStatus.currLevelIndex].quests[GameStatus.currQuestIndex].number >= gameStatus.resumeQuestNumber) || GameStatus.currLevelIndex == gameStatus.resumeLevelIndex && gameStatus.resumeQuestNumber == Extensions.get_length((Array)gameStatus.levels[GameStatus.currLevelIndex].quests) && gameStatus.resumeQuestState == 3);
-        bool flag1 = b;
+        // the resume level already stored as Done.
+        bool canSave = !isMainMenu && gameStatus.resumeGame && !gameStatus.arcadeMode && !LevelStatus.player.isDead && !LevelStatus.pauseMenu.gameOver && !(GameStatus.currQuestIndex == -1) && GameStatus.currLevelIndex >= gameStatus.resumeLevelIndex && GameStatus.currQuestIndex >= gameStatus.resumeQuestIndex && !(gameStatus.levels[GameStatus.currLevelIndex].quests[GameStatus.currQuestIndex].questState == QuestState.Activated) && !(gameStatus.levels[GameStatus.currLevelIndex].quests[GameStatus.currQuestIndex].questState == QuestState.Completed) && (gameStatus.endless || (!(GameStatus.currLevelIndex >= gameStatus.resumeLevelIndex && gameStatus.levels[GameStatus.currLevelIndex].quests[GameStatus.currQuestIndex].questState == QuestState.Done) ? gameStatus.levels[GameStatus.currLevelIndex].quests[GameStatus.currQuestIndex].number > gameStatus.resumeQuestNumber : gameStatus.levels[GameStatus.currLevelIndex].quests[GameStatus.currQuestIndex].number >= gameStatus.resumeQuestNumber) || GameStatus.currLevelIndex == gameStatus.resumeLevelIndex && gameStatus.resumeQuestNumber == gameStatus.levels[GameStatus.currLevelIndex].quests.Length && gameStatus.resumeQuestState == (int)QuestState.Done);
         // playerOK gates the Save buttons in PauseMenu and the auto-save on quit, so it is
         // recomputed on every pause rather than cached.
-        playerOK = flag1 && PlayerOK();
+        playerOK = canSave && PlayerOK();
     }
 
     public virtual bool PlayerOK()
@@ -1188,8 +1164,7 @@ public class fm : MonoBehaviour
         // Saving is refused while the player is low on health, falling past the fall threshold or
         // underwater. Health must exceed 10 hit points, or 20 when infected. The fall is read from
         // the third-person animator, else from the first-person one.
-        bool result = LevelStatus.player != null && LevelStatus.player.playerHealth.hitPoints > (!LevelStatus.player.playerHealth.infected ? 10f : 20f) && (LevelStatus.player.tpsAnim != null ? LevelStatus.player.tpsAnim.tpsJumping.fallingTimer < LevelStatus.player.tpsAnim.tpsJumping.fallTimeThreshold : LevelStatus.player.fpsAnim.fpsJumping.fallingTimer < LevelStatus.player.fpsAnim.fpsJumping.fallTimeThreshold) && !LevelStatus.player.underWater;
-        return result;
+        return LevelStatus.player != null && LevelStatus.player.playerHealth.hitPoints > (!LevelStatus.player.playerHealth.infected ? 10f : 20f) && (LevelStatus.player.tpsAnim != null ? LevelStatus.player.tpsAnim.tpsJumping.fallingTimer < LevelStatus.player.tpsAnim.tpsJumping.fallTimeThreshold : LevelStatus.player.fpsAnim.fpsJumping.fallingTimer < LevelStatus.player.fpsAnim.fpsJumping.fallTimeThreshold) && !LevelStatus.player.underWater;
     }
 
     public virtual void ShowLegal()
