@@ -979,8 +979,4 @@ public class AIAnimation : MonoBehaviour
 			}
 		}
 	}
-
-	public virtual void Main()
-	{
-	}
 }

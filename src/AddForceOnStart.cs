@@ -22,8 +22,4 @@ public class AddForceOnStart : MonoBehaviour
         yield return new WaitForSeconds(fromStartDelay);
         GetComponent<Rigidbody>().velocity = transform.TransformDirection(0, 0, velocity);
     }
-
-    public virtual void Main()
-    {
-    }
 }

@@ -30,8 +30,4 @@ public class AnimatorPoseSelector : MonoBehaviour
             avatar.SetInteger("pose", pose);
         }
     }
-
-    public virtual void Main()
-    {
-    }
 }

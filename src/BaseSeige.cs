@@ -248,8 +248,4 @@ public class BaseSeige : MonoBehaviour
         Gizmos.color = Color.red;
         Gizmos.DrawWireSphere(transform.position, activeDistance);
     }
-
-    public virtual void Main()
-    {
-    }
 }

@@ -49,8 +49,4 @@ public class ChangeLODDistance : MonoBehaviour
 			treeIndex++;
 		}
 	}
-
-	public virtual void Main()
-    {
-    }
 }

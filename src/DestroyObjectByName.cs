@@ -36,8 +36,4 @@ public class DestroyObjectByName : MonoBehaviour
             GetComponent<Rigidbody>().isKinematic = true;
         }
     }
-
-    public virtual void Main()
-    {
-    }
 }

@@ -88,8 +88,4 @@ public class DesuredAITrigger : MonoBehaviour
             }
         }
     }
-
-    public virtual void Main()
-    {
-    }
 }

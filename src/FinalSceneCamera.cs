@@ -26,8 +26,4 @@ public class FinalSceneCamera : MonoBehaviour
         transform.parent.parent = null;
         finalSceneScript.CompleteQuest();
     }
-
-    public virtual void Main()
-    {
-    }
 }

@@ -83,8 +83,4 @@ public class GameOver : MonoBehaviour
 			GUILayout.EndArea();
 		}
 	}
-
-	public virtual void Main()
-	{
-	}
 }

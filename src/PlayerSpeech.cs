@@ -735,8 +735,4 @@ public class PlayerSpeech : UnityEngine.MonoBehaviour
 
         return closest;
     }
-
-    public virtual void Main()
-    {
-    }
 }

@@ -124,8 +124,4 @@ public class UnarmedTPSPlayerCorrections : MonoBehaviour
             unarmed = true;
         }
     }
-
-    public virtual void Main()
-    {
-    }
 }

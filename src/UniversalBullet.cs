@@ -522,7 +522,4 @@ emitter.Stop(true, ParticleSystemStopBehavior.StopEmitting);
 		}
 		Spawner.Destroy(gameObject);
 	}
-	public virtual void Main()
-	{
-	}
 }

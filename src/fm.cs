@@ -1225,8 +1225,4 @@ public class fm : MonoBehaviour
             if (gameStatus.resumeGame || gameStatus.endless)
                 gameStatus.SetCurrKeys(!gameStatus.endless);
     }
-
-    public virtual void Main()
-    {
-    }
 }

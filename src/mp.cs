@@ -216,7 +216,4 @@ other.attachedRigidbody.AddForce(direction * force, ForceMode.Impulse);
 }
 }
 }
-public virtual void Main()
-{
-}
 }
