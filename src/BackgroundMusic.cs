@@ -74,8 +74,8 @@ public class BackgroundMusic : UnityEngine.MonoBehaviour
 				// The inspector volume is kept as the full level, and the source starts silent so
 				// it fades in.
 				this.origFightVolume = this.fightMusicSource.volume;
-				this.fightMusicSource.volume = (float)0;
-				this.fightMusicSource.spatialBlend = (float)0;
+				this.fightMusicSource.volume = 0f;
+				this.fightMusicSource.spatialBlend = 0f;
 				this.fightMusicSource.bypassReverbZones = true;
 				this.fightMusicSource.loop = true;
 				if (this.fightMusic.Length != 0)
@@ -85,8 +85,8 @@ public class BackgroundMusic : UnityEngine.MonoBehaviour
 			if (this.backMusicSource != null)
 			{
 				this.origBackVolume = this.backMusicSource.volume;
-				this.backMusicSource.volume = (float)0;
-				this.backMusicSource.spatialBlend = (float)0;
+				this.backMusicSource.volume = 0f;
+				this.backMusicSource.spatialBlend = 0f;
 				this.backMusicSource.bypassReverbZones = true;
 				this.backMusicSource.loop = true;
 				if (this.backMusic.Length != 0)
@@ -104,12 +104,12 @@ public class BackgroundMusic : UnityEngine.MonoBehaviour
 		{
 			if (this.fightMusicSource != null && this.fightMusicSource.isPlaying)
 			{
-				this.fightMusicSource.volume = (float)0;
+				this.fightMusicSource.volume = 0f;
 				this.fightMusicSource.Pause();
 			}
 			if (this.backMusicSource != null && this.backMusicSource.isPlaying)
 			{
-				this.backMusicSource.volume = (float)0;
+				this.backMusicSource.volume = 0f;
 				this.backMusicSource.Pause();
 			}
 		}
@@ -127,7 +127,7 @@ public class BackgroundMusic : UnityEngine.MonoBehaviour
 			}
 			if (LevelStatus.fight)
 			{
-				this.currBackVolume = (float)0;
+				this.currBackVolume = 0f;
 				// mixFightTimer is pushed ahead each calm frame, so fight music rises mixInterval
 				// after a fight starts.
 				if (!(UnityEngine.Time.time <= this.mixFightTimer))
@@ -151,7 +151,7 @@ public class BackgroundMusic : UnityEngine.MonoBehaviour
 			}
 			else
 			{
-				this.currFightVolume = (float)0;
+				this.currFightVolume = 0f;
 				if (!(UnityEngine.Time.time <= this.mixBackTimer))
 				{
 					this.currBackVolume = this.origBackVolume * GameStatus.musicVolume;

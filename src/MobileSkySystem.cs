@@ -112,8 +112,8 @@ public class MobileSkySystem : UnityEngine.MonoBehaviour
 
 	public MobileSkySystem()
 	{
-		this.scaleFactor = (float)1000;
-		this.dayInterval = (float)1800;
+		this.scaleFactor = 1000f;
+		this.dayInterval = 1800f;
 		this.time = 0.4f;
 		this.randomTimeMax = 1f;
 		this.ambientMult = 1f;
@@ -173,13 +173,13 @@ public class MobileSkySystem : UnityEngine.MonoBehaviour
 		this.time += UnityEngine.Time.deltaTime / this.dayInterval;
 		if (!(this.time <= 1f))
 		{
-			this.time = (float)0;
+			this.time = 0f;
 			this.day++;
 		}
 		// time 0..1 maps to one full 360-degree turn about local X, added to the start angles.
 		this.sunDirectLight.localEulerAngles = new Vector3(this.sunStartAngles.x + this.time * 360, this.sunStartAngles.y, this.sunStartAngles.z);
 		this.moonDirectLight.localEulerAngles = new Vector3(this.moonStartAngles.x + this.time * 360, this.moonStartAngles.y, this.moonStartAngles.z);
-		this.cloudsMesh.transform.Rotate((float)0, this.cloudsSpeed * UnityEngine.Time.deltaTime, (float)0);
+		this.cloudsMesh.transform.Rotate(0f, this.cloudsSpeed * UnityEngine.Time.deltaTime, 0f);
 		// Gradient textures are read left to right across the day at mid-height; GetPixelBilinear
 		// needs them readable.
 		Color sunColor = this.sunColorGradient.GetPixelBilinear(this.time, 0.5f);
@@ -247,14 +247,14 @@ public class MobileSkySystem : UnityEngine.MonoBehaviour
 	public virtual string GetTime(float anyTime, bool showSeconds)
 	{
 		// Any negative anyTime means the current time.
-		if (!(anyTime >= (float)0))
+		if (!(anyTime >= 0f))
 			anyTime = this.time;
 		// Day fraction to seconds: 0.75 gives 64800 s, which formats as "18:00" or "18:00:00".
 		float totalSeconds = anyTime * 86400;
-		float hours = Mathf.Floor(totalSeconds / (float)3600);
-		float minutes = Mathf.Floor(totalSeconds % (float)3600 / (float)60);
-		float seconds = Mathf.Floor(totalSeconds % (float)3600 % (float)60);
-		return ((hours >= (float)10) ? hours.ToString() + ":" : "0" + hours.ToString() + ":") + ((minutes >= (float)10) ? minutes.ToString() : "0" + minutes.ToString()) + ((!showSeconds) ? string.Empty : ":" + ((seconds >= (float)10) ? seconds.ToString() : "0" + seconds.ToString()));
+		float hours = Mathf.Floor(totalSeconds / 3600f);
+		float minutes = Mathf.Floor(totalSeconds % 3600f / 60f);
+		float seconds = Mathf.Floor(totalSeconds % 3600f % 60f);
+		return ((hours >= 10f) ? hours.ToString() + ":" : "0" + hours.ToString() + ":") + ((minutes >= 10f) ? minutes.ToString() : "0" + minutes.ToString()) + ((!showSeconds) ? string.Empty : ":" + ((seconds >= 10f) ? seconds.ToString() : "0" + seconds.ToString()));
 	}
 
 	/// <summary>

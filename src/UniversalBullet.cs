@@ -148,7 +148,7 @@ emitter.Play(true);
 }
 newPos = thisTransform.position;
 // oldPos starts at the spawn point so the first sweep covers the first step.
-oldPos = ((!(thisRigidbody != null)) ? newPos : thisRigidbody.position);
+oldPos = ((thisRigidbody == null) ? newPos : thisRigidbody.position);
 velocity = speed * thisTransform.forward;
 hasHit = false;
 // A reused bullet gets back the damage that its ricochets halved.
@@ -203,7 +203,7 @@ stepLength = step.magnitude;
 }
 // Kinematic bullets cast whenever they moved at all; rigidbody ones only beyond the extent
 // threshold.
-if (((!(thisRigidbody != null)) ? (stepLength > 0) : ((oldPos - thisRigidbody.position).sqrMagnitude > sqrMinimumExtent)))
+if (((thisRigidbody == null) ? (stepLength > 0) : ((oldPos - thisRigidbody.position).sqrMagnitude > sqrMinimumExtent)))
 {
 if (thisRigidbody != null)
 {
@@ -380,7 +380,7 @@ LevelStatus.PlayAudioClip(bulletMetalSound[UnityEngine.Random.Range(0, bulletMet
 // At most four ricochets: only on Metal, when the angle to the surface's inward normal exceeds 45
 // degrees, and with a 50% roll. Each halves damage; rigidbody bullets also keep only 10..30% of
 // their speed.
-if (ricochets && ricoshetCounter <= 3 && !(Vector3.Angle((!(thisRigidbody != null)) ? step : thisRigidbody.velocity, -raycastHit.normal) <= 45) && !(UnityEngine.Random.value >= 0.5f))
+if (ricochets && ricoshetCounter <= 3 && !(Vector3.Angle((thisRigidbody == null) ? step : thisRigidbody.velocity, -raycastHit.normal) <= 45) && !(UnityEngine.Random.value >= 0.5f))
 {
 if (thisRigidbody != null)
 {

@@ -425,22 +425,22 @@ public class fm : MonoBehaviour
                 LevelStatus.player.tpsCam.startThirdPerson = false;
             else if (!LevelStatus.player.tpsCam.startThirdPerson && GUILayout.Button(new GUIContent(gameStatus.ingameMenu.fpsView), gameStatus.ingameMenu.buttonsGuiStyle))
                 LevelStatus.player.tpsCam.startThirdPerson = true;
-        if ((!(LevelStatus.player.tpsCam != null) ? !FPSCamera.downSight : !TPSCamera.downSight) && GUILayout.Button(new GUIContent(gameStatus.ingameMenu.outOfSight), gameStatus.ingameMenu.buttonsGuiStyle))
+        if ((LevelStatus.player.tpsCam == null ? !FPSCamera.downSight : !TPSCamera.downSight) && GUILayout.Button(new GUIContent(gameStatus.ingameMenu.outOfSight), gameStatus.ingameMenu.buttonsGuiStyle))
             if (LevelStatus.player.tpsCam != null)
                 TPSCamera.downSight = true;
             else
                 FPSCamera.downSight = true;
-        else if ((!(LevelStatus.player.tpsCam != null) ? FPSCamera.downSight : TPSCamera.downSight) && GUILayout.Button(new GUIContent(gameStatus.ingameMenu.inSight), gameStatus.ingameMenu.buttonsGuiStyle))
+        else if ((LevelStatus.player.tpsCam == null ? FPSCamera.downSight : TPSCamera.downSight) && GUILayout.Button(new GUIContent(gameStatus.ingameMenu.inSight), gameStatus.ingameMenu.buttonsGuiStyle))
             if (LevelStatus.player.tpsCam != null)
                 TPSCamera.downSight = false;
             else
                 FPSCamera.downSight = false;
-        if ((!(LevelStatus.player.tpsAnim != null) ? !LevelStatus.player.fpsAnim.crouch : !LevelStatus.player.tpsAnim.crouch) && GUILayout.Button(new GUIContent(gameStatus.ingameMenu.standing), gameStatus.ingameMenu.buttonsGuiStyle))
+        if ((LevelStatus.player.tpsAnim == null ? !LevelStatus.player.fpsAnim.crouch : !LevelStatus.player.tpsAnim.crouch) && GUILayout.Button(new GUIContent(gameStatus.ingameMenu.standing), gameStatus.ingameMenu.buttonsGuiStyle))
             if (LevelStatus.player.tpsAnim != null)
                 LevelStatus.player.tpsAnim.Crouch();
             else
                 LevelStatus.player.fpsAnim.Crouch();
-        else if ((!(LevelStatus.player.tpsAnim != null) ? LevelStatus.player.fpsAnim.crouch : LevelStatus.player.tpsAnim.crouch) && GUILayout.Button(new GUIContent(gameStatus.ingameMenu.crouched), gameStatus.ingameMenu.buttonsGuiStyle))
+        else if ((LevelStatus.player.tpsAnim == null ? LevelStatus.player.fpsAnim.crouch : LevelStatus.player.tpsAnim.crouch) && GUILayout.Button(new GUIContent(gameStatus.ingameMenu.crouched), gameStatus.ingameMenu.buttonsGuiStyle))
             if (LevelStatus.player.tpsAnim != null)
                 LevelStatus.player.tpsAnim.Crouch();
             else
